@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class DisableError : MonoBehaviour
+{
+	void OnEnable()
+	{
+	
+	}
+
+	void OnDisable()
+	{
+		if (Application.isPlaying)
+		{
+			gameObject.SetActive(true);
+		}
+	}
+}

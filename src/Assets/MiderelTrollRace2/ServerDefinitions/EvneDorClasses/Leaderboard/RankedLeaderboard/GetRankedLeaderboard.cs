@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace EvneDor.MiderelTrollRace2.LeaderboardOverride
+{
+    public class GetRankedLeaderboard : EvneDor.Leaderboards.Ranked.GetRankedLeaderboard
+    {
+        protected override void SerialiseMembers( Dictionary<string, object> json )
+        {
+            base.SerialiseMembers( json );
+
+            json[ "$classname" ] = "EvneDor.MiderelTrollRace2.LeaderboardOverride.GetRankedLeaderboard";
+            json[ "LeaderboardKey" ] = LeaderboardKey;
+            json[ "UserBuffer" ] = UserBuffer;
+            json[ "Ascending" ] = Ascending;
+        }
+
+        public override void Deserialise( Dictionary<string, object> json )
+        {
+            LeaderboardKey = SafeDeserialisation.GetValueOrDefault<string>( json, "LeaderboardKey" );
+            UserBuffer = (int)SafeDeserialisation.GetValueOrDefault<long>( json, "UserBuffer" );
+            Ascending = SafeDeserialisation.GetValueOrDefault<bool>( json, "Ascending" );
+            base.Deserialise( json );
+        }
+    }
+}

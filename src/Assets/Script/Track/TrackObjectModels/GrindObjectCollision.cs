@@ -1,0 +1,4 @@
+[System.Obsolete]
+public class GrindObjectCollision : TrackObjectCollision
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PurchaseTutorialIdentifier : MonoBehaviour
+{
+    public string IdentifierName;
+}

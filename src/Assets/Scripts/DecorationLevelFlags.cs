@@ -1,0 +1,19 @@
+#region
+
+using System;
+
+#endregion
+
+/// <summary>
+///     Set of decoration quality levels.
+/// </summary>
+[Flags]
+public enum DecorationLevelFlags
+{
+    Fastest = 0x0001,
+    Fast = 0x0002,
+    Simple = 0x0004,
+    Good = 0x0008,
+    Beautiful = 0x0010,
+    Fantastic = 0x0020
+}

@@ -1,0 +1,38 @@
+namespace EvneDor.MiderelTrollRace2.DailyEventBulletins
+{
+	public class DailyEventItemTrial : DailyEventBulletin
+	{
+		public int[] itemIdHints;
+		
+		protected override void SerialiseMembers (System.Collections.Generic.Dictionary<string, object> json)
+		{
+			base.SerialiseMembers (json);
+			
+			json["$classname"] = "EvneDor.MiderelTrollRace2.DailyEventBulletins.DailyEventItemTrial";
+			json ["itemIdHints"] = this.itemIdHints;
+			json ["EventDay"] = this.EventDay;
+			json ["EventTag"] = this.EventTag;
+			json ["EventParameterDictionary"] = this.EventParameterDictionary;
+			json ["StartTimestamp"] = this.StartTimestamp;
+			json ["EndTimestamp"] = this.EndTimestamp;
+			json ["UniqueIdentifier"] = this.UniqueIdentifier;
+			json ["Identifier"] = this.Identifier;
+			json ["Priority"] = this.Priority;
+		}
+		
+		public override void Deserialise (System.Collections.Generic.Dictionary<string, object> json)
+		{
+			this.itemIdHints = EvneDorTools.ConvertArray<int> (SafeDeserialisation.SafelyToArray (SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.List<object>> (json, "itemIdHints")));
+			this.EventDay = (int)SafeDeserialisation.GetValueOrDefault<long> (json, "EventDay");
+			this.EventTag = SafeDeserialisation.GetValueOrDefault<string> (json, "EventTag");
+			this.EventParameterDictionary = EvneDorTools.ConvertArray<string> (SafeDeserialisation.SafelyToArray (SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.List<object>> (json, "EventParameterDictionary")));
+			this.StartTimestamp = SafeDeserialisation.GetValueOrDefault<long> (json, "StartTimestamp");
+			this.EndTimestamp = SafeDeserialisation.GetValueOrDefault<long> (json, "EndTimestamp");
+			this.UniqueIdentifier = SafeDeserialisation.GetValueOrDefault<long> (json, "UniqueIdentifier");
+			this.Identifier = SafeDeserialisation.GetValueOrDefault<string> (json, "Identifier");
+			this.Priority = (int)SafeDeserialisation.GetValueOrDefault<long> (json, "Priority");
+			base.Deserialise (json);
+		}
+
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GrindComboPage : MonoBehaviour
+{
+    public GameObject[] grindCombos;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TrackChildInfo : MonoBehaviour {
+
+	public bool ignore = false;
+}

@@ -1,0 +1,10 @@
+#region
+
+
+#endregion
+
+public enum CurvyInitialUpDefinition
+{
+    ControlPoint,
+    MinAxis
+}

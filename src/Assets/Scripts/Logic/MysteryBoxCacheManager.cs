@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using FullInspector;
+using FuzzPhysics;
+using EvneDor;
+using ResMan;
+using DG.Tweening;
+
+public class MysteryBoxCacheManager {
+	public MysteryBoxCacheManager(){}
+}

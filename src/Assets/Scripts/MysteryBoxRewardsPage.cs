@@ -1,0 +1,298 @@
+using Bright;
+using EvneDor.MiderelTrollRace2.StoreItems;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
+{
+	public AnimationCurve mysteryBoxScaleAnimation;
+
+	public float kMysteryBoxAnimDuration = 1f;
+
+	public GameObject prizesButton;
+
+	public UIProgressBar tokenProgress;
+
+	public UILabel tokenProgressText;
+
+	public UITexture tokenProgressSprite;
+
+	[SerializeField]
+	private GameObject m_CollectButton;
+
+	[SerializeField]
+	private GameObject m_ContinueButton;
+
+	[SerializeField]
+	private GameObject m_PrizesButton;
+
+	[SerializeField]
+	private UILabel m_RewardLabel;
+
+	private List<UIPanel> restorePanels;
+
+	private int mysteryBoxTarget;
+
+	private string mysteryBoxType;
+
+	private float mysteryBoxAnimRemain;
+
+	private Transform mysteryBoxPrize;
+
+	private MysteryBoxPrizeDistribution.MysteryBoxPrize mysteryBoxReward;
+
+	private static MysteryBoxManager.EMysteryBoxType requestedType;
+
+	private string MysteryBoxObjectName;
+
+	protected override string m_ScreenName
+	{
+		get
+		{
+			return "MysteryBoxInternal";
+		}
+	}
+
+	public override void ShowMenu()
+	{
+		Debug.Log((object)("Showing mystery box, is popup? " + m_Popup));
+		((Component)tokenProgress).gameObject.SetActive(false);
+		UISingletonScreen<MainMenuScreen>.Instance.SetAnimationVariationEnabled(false);
+		base.ShowMenu();
+		MysteryBoxCallback();
+	}
+
+	public override void HideMenu()
+	{
+		base.HideMenu();
+		UISingletonScreen<MainMenuScreen>.Instance.SetAnimationVariationEnabled(true);
+		m_Popup = false;
+	}
+
+	protected override void BackButton()
+	{
+		if (m_CollectButton.gameObject.activeSelf)
+		{
+			MysteryBoxCollect();
+		}
+		else
+		{
+			if (!m_ContinueButton.gameObject.activeSelf)
+			{
+				return;
+			}
+			MysteryBoxTapToContinue();
+		}
+	}
+
+	public static void OpenMenu(bool isResultPage = false, MysteryBoxManager.EMysteryBoxType type = MysteryBoxManager.EMysteryBoxType.Standard)
+	{
+		requestedType = type;
+		MysteryBoxRewardsPage component = ((Component)SingletonMonoBehaviour<UI>.Instance.DisplayPanel("MysteryBox", true)).GetComponent<MysteryBoxRewardsPage>();
+		if (!isResultPage)
+		{
+			component.restorePanels = SingletonMonoBehaviour<UI>.Instance.GetAndDisableActivePanels("MysteryBox");
+		}
+		else
+		{
+			component.restorePanels = new List<UIPanel>();
+		}
+	}
+
+	public static void SetType(MysteryBoxManager.EMysteryBoxType lType)
+	{
+		requestedType = lType;
+	}
+
+	public void MysteryBoxCallback()
+	{
+		m_PrizesButton.gameObject.SetActive(true);
+		switch (requestedType)
+		{
+		case MysteryBoxManager.EMysteryBoxType.Standard:
+			MysteryBoxObjectName = "Mystery_Box";
+			break;
+		case MysteryBoxManager.EMysteryBoxType.Mini:
+			MysteryBoxObjectName = "Mystery_Box_Green";
+			break;
+		case MysteryBoxManager.EMysteryBoxType.Super:
+			MysteryBoxObjectName = "Mystery_Box_Gold";
+			break;
+		}
+		DisplayPanel("MysteryBox", true);
+		m_RewardLabel.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("MysteryBox_HitCollect");
+		m_ContinueButton.gameObject.SetActive(false);
+		m_CollectButton.gameObject.SetActive(true);
+		UiInstance.m_MainCameraGO.SetActive(false);
+		SingletonMonoBehaviour<CutsceneManager>.Instance.StopCutscene();
+		SingletonMonoBehaviour<CutsceneManager>.Instance.CutsceneCameraGameObject = true;
+		SingletonMonoBehaviour<CutsceneManager>.Instance.CutsceneCamera.depth = 15f;
+		SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.SetActive(true);
+		for (int i = 0; i < SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.childCount; i++)
+		{
+			((Component)SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.GetChild(i)).gameObject.SetActive(false);
+		}
+		((Component)SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName)).gameObject.SetActive(true);
+		SingletonMonoBehaviour<CameraController>.Instance.CurveWorld = true;
+	}
+
+	public void MysteryBoxCollect()
+	{
+		m_CollectButton.gameObject.SetActive(false);
+		m_PrizesButton.gameObject.SetActive(false);
+		if (SingletonMonoBehaviour<MiderelController>.Instance.SuperMysteryBoxesCollected > 0)
+		{
+			SingletonMonoBehaviour<MiderelController>.Instance.SuperMysteryBoxesCollected--;
+		}
+		SingletonMonoBehaviour<MiderelController>.Instance.MysteryBoxesCollected--;
+		mysteryBoxReward = SingletonMonoBehaviour<MysteryBoxManager>.Instance.GenerateRandomPrize(requestedType);
+		SingletonMonoBehaviour<MysteryBoxManager>.Instance.RewardPlayerForPrize(mysteryBoxReward);
+		Transform transform = SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName);
+		GameObject gameObject = Object.Instantiate(mysteryBoxReward.m_rewardModel);
+		if (mysteryBoxReward.m_Id == "MysteryBox_Token")
+		{
+			for (int i = 0; i < gameObject.transform.childCount; i++)
+			{
+				Transform child = gameObject.transform.GetChild(i);
+				if (((Object)child).name == string.Format("Token_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName))
+				{
+					((Component)child).gameObject.SetActive(true);
+				}
+				else
+				{
+					((Component)child).gameObject.SetActive(false);
+				}
+			}
+		}
+		mysteryBoxPrize = gameObject.transform;
+		Generic.ObjectAttach(mysteryBoxPrize, SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform);
+		((Component)transform).gameObject.SetActive(false);
+		((Component)mysteryBoxPrize).gameObject.SetActive(true);
+		mysteryBoxTarget = mysteryBoxReward.quantityAwarded;
+		mysteryBoxType = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("MysteryBox_Prize");
+		mysteryBoxAnimRemain = kMysteryBoxAnimDuration;
+		Component component = (Component)SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find("OpenEffect");
+		component.gameObject.SetActive(true);
+		component.GetComponent<ParticleSystem>().Play();
+	}
+
+	public void MysteryBoxTapToContinue()
+	{
+		SingletonMonoBehaviour<CutsceneManager>.Instance.StopCutscene();
+		MysteryBoxFadeToBlackComplete();
+	}
+
+	private void MysteryBoxFadeToBlackComplete()
+	{
+		Object.Destroy((Object)((Component)mysteryBoxPrize).gameObject);
+		mysteryBoxTarget = 0;
+		if (SingletonMonoBehaviour<MiderelController>.Instance.MysteryBoxesCollected > 0)
+		{
+			((Component)tokenProgress).gameObject.SetActive(false);
+			if (SingletonMonoBehaviour<MiderelController>.Instance.SuperMysteryBoxesCollected > 0)
+			{
+				requestedType = MysteryBoxManager.EMysteryBoxType.Super;
+			}
+			else
+			{
+				requestedType = MysteryBoxManager.EMysteryBoxType.Standard;
+			}
+			MysteryBoxCallback();
+		}
+		else
+		{
+			MysteryBoxExitCallback();
+		}
+	}
+
+	public void MysteryBoxExitCallback()
+	{
+		CancelInvoke();
+		SingletonMonoBehaviour<CutsceneManager>.Instance.StopCutscene();
+		UiInstance.m_MainCameraGO.SetActive(true);
+		Resources.UnloadUnusedAssets();
+		HideMenu();
+		SingletonMonoBehaviour<CameraController>.Instance.CurveWorld = false;
+	}
+
+	private void MysteryBoxUpdate()
+	{
+		mysteryBoxAnimRemain -= Time.deltaTime;
+		float num = mysteryBoxScaleAnimation.Evaluate((kMysteryBoxAnimDuration - mysteryBoxAnimRemain) / kMysteryBoxAnimDuration);
+		mysteryBoxPrize.localScale = new Vector3(num, num, num);
+		if (mysteryBoxAnimRemain <= 0f)
+		{
+			mysteryBoxAnimRemain = 0f;
+			m_RewardLabel.text = string.Format(mysteryBoxType, mysteryBoxTarget, SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisationPlural(mysteryBoxReward.m_Id, mysteryBoxTarget));
+			if (mysteryBoxReward.m_Id == "MysteryBox_Token")
+			{
+				EvneDor.Store.Core.StoreItem storeItem = NextUnlockItem();
+				if (storeItem != null)
+				{
+					int setting = 0;
+					SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting);
+					((Component)tokenProgress).gameObject.SetActive(true);
+					tokenProgress.value = (float)setting / (float)((TokenPackage)storeItem.Costs[0]).Tokens;
+					tokenProgressText.text = $"{setting}/{((TokenPackage)storeItem.Costs[0]).Tokens}";
+					Texture2D mainTexture = Resources.Load<Texture2D>(storeItem.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
+					tokenProgressSprite.mainTexture = mainTexture;
+				}
+			}
+			else
+			{
+				((Component)tokenProgress).gameObject.SetActive(false);
+			}
+			mysteryBoxTarget = 0;
+			m_ContinueButton.gameObject.SetActive(true);
+			return;
+		}
+		int num2 = mysteryBoxTarget;
+		if (mysteryBoxTarget > 10)
+		{
+			num2 = (int)Mathf.Lerp(0f, mysteryBoxTarget, 1f - mysteryBoxAnimRemain / kMysteryBoxAnimDuration);
+		}
+		m_RewardLabel.text = string.Format(mysteryBoxType, num2, SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisationPlural(mysteryBoxReward.m_Id, num2));
+		if (mysteryBoxReward.m_Id == "MysteryBox_Token")
+		{
+			EvneDor.Store.Core.StoreItem storeItem2 = NextUnlockItem();
+			if (storeItem2 != null)
+			{
+				int setting2 = 0;
+				SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting2);
+				((Component)tokenProgress).gameObject.SetActive(true);
+				tokenProgress.value = (float)setting2 / (float)((TokenPackage)storeItem2.Costs[0]).Tokens;
+				tokenProgressText.text = $"{setting2}/{((TokenPackage)storeItem2.Costs[0]).Tokens}";
+				Texture2D mainTexture2 = Resources.Load<Texture2D>(storeItem2.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
+				tokenProgressSprite.mainTexture = mainTexture2;
+			}
+		}
+		else
+		{
+			((Component)tokenProgress).gameObject.SetActive(false);
+		}
+	}
+
+	public void OpenPrizePanel()
+	{
+		UISingletonScreen<MysteryBoxPrizePopup>.Instance.ShowMenu();
+	}
+
+	public void Update()
+	{
+		if (IsScreenActive && mysteryBoxTarget > 0)
+		{
+			MysteryBoxUpdate();
+		}
+	}
+
+	public EvneDor.Store.Core.StoreItem NextUnlockItem()
+	{
+		return SingletonMonoBehaviour<StoreManager>.Instance.StoreFrontList.SelectMany((EvneDor.Store.Core.StoreFront lStoreFront) => from lItem in lStoreFront.Items
+				where lItem.ItemEnabled && lItem.Costs.Length != 0 && lItem.Costs[0] is TokenPackage && lItem.CheckCharacter(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName) && !SingletonMonoBehaviour<User>.Instance.CheckPurchase(lItem.ItemId)
+				select lItem)
+			.OrderBy((EvneDor.Store.Core.StoreItem lItem) => ((TokenPackage)lItem.Costs[0]).Tokens)
+			.ToArray()
+			.FirstOrDefault();
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ObstacleBase : MonoBehaviour
+{
+	public virtual void OnCollidedWithKart ()
+	{
+	}
+}

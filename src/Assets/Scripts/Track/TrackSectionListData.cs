@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TrackSectionListData : MonoBehaviour {
+
+    public TrackSectionData[] sections;
+
+    public int repeatListCount = 0;
+}

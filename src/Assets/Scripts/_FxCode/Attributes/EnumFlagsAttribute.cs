@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EnumFlagsAttribute : PropertyAttribute {
+	public System.Type propType;
+	public EnumFlagsAttribute(System.Type aType)
+	{
+		propType = aType;
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TrackLayerSplinePopup : PropertyAttribute
+{
+    public bool onlyLaneSplines { get; private set; }
+
+    public TrackLayerSplinePopup(bool onlyLaneSplines = false)
+    {
+        this.onlyLaneSplines = onlyLaneSplines;
+    }
+}

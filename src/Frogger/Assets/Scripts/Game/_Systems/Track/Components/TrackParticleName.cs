@@ -1,0 +1,8 @@
+using UnityEngine;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+public class TrackParticleName : PropertyAttribute
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CameraCharacterOffset : MonoBehaviour {
+
+	public Vector3[] m_CharacterOffset;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class ProxyPrefab : MonoBehaviour
+{
+	public GameObject prefab;
+}

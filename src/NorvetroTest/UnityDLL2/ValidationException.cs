@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class ValidationException : System.Exception
+{
+	public Object sourceObject { get; private set; }
+	public ValidationException innerValidationException { get { return InnerException as ValidationException; } }
+
+	public ValidationException(string pMessage, Object pSourceObject, ValidationException pInnerException = null):
+		base(pMessage, pInnerException)
+	{
+		sourceObject = pSourceObject;
+	}
+}

@@ -1,0 +1,19 @@
+using MoonBug.Utils;
+using System.Collections.Generic;
+
+namespace EvneDor.Store.Core
+{
+	public class StoreRewardPackage : SelnoRelObject
+	{
+		protected override void SerialiseMembers(Dictionary<string, object> json)
+		{
+			base.SerialiseMembers(json);
+			json["$classname"] = "EvneDor.Store.Core.StoreRewardPackage";
+		}
+
+		public override void Deserialise(Dictionary<string, object> json)
+		{
+			base.Deserialise(json);
+		}
+	}
+}

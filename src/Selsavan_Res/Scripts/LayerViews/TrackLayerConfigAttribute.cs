@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TrackLayerConfigAttribute : PropertyAttribute
+{
+    public TrackLayerConfigAttribute() : base()
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using EvneDor.Store.Core;
+
+namespace EvneDor.MiderelTrollRace2.StoreItems
+{
+    public class CoinRewardPackage : EvneDor.Store.Core.StoreRewardPackage
+    {
+        public int Coins;
+    
+        protected override void SerialiseMembers( Dictionary<string, object> json )
+        {
+            base.SerialiseMembers( json );
+            
+            json[ "$classname" ] = "EvneDor.MiderelTrollRace2.StoreItems.CoinRewardPackage";
+            json[ "Coins" ] = Coins;
+        }
+
+        public override void Deserialise( Dictionary<string, object> json )
+        {
+            Coins = (int)SafeDeserialisation.GetValueOrDefault<long>( json, "Coins" );
+            base.Deserialise( json );
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using EvneDor.Store.Core;
+
+namespace EvneDor.MiderelTrollRace2.StoreItems
+{
+    public class GemPackage : EvneDor.Store.Core.StoreCostPackage
+    {
+        public int Gems;
+    
+        protected override void SerialiseMembers( Dictionary<string, object> json )
+        {
+            base.SerialiseMembers( json );
+            
+            json[ "$classname" ] = "EvneDor.MiderelTrollRace2.StoreItems.GemPackage";
+            json[ "Gems" ] = Gems;
+        }
+
+        public override void Deserialise( Dictionary<string, object> json )
+        {
+            Gems = (int)SafeDeserialisation.GetValueOrDefault<long>( json, "Gems" );
+            base.Deserialise( json );
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+using UnityEngine;
+
+[Serializable]
+public class ColourDataRank
+{
+	public ColourData Header;
+	public ColourData RowColour1;
+	public ColourData RowColour2;
+}
