@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.NPOTSupport (Unity engine).
+namespace UnityEngine
+{
+    public enum NPOTSupport
+    {
+        None
+    }
+}
