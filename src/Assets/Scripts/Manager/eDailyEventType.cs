@@ -1,0 +1,10 @@
+// Replacement for the game's eDailyEventType: the kinds of daily event bulletin.
+public enum eDailyEventType
+{
+    CharacterBonus,
+    TemporaryItem,
+    MysteryBoxBonus,
+    ItemTrial,
+    ItemDiscount,
+    FootballCoinBonus
+}

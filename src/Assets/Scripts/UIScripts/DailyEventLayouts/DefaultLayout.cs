@@ -1,0 +1,18 @@
+// Replacement for the game's DailyEventLayouts.DefaultLayout: the daily event panel layout with one picture.
+using UnityEngine;
+
+namespace DailyEventLayouts
+{
+    public class DefaultLayout : MonoBehaviour
+    {
+        public UITexture bodyTexture;
+
+        public void ResetValues()
+        {
+            if (bodyTexture != null)
+            {
+                bodyTexture.mainTexture = null;
+            }
+        }
+    }
+}

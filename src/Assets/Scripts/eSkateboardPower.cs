@@ -1,0 +1,14 @@
+// Replacement for the game's eSkateboardPower: the powers a skateboard gives, as OutfitPowerManager keeps them.
+public enum eSkateboardPower
+{
+    SpeedBoost,
+    TrailEffect,
+    JumpHeight,
+    Magnet,
+    Invincibility,
+    ComboMultiplier,
+    CoinMultiplier,
+    Teleport,
+    ScyllaTimer,
+    GrindRecharging
+}

@@ -1,0 +1,9 @@
+// Replacement for the game's ThemeEnum: the track themes that ThemeData holds a context for.
+public enum ThemeEnum
+{
+    None,
+    Day,
+    DayBridge,
+    Night,
+    NightBridge
+}

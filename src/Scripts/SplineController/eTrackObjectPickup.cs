@@ -1,0 +1,11 @@
+// Replacement for the game's eTrackObjectPickup: the pickups a track object's behaviour can depend on.
+public enum eTrackObjectPickup
+{
+    Rocket,
+    Magnet,
+    ScoreMultiplier,
+    CoinJump,
+    DoubleJump,
+    BoostStart,
+    TrickGrind
+}

@@ -1,0 +1,8 @@
+// Replacement for the game's eTrackObjectSkyMode: how a track object takes part in the sky-coin boost.
+public enum eTrackObjectSkyMode
+{
+    NoSky,
+    Floor,
+    SkyPartial,
+    SkyComplete
+}

@@ -1,0 +1,6 @@
+// Replacement for the game's TrackConnectionDirection: which end of a track a connection point sits on.
+public enum TrackConnectionDirection
+{
+    Input,
+    Output
+}

@@ -1,0 +1,5 @@
+// Replacement for the game's eOutfitSeriesUnlock: the outfit name that marks an outfit series with no unlock.
+public enum eOutfitSeriesUnlock
+{
+    No
+}
