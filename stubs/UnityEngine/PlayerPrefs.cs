@@ -59,6 +59,11 @@ namespace UnityEngine
             Values[key] = value;
         }
 
+        public static void DeleteKey(string key)
+        {
+            Values.Remove(key);
+        }
+
         public static void Save()
         {
             File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), JsonSerializer.Serialize(Values));

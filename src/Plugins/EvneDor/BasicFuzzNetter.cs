@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using EvneDor.MiniJSON;
+using MiniJSON;
 using System;
 using System.Text;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using EvneDor.MiniJSON;
+using MiniJSON;
 using System.Linq;
 using System;
 

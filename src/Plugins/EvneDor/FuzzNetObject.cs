@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using EvneDor.MiniJSON;
+using MiniJSON;
 
 namespace EvneDor {
     /// <summary>

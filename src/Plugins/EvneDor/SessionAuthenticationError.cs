@@ -1,4 +1,4 @@
-using EvneDor.MiniJSON;
+using MiniJSON;
 using System.Collections.Generic;
 
 namespace EvneDor {

@@ -261,7 +261,7 @@ namespace BrivaRo.Adverts
                 }
                 if (m_PreCachedPriorityList != null)
                 {
-                    var lRawData = EvneDor.MiniJSON.Json.Deserialize(m_PreCachedPriorityList.text) as Dictionary<string, object>;
+                    var lRawData = MiniJSON.Json.Deserialize(m_PreCachedPriorityList.text) as Dictionary<string, object>;
                     if (lRawData.ContainsKey(_GetPlatformCode()))
                     {
                         lDataCache = lRawData[_GetPlatformCode()] as string;
