@@ -1,0 +1,27 @@
+// Stand-in for NGUI's UILabel (outside code, not served): a plain widget that holds its text, font and font size.
+using UnityEngine;
+
+public class UILabel : UIWidget
+{
+    [SerializeField] private string m_Text;
+    [SerializeField] private UIFont m_Font;
+    [SerializeField] private int m_FontSize = 16;
+
+    public string text
+    {
+        get { return m_Text; }
+        set { m_Text = value; }
+    }
+
+    public UIFont bitmapFont
+    {
+        get { return m_Font; }
+        set { m_Font = value; }
+    }
+
+    public int fontSize
+    {
+        get { return m_FontSize; }
+        set { m_FontSize = value; }
+    }
+}
