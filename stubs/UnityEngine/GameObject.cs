@@ -35,6 +35,17 @@ namespace UnityEngine
             }
         }
 
+        // A GameObject named after the shape, with a mesh (a unit box, without vertices), a renderer and a collider.
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject lObject = new GameObject(type.ToString());
+            Mesh lMesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, Vector3.one) };
+            lObject.AddComponent<MeshFilter>().sharedMesh = lMesh;
+            lObject.AddComponent<MeshRenderer>();
+            lObject.AddComponent<BoxCollider>();
+            return lObject;
+        }
+
         public Transform transform
         {
             get { return m_Transform; }
