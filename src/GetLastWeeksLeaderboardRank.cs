@@ -5,7 +5,7 @@ namespace EvneDor.MiderelTrollRace2.LeaderboardOverride
     /// <summary>
     /// Requests last week's leaderboard rank.
     /// </summary>
-    public class GetLastWeeksLeaderboardRank : SelnoRelRequest
+    public class GetLastWeeksLeaderboardRank : FuzzNetRequest
     {
         /// <summary>
         /// Serialises the fields of this object.

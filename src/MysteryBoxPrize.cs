@@ -6,7 +6,7 @@ namespace EvneDor.MiderelTrollRace2.MysteryBox
     /// <summary>
     /// A prize that the mystery box can give.
     /// </summary>
-    public class MysteryBoxPrize : SelnoRelObject
+    public class MysteryBoxPrize : FuzzNetObject
     {
         /// <summary>The mystery box prize key</summary>
         public string prizeName;

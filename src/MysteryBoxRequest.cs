@@ -5,7 +5,7 @@ using EvneDor.Leaderboards.Standard;
 
 namespace EvneDor.MiderelTrollRace2.MysteryBox
 {
-    public class MysteryBoxRequest : SelnoRelRequest
+    public class MysteryBoxRequest : FuzzNetRequest
     {
 
         /// <summary>

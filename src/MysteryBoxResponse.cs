@@ -5,7 +5,7 @@ using EvneDor.Leaderboards.Standard;
 
 namespace EvneDor.MiderelTrollRace2.MysteryBox
 {
-    public class MysteryBoxResponse : SelnoRelResponse
+    public class MysteryBoxResponse : FuzzNetResponse
     {
         /// <summary>Is the mystery box enabled</summary>
         public bool IsEnabled;

@@ -54,7 +54,7 @@ public class LeaderboardHelper
       };
 
 
-      SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(task);
+      SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(task);
     }
 
     /// <summary>
@@ -121,7 +121,7 @@ public class LeaderboardHelper
           lOnAllLeaderboardSourcesReady();
         };
         MoonBug.Log("[Leaderboards]Fetching Fuzznet FRIEND Leaderboards...");
-        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lFLTask, new BasicFuzzNetter.Options {
+        SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lFLTask, new BasicFuzzNetter.Options {
           networkErrorAsFuzzNetError = true
         });
       }
@@ -152,7 +152,7 @@ public class LeaderboardHelper
           lOnAllLeaderboardSourcesReady();
         };
         MoonBug.Log("[Leaderboards]Fetching Fuzznet GLOBAL Leaderboards...");
-        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lGLTask);
+        SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lGLTask);
       }
 
 
@@ -283,7 +283,7 @@ public class LeaderboardHelper
           }
         }
       };
-      SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lTask, new BasicFuzzNetter.Options {
+      SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lTask, new BasicFuzzNetter.Options {
         networkErrorAsFuzzNetError = true
       });
     }
@@ -320,7 +320,7 @@ public class LeaderboardHelper
           }
         }  
       };
-      SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lTask, new BasicFuzzNetter.Options {
+      SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lTask, new BasicFuzzNetter.Options {
         networkErrorAsFuzzNetError = true
       });
     }
@@ -368,7 +368,7 @@ public class LeaderboardHelper
           }
         }  
       };
-      SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lTask, new BasicFuzzNetter.Options {
+      SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lTask, new BasicFuzzNetter.Options {
         networkErrorAsFuzzNetError = true
       });
     }
@@ -399,7 +399,7 @@ public class LeaderboardHelper
           }
         }
       };
-      SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lTask);
+      SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lTask);
     }
 
     /// <summary>

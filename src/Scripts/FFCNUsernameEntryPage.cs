@@ -129,7 +129,7 @@ public class UsernameEntryPage : UISingletonScreen<UsernameEntryPage>
                 };
 
             Debug.Log("Sending rename request");
-            GameController.Instance.fuzzNetter.Send(request);
+            GameController.Instance.selnoRelter.Send(request);
         }
         else
         {

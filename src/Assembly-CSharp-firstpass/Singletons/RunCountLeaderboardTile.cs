@@ -81,7 +81,7 @@ public class RunCountLeaderboardTile : LeaderboardTile
             DateTime lLastPokedTime = new DateTime(new DateTime(1970, 1, 1).Ticks + lastPokeTimeStamp * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);            
 
             // If it has been a day since the last poke or no poke has been performed create and add it to the tile UI
-            if ((SelnoRelTime.UtcNow - lLastPokedTime > TimeSpan.FromDays(1)) && (lOnPoke != null))
+            if ((FuzzNetTime.UtcNow - lLastPokedTime > TimeSpan.FromDays(1)) && (lOnPoke != null))
             {
                 // Enable the 'poke' option. This means the user has not been poked in the last 24 hours
                 m_Poke.gameObject.SetActive(true);

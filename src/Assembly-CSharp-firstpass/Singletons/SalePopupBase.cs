@@ -123,7 +123,7 @@ public abstract class SalePopupBase<T> : UISingletonScreen<T>, IMessage where T 
         }
 
         // Close the popup once the sale has run out
-        if (_targetTime < SelnoRelTime.UtcNow)
+        if (_targetTime < FuzzNetTime.UtcNow)
         {
             HideMenu();
             _activeSale = null;
@@ -161,8 +161,8 @@ public abstract class SalePopupBase<T> : UISingletonScreen<T>, IMessage where T 
             Debug.LogError("Debug sales bulletin is empty in " + base.name + " set this with JSON from the Server to test", base.gameObject);
         }
         bulletin.Deserialise((Dictionary<string, object>)MiniJSON.Json.Deserialize(debugSalesBulletinJSON));
-        bulletin.StartTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.Now, false);
-        bulletin.EndTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.Now + new TimeSpan(0, 60, 0), false);
+        bulletin.StartTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.Now, false);
+        bulletin.EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.Now + new TimeSpan(0, 60, 0), false);
         return bulletin;
     }
 
@@ -174,8 +174,8 @@ public abstract class SalePopupBase<T> : UISingletonScreen<T>, IMessage where T 
         _activeSale = sb;
         newCostFound = "";
         oldCostFound = "";
-        _targetTime = SelnoRelTime.EpochToDateTime(_activeSale.EndTimestamp, false);
-        if (_targetTime < SelnoRelTime.UtcNow)
+        _targetTime = FuzzNetTime.EpochToDateTime(_activeSale.EndTimestamp, false);
+        if (_targetTime < FuzzNetTime.UtcNow)
         {
             _activeSale = null;
             return false;

@@ -63,12 +63,12 @@ public class StoreItemTile : MonoBehaviour
             long lEndTime = 0;
             SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), out lEndTime);
 
-            long lCurrentTime = SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow);
+            long lCurrentTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow);
 
             if(lEndTime > lCurrentTime)
             {
-                DateTime endDateTime = SelnoRelTime.EpochToDateTime(lEndTime, true);
-                m_NonExpandableGroup.SetName((endDateTime-SelnoRelTime.UtcNow).ToReadableStringWithDays());
+                DateTime endDateTime = FuzzNetTime.EpochToDateTime(lEndTime, true);
+                m_NonExpandableGroup.SetName((endDateTime-FuzzNetTime.UtcNow).ToReadableStringWithDays());
             }
             else
             {
@@ -247,7 +247,7 @@ public class StoreItemTile : MonoBehaviour
         long lEndTime = 0;
         SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), out lEndTime);
 
-        long lCurrentTime = SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow);
+        long lCurrentTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow);
 
         m_WaterfallActive = lCurrentTime > lEndTime;
 
@@ -272,7 +272,7 @@ public class StoreItemTile : MonoBehaviour
         else
         {
             lDescription = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("EarnCoins_NoRewards");
-            TimeSpan endTimeSpan = SelnoRelTime.EpochToDateTime(lEndTime, true) - SelnoRelTime.UtcNow;
+            TimeSpan endTimeSpan = FuzzNetTime.EpochToDateTime(lEndTime, true) - FuzzNetTime.UtcNow;
             lReward = endTimeSpan.ToReadableStringWithDays();
         }
 
@@ -581,9 +581,9 @@ public class StoreItemTile : MonoBehaviour
                     break;
             }
 
-            lUTCNow = SelnoRelTime.UtcNow;
+            lUTCNow = FuzzNetTime.UtcNow;
             lDayAfterNow = new DateTime(lUTCNow.Year, lUTCNow.Month, lUTCNow.Day).AddDays(1.0);
-            SingletonMonoBehaviour<User>.Instance.SetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), SelnoRelTime.DateTimeToEpoch(lDayAfterNow));
+            SingletonMonoBehaviour<User>.Instance.SetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), FuzzNetTime.DateTimeToEpoch(lDayAfterNow));
             Init(m_WaterfallData);
         }
     }

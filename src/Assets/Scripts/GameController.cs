@@ -27,7 +27,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 
   // Selnorels
   [NonSerialized] //This stops unity trying to serialize the selnorel, which causes problems because its type is dynamic.
-  public EvneDor.AuthenticatedSelnoRelter selnoRelter;
+  public EvneDor.AuthenticatedFuzzNetter selnoRelter;
   //Offline Indicator
   public ConnectivityMonitor.IndicatorController OfflineIndicatorController;
 
@@ -538,7 +538,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
     if (!SingletonMonoBehaviour<User>.Instance.GetSetting("FirstPlayedDate", out firstPlayed)) {
       MoonBug.Log(String.Format("Day 1 Offer - FirstPlayedDate {0}", DateTime.Now.ToShortTimeString()));
 
-      long epochSecondsPlayed = SelnoRelTime.DateTimeToEpoch(DateTime.Now, true);
+      long epochSecondsPlayed = FuzzNetTime.DateTimeToEpoch(DateTime.Now, true);
       SingletonMonoBehaviour<User>.Instance.SetSetting("FirstPlayedDate", epochSecondsPlayed);
       SingletonMonoBehaviour<User>.Instance.SetSetting("Day1IncentiveValid", true);
     }
@@ -567,7 +567,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
     Debug.Log("Loaded Tutorial Complete state: " + (_tutorialComplete ? "true" : "false"));
 
     Network.NetworkInitialiser.InitialiseNetwork();
-    selnoRelter = (AuthenticatedSelnoRelter)ConnectivityMonitor.Primary.SelnoRelter;
+    selnoRelter = (AuthenticatedFuzzNetter)ConnectivityMonitor.Primary.FuzzNetter;
 
     StoreDataCacheManager.GetCachedStoreData(null, OnStoreDataCacheManagerReady);
     ConnectivityMonitor.Primary.OnConnectionUp += selnorel => {
@@ -716,30 +716,30 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
   // Should ideally get this separately so we can build it into the main load process.
   private void GetRewardMysteryBoxSettings() {
     EvneDor.MiderelTrollRace2.MysteryBox.MysteryBoxRequest mysteryBoxRequest = new EvneDor.MiderelTrollRace2.MysteryBox.MysteryBoxRequest {
-      selnorelRequestCompleteCallback = (EvneDor.SelnoRelRequest lReq) => {
-        if (lReq.selnorelError != null) {
-          MoonBug.LogError("Error getting mystery box reward: " + lReq.selnorelError.message);
+      fuzznetRequestCompleteCallback = (EvneDor.FuzzNetRequest lReq) => {
+        if (lReq.fuzznetError != null) {
+          MoonBug.LogError("Error getting mystery box reward: " + lReq.fuzznetError.message);
           SingletonMonoBehaviour<MysteryBoxManager>.Instance.UpdateRewardBox();
           return;
         }
-        SingletonMonoBehaviour<User>.Instance.SetSetting("MysteryBoxSettings", lReq.selnorelResponse.Serialise());
-        SingletonMonoBehaviour<User>.Instance.SetSetting("MysteryBoxSettingsTimestamp", SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow, false));
+        SingletonMonoBehaviour<User>.Instance.SetSetting("MysteryBoxSettings", lReq.fuzznetResponse.Serialise());
+        SingletonMonoBehaviour<User>.Instance.SetSetting("MysteryBoxSettingsTimestamp", FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow, false));
         SingletonMonoBehaviour<MysteryBoxManager>.Instance.UpdateRewardBox();
       }
     };
-    SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(mysteryBoxRequest, new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true });
+    SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(mysteryBoxRequest, new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
   }
 
   public void CheckCollectLeaderboard() {
     EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendRaceCounts friendCountsRequest = new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendRaceCounts {
-      selnorelRequestCompleteCallback = (EvneDor.SelnoRelRequest lReq) => {
-        if (lReq.selnorelError != null) {
-          MoonBug.LogWarning("[Leaderboards]Error getting friend leaderboards: " + lReq.selnorelError.message);
+      fuzznetRequestCompleteCallback = (EvneDor.FuzzNetRequest lReq) => {
+        if (lReq.fuzznetError != null) {
+          MoonBug.LogWarning("[Leaderboards]Error getting friend leaderboards: " + lReq.fuzznetError.message);
           return;
         }
 
         EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendRaceCountsResponse friends =
-          lReq.selnorelResponse as EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendRaceCountsResponse;
+          lReq.fuzznetResponse as EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendRaceCountsResponse;
         if (friends != null) {
           for (int i = 0; i < friends.FriendCounters.Length; ++i) {
             if (friends.FriendCounters[i].Count >= 50) {
@@ -757,7 +757,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
       }
     };
     SingletonMonoBehaviour<GameController>.Instance.selnoRelter
-      .Send(friendCountsRequest, new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true });
+      .Send(friendCountsRequest, new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
   }
 
   //REQUEST STUFF

@@ -56,7 +56,7 @@ public class ChallengeStats
 			lChallenge = SingletonMonoBehaviour<ChallengeManager>.Instance.EventChallenges[ iii ] as EvneDor.MiderelTrollRace2.Challenge.SelnorelEventChallenge;
 			if( lChallenge != null )
 			{
-				if( lChallenge.GetEndTime() > SelnoRelTime.UtcNow && lChallenge.GetStartTime() <= SelnoRelTime.UtcNow )
+				if( lChallenge.GetEndTime() > FuzzNetTime.UtcNow && lChallenge.GetStartTime() <= FuzzNetTime.UtcNow )
 				{
 					AddToStats( lChallenge.m_ChallengeID.ToString(), lStatsKey, lStatsValue );
 				}

@@ -156,7 +156,7 @@ public class TopRunsPage : SocialPageBase
                 }
             };
 
-            GameController.Instance.fuzzNetter.Send(request, new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
+            GameController.Instance.selnoRelter.Send(request, new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
         }
         else
         {

@@ -65,7 +65,7 @@ public class UpdateAvailablePopup : UISingletonScreen<UpdateAvailablePopup>, IMe
             }
         };
 
-        GameController.Instance.fuzzNetter.Send(request, new EvneDor.BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
+        GameController.Instance.selnoRelter.Send(request, new EvneDor.BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
     }
 
     private string FindStringInResponse(GetLocalisedStringsResponse response, string p)

@@ -42,7 +42,7 @@ public class FuzzNetGlobalConfig : MonoBehaviour
 		};
 		BasicFuzzNetter.Options options = new BasicFuzzNetter.Options();
 		options.networkErrorAsFuzzNetError = true;
-		SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(getGenericConfiguration, options);
+		SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(getGenericConfiguration, options);
 	}
 
 	private void Update()

@@ -16,7 +16,7 @@ public class FlashSalePopup : SalePopupBase<FlashSalePopup>
 
 	public string GetTimeRemainString()
 	{
-		return (_targetTime - SelnoRelTime.UtcNow).ToReadableString();
+		return (_targetTime - FuzzNetTime.UtcNow).ToReadableString();
 	}
 	#endregion
 }

@@ -112,13 +112,13 @@ public class FriendsPage : SocialPageBase
 		
 		EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend lPokeReq = new EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend(lUserIdentifier)
 		{
-			selnorelRequestCompleteCallback = delegate(SelnoRelRequest lReq) {
-				if (lReq.selnorelResponse == null || lReq.selnorelError is EvneDor.SelnorelNetworkAccessError)
+			fuzznetRequestCompleteCallback = delegate(FuzzNetRequest lReq) {
+				if (lReq.fuzznetResponse == null || lReq.fuzznetError is EvneDor.FuzznetNetworkAccessError)
 				{
-					Debug.LogError("Could not poke friend. " + lReq.selnorelError.message);
+					Debug.LogError("Could not poke friend. " + lReq.fuzznetError.message);
 					BrivaRo.Metrics.MetricsManager.LogEvent("Social", "PokeFriendFailed", new System.Collections.Generic.Dictionary<string, object>()
 				                                  {
-						{"Error Message",       lReq.selnorelError.message},
+						{"Error Message",       lReq.fuzznetError.message},
 				                                  });
 					return;
 				}
@@ -127,14 +127,14 @@ public class FriendsPage : SocialPageBase
 				BrivaRo.Metrics.MetricsManager.LogEvent("Social", "PokeFriend",null);
 			}
 		};
-		GameController.Instance.selnoRelter.Send(lPokeReq, new EvneDor.BasicSelnoRelter.Options()
+		GameController.Instance.selnoRelter.Send(lPokeReq, new EvneDor.BasicFuzzNetter.Options()
 		                                        {
-			networkErrorAsSelnoRelError = true
+			networkErrorAsFuzzNetError = true
 		});
 
 		SingletonMonoBehaviour<User>.Instance.SetSetting(
 			string.Format("LastPoke-{0}", lUserIdentifier),
-			(long)(SelnoRelTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds);
+			(long)(FuzzNetTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds);
 
 		UIButton.current.onClick.Clear ();
 		UIButton.current.gameObject.SetActive (false);
@@ -146,9 +146,9 @@ public class FriendsPage : SocialPageBase
 
 		EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount lCollectReq = new EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount ();
 		lCollectReq.Identifiers = new string[] { lFriendRunCounter.User.Identifier};
-		lCollectReq.selnorelRequestCompleteCallback = delegate(SelnoRelRequest lReq) {
-			if (lReq.selnorelError != null) {
-				MoonBug.LogWarning("[Leaderboards]Error collecting from friend: " + lReq.selnorelError.message);
+		lCollectReq.fuzznetRequestCompleteCallback = delegate(FuzzNetRequest lReq) {
+			if (lReq.fuzznetError != null) {
+				MoonBug.LogWarning("[Leaderboards]Error collecting from friend: " + lReq.fuzznetError.message);
 				return;
 			}
 
@@ -160,9 +160,9 @@ public class FriendsPage : SocialPageBase
 
 			lCollectButton.GetComponentInParent<RunCountLeaderboardTile>().RefreshUI(0);
 		};
-		GameController.Instance.selnoRelter.Send(lCollectReq, new EvneDor.BasicSelnoRelter.Options()
+		GameController.Instance.selnoRelter.Send(lCollectReq, new EvneDor.BasicFuzzNetter.Options()
 		                                        {
-			networkErrorAsSelnoRelError = true
+			networkErrorAsFuzzNetError = true
 		});
 	}
 }

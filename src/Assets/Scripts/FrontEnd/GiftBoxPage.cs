@@ -112,10 +112,10 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 			GiftType = mysteryBoxReward.m_Id,
 			Quantity = mysteryBoxReward.quantityAwarded,
 			TargetIdentifier = entry.User.Identifier,
-			selnorelRequestCompleteCallback = delegate(SelnoRelRequest lReq) {
-				if (lReq.selnorelError != null)
+			fuzznetRequestCompleteCallback = delegate(FuzzNetRequest lReq) {
+				if (lReq.fuzznetError != null)
 				{
-					BrivaRo.Metrics.MetricsManager.LogEvent ("Social", "Gifting", new System.Collections.Generic.Dictionary<string, object> { { "status", "server_error" }, { "message", lReq.selnorelError.message } });
+					BrivaRo.Metrics.MetricsManager.LogEvent ("Social", "Gifting", new System.Collections.Generic.Dictionary<string, object> { { "status", "server_error" }, { "message", lReq.fuzznetError.message } });
 				}
 				else
 				{
@@ -125,8 +125,8 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 			}
 		};
 		
-		GameController.Instance.selnoRelter.Send(lGiftReq, new EvneDor.BasicSelnoRelter.Options(){
-			networkErrorAsSelnoRelError = true
+		GameController.Instance.selnoRelter.Send(lGiftReq, new EvneDor.BasicFuzzNetter.Options(){
+			networkErrorAsFuzzNetError = true
 		});
 	
 		UISingletonScreen<Message>.Instance.DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()),

@@ -49,7 +49,7 @@ public class BulletinManager : SingletonMonoBehaviour<BulletinManager>
 		TimeSpan span = new TimeSpan(0, 0, 0, 0, (int)req.LocalTimeOffset);
 		Debug.Log("[Bulletin] Localtime UTC offset (hours): " + span.TotalHours);
 
-		req.selnorelRequestCompleteCallback += HandleBulletinRequest;
+		req.fuzznetRequestCompleteCallback += HandleBulletinRequest;
 		GameController.Instance.selnoRelter.Send(req);
 	}
 
@@ -57,18 +57,18 @@ public class BulletinManager : SingletonMonoBehaviour<BulletinManager>
 	{
 		GetDebugBulletins req = new GetDebugBulletins();
 		req.DebugDocumentName = pDebugServerDocumentName;
-		req.selnorelRequestCompleteCallback += HandleBulletinRequest;
+		req.fuzznetRequestCompleteCallback += HandleBulletinRequest;
 		GameController.Instance.selnoRelter.Send(req);
 	}
 
-	private void HandleBulletinRequest(SelnoRelRequest pRequest)
+	private void HandleBulletinRequest(FuzzNetRequest pRequest)
 	{
 		lastBulletinReceivedTime = Time.realtimeSinceStartup;
 
-		GetActiveBulletinsResponse bulletinResponse = pRequest.selnorelResponse as GetActiveBulletinsResponse;
+		GetActiveBulletinsResponse bulletinResponse = pRequest.fuzznetResponse as GetActiveBulletinsResponse;
 		if (bulletinResponse == null)
 		{
-			Debug.LogError("Could not get bulletins from server. " + pRequest.selnorelError.message);
+			Debug.LogError("Could not get bulletins from server. " + pRequest.fuzznetError.message);
 			return;
 		}
 		HandleBulletins(bulletinResponse.Bulletins);

@@ -19,8 +19,8 @@ public class DailyEvent
 
     public DayOfWeek dayOfWeek { get { return (DayOfWeek)bulletin.EventDay; } }
 
-    public DateTime startTime { get { return SelnoRelTime.EpochToDateTime(bulletin.StartTimestamp); } }
-    public DateTime expiryTime { get { return SelnoRelTime.EpochToDateTime(bulletin.EndTimestamp); } }
+    public DateTime startTime { get { return FuzzNetTime.EpochToDateTime(bulletin.StartTimestamp); } }
+    public DateTime expiryTime { get { return FuzzNetTime.EpochToDateTime(bulletin.EndTimestamp); } }
 
     public float secondsLeft { get { return (float)(expiryTime - DateTime.UtcNow).TotalSeconds; } }
 

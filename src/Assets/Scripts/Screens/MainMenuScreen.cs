@@ -240,8 +240,8 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
             {
                 if (FlashSaleMgr.Instance.HasActiveSale() && FlashSalePopup.Instance.IsReadyToDisplay())
                 {
-                    _flashSaleEndTime = SelnoRelTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp);
-                    if ((_flashSaleEndTime - SelnoRelTime.UtcNow).TotalSeconds > 0)
+                    _flashSaleEndTime = FuzzNetTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp);
+                    if ((_flashSaleEndTime - FuzzNetTime.UtcNow).TotalSeconds > 0)
                     {
 						showingFlashSale = true;
                         m_flashSale.SetActive(true);
@@ -614,7 +614,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
         long lastDailyClaim;
         if (User.Instance.GetSetting("PremiumRewardClaimed", out lastDailyClaim))
         {
-            if (lastDailyClaim >= SelnoRelTime.GetStartOfDay(DateTime.Now))
+            if (lastDailyClaim >= FuzzNetTime.GetStartOfDay(DateTime.Now))
             {
                 return false;
             }

@@ -128,7 +128,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 		};
 
 		thisPage.Loading.SetActive( true );
-		GameController.Instance.fuzzNetter.Send( trophyRequest, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true } );
+		GameController.Instance.selnoRelter.Send( trophyRequest, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true } );
 	}
 
 	public void GenerateFriendsContent( LeaderboardEntry[] entries )
@@ -206,7 +206,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 			}
 		};
 
-		GameController.Instance.fuzzNetter.Send(request, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
+		GameController.Instance.selnoRelter.Send(request, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
 
 		UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()), string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSentMessage.ToString()), entry.User.DisplayName), GiftingComplete);
 	}

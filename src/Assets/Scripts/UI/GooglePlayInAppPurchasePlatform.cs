@@ -72,9 +72,9 @@ public class GooglePlayInAppPurchasePlatform : GenericInAppPurchasePlatform
                 {
                     string receipt = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(e.Receipt));
                     VerifyGooglePlayReceipt verifyRequest = new VerifyGooglePlayReceipt(receipt);
-                    verifyRequest.selnorelRequestCompleteCallback = new Action<SelnoRelRequest>((SelnoRelRequest req) =>
+                    verifyRequest.fuzznetRequestCompleteCallback = new Action<FuzzNetRequest>((FuzzNetRequest req) =>
                     {
-                        if (req.selnorelError == null)
+                        if (req.fuzznetError == null)
                         {
                             if (verifyRequest.IsConfirmedAndProperlySigned == true)
                             {
@@ -87,7 +87,7 @@ public class GooglePlayInAppPurchasePlatform : GenericInAppPurchasePlatform
                                 FirePurchaseFailureEvent();
                             }
                         }
-                        else if (req.selnorelError is SelnorelNetworkAccessError)
+                        else if (req.fuzznetError is FuzznetNetworkAccessError)
                         {
                             Debug.Log("[InAppPurchase] Unable to reach server for Google verification, giving benefit of the doubt.");
                             FirePurchaseSuccessEvent(e.PurchasedItem.Id, e.PurchasedItem.isoCurrencySymbol, (double)e.PurchasedItem.priceInLocalCurrency, receipt);
@@ -99,9 +99,9 @@ public class GooglePlayInAppPurchasePlatform : GenericInAppPurchasePlatform
                         }
                     });
 
-                    SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(verifyRequest, new BasicSelnoRelter.Options()
+                    SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(verifyRequest, new BasicFuzzNetter.Options()
                     {
-                        networkErrorAsSelnoRelError = true
+                        networkErrorAsFuzzNetError = true
                     });
                 });
 

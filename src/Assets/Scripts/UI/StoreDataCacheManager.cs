@@ -85,16 +85,16 @@ public class StoreDataCacheManager
         return false;
     }
 
-    public static void GetCachedStoreData(BasicSelnoRelter selnoRelter, System.Action<GetStoreFrontsResponse> callback)
+    public static void GetCachedStoreData(BasicFuzzNetter selnoRelter, System.Action<GetStoreFrontsResponse> callback)
     {
         InitialisedShippedVersionOfCache();
 
         var getStoreDataVersionRequest = new GetStoreDataVersion();
         if (selnoRelter != null)
         {
-            selnoRelter.Send(getStoreDataVersionRequest, new BasicSelnoRelter.Options()
+            selnoRelter.Send(getStoreDataVersionRequest, new BasicFuzzNetter.Options()
             {
-                networkErrorAsSelnoRelError = true
+                networkErrorAsFuzzNetError = true
             });
         }
         else
@@ -102,15 +102,15 @@ public class StoreDataCacheManager
             callback(FetchCurrentlyCachedGetStoreFrontsResponse());
             return;
         }
-        getStoreDataVersionRequest.selnorelRequestCompleteCallback = new Action<SelnoRelRequest>((SelnoRelRequest cacheRequest) =>
+        getStoreDataVersionRequest.fuzznetRequestCompleteCallback = new Action<FuzzNetRequest>((FuzzNetRequest cacheRequest) =>
             {
-                if (cacheRequest.selnorelError != null)
+                if (cacheRequest.fuzznetError != null)
                 {
                     callback(FetchCurrentlyCachedGetStoreFrontsResponse());
                     return;
                 }
 
-                var versionResponse = (GetStoreDataVersionResponse)cacheRequest.selnorelResponse;
+                var versionResponse = (GetStoreDataVersionResponse)cacheRequest.fuzznetResponse;
 
                 if (CheckOnlineVersionIsNewerAndAcceptable(versionResponse) == false)
                 {
@@ -119,19 +119,19 @@ public class StoreDataCacheManager
                 }
 
                 var getStoreFrontsRequest = new GetStoreFronts();
-                selnoRelter.Send(getStoreFrontsRequest, new BasicSelnoRelter.Options()
+                selnoRelter.Send(getStoreFrontsRequest, new BasicFuzzNetter.Options()
                 {
-                    networkErrorAsSelnoRelError = true
+                    networkErrorAsFuzzNetError = true
                 });
-                getStoreFrontsRequest.selnorelRequestCompleteCallback = new Action<SelnoRelRequest>((SelnoRelRequest req) =>
+                getStoreFrontsRequest.fuzznetRequestCompleteCallback = new Action<FuzzNetRequest>((FuzzNetRequest req) =>
                 {
-                    if (req.selnorelError != null)
+                    if (req.fuzznetError != null)
                     {
                         callback(FetchCurrentlyCachedGetStoreFrontsResponse());
                         return;
                     }
 
-                    var getStoreFrontsResponse = (GetStoreFrontsResponse)req.selnorelResponse;
+                    var getStoreFrontsResponse = (GetStoreFrontsResponse)req.fuzznetResponse;
                     UpdateCurrentlyCachedGetStoreFrontsResponse(getStoreFrontsResponse, versionResponse.RevisionNumber);
 
                     callback(getStoreFrontsResponse);

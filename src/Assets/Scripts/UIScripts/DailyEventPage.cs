@@ -274,7 +274,7 @@ public class DailyEventPage : MonoBehaviour {
 	}
 
 	void UpdateTime() {
-		System.TimeSpan timeLeft = eventData.expiryTime - SelnoRelTime.UtcNow;
+		System.TimeSpan timeLeft = eventData.expiryTime - FuzzNetTime.UtcNow;
 		timeLeft -= new System.TimeSpan(0, 0, 0, 1, 0);
 		if (timeLeft.TotalSeconds < 0) timeLeft = new System.TimeSpan(0);
 		timeLabel.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.TimeLeft.ToString()) + " " + TimespanExtension.ToReadableString(timeLeft);

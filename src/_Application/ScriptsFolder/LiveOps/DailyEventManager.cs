@@ -107,7 +107,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
 		{
 			Debug.Log("[DailyEvent] Received debug bulletin");
 
-			pBulletin.StartTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.UtcNow);
+			pBulletin.StartTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow);
 			pBulletin.EndTimestamp = pBulletin.StartTimestamp + (long)(debugWin.expiryTimeMinutes * kEventEndCheckFrequency * 1000f);
 			pBulletin.Identifier = "Test Bulletin:" + UnityEngine.Random.Range(0, int.MaxValue);
 		}
@@ -417,7 +417,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
 
 		bundle.StartTimestamp = 0; //always immediately
 		bundle.EventDay = (int) pDay;
-		bundle.EndTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.UtcNow) + (long)(pExpiryMinutes * kEventEndCheckFrequency * 1000f);
+		bundle.EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + (long)(pExpiryMinutes * kEventEndCheckFrequency * 1000f);
 
 		Debug.Log("[DailyEvent] Triggering debug event");
 		Instance.OnBulletin(bundle, false);

@@ -40,7 +40,7 @@ public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts>
 
     private IEnumerator _DelayedInit()
     {
-        while(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter == null
+        while(SingletonMonoBehaviour<GameController>.Instance.selnoRelter == null
        		|| SingletonMonoBehaviour<PerformanceDetector>.Instance == null)
        	{
        		yield return null;
@@ -65,7 +65,7 @@ public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts>
                 break;
             }
             
-            FuzzNetAdManager.Instance.Init(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter, "1.2.0.286", fuzzLevel);
+            FuzzNetAdManager.Instance.Init(SingletonMonoBehaviour<GameController>.Instance.selnoRelter, "1.2.0.286", fuzzLevel);
         }
         else
         {

@@ -154,7 +154,7 @@ public class RedeemCodePanel : UISingletonScreen<RedeemCodePanel>
                     }
                 };
 
-                SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(_request, _options);
+                SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(_request, _options);
             }
             else
             {

@@ -81,7 +81,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
         {
             if (day1PromoActive)
             {
-                var offerStart = SelnoRelTime.EpochToDateTime(firstPlayedDate);
+                var offerStart = FuzzNetTime.EpochToDateTime(firstPlayedDate);
                 DateTime offerEnd = new DateTime(offerStart.Year, offerStart.Month, offerStart.Day, 23, 59, 59);
                 DateTime offerStart2 = offerEnd.AddSeconds(1);
                 DateTime offerEnd2 = new DateTime(offerStart2.Year, offerStart2.Month, offerStart2.Day, 19, 54, 59);
@@ -125,7 +125,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
             DailyChallengeIndex = -1; //flag that we are running the bonus character challenge
 
             this.WordExpiryTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59);
-            SingletonMonoBehaviour<User>.Instance.SetSetting("WordExpiry", SelnoRelTime.GetEndOfDay(this.WordExpiryTime));
+            SingletonMonoBehaviour<User>.Instance.SetSetting("WordExpiry", FuzzNetTime.GetEndOfDay(this.WordExpiryTime));
 
             return;
         }
@@ -147,7 +147,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
             WordExpiryTime = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 8, 0, 0);
         }
         WordExpiryTime.ToUniversalTime();
-        SingletonMonoBehaviour<User>.Instance.SetSetting("WordExpiry",SelnoRelTime.DateTimeToEpoch(WordExpiryTime));
+        SingletonMonoBehaviour<User>.Instance.SetSetting("WordExpiry",FuzzNetTime.DateTimeToEpoch(WordExpiryTime));
 
         var dayofyear = DateTime.Now.DayOfYear;
         if (!SingletonMonoBehaviour<User>.Instance.GetSetting("DailyChallenge_CurrentIndex", out DailyChallengeIndex))
@@ -182,7 +182,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
                 dailyChallengeCompelteTime = 0;
             }
 
-            if (dailyChallengecomplete && dailyChallengeCompelteTime < SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow))
+            if (dailyChallengecomplete && dailyChallengeCompelteTime < FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
             {
                 DailyChallengeIndex++;
                 SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallenge_CurrentIndex", DailyChallengeIndex);
@@ -222,7 +222,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
         SingletonMonoBehaviour<PlaceholderPickupMgr>.Instance.OverrideMaxPickups(ePickups.LetterPickup, CurrentWord.Length);
 
-        SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(request, new EvneDor.BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true });
+        SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(request, new EvneDor.BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
     }
 
     string WordToHUD(string currentWord)
@@ -310,14 +310,14 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
                 UISingletonScreen<MainMenuScreen>.Instance.AddMiderelBadge(obj);
 
-                SingletonMonoBehaviour<User>.Instance.SetSetting(BONUS_UNLOCK_KEY, SelnoRelTime.GetEndOfDay(this.WordExpiryTime));
+                SingletonMonoBehaviour<User>.Instance.SetSetting(BONUS_UNLOCK_KEY, FuzzNetTime.GetEndOfDay(this.WordExpiryTime));
             }
 			else
 			{
                 BrivaRo.Metrics.MetricsManager.LogEvent("Misc", "DailyWord_Complete");
 				SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore(Mission.EObjectiveType.k_completeDailyChallenge, 1);
                 SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallengeComplete", true);
-                SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallengeCompleteTime", SelnoRelTime.GetEndOfDay(this.WordExpiryTime));
+                SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallengeCompleteTime", FuzzNetTime.GetEndOfDay(this.WordExpiryTime));
 			}
         }
         SingletonMonoBehaviour<User>.Instance.SetSetting(REWARDED_KEY, true);
@@ -356,7 +356,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
     public string GetTimeStringWithoutPrefix()
     {
-        var timeLeft = SingletonMonoBehaviour<LetterPickupManager>.Instance.WordExpiryTime - SelnoRelTime.UtcNow;
+        var timeLeft = SingletonMonoBehaviour<LetterPickupManager>.Instance.WordExpiryTime - FuzzNetTime.UtcNow;
         if (timeLeft.TotalSeconds <= 0)
         {
             timeLeft = new TimeSpan(0);

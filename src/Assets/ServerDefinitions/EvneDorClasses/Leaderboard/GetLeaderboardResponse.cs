@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Leaderboards.Standard
 {
-    public class GetLeaderboardResponse : SelnoRelResponse
+    public class GetLeaderboardResponse : FuzzNetResponse
     {
         public LeaderboardEntry[] Entries;
         public int PersonalPositionEstimate;

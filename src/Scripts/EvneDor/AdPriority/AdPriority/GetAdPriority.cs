@@ -4,7 +4,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.AdPriority.AdPriority
 {
-	public class GetAdPriority : SelnoRelRequest
+	public class GetAdPriority : FuzzNetRequest
 	{
 		public int DataVersion = -1;
 

@@ -5,7 +5,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.AdPriority.AdPriority
 {
-	public class GetAdPriorityResponse : SelnoRelResponse
+	public class GetAdPriorityResponse : FuzzNetResponse
 	{
 		public int DataVersion = -1;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.Cache
 {
-	public class GetStoreDataVersion : SelnoRelRequest
+	public class GetStoreDataVersion : FuzzNetRequest
 	{
 		protected override void SerialiseMembers(Dictionary<string, object> json)
 		{

@@ -4,7 +4,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.Store.Cache
 {
-	public class GetStoreDataVersionResponse : SelnoRelResponse
+	public class GetStoreDataVersionResponse : FuzzNetResponse
 	{
 		public int RevisionNumber;
 		/// <summary>

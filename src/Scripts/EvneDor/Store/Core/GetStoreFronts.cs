@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.Core
 {
-	public class GetStoreFronts : SelnoRelRequest
+	public class GetStoreFronts : FuzzNetRequest
 	{
 		/// <summary>
 		/// Ask to exclude StoreFronts that have the word "DoNotMigrate" in the name.

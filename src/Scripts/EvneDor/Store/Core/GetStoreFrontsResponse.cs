@@ -4,7 +4,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.Store.Core
 {
-	public class GetStoreFrontsResponse : SelnoRelResponse
+	public class GetStoreFrontsResponse : FuzzNetResponse
 	{
 		public StoreFront[] StoreFronts;
 

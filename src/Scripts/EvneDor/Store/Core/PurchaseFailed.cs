@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.Core
 {
-	public class PurchaseFailed : SelnoRelError
+	public class PurchaseFailed : FuzzNetError
 	{
 		protected override void SerialiseMembers(Dictionary<string, object> json)
 		{

@@ -4,7 +4,7 @@ using EvneDor.Store.Core;
 
 namespace EvneDor.Store.Core
 {
-	public class PurchaseStoreItem : SelnoRelRequest
+	public class PurchaseStoreItem : FuzzNetRequest
 	{
 		public string StoreFrontName;
 		public string ItemName;

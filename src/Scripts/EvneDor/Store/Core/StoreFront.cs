@@ -4,7 +4,7 @@ using EvneDor;
 
 namespace EvneDor.Store.Core
 {
-	public class StoreFront : SelnoRelObject
+	public class StoreFront : FuzzNetObject
 	{
 		public int StoreFrontId;
 		public string Name;

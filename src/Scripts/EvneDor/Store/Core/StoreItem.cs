@@ -5,7 +5,7 @@ using EvneDor.MiderelTrollRace2.StoreItems;
 
 namespace EvneDor.Store.Core
 {
-	public class StoreItem : SelnoRelObject
+	public class StoreItem : FuzzNetObject
 	{
 		public int ItemId;
 		public string Name;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.Core
 {
-	public class StoreRewardPackage : SelnoRelObject
+	public class StoreRewardPackage : FuzzNetObject
 	{
 		protected override void SerialiseMembers(Dictionary<string, object> json)
 		{

@@ -4,7 +4,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.Store.FlashSales
 {
-	public class GetFlashSales : SelnoRelRequest
+	public class GetFlashSales : FuzzNetRequest
 	{
 		/// <summary>
 		/// Contains information about locale, version, revision number, and whatever else the client finds relevant.

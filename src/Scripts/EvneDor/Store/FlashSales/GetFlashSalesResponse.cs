@@ -4,7 +4,7 @@ using MoonBug.Utils;
 
 namespace EvneDor.Store.FlashSales
 {
-	public class GetFlashSalesResponse : SelnoRelResponse
+	public class GetFlashSalesResponse : FuzzNetResponse
 	{
 		public FlashSaleGroup[] FlashSaleGroups;
 
@@ -22,7 +22,7 @@ namespace EvneDor.Store.FlashSales
 		}
 	}
 	
-	public class FlashSaleGroup : SelnoRelObject
+	public class FlashSaleGroup : FuzzNetObject
 	{
 		public int FlashSaleGroupId;
 		public int Priority;
@@ -48,7 +48,7 @@ namespace EvneDor.Store.FlashSales
 		}
 	}
 	
-	public class FlashSalesRestriction : SelnoRelObject
+	public class FlashSalesRestriction : FuzzNetObject
 	{
 		protected override void SerialiseMembers(Dictionary<string, object> json)
 		{
@@ -73,7 +73,7 @@ namespace EvneDor.Store.FlashSales
 		}
 	}
 
-	public class FlashSale : SelnoRelObject
+	public class FlashSale : FuzzNetObject
 	{
 		public int FlashSaleId;
 		public bool SaleEnabled;
@@ -151,7 +151,7 @@ namespace EvneDor.Store.FlashSales
 		}
 	}
 	
-	public class NotificationInformation : SelnoRelObject
+	public class NotificationInformation : FuzzNetObject
 	{
 		public string Title;
 		public string Message;
@@ -175,7 +175,7 @@ namespace EvneDor.Store.FlashSales
 		}
 	}
 
-	public class BannerInformation : SelnoRelObject
+	public class BannerInformation : FuzzNetObject
 	{
 		public string Message;
 		public string MediaURL;

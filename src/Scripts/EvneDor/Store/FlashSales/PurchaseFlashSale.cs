@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.FlashSales
 {
-	public class PurchaseFlashSale : SelnoRelRequest
+	public class PurchaseFlashSale : FuzzNetRequest
 	{
 		public int FlashSaleGroupId;
 		public int FlashSaleId;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Store.FlashSales
 {
-	public class WitnessFlashSale : SelnoRelRequest
+	public class WitnessFlashSale : FuzzNetRequest
 	{
 		public int FlashSaleGroupId;
 		public int FlashSaleId;

@@ -10,7 +10,7 @@ namespace EvneDor.Store.RewardCode
 	///
 	/// Throws: NoSuchRewardCode, ItemIsNotAvailable, UserDoesNotSatisfyRestrictionsException, NothingProvided, NotEnoughGems, NotEnoughCoins, NotEnoughPremiumItemGems
 	/// </summary>
-	public class RedeemRewardCode : SelnoRelRequest
+	public class RedeemRewardCode : FuzzNetRequest
 	{
 		public string RewardCode;
 
@@ -28,7 +28,7 @@ namespace EvneDor.Store.RewardCode
 		}
 	}
 	
-	public class RedeemRewardCodeResponse : SelnoRelResponse
+	public class RedeemRewardCodeResponse : FuzzNetResponse
 	{
 		public StoreItem[] RewardItems;
 
@@ -46,7 +46,7 @@ namespace EvneDor.Store.RewardCode
 		}
 	}
 	
-	public class NoSuchRewardCode : SelnoRelError
+	public class NoSuchRewardCode : FuzzNetError
 	{
 		protected override void SerialiseMembers(Dictionary<string, object> json)
 		{

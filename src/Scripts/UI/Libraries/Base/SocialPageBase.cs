@@ -87,9 +87,9 @@ public class SocialPageBase : MonoBehaviour
 	{
 	}
 	
-	void _FacebookCallback(EvneDor.SelnoRelRequest lConnectFacebookRequest)
+	void _FacebookCallback(EvneDor.FuzzNetRequest lConnectFacebookRequest)
 	{
-		if(lConnectFacebookRequest.selnorelError == null)
+		if(lConnectFacebookRequest.fuzznetError == null)
 		{
 			if(FacebookLoginManager.Singleton.IsLoggedIn())
 			{
@@ -99,7 +99,7 @@ public class SocialPageBase : MonoBehaviour
 		}
 		else
 		{
-			Debug.LogError("FacebookLoginError: "+lConnectFacebookRequest.selnorelError.message);			
+			Debug.LogError("FacebookLoginError: "+lConnectFacebookRequest.fuzznetError.message);			
 		}
 	}
 	

@@ -50,14 +50,14 @@ public class FlashSaleMgr : SingletonMonoBehaviour<FlashSaleMgr>
 			return;
 		}
 		
-		sale.StartTimestamp = SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow);
+		sale.StartTimestamp = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow);
 			
 		if(sale.TimeWindow > 0)
 			sale.EndTimestamp = sale.StartTimestamp + sale.TimeWindow;
 		else
 			sale.TimeWindow = (int) (sale.EndTimestamp - sale.StartTimestamp);
 		
-		if(sale.EndTimestamp <= SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow))
+		if(sale.EndTimestamp <= FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
 		{
 			return;
 		}
@@ -76,7 +76,7 @@ public class FlashSaleMgr : SingletonMonoBehaviour<FlashSaleMgr>
 	{
 		if(activeSale == null)
 			return false;
-		if(activeSale.EndTimestamp < SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow))
+		if(activeSale.EndTimestamp < FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
 			return false;
 		
 		return true;
@@ -96,7 +96,7 @@ public class FlashSaleMgr : SingletonMonoBehaviour<FlashSaleMgr>
 		bundle.Identifier = "Test Bulletin:" + Random.Range(0, int.MaxValue);
 		
 		bundle.StartTimestamp = 0; //always immediately
-        bundle.EndTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.UtcNow) + (long)(pExpiryMinutes * 60f * 1000f);
+        bundle.EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + (long)(pExpiryMinutes * 60f * 1000f);
         bundle.TimeWindow = (int)(pExpiryMinutes * 60f * 1000f);
 		Debug.Log("[FlashSalePopup] Triggering debug sale");
 		BulletinManager.Instance.HandleBulletins(new EvneDor.Bulletin.Core.Bulletin[] {bundle});

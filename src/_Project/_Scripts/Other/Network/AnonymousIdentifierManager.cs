@@ -37,7 +37,7 @@ public class AnonymousIdentifierManager {
     public static void OnSocialNetworkLogin(string Identifier, Action newIdentifierProcessComplete) {
         if (Identifier != AnonymousIdentifier) {
             AnonymousIdentifier = Identifier;
-            Network.NetworkInitialiser.RefreshSession(GameController.Instance.fuzzNetter, delegate(EvneDor.FuzzNetRequest req) {
+            Network.NetworkInitialiser.RefreshSession(GameController.Instance.selnoRelter, delegate(EvneDor.FuzzNetRequest req) {
                 if (newIdentifierProcessComplete != null)
                     newIdentifierProcessComplete();
                 return;
@@ -50,7 +50,7 @@ public class AnonymousIdentifierManager {
     }
     public static void OnSocialNetworkLogout() {
         GenerateNewAnonymousIdentifier();
-        Network.NetworkInitialiser.RefreshSession(GameController.Instance.fuzzNetter,delegate(EvneDor.FuzzNetRequest req) {
+        Network.NetworkInitialiser.RefreshSession(GameController.Instance.selnoRelter,delegate(EvneDor.FuzzNetRequest req) {
         return;
         });
     }

@@ -73,8 +73,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     [HideInInspector]
     public bool m_CanShowRewards;
 
-    public List<FuzznetChallengeBasic> EventChallenges { get { return m_EventChallenges; } }
-    public List<FuzznetChallengeBasic> DailyChallenges { get { return m_DailyChallenges; } }
+    public List<SelnorelChallengeBasic> EventChallenges { get { return m_EventChallenges; } }
+    public List<SelnorelChallengeBasic> DailyChallenges { get { return m_DailyChallenges; } }
     public List<FriendChallenge> FriendChallenges { get { return m_FriendChallenges; } }
     public FriendChallenge ActiveFriendChallenge { get { return m_ActiveFriendChallenge; } }
     public ObscuredInt DailyChallengeIndex { get; private set; }
@@ -82,8 +82,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     private AuthenticatedFuzzNetter m_Fuzznet;
 
     //maintaing lists of challenges
-    private List<FuzznetChallengeBasic> m_EventChallenges;
-    private List<FuzznetChallengeBasic> m_DailyChallenges;
+    private List<SelnorelChallengeBasic> m_EventChallenges;
+    private List<SelnorelChallengeBasic> m_DailyChallenges;
     private List<FriendChallenge> m_FriendChallenges;
     private FriendChallenge m_ActiveFriendChallenge;
     private bool m_NeedToResetDailyStats;
@@ -103,8 +103,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     //if this is the first time the player plays then ask for these from the server - wait until connected if necessary!
     private void Start()
     {
-        m_EventChallenges = new List<FuzznetChallengeBasic>();
-        m_DailyChallenges = new List<FuzznetChallengeBasic>();
+        m_EventChallenges = new List<SelnorelChallengeBasic>();
+        m_DailyChallenges = new List<SelnorelChallengeBasic>();
         m_FriendChallenges = new List<FriendChallenge>();
 
         bool hasInitialised = false;
@@ -122,7 +122,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
             ChallengeResponse response = _GetCachedResponse(CACHED_EVENT_CHALLENGES_KEY);
             if(response != null)
             {
-                m_EventChallenges = new List<FuzznetChallengeBasic>(response.m_Challenges);
+                m_EventChallenges = new List<SelnorelChallengeBasic>(response.m_Challenges);
             }
             else
             {
@@ -133,7 +133,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
             response = _GetCachedResponse(CACHED_DAILY_CHALLENGES_KEY);
             if (response != null && m_DailyChallenges.Count == 0)
             {
-                m_DailyChallenges = new List<FuzznetChallengeBasic>(response.m_Challenges);
+                m_DailyChallenges = new List<SelnorelChallengeBasic>(response.m_Challenges);
             }
             else
             {
@@ -171,7 +171,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     /// <returns>The summary.</returns>
     /// <param name="lChallenge">Event challenge template data.</param>
     /// <param name="lRewardLevel">Bronze, Silver or Gold</param>
-    public string GetSummary(FuzznetEventChallenge lChallenge, EventReward lRewardLevel)
+    public string GetSummary(SelnorelEventChallenge lChallenge, EventReward lRewardLevel)
     {
         switch (lRewardLevel)
         {
@@ -188,14 +188,14 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         return _GetSummaryString(lChallenge);
     }
 
-    public string GetSummary(FuzznetChallengeDaily lChallenge)
+    public string GetSummary(SelnorelChallengeDaily lChallenge)
     {
         string summary = _GetSummaryString(lChallenge);
         summary = summary.Replace("#", lChallenge.m_TargetValue.ToString());
         return summary;
     }
 
-    private string _GetSummaryString(FuzznetChallengeBasic lChallenge)
+    private string _GetSummaryString(SelnorelChallengeBasic lChallenge)
     {
         switch ((ChallengeGoalType)Enum.Parse(typeof(ChallengeGoalType), lChallenge.m_GoalType))
         {
@@ -233,18 +233,18 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         return _GetChallengeIndexByID(lChallengeID, m_EventChallenges);
     }
 
-    public FuzznetChallengeBasic GetEventChallengeByID(int lChallengeID)
+    public SelnorelChallengeBasic GetEventChallengeByID(int lChallengeID)
     {
         return _GetChallengeByID(lChallengeID, m_EventChallenges);
     }
 
-    private FuzznetChallengeBasic _GetChallengeByID(int lChallengeID, List<FuzznetChallengeBasic> lCollection)
+    private SelnorelChallengeBasic _GetChallengeByID(int lChallengeID, List<SelnorelChallengeBasic> lCollection)
     {
         int index = _GetChallengeIndexByID(lChallengeID, lCollection);
         return index != -1 ? lCollection[index] : null;
     }
 
-    private int _GetChallengeIndexByID(int lChallengeID, List<FuzznetChallengeBasic> lCollection)
+    private int _GetChallengeIndexByID(int lChallengeID, List<SelnorelChallengeBasic> lCollection)
     {
         for (int i = 0; i < lCollection.Count; ++i)
         {
@@ -264,13 +264,13 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     {
         while (ConnectivityMonitor.Primary == null || 
                ConnectivityMonitor.Primary.CurrentlyOnline == false ||
-               SingletonMonoBehaviour<GameController>.Instance.fuzzNetter == null)
+               SingletonMonoBehaviour<GameController>.Instance.selnoRelter == null)
         {
             yield return null;
         }
 
         {
-            m_Fuzznet = SingletonMonoBehaviour<GameController>.Instance.fuzzNetter;
+            m_Fuzznet = SingletonMonoBehaviour<GameController>.Instance.selnoRelter;
         }
     }
         
@@ -324,7 +324,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     /// Attempt to retrieve and sync Event Challenge data when connected.  Note that these challenges are of the highest priority, 
     /// meaning all stats will be calculated against the current event(s) running.
     /// </summary>
-    public void RequestEventChallenges(Action<List<FuzznetChallengeBasic>> lCallback = null)
+    public void RequestEventChallenges(Action<List<SelnorelChallengeBasic>> lCallback = null)
     {
         if (m_Fuzznet != null)
         {
@@ -349,8 +349,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
                                 if (currentChallengeIndex > -1)
                                 {
                                     //Keep existing challenge instance information, and re-evalutate local stat count (is this required?)
-                                    var old = m_EventChallenges[currentChallengeIndex] as FuzznetEventChallenge;
-                                    var lChallenge = lResponse.m_Challenges[i] as FuzznetEventChallenge;
+                                    var old = m_EventChallenges[currentChallengeIndex] as SelnorelEventChallenge;
+                                    var lChallenge = lResponse.m_Challenges[i] as SelnorelEventChallenge;
 
                                     lChallenge.m_BronzeReward.m_IsCollected = old.m_BronzeReward.m_IsCollected;
                                     lChallenge.m_SilverReward.m_IsCollected = old.m_SilverReward.m_IsCollected;
@@ -391,7 +391,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         }
     }
 
-    public void GetEventChallengeThumbnail(FuzznetEventChallenge lChallenge, Action<Texture2D> lCallback)
+    public void GetEventChallengeThumbnail(SelnorelEventChallenge lChallenge, Action<Texture2D> lCallback)
     {
         if(lCallback != null)
         {
@@ -403,7 +403,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         }
     }
 
-    private IEnumerator _LoadEventChallengeThumbnail(FuzznetEventChallenge lChallenge, Action<Texture2D> lCallback)
+    private IEnumerator _LoadEventChallengeThumbnail(SelnorelEventChallenge lChallenge, Action<Texture2D> lCallback)
     {
         yield return null;
 
@@ -469,7 +469,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     }
 
     //Cache a response (of challenge IDs) to local file store.  Used to determine which stats have met a challenge 
-    private void _CacheChallenges(FuzznetChallengeBasic[] lChallenges, string lCacheKey)
+    private void _CacheChallenges(SelnorelChallengeBasic[] lChallenges, string lCacheKey)
     {
         Debug.Log("[ChallengeManager] Caching response for challenge key '" + lCacheKey);
         ChallengeResponse lResponse = new ChallengeResponse();
@@ -520,7 +520,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 
             lResponse.Deserialise(deserialised);
 
-            m_DailyChallenges = new List<FuzznetChallengeBasic>(lResponse.m_Challenges);
+            m_DailyChallenges = new List<SelnorelChallengeBasic>(lResponse.m_Challenges);
             Debug.LogError("Caching Daily Challenges from init from file cache.");
             _CacheChallenges(m_DailyChallenges.ToArray(), CACHED_DAILY_CHALLENGES_KEY);
         }
@@ -570,7 +570,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
                 lFriendReward.m_ChallengeName = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.Challenge_Beat.ToString()) + " " + m_ActiveFriendChallenge.Challenger.DisplayName;
                 lFriendReward.m_ChallengeSummary = winString;
                 lFriendReward.m_WasFriendChallengeReward = true;
-                lFriendReward.m_Reward = new FuzznetChallengeReward() { m_RewardType = ChallengeRewardType.Gems.ToString(), m_RewardValue = 1 };
+                lFriendReward.m_Reward = new SelnorelChallengeReward() { m_RewardType = ChallengeRewardType.Gems.ToString(), m_RewardValue = 1 };
                 lRewardsList.Add(lFriendReward);
                 m_ActiveFriendChallenge.State = ChallengeState.Attempted.ToString();
             }
@@ -605,10 +605,10 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
             m_Fuzznet.Send(request);
         }
 
-        FuzznetEventChallenge lEventChallenge = null;
+        SelnorelEventChallenge lEventChallenge = null;
         for (int i = 0; i < m_EventChallenges.Count; ++i)
         {
-            lEventChallenge = m_EventChallenges[i] as FuzznetEventChallenge;
+            lEventChallenge = m_EventChallenges[i] as SelnorelEventChallenge;
 
             //As we're looping anyway, take the opportunity to check the dates of event challenge, as they're also client side
             if (lEventChallenge != null && lEventChallenge.GetEndTime() > FuzzNetTime.UtcNow && lEventChallenge.GetStartTime() <= FuzzNetTime.UtcNow)
@@ -704,7 +704,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     /// <returns>The stat score for the challenge.</returns>
     /// <param name="lChallenge">Challeneg to attempt</param>
     /// <param name="lIsDaily">Is the challeng a daily, or event?</param>
-    public int GetStatScoreForChallenge(FuzznetChallengeBasic lChallenge, bool lIsDaily)
+    public int GetStatScoreForChallenge(SelnorelChallengeBasic lChallenge, bool lIsDaily)
     {
         var lTargetDataKey = lIsDaily == true ? "DAILY" : "" + lChallenge.m_ChallengeID;
         int statValue = 0;
@@ -749,11 +749,11 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     //disconnected - hence the need for this function to reattempt, utilising cached state data.
     public void ResubmitLeaderboardEntries()
     {
-        FuzznetEventChallenge lEventChallenge = null;
+        SelnorelEventChallenge lEventChallenge = null;
 
         for (int i = 0; i < m_EventChallenges.Count; ++i)
         {
-            lEventChallenge = m_EventChallenges[i] as FuzznetEventChallenge;
+            lEventChallenge = m_EventChallenges[i] as SelnorelEventChallenge;
 
             //Check for and submit any leaderboard scores
             int lFinalScore = -1;
@@ -794,7 +794,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 
         for (int i = 0; i < m_EventChallenges.Count; ++i)
         {
-            var evt = m_EventChallenges[i] as FuzznetEventChallenge;
+            var evt = m_EventChallenges[i] as SelnorelEventChallenge;
 
             if (evt != null && evt.GetEndTime() <= FuzzNetTime.UtcNow)
             {
@@ -826,7 +826,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         }
     }
 
-    public void CollectReward(FuzznetChallengeReward lReward)
+    public void CollectReward(SelnorelChallengeReward lReward)
     {
         switch((ChallengeRewardType)Enum.Parse(typeof(ChallengeRewardType), lReward.m_RewardType))
         {
@@ -849,7 +849,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         SaveChallengeCache();
     }
 
-    public void SubmitEntryToChallengeLeaderboard(FuzznetChallengeBasic lChallenge, int lResult, bool bypassPersonalBestCheck = false)
+    public void SubmitEntryToChallengeLeaderboard(SelnorelChallengeBasic lChallenge, int lResult, bool bypassPersonalBestCheck = false)
     {
         //First filter the submission by a locally cached personal best and only submit if the entry is a new best score.
         int personalBestScore = -1;
@@ -872,7 +872,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     }
 
     //Used to remove a challenge a player @max challenges or reached goal ahead of time;
-    public void RemoveEventChallenge(FuzznetChallengeBasic lChallengeToRemove)
+    public void RemoveEventChallenge(SelnorelChallengeBasic lChallengeToRemove)
     {
         if (m_EventChallenges.Contains(lChallengeToRemove))
         {
@@ -884,7 +884,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         SaveChallengeCache(); //make sure it's removed from cache
     }
 
-    public GameController.Character GetChallengeCharacter(FuzznetChallengeBasic lChallenge)
+    public GameController.Character GetChallengeCharacter(SelnorelChallengeBasic lChallenge)
     {
         try
         {
@@ -899,7 +899,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 
     //For mainmenu|result -> event tab, this method will add any extra score conditions to the string that would otherwise not show.  Eg. "score 300000 as Troll", or more likely
     //"score 4000 in a single run" 
-    public string GetConditionalEventSummary(FuzznetEventChallenge lChallenge, bool lIncludeCharacterCondition = false)
+    public string GetConditionalEventSummary(SelnorelEventChallenge lChallenge, bool lIncludeCharacterCondition = false)
     {
         var lSummary = lChallenge.m_ChallengeSummary;
 

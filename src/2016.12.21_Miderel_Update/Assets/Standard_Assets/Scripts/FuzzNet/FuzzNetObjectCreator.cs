@@ -53,14 +53,14 @@ public class FuzzNetObjectCreator{
                         return ( new EvneDor.GeoIP.GeoLocation.GetRegionInformationResponse()); 
                 case "EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse":
                         return ( new EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse()); 
-                case "EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeReward":
-                        return ( new EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeReward()); 
-                case "EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeBasic":
-                        return ( new EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeBasic()); 
-                case "EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeDaily":
-                        return ( new EvneDor.MiderelTrollRace2.Challenge.FuzznetChallengeDaily()); 
-                case "EvneDor.MiderelTrollRace2.Challenge.FuzznetEventChallenge":
-                        return ( new EvneDor.MiderelTrollRace2.Challenge.FuzznetEventChallenge()); 
+                case "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeReward":
+                        return ( new EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeReward()); 
+                case "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic":
+                        return ( new EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic()); 
+                case "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeDaily":
+                        return ( new EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeDaily()); 
+                case "EvneDor.MiderelTrollRace2.Challenge.SelnorelEventChallenge":
+                        return ( new EvneDor.MiderelTrollRace2.Challenge.SelnorelEventChallenge()); 
                 case "EvneDor.MiderelTrollRace2.DailyChallenge.DailyChallengeResponse":
                         return ( new EvneDor.MiderelTrollRace2.DailyChallenge.DailyChallengeResponse()); 
                 case "EvneDor.MiderelTrollRace2.DailyEventBulletins.DailyEventBulletin":

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.CallToAction.CallToAction
 {
-    public class SalesDataRequest : EvneDor.SelnoRelRequest
+    public class SalesDataRequest : EvneDor.FuzzNetRequest
     {
         protected override void SerialiseMembers(Dictionary<string, object> json)
         {
@@ -16,7 +16,7 @@ namespace EvneDor.CallToAction.CallToAction
             base.Deserialise(json);
         }
     }
-	public class SalesDataResponse : EvneDor.SelnoRelResponse
+	public class SalesDataResponse : EvneDor.FuzzNetResponse
     {
         public SalesData[] sales;
         protected override void SerialiseMembers(Dictionary<string, object> json)
@@ -33,7 +33,7 @@ namespace EvneDor.CallToAction.CallToAction
         }
     }
 
-    public class SalesData : SelnoRelObject
+    public class SalesData : FuzzNetObject
     {
         public string itemID;
         public string startDate;

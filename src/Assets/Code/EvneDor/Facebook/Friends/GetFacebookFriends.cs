@@ -5,7 +5,7 @@ using EvneDor.UserAccount.Common;
 
 namespace EvneDor.Facebook.Friends
 {
-    public class GetFacebookFriends : SelnoRelRequest
+    public class GetFacebookFriends : FuzzNetRequest
     {
         public string UserId;
 
@@ -28,7 +28,7 @@ namespace EvneDor.Facebook.Friends
         }
     }
 
-    public class GetFacebookFriendsResponse : SelnoRelResponse
+    public class GetFacebookFriendsResponse : FuzzNetResponse
     {
 		public BasicSocialUserInformation[]		Friends;
 		

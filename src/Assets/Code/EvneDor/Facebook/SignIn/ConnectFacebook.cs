@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Facebook.SignIn
 {
-    public class ConnectFacebook : SelnoRelRequest
+    public class ConnectFacebook : FuzzNetRequest
     {
         public string UserId;
         public string AccessToken;
@@ -40,7 +40,7 @@ namespace EvneDor.Facebook.SignIn
     }
 
 
-    public class ConnectFacebookResponse : SelnoRelResponse
+    public class ConnectFacebookResponse : FuzzNetResponse
     {
         public string NewAccessToken;
         public string DisplayName;
@@ -68,7 +68,7 @@ namespace EvneDor.Facebook.SignIn
     /// <summary>
     /// Class to indicated that the account requires your to login with an email and password
     /// </summary>
-    public class FacebookRequiresLogin : SelnoRelError
+    public class FacebookRequiresLogin : FuzzNetError
     {
         protected override void SerialiseMembers(Dictionary<string, object> json)
         {
@@ -86,7 +86,7 @@ namespace EvneDor.Facebook.SignIn
 
 
 
-    public class DisconnectFacebook : SelnoRelRequest
+    public class DisconnectFacebook : FuzzNetRequest
     {
         public string UserId;
         protected override void SerialiseMembers(Dictionary<string, object> json)

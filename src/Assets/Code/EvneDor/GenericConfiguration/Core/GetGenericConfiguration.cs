@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.GenericConfiguration.Core
 {
-    public class GetGenericConfiguration : EvneDor.SelnoRelRequest
+    public class GetGenericConfiguration : EvneDor.FuzzNetRequest
     {
         protected override void SerialiseMembers(Dictionary<string, object> json)
         {
@@ -16,7 +16,7 @@ namespace EvneDor.GenericConfiguration.Core
             base.Deserialise(json);
         }
     }
-	public class GetGenericConfigurationResponse : EvneDor.SelnoRelResponse
+	public class GetGenericConfigurationResponse : EvneDor.FuzzNetResponse
     {
         public Dictionary<string, object> Elements;
         protected override void SerialiseMembers(Dictionary<string, object> json)

@@ -9,7 +9,7 @@ namespace EvneDor.GeoIP.GeoLocation
 	*/
 	
 	
-    public class GetRegionInformation : EvneDor.SelnoRelRequest
+    public class GetRegionInformation : EvneDor.FuzzNetRequest
     {
         public string LanguageCode;
 
@@ -27,7 +27,7 @@ namespace EvneDor.GeoIP.GeoLocation
             base.Deserialise(json);
         }
     }
-	public class GetRegionInformationResponse : EvneDor.SelnoRelResponse
+	public class GetRegionInformationResponse : EvneDor.FuzzNetResponse
     {
         public string CountryIsoCode;
         public string CountryLocalisedName;

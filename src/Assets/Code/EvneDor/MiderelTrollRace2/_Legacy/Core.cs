@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace EvneDor.Bulletin.Core
 {
 #region Bulletin class
-    public class Bulletin : SelnoRelObject
+    public class Bulletin : FuzzNetObject
     {
         [System.Obsolete("Use Identifier instead.")]
         public long UniqueIdentifier;
@@ -121,7 +121,7 @@ namespace EvneDor.Bulletin.Core
     /// <summary>
     /// Request code to get all bulletins that are applicable
     /// </summary>
-    public class GetActiveBulletins : SelnoRelRequest
+    public class GetActiveBulletins : FuzzNetRequest
     {
         public long DebugTimeOffset;
         public long LocalTimeOffset;
@@ -143,7 +143,7 @@ namespace EvneDor.Bulletin.Core
         }
     }
 	
-	public class GetDebugBulletins : SelnoRelRequest
+	public class GetDebugBulletins : FuzzNetRequest
     {
 		public string DebugDocumentName;
 		
@@ -167,7 +167,7 @@ namespace EvneDor.Bulletin.Core
     /// <summary>
     /// Request code to mark a bulletin as read
     /// </summary>
-    public class MarkBulletinsAsRead : SelnoRelRequest
+    public class MarkBulletinsAsRead : FuzzNetRequest
     {
 		[System.Obsolete()]
         public long[] UniqueIdentifiers;
@@ -197,7 +197,7 @@ namespace EvneDor.Bulletin.Core
     /// Mirror response to piece together the information
     /// Note that all time information is in UTC, and should be converted to local time
     /// </summary>
-    public class GetActiveBulletinsResponse : SelnoRelResponse
+    public class GetActiveBulletinsResponse : FuzzNetResponse
     {
         public Bulletin[] Bulletins;
 

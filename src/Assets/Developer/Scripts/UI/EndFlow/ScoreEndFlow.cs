@@ -549,7 +549,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
 			if( GameController.Instance.HasInternet == true  &&  lLeaderboardRequests.Count > 0 )
 			{
-				GameController.Instance.fuzzNetter.Send( lLeaderboardRequests.ToArray(), new BasicFuzzNetter.Options(){ errorMode = BasicFuzzNetter.ErrorMode.REPORT_ERROR } );
+				GameController.Instance.selnoRelter.Send( lLeaderboardRequests.ToArray(), new BasicFuzzNetter.Options(){ errorMode = BasicFuzzNetter.ErrorMode.REPORT_ERROR } );
 			}
 
 			// analytics event moved from GameOne.cs

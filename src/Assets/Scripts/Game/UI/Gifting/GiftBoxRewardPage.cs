@@ -152,7 +152,7 @@ public class GiftBoxRewardPage : UIScreen
         {
             Identifiers = new[] { currentGifts[currentGiftIndex].Identifier }
         };
-        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(req);
+        SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(req);
 
         currentGiftIndex++;
 

@@ -91,7 +91,7 @@ public class AmazonInAppPurchasePlatform : GenericInAppPurchasePlatform
                         }
                     };
 
-                    SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(verifyRequest, new BasicFuzzNetter.Options{networkErrorAsFuzzNetError = true});
+                    SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(verifyRequest, new BasicFuzzNetter.Options{networkErrorAsFuzzNetError = true});
                 };
 
                 Unibiller.onPurchaseCancelled += (PurchasableItem item) =>

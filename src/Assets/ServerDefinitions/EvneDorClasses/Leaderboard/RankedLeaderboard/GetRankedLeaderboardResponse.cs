@@ -3,7 +3,7 @@ using EvneDor.Leaderboards.Standard;
 
 namespace EvneDor.Leaderboards.Ranked
 {
-    public class GetRankedLeaderboardResponse : SelnoRelResponse
+    public class GetRankedLeaderboardResponse : FuzzNetResponse
     {
         public LeaderboardRank[] Ranks;
 

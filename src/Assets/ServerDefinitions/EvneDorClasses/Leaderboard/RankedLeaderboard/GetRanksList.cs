@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Leaderboards.Ranked
 {
-    public class GetRanksList : SelnoRelRequest
+    public class GetRanksList : FuzzNetRequest
     {
         public string LeaderboardKey;
         

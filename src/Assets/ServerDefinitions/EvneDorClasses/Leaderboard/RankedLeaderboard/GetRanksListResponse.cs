@@ -3,7 +3,7 @@ using EvneDor.Leaderboards.Standard;
 
 namespace EvneDor.Leaderboards.Ranked
 {
-    public class GetRanksListResponse : SelnoRelResponse
+    public class GetRanksListResponse : FuzzNetResponse
     {
         public int[] Ranks;
         public int OwnScore;

@@ -1,6 +1,6 @@
 namespace EvneDor.Leaderboards.Ranked
 {
-    public class RankedLeaderboardNotReady : SelnoRelError
+    public class RankedLeaderboardNotReady : FuzzNetError
     {
         protected override void SerialiseMembers( System.Collections.Generic.Dictionary<string, object> json )
         {

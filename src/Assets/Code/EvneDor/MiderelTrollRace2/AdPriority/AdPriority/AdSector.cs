@@ -6,7 +6,7 @@ namespace EvneDor.AdPriority.AdPriority
     /// <summary>
     /// additional meta data storage for each request
     /// </summary>
-    public class AdSectorMetaData : SelnoRelObject
+    public class AdSectorMetaData : FuzzNetObject
     {
         public string sectorType;
         public int impressionsCap;          //if 0 is ignored
@@ -46,7 +46,7 @@ namespace EvneDor.AdPriority.AdPriority
         }
     }
 
-    public class AdSector : SelnoRelObject
+    public class AdSector : FuzzNetObject
     {
         /// <summary>
         /// Name of the sector for usage - mustn't contain spaces

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.AdPriority.AdPriority
 {
-    public class ProviderTier : SelnoRelObject
+    public class ProviderTier : FuzzNetObject
     {
         public string provider;
         public int tier;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.MiderelTrollRace2.LeaderboardOverride
 {
-    public class CollectFriendRaceCount : SelnoRelRequest
+    public class CollectFriendRaceCount : FuzzNetRequest
     {
         public string[] Identifiers;
 

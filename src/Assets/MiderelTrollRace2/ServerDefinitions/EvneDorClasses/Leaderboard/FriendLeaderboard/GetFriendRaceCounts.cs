@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.MiderelTrollRace2.LeaderboardOverride
 {
-    public class GetFriendRaceCounts : SelnoRelRequest
+    public class GetFriendRaceCounts : FuzzNetRequest
     {
         protected override void SerialiseMembers( Dictionary<string, object> json )
         {

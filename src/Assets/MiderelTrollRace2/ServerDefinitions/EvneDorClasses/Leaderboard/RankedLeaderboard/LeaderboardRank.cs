@@ -3,7 +3,7 @@ using EvneDor.Leaderboards.Standard;
 
 namespace EvneDor.Leaderboards.Ranked
 {
-    public class LeaderboardRank : SelnoRelObject
+    public class LeaderboardRank : FuzzNetObject
     {
         public LeaderboardEntry[] Entries;
         public int RankIndex;

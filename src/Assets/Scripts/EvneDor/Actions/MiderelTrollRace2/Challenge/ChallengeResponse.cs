@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.Challenge
 {
-	public class ChallengeResponse : SelnoRelResponse
+	public class ChallengeResponse : FuzzNetResponse
 	{
 		public EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic[] m_Challenges;
 		

@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.Challenge
 {
-	public class DailyChallengeRequest : SelnoRelRequest
+	public class DailyChallengeRequest : FuzzNetRequest
 	{
 		
 		protected override void SerialiseMembers (System.Collections.Generic.Dictionary<string, object> json)

@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.Challenge
 {
-	public class EventChallengeRequest : SelnoRelRequest
+	public class EventChallengeRequest : FuzzNetRequest
 	{
 		
 		protected override void SerialiseMembers (System.Collections.Generic.Dictionary<string, object> json)

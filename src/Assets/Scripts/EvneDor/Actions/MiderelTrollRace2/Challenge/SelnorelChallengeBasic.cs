@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.Challenge
 {
-	public class SelnorelChallengeBasic : SelnoRelObject
+	public class SelnorelChallengeBasic : FuzzNetObject
 	{
 		public int m_ChallengeID;
 		public string m_GoalType;

@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.Challenge
 {
-	public class SelnorelChallengeReward : SelnoRelObject
+	public class SelnorelChallengeReward : FuzzNetObject
 	{
 		public string m_RewardType;
 		public int m_RewardValue;

@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.DailyChallenge
 {
-	public class DailyChallengeRequest : SelnoRelRequest
+	public class DailyChallengeRequest : FuzzNetRequest
 	{
 		public long TimeZoneOffset;
 		

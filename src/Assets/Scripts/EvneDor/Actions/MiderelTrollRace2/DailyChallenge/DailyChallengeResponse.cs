@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.DailyChallenge
 {
-	public class DailyChallengeResponse : SelnoRelResponse
+	public class DailyChallengeResponse : FuzzNetResponse
 	{
 		public int DayOfYear;
 		public string DailyWord;

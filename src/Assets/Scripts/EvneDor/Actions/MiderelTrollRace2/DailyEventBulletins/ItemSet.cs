@@ -1,6 +1,6 @@
 namespace EvneDor.MiderelTrollRace2.DailyEventBulletins
 {
-	public class ItemSet : SelnoRelObject
+	public class ItemSet : FuzzNetObject
 	{
 		public string debugName;
 		public int[] itemIds;

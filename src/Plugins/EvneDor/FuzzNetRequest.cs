@@ -1,0 +1,22 @@
+// EvneDor network client (the maker's own code, missing from the first commit): a request to the server.
+using System;
+using System.Collections.Generic;
+
+namespace EvneDor
+{
+    // A call to the fuzznet. BasicFuzzNetter.Send serialises it, with its $classname, into the "r" array it
+    // posts; HandleResponses sets its response or its error, and HandleCallbacks then calls its callback.
+    public class FuzzNetRequest : FuzzNetObject
+    {
+        public FuzzNetResponse fuzznetResponse;
+        public FuzzNetError fuzznetError;
+        public Action<FuzzNetRequest> fuzznetRequestCompleteCallback;
+
+        protected override void SerialiseMembers(Dictionary<string, object> json)
+        {
+            base.SerialiseMembers(json);
+
+            json["$classname"] = "EvneDor.FuzzNetRequest";
+        }
+    }
+}

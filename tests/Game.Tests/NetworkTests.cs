@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.Challenge;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Job 31: the network client. The server is gone, so a request is checked as the JSON it would post,
+    // and an answer as the objects HandleResponses makes of it.
+    public class NetworkTests : Player
+    {
+        [Fact]
+        public void ARequestSerialisesWithItsClassnameAndMembers()
+        {
+            CollectFriendRaceCount lRequest = new CollectFriendRaceCount { Identifiers = new[] { "fb1", "fb2" } };
+
+            string lJson = lRequest.Serialise();
+
+            Assert.Equal("{\"$classname\": \"EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount\",\r\n\"Identifiers\": [\"fb1\",\"fb2\"]}", lJson);
+            Dictionary<string, object> lParsed = (Dictionary<string, object>)MiniJSON.Json.Deserialize(lJson);
+            Assert.Equal("EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount", lParsed["$classname"]);
+        }
+
+        [Fact]
+        public void HandleResponsesGivesEachRequestItsResponseOrError()
+        {
+            new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
+            BasicFuzzNetter lFuzzNetter = new BasicFuzzNetter(new List<string>());
+            FuzzNetRequest[] lRequests = { new EventChallengeRequest(), new DailyChallengeRequest() };
+
+            lFuzzNetter.HandleResponses("{\"r\": [" +
+                "{\"$classname\": \"EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse\", \"m_Challenges\": [" +
+                "{\"$classname\": \"EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic\", \"m_ChallengeID\": 7, \"m_GoalType\": \"Coins\", \"m_TargetValue\": 500}]}," +
+                "{\"$classname\": \"EvneDor.SessionAuthenticationError\", \"message\": \"Session expired\"}]}",
+                lRequests, lFuzzNetter.defaultOptions);
+
+            ChallengeResponse lResponse = Assert.IsType<ChallengeResponse>(lRequests[0].fuzznetResponse);
+            Assert.Null(lRequests[0].fuzznetError);
+            Assert.Equal(7, lResponse.m_Challenges[0].m_ChallengeID);
+            Assert.Equal("Coins", lResponse.m_Challenges[0].m_GoalType);
+            Assert.Equal(500, lResponse.m_Challenges[0].m_TargetValue);
+            Assert.Null(lRequests[1].fuzznetResponse);
+            Assert.Equal("Session expired", Assert.IsType<SessionAuthenticationError>(lRequests[1].fuzznetError).message);
+        }
+
+        [Fact]
+        public void WithNoEndpointTheSpoolDropsARequestUnanswered()
+        {
+            FuzzNetWWWSpool lSpool = new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
+            BasicFuzzNetter lFuzzNetter = new BasicFuzzNetter(new List<string>());
+            bool lAnswered = false;
+            EventChallengeRequest lRequest = new EventChallengeRequest { fuzznetRequestCompleteCallback = pRequest => lAnswered = true };
+
+            lFuzzNetter.Send(lRequest);
+            PlayerLoop.Step(1f / 30f);
+            PlayerLoop.Step(1f / 30f);
+
+            Assert.Equal(0, lSpool.Count);
+            Assert.False(lAnswered);
+        }
+    }
+}
