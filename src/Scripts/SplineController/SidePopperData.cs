@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CurvySpline;
+using static CurvySpline;
 using UnityEngine;
 
 public class SidePopperData : TrackObjectData
