@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Application (Unity engine): the player's folders and facts; the host sets persistentDataPath.
 using System;
 using System.IO;
+using System.Net.NetworkInformation;
 
 namespace UnityEngine
 {
@@ -29,6 +30,15 @@ namespace UnityEngine
         }
 
         public static int targetFrameRate { get; set; } = -1;
+
+        // The device's language: English unless the host sets another.
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+
+        // Whether this machine has a network connection.
+        public static NetworkReachability internetReachability
+        {
+            get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+        }
 
         // The project's src/ folder, found above the running program.
         public static string dataPath

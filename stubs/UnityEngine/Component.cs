@@ -40,6 +40,11 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
+        public Component GetComponent(string type)
+        {
+            return m_GameObject.GetComponent(type);
+        }
+
         public T GetComponent<T>()
         {
             return m_GameObject.GetComponent<T>();
@@ -83,6 +88,11 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>()
         {
             return m_GameObject.GetComponentsInParent<T>();
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInParent<T>(includeInactive);
         }
 
         public void SendMessage(string methodName)

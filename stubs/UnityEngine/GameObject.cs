@@ -83,6 +83,13 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            foreach (RequireComponent lRequire in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (!lRequire.m_Type0.IsAbstract && GetComponent(lRequire.m_Type0) == null)
+                {
+                    AddComponent(lRequire.m_Type0);
+                }
+            }
             Component lComponent = (Component)Activator.CreateInstance(componentType, true);
             lComponent.m_GameObject = this;
             m_Components.Add(lComponent);
@@ -105,6 +112,18 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        // By the name of the component's class.
+        public Component GetComponent(string type)
+        {
+            return m_Components.Find(lComponent => lComponent.GetType().Name == type);
+        }
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
         }
 
         public T GetComponent<T>()
@@ -190,10 +209,18 @@ namespace UnityEngine
 
         public T[] GetComponentsInParent<T>()
         {
+            return GetComponentsInParent<T>(false);
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
             List<T> lResult = new List<T>();
             for (Transform lTransform = m_Transform; lTransform != null; lTransform = lTransform.parent)
             {
-                lResult.AddRange(lTransform.gameObject.GetComponents<T>());
+                if (includeInactive || lTransform.gameObject.activeInHierarchy)
+                {
+                    lResult.AddRange(lTransform.gameObject.GetComponents<T>());
+                }
             }
             return lResult.ToArray();
         }

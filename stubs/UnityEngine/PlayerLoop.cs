@@ -3,6 +3,7 @@
 // Invoke and Destroy, and loads the scenes that the host registers. Step is the one call that moves a frame on.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -33,6 +34,7 @@ namespace UnityEngine
         private static readonly List<Scene> s_Scenes = new List<Scene>();
         private static readonly List<MonoBehaviour> s_Deferred = new List<MonoBehaviour>();
         private static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        private static readonly ConcurrentQueue<Action> s_Posted = new ConcurrentQueue<Action>();
         private static Scene s_PendingScene;
         private static int s_Loading;
 
@@ -53,6 +55,17 @@ namespace UnityEngine
                 Load(lScene);
             }
             Time.Advance(deltaTime);
+            while (s_Posted.TryDequeue(out Action lPosted))
+            {
+                try
+                {
+                    lPosted();
+                }
+                catch (Exception lException)
+                {
+                    Debug.LogException(lException);
+                }
+            }
             foreach (MonoBehaviour lBehaviour in s_Behaviours.ToArray())
             {
                 if (IsLive(lBehaviour) && !lBehaviour.m_Started)
@@ -97,6 +110,14 @@ namespace UnityEngine
                     Object.DestroyImmediate(lDestroy.Key);
                 }
             }
+            Input.EndFrame();
+        }
+
+        // Runs an action on the game's thread at the start of the next frame: how answers that arrive meanwhile
+        // (a finished download, a platform's callback) come into the game.
+        internal static void Post(Action pAction)
+        {
+            s_Posted.Enqueue(pAction);
         }
 
         // Ends the game as the player does on quit: OnApplicationQuit, then PlayerPrefs are written.
@@ -129,9 +150,11 @@ namespace UnityEngine
             s_Destroys.Clear();
             s_Scenes.Clear();
             s_Deferred.Clear();
+            s_Posted.Clear();
             s_PendingScene = null;
             s_Loading = 0;
             Time.Reset();
+            Input.Reset();
         }
 
         internal static void LoadScene(int pBuildIndex, string pName)

@@ -1,5 +1,5 @@
 // Stand-in for Unity's serialiser (Unity engine): fills a component's serialised fields that are still null, as
-// deserialising does, and copies a GameObject hierarchy's serialised fields for Instantiate.
+// deserialising does, and copies a GameObject hierarchy's serialised fields for Instantiate (with the serialisation callbacks).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -98,10 +98,12 @@ namespace UnityEngine
             {
                 if (lPair.Key is Component && !(lPair.Key is Transform))
                 {
+                    (lPair.Key as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                     foreach (FieldInfo lField in SerializedFields(lPair.Key.GetType()))
                     {
                         lField.SetValue(lPair.Value, Copy(lField.GetValue(lPair.Key), lMap, 0));
                     }
+                    (lPair.Value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 }
                 if (lPair.Key is Behaviour lBehaviour)
                 {
@@ -189,10 +191,12 @@ namespace UnityEngine
             if (pDepth < MaxDepth && IsSerializableClass(lType))
             {
                 object lNew = Activator.CreateInstance(lType, true);
+                (pValue as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 foreach (FieldInfo lField in SerializedFields(lType))
                 {
                     lField.SetValue(lNew, Copy(lField.GetValue(pValue), pMap, pDepth + 1));
                 }
+                (lNew as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return lNew;
             }
             return pValue;
