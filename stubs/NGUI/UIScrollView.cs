@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIScrollView (outside code, not served): holds its movement and drag callback; nothing scrolls.
+// Stand-in for NGUI's UIScrollView (outside code, not served): holds its movement and drag callbacks; nothing scrolls.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -15,6 +15,7 @@ public class UIScrollView : MonoBehaviour
 
     public Movement movement;
     public OnDragNotification onDragStarted;
+    public OnDragNotification onDragFinished;
 
     public UIPanel panel
     {

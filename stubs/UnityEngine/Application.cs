@@ -75,6 +75,12 @@ namespace UnityEngine
             set { s_PersistentDataPath = value; }
         }
 
+        // The player ends as on the host's quit.
+        public static void Quit()
+        {
+            PlayerLoop.Quit();
+        }
+
         public static void OpenURL(string url)
         {
             Debug.Log("OpenURL: " + url);
