@@ -1,6 +1,7 @@
 using EvneDor.NonSocialNetwork.SignIn;
 using UnityEngine;
 using System;
+using Ixletor.Utils;
 using System.Text.RegularExpressions;
 
 

@@ -27,13 +27,13 @@ public class User : UserBase<User>
 		base.GetSetting("GivenInitialCurrency", out setting2);
 		if (setting)
 		{
-			this.SetSetting("GivenInitialCurrency", newValue: true);
+			this.SetSetting("GivenInitialCurrency", lValue: true);
 			return;
 		}
 		if (!setting2)
 		{
 			base.IncrementSetting("Currency_Gems", 5);
-			this.SetSetting("GivenInitialCurrency", newValue: true);
+			this.SetSetting("GivenInitialCurrency", lValue: true);
 		}
 	}
 

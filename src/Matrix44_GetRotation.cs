@@ -1,0 +1,10 @@
+// Replacement for the game's Matrix44_GetRotation extension: the rotation part of a transform matrix.
+using UnityEngine;
+
+public static class Matrix44_GetRotation
+{
+    public static Quaternion GetRotation(this Matrix4x4 m)
+    {
+        return Quaternion.LookRotation(m.GetColumn(2), m.GetColumn(1));
+    }
+}
