@@ -4,7 +4,7 @@ public class TrackLayerSplinePopup : PropertyAttribute
 {
     public bool onlyLaneSplines { get; private set; }
 
-    public TrackLayerSplinePopup(bool onlyLaneSplines = false)
+    public TrackLayerSplinePopup(bool onlyLaneSplines = false, bool useBuilderDir = false)
     {
         this.onlyLaneSplines = onlyLaneSplines;
     }

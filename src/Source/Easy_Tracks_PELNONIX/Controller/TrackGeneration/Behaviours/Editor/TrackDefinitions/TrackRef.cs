@@ -963,7 +963,7 @@ public class TrackRefSpline : SplineTBase<TrackRefBase>
     public static TrackRefSpline Create(CurvySpline takeOptionsFrom)
     {
         TrackRefSpline _value = Create();
-        if (takeOptionsFrom) { _value.CopyPropertiesFrom(takeOptionsFrom, copyTransformProperties: true); }
+        if (takeOptionsFrom) { _value.CopyPropertiesFrom(takeOptionsFrom, true); }
         return _value;
     }
 
