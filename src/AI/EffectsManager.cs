@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using FuzzyFullInspector;
-using ResMan;
 using UnityStandardAssets.ImageEffects;
 using VacuumShaders.CurvedWorld;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ResMan;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 #pragma warning disable

@@ -1,5 +1,3 @@
-using DalleTro.UI;
-using MellaTo;
 using EvneDor.Leaderboards.Standard;
 using EvneDor.UserAccount.Common;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using MellaTo;
 using EvneDor.MiderelTrollRace2.GameBulletins;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;

@@ -3,7 +3,6 @@ using EvneDor.Anno;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.MiderelTrollRace2.Enums;
 using EvneDor.MiderelTrollRace2.GameModes.EndlessRun.Messages.MessageTypes;
-using MellaTo;
 using EvneDor.Store.Core;
 
 public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>

@@ -13,7 +13,6 @@ using VacuumShaders.CurvedWorld;
 using EvneDor;
 using BrivaRo.Metrics;
 using EvneDor.Store.Core;
-using BrivaRo.Std.Patterns;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,3 @@
-using Bright;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Bright;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using BrivaRo.Metrics;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MoonBug;
 using ResourceMan;
 using UnityEngine;
 using VacuumShaders.CurvedWorld;

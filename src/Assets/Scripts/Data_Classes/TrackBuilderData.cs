@@ -1,6 +1,5 @@
 using UnityEngine;
 using FullInspector;
-using MoonBug.Util;
 using ResourceMan;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BrivaRo.Data;
 
 public class CoinPickup : PickupBase
 {

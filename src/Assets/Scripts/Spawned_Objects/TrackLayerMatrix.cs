@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using FullInspector;
-using MoonBug.Util;
 using ResourceMan;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using FullInspector;
-using MoonBug.Util;
 using ResourceMan;
 using UnityEngine;
 

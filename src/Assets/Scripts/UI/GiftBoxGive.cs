@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using ResMan;
 using EvneDor;
 using EvneDor.Leaderboards.Standard;
 

@@ -1,7 +1,6 @@
 using System;
 using ResourceMan;
 using UnityEngine;
-using RaceManager.Track;
 
 [Serializable]
 public class BreakableObjectData : TrackObjectData

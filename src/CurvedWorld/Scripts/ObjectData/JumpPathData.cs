@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ResourceMan;
-using RaceManager;
-using RaceManager.Track;
 using UnityEngine;
 
 [Serializable]

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ResourceMan;
-using RaceManager.Track;
 using UnityEngine;
-using MoonBug;
 
 #if UNITY_EDITOR
 using UnityEditor;

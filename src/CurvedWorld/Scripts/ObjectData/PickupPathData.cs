@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ResourceMan;
-using RaceManager.Track;
 using UnityEngine;
 
 #if UNITY_EDITOR

@@ -1,5 +1,4 @@
 using System;
-using RaceManager.Track;
 using UnityEngine;
 #if UNITY_EDITOR
 using UnityEditor;

@@ -1,12 +1,10 @@
 using System;
 using UnityEngine;
-using ResMan;
 using System.Collections.Generic;
 using EvneDor.Store.Core;
 using System.Linq;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using BrivaRo.Metrics;
-using MoonBug;
 
 public abstract class ShopBase : UIScreen
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using FuzzNetJson.LitJson;
-using FuzzyProto.Misc;
 using FF = BrivaRo.Adverts;
 
 public class InterstitialBuletinPanel : UISingletonScreen<InterstitialBuletinPanel>, IMessage

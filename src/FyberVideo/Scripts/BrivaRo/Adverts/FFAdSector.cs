@@ -14,7 +14,7 @@ namespace BrivaRo.Adverts
 			OfferWall = 3
 		}
 		
-		public AdPriority.AdSectorMetaData metaData;
+		public EvneDor.AdPriority.AdPriority.AdSectorMetaData metaData;
 		
 		public string sectorName { get; private set; }
 		public AdType sectorType { get; private set; }

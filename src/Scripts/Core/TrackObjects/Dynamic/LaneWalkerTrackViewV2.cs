@@ -1,6 +1,5 @@
 using System;
 using FullInspector;
-using Stateshifter;
 using UnityEngine;
 using VacuumShaders.CurvedWorld;
 

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
 using FullInspector;
-using FuzzyLogicAssets;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -5,7 +5,6 @@ using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using System.Diagnostics;
 using System.Linq;
-using Stateshifter;
 
 #if UNITY_EDITOR
 using UnityEditor;

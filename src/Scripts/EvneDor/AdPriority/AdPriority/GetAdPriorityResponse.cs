@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EvneDor;
-using MoonBug.Utils;
 
 namespace EvneDor.AdPriority.AdPriority
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EvneDor;
-using MoonBug.Utils;
 
 namespace EvneDor.Store.Cache
 {

@@ -1,5 +1,4 @@
 using EvneDor;
-using MoonBug.Utils;
 using System.Collections.Generic;
 
 namespace EvneDor.Store.Core

@@ -1,4 +1,3 @@
-using MoonBug.Utils;
 using System.Collections.Generic;
 
 namespace EvneDor.Store.Core

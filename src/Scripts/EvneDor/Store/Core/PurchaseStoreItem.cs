@@ -1,4 +1,3 @@
-using MoonBug.Utils;
 using System.Collections.Generic;
 using EvneDor.Store.Core;
 

@@ -1,7 +1,6 @@
 using EvneDor;
 using System.Collections.Generic;
 using EvneDor.Store.Core;
-using MoonBug.Utils;
 
 namespace EvneDor.Store.RewardCode
 {

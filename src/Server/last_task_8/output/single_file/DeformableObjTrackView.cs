@@ -1,5 +1,4 @@
 using System;
-using ResMan;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,9 +1,6 @@
-using Fuzz.Game;
-using Fuzz.UI;
 using EvneDor;
 using BrivaRo.Adverts;
 using BrivaRo.Metrics;
-using BrivaRo.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TrackManagement;
 using UnityEngine;
 
 public class LayerDevelopmentHelper : MonoBehaviour

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using TrackManagement;
 
 public class TrackConnectionPoint : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using BrivaRo.Metrics;
 using System.Collections.Generic;
-using MoonBug;
 using UnityEngine;
 
 public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
@@ -54,7 +53,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
                 }
                 catch
                 {
-                    MoonBug.MoonBug.LogError(string.Format("[PurchaseTutorial] Unable to find object {0} in parent {1}", ToString(), highlightedObjectParent.name));
+                    MoonBug.LogError(string.Format("[PurchaseTutorial] Unable to find object {0} in parent {1}", ToString(), highlightedObjectParent.name));
                     return null;
                 }
             }
@@ -248,7 +247,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
 
     private void CheckActivePage(UIPanel pPanel)
     {
-        MoonBug.MoonBug.Log(string.Format("[PurchaseTutorial] CheckActivePage Tutorial {0} Step {1}", currentTutorial, currentStep));
+        MoonBug.Log(string.Format("[PurchaseTutorial] CheckActivePage Tutorial {0} Step {1}", currentTutorial, currentStep));
         if (currentTutorial >= Tutorials.Length)
         {
             return;
@@ -262,7 +261,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
             return;
         }       
         
-        MoonBug.MoonBug.Log(string.Format("[PurchaseTutorial] CheckActivePage pPanel={0} looking for {1}", pPanel.name, Tutorials[currentTutorial].Steps[currentStep].panel.name));
+        MoonBug.Log(string.Format("[PurchaseTutorial] CheckActivePage pPanel={0} looking for {1}", pPanel.name, Tutorials[currentTutorial].Steps[currentStep].panel.name));
         if (pPanel == Tutorials[currentTutorial].Steps[currentStep].panel || IsValidCharacterMenu(pPanel, Tutorials[currentTutorial].Steps[currentStep].panel) || IsValidShopMenu(pPanel, Tutorials[currentTutorial].Steps[currentStep].panel))
         {
             if(Tutorials[currentTutorial].tutorialIsValid != null && Tutorials[currentTutorial].tutorialIsValid.isValid)
@@ -286,7 +285,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
 
     public void SetupPageTutorial()
     {
-        MoonBug.MoonBug.Log("[PurchaseTutorial] SetupPageTutorial");
+        MoonBug.Log("[PurchaseTutorial] SetupPageTutorial");
         if(Tutorials[currentTutorial].Steps[currentStep].instantSkip)
         {
             NextStep();
@@ -309,7 +308,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
 
     public void SetupTutorialUI()
     {
-        MoonBug.MoonBug.Log("[PurchaseTutorial] SetupTutorialUI");
+        MoonBug.Log("[PurchaseTutorial] SetupTutorialUI");
         blackoutPrefab.SetActive(true);
         
         TutorialStep step = Tutorials[currentTutorial].Steps[currentStep];
@@ -317,7 +316,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
         original = step.highlightedObjectRef.GetGameObject(step.panel.transform);
         if (original == null)
         {
-            MoonBug.MoonBug.LogError("[PurchaseTutorial] Unable to find object " + step.highlightedObjectRef);
+            MoonBug.LogError("[PurchaseTutorial] Unable to find object " + step.highlightedObjectRef);
             return;
         }
 
@@ -512,7 +511,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
 
     public void EmptyStepTapped()
     {
-        MoonBug.MoonBug.Log("[PurchaseTutorial] EmptyStepTapped");
+        MoonBug.Log("[PurchaseTutorial] EmptyStepTapped");
         TutorialStep step = Tutorials[currentTutorial].Steps[currentStep];
         GameObject go = step.highlightedObjectRef.GetGameObject(step.panel.transform);
         if (go == null)
@@ -523,7 +522,7 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
 
     public void NextStep()
     {
-        MoonBug.MoonBug.Log("[PurchaseTutorial] NextStep");
+        MoonBug.Log("[PurchaseTutorial] NextStep");
         this.CancelInvokeFF("SetupPageTutorial");
         tapInstruction.gameObject.SetActive(false);
         if (original != null)

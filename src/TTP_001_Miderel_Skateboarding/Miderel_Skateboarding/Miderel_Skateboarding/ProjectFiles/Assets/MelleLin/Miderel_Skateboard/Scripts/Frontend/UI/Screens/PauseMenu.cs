@@ -1,5 +1,3 @@
-using FuzzyFullInspector;
-using MoonBug;
 using System;
 using UnityEngine;
 
