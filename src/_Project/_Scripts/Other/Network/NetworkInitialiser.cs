@@ -1,0 +1,37 @@
+// Replacement for the game's Network.NetworkInitialiser: sets up the game's client of the EvneDor server (an
+// authenticated client with this build's headers, the primary link of the ConnectivityMonitor) and renews its session.
+// The client has no server to reach (BasicFuzzNetter empties its endpoints), so the game runs offline.
+using System;
+using System.Collections.Generic;
+using EvneDor;
+using UnityEngine;
+
+namespace Network
+{
+    public static class NetworkInitialiser
+    {
+        // The build whose cached server data (store fronts, dice) the game reads: the first of CacheManager's.
+        public const string ClientBuildType = "Unity5";
+
+        public static void InitialiseNetwork()
+        {
+            AuthenticatedFuzzNetter lFuzzNetter = new AuthenticatedFuzzNetter(new List<string>());
+            lFuzzNetter.ClientVersion = Application.version;
+            lFuzzNetter.ClientBuildType = ClientBuildType;
+            ConnectivityMonitor.Primary = SingletonMonoBehaviour<ConnectivityMonitor>.Instance.LinkFuzzNetter(lFuzzNetter).EnableRibbit();
+            ConnectivityMonitor.Primary.OnSessionRequiresReauthentication = (pFuzzNetter, pDone) => RefreshSession(pFuzzNetter, pRequest => pDone(pFuzzNetter.Session != null));
+        }
+
+        // Drops the session so that the next sign-in (as the player's current identifier) makes a new one; with no server
+        // none is made, and the callback is told at once.
+        public static void RefreshSession(AuthenticatedFuzzNetter pFuzzNetter, Action<FuzzNetRequest> pOnComplete)
+        {
+            Debug.Log("[Network] Session refresh for " + AnonymousIdentifierManager.AnonymousIdentifier);
+            pFuzzNetter.Session = null;
+            if (pOnComplete != null)
+            {
+                pOnComplete(null);
+            }
+        }
+    }
+}
