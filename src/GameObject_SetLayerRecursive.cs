@@ -1,0 +1,10 @@
+// Replacement for the game's GameObject_SetLayerRecursive extension: the layer of a GameObject and all below it.
+using UnityEngine;
+
+public static class GameObject_SetLayerRecursive
+{
+    public static void SetLayerRecursive(this GameObject gameObject, int layer)
+    {
+        UIUtil.SetLayerRecursive(gameObject, layer);
+    }
+}
