@@ -49,10 +49,11 @@ public class UI : UIBase<UI>
     }
 
     #region Game flow
-    // The game scene has started: the loading screen shows while the track is built.
+    // The game scene has started: the HUD's pools fill, and the loading screen shows while the track is built.
     public void BeginGame()
     {
         UpdateValues();
+        GetHUDEndlessPage.Initialise();
         UISingletonScreen<LoadingScreen>.Instance.ShowMenu();
     }
 
@@ -72,14 +73,13 @@ public class UI : UIBase<UI>
         UpdateValues();
     }
 
-    // The play button of the main menu: a run starts.
+    // The play button of the main menu: a run starts (the intro, then the run, where Miderel shows the HUD).
     public void PlayEndlessStartCallback()
     {
         ResetValues();
         UpdateValues();
         GameController lGame = SingletonMonoBehaviour<GameController>.Instance;
         lGame.GameIntro();
-        GetHUDEndlessPage.ShowMenu();
         lGame.StartEndless();
     }
 
@@ -175,7 +175,6 @@ public class UI : UIBase<UI>
         UISingletonScreen<PauseMenu>.Instance.HideMenu();
         Unpause(true);
         UIScreen.ClearStack(true);
-        GetHUDEndlessPage.EndGame();
         SingletonMonoBehaviour<PickupManager>.Instance.ClearPickups();
         SingletonMonoBehaviour<MiderelController>.Instance.EndGame();
     }
