@@ -465,7 +465,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
         stats.SaveStats();
       if (!m_SkipPauseOnNextResume && 
           state == State.Endless && 
-          SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Idle &&
+          SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Stopped &&
           SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Damaged)
         Time.timeScale = 0f;
       
@@ -480,7 +480,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 
       if (!m_SkipPauseOnNextResume &&
           state == State.Endless &&
-          SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Idle &&
+          SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Stopped &&
           SingletonMonoBehaviour<MiderelController>.Instance.MiderelState != MiderelController.eState.Damaged) {
             UISingletonScreen<PauseMenu>.Instance.ShowMenu();
             Time.timeScale = 0f;
