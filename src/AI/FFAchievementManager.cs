@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using System;
-using EvneDor.MiderelTrollRace2;
+using Leaderboard = EvneDor.MiderelTrollRace2.Leaderboard;
 using System.Collections.Generic;
 
 public class FFAchievementManager : SingletonMonoBehaviour<FFAchievementManager>

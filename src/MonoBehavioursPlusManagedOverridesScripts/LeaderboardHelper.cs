@@ -6,7 +6,7 @@ using EvneDor.Leaderboards;
 using EvneDor.Leaderboards.Ranked;
 using EvneDor.Leaderboards.Standard;
 using UnityEngine.SocialPlatforms;
-using EvneDor.MiderelTrollRace2;
+using Leaderboard = EvneDor.MiderelTrollRace2.Leaderboard;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 
 /// <summary>
@@ -328,7 +328,7 @@ public class LeaderboardHelper
     /// Sends a request to the server for the Leaderboard information
     public static void GetRankedLeaderboard(bool lDescending, System.Action<WeeklyRankedLeaderboardResponse> lCallback)
     {
-      GetRankedLeaderboard lTask = new GetRankedLeaderboard() {
+      var lTask = new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetRankedLeaderboard() {
         Ascending = false,
         LeaderboardKey = "BestScore",
         UserBuffer = 5, 
@@ -379,7 +379,7 @@ public class LeaderboardHelper
     /// </summary>
     public static void RequestServerRanksList()
     {
-      GetRanksList lTask = new GetRanksList
+      var lTask = new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetRanksList
       {
         LeaderboardKey = "BestScore",
         fuzznetRequestCompleteCallback = delegate (FuzzNetRequest lReq)

@@ -1,8 +1,8 @@
 using UnityEngine;
-using EvneDor.Anno;
+//using EvneDor.Anno;
 using EvneDor.MiderelTrollRace2.StoreItems;
-using EvneDor.MiderelTrollRace2.Enums;
-using EvneDor.MiderelTrollRace2.GameModes.EndlessRun.Messages.MessageTypes;
+//using EvneDor.MiderelTrollRace2.Enums;
+//using EvneDor.MiderelTrollRace2.GameModes.EndlessRun.Messages.MessageTypes;
 using MellaTo;
 using EvneDor.Store.Core;
 

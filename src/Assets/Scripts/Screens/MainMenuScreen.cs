@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using EvneDor;
-using EvneDor.Attributes.State;
+//using EvneDor.Attributes.State;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using Object = UnityEngine.Object;

@@ -10,7 +10,7 @@ using EvneDor.Leaderboards.Standard;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.MiderelTrollRace2.Gifting;
 
-using Logging = EvneDor.Logging;
+//using Logging = EvneDor.Logging;
 using BrivaRo.Metrics;
 
 public class GiftBoxGive : UISingletonScreen<GiftBoxGive>

@@ -1,4 +1,4 @@
-using EvneDor.MiderelTrollRace2;
+using DailyEventBulletins = EvneDor.MiderelTrollRace2.DailyEventBulletins;
 using EvneDor.Store.Core;
 using UnityEngine;
 

@@ -252,7 +252,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
 	#region Debugging
 	public void RequestDebugOffsetBulletin(long pOffsetMilliseconds) {
 		ResetSeen();
-		EvneDor.BulletinManager.Instance.RequestBulletins(pOffsetMilliseconds);
+		BulletinManager.Instance.RequestBulletins(pOffsetMilliseconds);
 	}
 
 
@@ -276,7 +276,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
             GUILayout.EndHorizontal();
             GUILayout.Space(2f);
 
-			if (!EvneDor.BulletinManager.Instance.bulletinsEnabled)
+			if (!BulletinManager.Instance.bulletinsEnabled)
 			{
 				GUILayout.Label("[ BULLETINS DISABLED UNTIL MIDEREL UNLOCKED ]");
 			}

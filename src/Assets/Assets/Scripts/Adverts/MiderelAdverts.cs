@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using BrivaRo.Adverts;
-using EvneDor.AdPriority;
+using AdPriority = EvneDor.AdPriority.AdPriority;
 
 public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts>
 {

@@ -1,6 +1,7 @@
 using Fuzz.Game;
 using Fuzz.UI;
 using EvneDor;
+using MiderelTrollRace2 = EvneDor.MiderelTrollRace2;
 using BrivaRo.Adverts;
 using BrivaRo.Metrics;
 using BrivaRo.Utils;
