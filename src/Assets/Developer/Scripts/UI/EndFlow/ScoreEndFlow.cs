@@ -1,4 +1,5 @@
 using EvneDor;
+using MiderelTrollRace2 = EvneDor.MiderelTrollRace2;
 using BrivaRo.Adverts;
 using BrivaRo.Metrics;
 using System.Collections;
