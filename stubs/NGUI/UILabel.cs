@@ -6,6 +6,7 @@ public class UILabel : UIWidget
     [SerializeField] private string m_Text;
     [SerializeField] private UIFont m_Font;
     [SerializeField] private int m_FontSize = 16;
+    [SerializeField] private Color m_GradientBottom = Color.white;
 
     public string text
     {
@@ -23,5 +24,11 @@ public class UILabel : UIWidget
     {
         get { return m_FontSize; }
         set { m_FontSize = value; }
+    }
+
+    public Color gradientBottom
+    {
+        get { return m_GradientBottom; }
+        set { m_GradientBottom = value; }
     }
 }

@@ -40,6 +40,11 @@ namespace UnityEngine
             Console.Out.WriteLine("Exception: " + exception);
         }
 
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
         public static void Break()
         {
         }

@@ -186,6 +186,11 @@ namespace UnityEngine
             return lResult.ToArray();
         }
 
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            return Array.FindAll(GetComponentsInChildren<Component>(includeInactive), type.IsInstanceOfType);
+        }
+
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
         {
             result.Clear();

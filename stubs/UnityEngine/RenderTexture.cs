@@ -32,5 +32,9 @@ namespace UnityEngine
         public void DiscardContents()
         {
         }
+
+        public void DiscardContents(bool discardColor, bool discardDepth)
+        {
+        }
     }
 }
