@@ -64,7 +64,7 @@ public class AudioPoolManager : SingletonMonoBehaviour<AudioPoolManager>
         }
 
         var lDist = 0f;
-        if (MiderelController.Instance.BoostState != MiderelController.eBoostState.NO_BOOST)
+        if (MiderelController.Instance.BoostState != MiderelController.eBoostState.None)
         {
             lDist = MiderelController.Instance.m_MiderelTransform.position.y;
         }

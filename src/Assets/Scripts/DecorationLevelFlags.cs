@@ -10,6 +10,8 @@ using System;
 [Flags]
 public enum DecorationLevelFlags
 {
+    NotSet = 0,
+    kEverywhereEverySetting = int.MaxValue,
     Fastest = 0x0001,
     Fast = 0x0002,
     Simple = 0x0004,

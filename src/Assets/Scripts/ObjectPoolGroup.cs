@@ -7,7 +7,7 @@ public class ObjectPoolGroup : MonoBehaviour
 {
     Dictionary<System.Type, AssetPool> assetPools = new Dictionary<System.Type, AssetPool>();
 
-    public AssetPool AddAssetPool(System.Type pType, UnityEngine.Object pReferenceObject, int pTargetInstances)
+    public AssetPool AddAssetPool(System.Type pType, UnityEngine.Object pReferenceObject, int pTargetInstances = 0)
     {
         Transform poolHolder = new GameObject(pReferenceObject.name).transform;
         poolHolder.parent = transform;

@@ -28,7 +28,7 @@ public class SpeedTimeCurve : MonoBehaviour
         return Mathf.Lerp(speedMin, speedMax, timeSpeedCurve.Evaluate(pTime / speedRampDuration));
     }
 
-    public AnimationCurve CreateSpeedDistanceCurve(int pSamples)
+    public AnimationCurve CreateSpeedDistanceCurve(int pSamples = 100)
     {
         return CreateCurveOfArea(timeSpeedCurve,0.0f,1.0f,pSamples
             ,0.0f, speedMin,speedRampDuration,speedMax- speedMin);

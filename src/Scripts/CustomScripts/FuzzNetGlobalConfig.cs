@@ -88,7 +88,7 @@ public class Generic {
 		}
 	}
 
-	public static void HideChildren(Transform lTransform, bool lShow)
+	public static void HideChildren(Transform lTransform, bool lShow = false)
 	{
 		if (lTransform != null && lTransform.childCount > 0) {
 			Transform transform = null;

@@ -912,7 +912,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
                                                         LayerCategory.None,LayerCategory.None,LayerCategory.None,
                                                         null,
                                                         null,
-                                                        ignoreRepeatingZoneLayers ? QueueConstructor.ErrorReport.IgnoreTimedLaneItemsDuplicateError | QueueConstructor.ErrorReport.IgnoreLaneItemsDuplicate : QueueConstructor.ErrorReport.All);
+                                                        ignoreRepeatingZoneLayers ? QueueConstructor.ErrorReport.IgnoreTimedLaneItemsDuplicateError | QueueConstructor.ErrorReport.IgnoreLaneItemsDuplicate : QueueConstructor.ErrorReport.Any);
 
         targetLength -= bmeshLength;
         queueLength += bmeshLength;

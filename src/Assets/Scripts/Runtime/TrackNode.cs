@@ -318,7 +318,7 @@ public class TrackNode : MonoBehaviour
         return -1;
     }
 
-    public void ConnectChild(TrackNode childNode, int outputId, int childTrackInputId)
+    public void ConnectChild(TrackNode childNode, int outputId = 0, int childTrackInputId = 0)
     {
         childNodes[outputId] = childNode;
         childNode.parentNode = this;
@@ -476,7 +476,7 @@ public class TrackNode : MonoBehaviour
             }
         }
     }
-    public int FindMaxDepth(int currentDepth)
+    public int FindMaxDepth(int currentDepth = 0)
     {
         currentDepth += 1;
         int maxDepth = currentDepth;

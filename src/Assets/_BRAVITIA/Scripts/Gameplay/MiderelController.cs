@@ -1811,7 +1811,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
         lMaxY = 0.0f;
 		float z = 0;
 
-        if (lJumpType == JumpPathData.eJumpType.NormalJump)
+        if (lJumpType == JumpPathData.eJumpType.Standard)
         {
             while (lY >= 0.0f)
             {
@@ -1874,7 +1874,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
         }
 
         // Calcuate Exact Floor Intersect
-        if (lCalcExactFloorIntersect && lJumpType == JumpPathData.eJumpType.NormalJump)
+        if (lCalcExactFloorIntersect && lJumpType == JumpPathData.eJumpType.Standard)
         {
             float lYPrev = lList[lList.Count - 1].y;
             float lPerc = Mathf.Abs((0.0f - lYPrev) / (lY - lYPrev));

@@ -156,7 +156,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 			float distanceToJumpEnd = pDistViewToMiderel - localJumpPos[localJumpPos.Count - 1].z;
 			if (distanceToJumpEnd > 0f - SingletonMonoBehaviour<PickupManager>.Instance.PlaceholderPickupSelectionRange && distanceToJumpEnd < pAssetRangeAhead)
 			{
-				int selectedIndex = SingletonMonoBehaviour<PlaceholderPickupMgr>.Instance.SelectAndPlaceInTrack(SingletonMonoBehaviour<MiderelController>.Instance.Distance - distanceToJumpEnd, data.placeholderPickups, pSelectRandom: true);
+				int selectedIndex = SingletonMonoBehaviour<PlaceholderPickupMgr>.Instance.SelectAndPlaceInTrack(SingletonMonoBehaviour<MiderelController>.Instance.Distance - distanceToJumpEnd, data.placeholderPickups, true);
 				if (selectedIndex == -2 || (selectedIndex == -1 && string.IsNullOrEmpty(data.fallbackPlaceholderPickup)))
 				{
 					pickupState = PlaceholderPickupState.NoPickup;

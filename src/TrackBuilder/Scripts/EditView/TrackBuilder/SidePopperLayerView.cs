@@ -189,8 +189,8 @@ public class SidePopperLayerView : TrackObjectLayerView
 				Quaternion.identity;
 
 			// Calc the start and the end bounds to understand the model bounds at each portal.
-			Matrix4x4 startMat = Matrix4x4.TRS(data.startOffset + data.splineOffsetPos, rot * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
-			Matrix4x4 endMat = Matrix4x4.TRS(data.endOffset + data.splineOffsetPos, rot * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
+			Matrix4x4 startMat = Matrix4x4.TRS(data.startOffset + (Vector3)data.splineOffsetPos, rot * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
+			Matrix4x4 endMat = Matrix4x4.TRS(data.endOffset + (Vector3)data.splineOffsetPos, rot * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
 			Bounds startBounds = GameObject_Bounds.MeshBounds(meshFilters, startMat * model.transform.worldToLocalMatrix);
 			Bounds endBounds = GameObject_Bounds.MeshBounds(meshFilters, endMat * model.transform.worldToLocalMatrix);
 

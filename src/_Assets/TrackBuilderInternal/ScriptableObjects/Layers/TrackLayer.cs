@@ -774,7 +774,7 @@ public class TrackLayer : MonoBehaviour, ValidationUtility.IValidatable
         Partial,
     }
 
-    public static bool IsInRange(ITrackObjectData pData, float pTrackLayerScale, float pDistToMiderel, float pRangeAhead, float pRangeBehind, RangeType pRangeType)
+    public static bool IsInRange(ITrackObjectData pData, float pTrackLayerScale, float pDistToMiderel, float pRangeAhead, float pRangeBehind, RangeType pRangeType = RangeType.Partial)
     {
         if (pRangeType == RangeType.Partial)
         {

@@ -16,6 +16,8 @@ public class QueueConstructor
     public enum ErrorReport
     {
         Any = 0xFFFF,
+        IgnoreLaneItemsDuplicate = Any & ~LaneItemsRepeated,
+        IgnoreTimedLaneItemsDuplicateError = IgnoreLaneItemsDuplicate,
         NoLaneItemsAvailable = 1,
         NoTracksAvailable = 1 << 1,
         LaneItemsRepeated = 1 << 2

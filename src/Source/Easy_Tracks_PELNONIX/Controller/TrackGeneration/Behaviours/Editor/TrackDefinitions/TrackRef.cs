@@ -275,7 +275,7 @@ public partial class TrackRefBase : MonoBehaviour
         foreach (var mf in splineGuides)
         {
             var newSpline = TrackRefSpline.CreateDefault();
-            CreateSplineFromTriStrip.Create(newSpline, mf.sharedMesh, mf.transform, 0, 0, calculateTangents:true, flippedDirection:flippedDirection);
+            CreateSplineFromTriStrip.Create(newSpline, mf.sharedMesh, mf.transform, 0, 0, flippedDirection:flippedDirection);
             newSpline.name = mf.name;
             newSpline.transform.parent = laneSplineGroup;
             guideMeshes.Add(newSpline);
@@ -428,7 +428,7 @@ public partial class TrackRefBase : MonoBehaviour
         }
     }
 
-    public void ConnectOutputTo(int outputId, TrackRefBase target, int targetInputId, CurvyConnection.SyncMode syncMode, CurvyConnection.HeadingMode headingMode)
+    public void ConnectOutputTo(int outputId, TrackRefBase target, int targetInputId, CurvyConnection.SyncMode syncMode = CurvyConnection.SyncMode.SyncPos, CurvyConnection.HeadingMode headingMode = CurvyConnection.HeadingMode.Sharp)
     {
         outputs[outputId].ConnectTo(target.inputs[targetInputId], syncMode, headingMode);
     }
