@@ -56,7 +56,7 @@ public class NonExpandableLayout : MonoBehaviour
         m_SingleIAP.SetActive(false);
         m_SingleEarn.SetActive(true);
 
-        m_PriceRewardLabel.Set(lButtonValue.ToString(), lButtonSprite.Equals("Icon_Graphic_MysteryBox_green") ? PriceRewardLabel.PriceRewardType.Key : PriceRewardLabel.PriceRewardType.Coins, lButtonSprite);
+        m_PriceRewardLabel.Set(lButtonValue.ToString(), lButtonSprite.Equals("Icon_Graphic_MysteryBox_green") ? PriceRewardLabel.PriceRewardType.GreenDice : PriceRewardLabel.PriceRewardType.Coins, lButtonSprite);
         // Special case; don't add sounds to our video ad buttons, because they get special overridden sounds.
         if(lItem != null)
             ShopPage.Instance.SetupBuyButtonSounds(m_SingleButton.GetComponentInChildren<UIButton>(), lItem);

@@ -106,7 +106,7 @@ public class UsernameEntryPage : UISingletonScreen<UsernameEntryPage>
                                     Message.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error_Title.ToString()),
                                         LocalisationManager.Instance.GetLocalisation(LocalisationEnum.UsernameAlreadyTaken.ToString()));
                                 }
-                                else if (GameController.Instance.state == GameController.State.MainMenu || GameController.Instance.state == GameController.State.None)
+                                else if (GameController.Instance.state == GameController.State.MainMenu || GameController.Instance.state == GameController.State.Null)
                                 {
                                     Message.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error_Title.ToString()),
                                         LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error_Connectivity.ToString()),

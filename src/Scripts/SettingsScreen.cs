@@ -310,7 +310,7 @@ public class SettingsScreen : UISingletonScreen<SettingsScreen>
     {
         if (GameController.Instance.tutorialComplete)
         {
-            User.Instance.SetSetting<int>("Tutorial_Tilt", 0);
+            User.Instance.SetSetting("Tutorial_Tilt", 0);
             GameController.Instance.ResetTutorial();
 
             Message.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.TutorialTitle.ToString()), LocalisationManager.Instance.GetLocalisation(LocalisationEnum.TutorialReset.ToString()));
@@ -398,7 +398,7 @@ public class SettingsScreen : UISingletonScreen<SettingsScreen>
 
     private void _TriggerRename(StoreItem lCost = null)
     {
-        UsernameEntryPage.Instance.SetConfirmSoundType((lCost == null) ? UsernameEntryPage.SoundType.Free : UsernameEntryPage.SoundType.Paid);
+        UsernameEntryPage.Instance.SetConfirmSoundType((lCost == null) ? UsernameEntryPage.SoundType.Regular : UsernameEntryPage.SoundType.Gem);
         UsernameEntryPage.Instance.ShowMenu((bool lSuccess) =>
         {
             if (lSuccess)

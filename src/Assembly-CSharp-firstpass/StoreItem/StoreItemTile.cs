@@ -213,7 +213,7 @@ public class StoreItemTile : MonoBehaviour
         string lReward = "";
         string lIcon = "";
 
-        if(m_EarnData.rewardType == ShopBase.RewardType.Coins)
+        if(m_EarnData.rewardType == ShopBase.EarnCoinsData.ERewardType.Coins)
         {
             lIcon = "Icon_Graphic_Coin";
             lReward = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(m_EarnData.localisationID + "Desc");
@@ -417,7 +417,7 @@ public class StoreItemTile : MonoBehaviour
                         {
                             m_HackyClickStopper = Time.frameCount;
                             Application.OpenURL(m_EarnData.url);
-                            if(m_EarnData.rewardType == ShopBase.RewardType.Coins)
+                            if(m_EarnData.rewardType == ShopBase.EarnCoinsData.ERewardType.Coins)
                             {
                                 SingletonMonoBehaviour<User>.Instance.IncrementSetting("Currency_Coins", m_EarnData.reward);
                             }
@@ -574,7 +574,7 @@ public class StoreItemTile : MonoBehaviour
                     int lCurrentTokens = 0;
                     SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out lCurrentTokens);
                     int lToAdd = Mathf.Min(m_WaterfallData.reward, SingletonMonoBehaviour<CharacterManager>.Instance.MaxTokens - lCurrentTokens);
-                    SingletonMonoBehaviour<MiderelController>.Instance.AddTokens(lToAdd);
+                    SingletonMonoBehaviour<MiderelController>.Instance.AddTokens(lToAdd, true);
                     break;
                 default:
                     Debug.LogError("Unhandled reward type " + m_WaterfallData.rewardType);

@@ -187,7 +187,7 @@ public class FFWindow : MonoBehaviour
 		FFWindowManager.Instance.m_WindowAudioIn.PlayClip(1.0f);
 	}
 
-	public void CloseWindow(string lPanel)
+	public void CloseWindow(string lPanel = "")
 	{
 		m_ClosePanel = lPanel;
 

@@ -107,6 +107,8 @@ public enum LocalisationEnum
 		Celebrity_Scoop_Objective,
 		Celebrity_Scoop_Subheader,
 		CelebrityScoopInstructionShort,
+		CelebScoop_OfferItem,
+		CelebScoop_OfferOutfit,
 		Challenge,
 		Challenge_Beat,
 		Challenge_ByBeatingCoins,

@@ -6,7 +6,7 @@ public class ShuffleBag<T>
 	private T[] m_bag;
 	private int m_cursor = -1;
 	
-	public ShuffleBag(T[] array)
+	public ShuffleBag(params T[] array)
 	{
 		m_random = new System.Random();
 		m_bag = array;

@@ -18,7 +18,7 @@ public class GenericInAppPurchasePlatform : MonoBehaviour
     public event InAppPurchaseManager.PurchaseSuccessDelegate OnPurchaseSuccess;
     public event InAppPurchaseManager.PurchaseFailureDelegate OnPurchaseFailure;
 
-    protected void FirePurchaseSuccessEvent(string productId, string countryCode, double price, string receipt, string signature)
+    protected void FirePurchaseSuccessEvent(string productId, string countryCode, double price, string receipt, string signature = null)
     {
         OnPurchaseSuccess(productId, countryCode, price, receipt, signature);
     }

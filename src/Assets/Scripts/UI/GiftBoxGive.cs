@@ -107,7 +107,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 				if ( lReq.fuzznetError != null )
 				{
 					Debug.LogError( "[GiftBoxGive] Could not get friendslist. Error: " + lReq.fuzznetError.message );
-					if (GameController.Instance.state == GameController.State.MainMenu || GameController.Instance.state == GameController.State.Init)
+					if (GameController.Instance.state == GameController.State.MainMenu || GameController.Instance.state == GameController.State.Null)
 					{
 						UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error.ToString()), LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error_Connectivity.ToString()));
 					}

@@ -56,7 +56,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 			// Start showing the cards and play the tween
 			cardDisplay.OnCardSlideComplete -= _CardSlideComplete;
 			cardDisplay.OnCardSlideComplete += _CardSlideComplete;
-			cardDisplay.Init( m_CompletedMissions.ToArray( ), showPoints: false, showGem: true );
+			cardDisplay.Init( m_CompletedMissions.ToArray( ), false, true );
 			
 			
 		}
@@ -235,7 +235,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 		
 		// Increase the progress
 		MissionManager.Instance.IncreaseMissionScore( 1 );
-		m_MissionPage.RefreshLevel( animate: false );
+		m_MissionPage.RefreshLevel( false );
 		
 		// Check if we've completed the mission.
 		var lMission = m_CompletedMissions[ 0 ];
@@ -333,7 +333,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 					MissionManager.Instance.AwardBonus( m_CompletedMissions[i] );
 					MissionManager.Instance.IncreaseMissionScore( m_CompletedMissions[i].GetPoints( ) - m_PointCounter );
 					m_PointCounter = 0;
-					m_MissionPage.RefreshLevel( animate: false );
+					m_MissionPage.RefreshLevel( false );
 				}
 			}
 			
@@ -344,7 +344,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 			Generic.DestroyChildren( m_AnimatedBallContainer );
 			
 			// Refresh the missions so that the points are restarted if the levels completed
-			m_MissionPage.RefreshLevel( animate: false );
+			m_MissionPage.RefreshLevel( false );
 			
 			m_CompletedMissions.Clear( );
 		}

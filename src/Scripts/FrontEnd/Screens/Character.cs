@@ -175,17 +175,17 @@ public class Character : UISingletonScreen<Character>
 	{
 		CLoseLastWindow();
 		base.HideMenu();
-		DisplayPanel("CharacterScreenLeft", typeBool: false);
-		DisplayPanel("CharacterScreenRight", typeBool: false);
-		DisplayPanel("CharacterScreenTop", typeBool: false);
-		DisplayPanel("CharacterScreenBottom", typeBool: false);
+		DisplayPanel("CharacterScreenLeft", false);
+		DisplayPanel("CharacterScreenRight", false);
+		DisplayPanel("CharacterScreenTop", false);
+		DisplayPanel("CharacterScreenBottom", false);
 		HideNavigationButtons();
 		Generic.DestroyChildren(m_ItemGrids[2]);
 		Generic.DestroyChildren(m_ItemGrids[1]);
 		Generic.DestroyChildren(m_ItemGrids[0]);
 		if (!string.IsNullOrEmpty(m_OpenInforWindow))
 		{
-			DisplayPanel(m_OpenInforWindow, typeBool: false);
+			DisplayPanel(m_OpenInforWindow, false);
 			m_OpenInforWindow = null;
 		}
 		SingletonMonoBehaviour<CharacterManager>.Instance.RefreshCharacter();

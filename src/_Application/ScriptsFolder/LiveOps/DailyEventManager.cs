@@ -49,7 +49,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
 		GameController.Instance.OnEndlessWillStart +=
 		pTheme =>
 			{
-				if(currentEvent != null && currentEvent.type == DailyEvent.EventType.CATCH_CHARACTER)
+				if(currentEvent != null && currentEvent.type == eDailyEventType.CharacterBonus)
 				{
 					var eventBonus = (DailyEventCharacterBonus) currentEvent.bulletin;
 
@@ -176,7 +176,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
 	void Update()
 	{
 		var s = GameController.Instance.state;
-		if(s == GameController.State.Endless_Results || s == GameController.State.Invalid || s == GameController.State.LoadingSplash)
+		if(s == GameController.State.Result || s == GameController.State.Null || s == GameController.State.Loading)
 		{
 			//wait until we're back at the start menu to mark events as ended if this was triggered by the world reset
 			return;

@@ -109,7 +109,7 @@ public class CutsceneManager : SingletonMonoBehaviour<CutsceneManager>
 	}	
 
 	// Control
-	public void PlayCutscene(string lName, bool lCamera)
+	public void PlayCutscene(string lName, bool lCamera = false)
 	{		
 		CutsceneItem localItem = FindCutecene(lName);	
 		

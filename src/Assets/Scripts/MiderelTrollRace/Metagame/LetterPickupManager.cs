@@ -272,7 +272,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
     public int GetRewardValue()
     {
-        if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.eDailyChallengeReward.COINS)
+        if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins)
         {
             return SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].quantity;
         }
@@ -287,7 +287,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
         }
         if (m_letterProgress >= CurrentWord.Length)
         {
-            if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.eDailyChallengeReward.COINS)
+            if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins)
             {
                 int reward = SingletonMonoBehaviour<GameController>.Instance.dailyRewards[DailyChallengeIndexSafe].quantity * (lDouble ? 2 : 1);
                 SingletonMonoBehaviour<User>.Instance.IncrementSetting("Currency_Coins", reward);

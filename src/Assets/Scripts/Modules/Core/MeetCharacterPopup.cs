@@ -130,7 +130,7 @@ public class MeetCharacterPopup : UISingletonScreen<MeetCharacterPopup>, IMessag
     public void SetupCharacterForPopup()
     {
         string lCharacter = string.Format("{0}Character", CharacterManager.Instance.CharacterAssetNames[(int)m_CharacterData.characterId]);
-        m_CharacterHandler.SetupCharacterForPopup(m_CharacterData.displayData, m_CharacterData.characterId, lCharacter + "_" + m_CharacterData.outfit);
+        m_CharacterHandler.SetupCharacterForPopup(m_CharacterData.displayData, m_CharacterData.characterId, lCharacter + "_" + m_CharacterData.outfit, "", "");
     }
 
     #region Debugging

@@ -213,13 +213,10 @@ namespace BrivaRo.Adverts
             _LoadCachedPriorityList();
 
             //Create our request for new priority data
-            AdPriority.AdPriority.GetAdPriority lPriorityRequest = new AdPriority.AdPriority.GetAdPriority();
+            AdPriority.AdPriority.GetAdPriority lPriorityRequest = new AdPriority.AdPriority.GetAdPriority("android");
 			User lUser = User.Instance;
-			FuzzNetRequest lRequest = m_FuzzNet.CreateRequest(lPriorityRequest);
-			lRequest.UseHeader(ConnectWithPlus.CONNECT_WITH_PLUS_HEADER);
-			lRequest.UseHeader(lUser.UserHeader);
-			lRequest.UseHeader(Device.DeviceHeader);
-			m_FuzzNet.Send(lRequest,(request) => 
+			FuzzNetRequest lRequest = lPriorityRequest;
+			lRequest.fuzznetRequestCompleteCallback = (request) =>
             {
                 if (request.fuzznetError != null)
                 {
@@ -246,7 +243,8 @@ namespace BrivaRo.Adverts
                     DebugLogWarning("Failed to return PriorityResponse object.");
                     _LoadCachedPriorityList();
                 }
-            });
+            };
+			m_FuzzNet.Send(lRequest, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
         }
 
         void _LoadCachedPriorityList()

@@ -52,7 +52,7 @@ public class MysteryBoxPrizePopup : UISingletonScreen< MysteryBoxPrizePopup > {
 		for (var i = 0; i < MysteryBoxManager.Instance.mysteryBoxPrizes.m_rarities.Count; i++)
 		{
 			MysteryBoxPrizeDistribution.Rarities rarity = MysteryBoxManager.Instance.mysteryBoxPrizes.m_rarities[i];
-			if (rarity.jackpotType == MysteryBoxPrizeDistribution.eJackPotType.NoJackpot)
+			if (rarity.jackpotType == MysteryBoxPrizeDistribution.eJackPotType.None)
 			{
 				PopulatePanel(rarity, grids[setNum++]);
 			}

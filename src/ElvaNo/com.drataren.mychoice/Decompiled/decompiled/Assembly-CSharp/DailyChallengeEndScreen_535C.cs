@@ -91,7 +91,7 @@ public class DailyChallengeEndScreen : EndFlowPage<DailyChallengeEndScreen>
 		{
 			yield return null;
 		}
-		if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[SingletonMonoBehaviour<LetterPickupManager>.Instance.DailyChallengeIndexSafe].rewardType == GameController.RewardType.COINS)
+		if (SingletonMonoBehaviour<GameController>.Instance.dailyRewards[SingletonMonoBehaviour<LetterPickupManager>.Instance.DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins)
 		{
 			this.m_DoubleButton.SetActive(SingletonMonoBehaviour<MiderelAdverts>.Instance.IsAdSectorAvailable(MiderelAdverts.AdSector.DOUBLE_VIDEO));
 			this.m_CollectButton.SetActive(true);

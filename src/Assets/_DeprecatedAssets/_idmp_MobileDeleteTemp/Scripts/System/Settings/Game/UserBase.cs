@@ -120,7 +120,7 @@ public class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase<T> {
 #endregion
 
 #region COMMON INCREMENT / DECREMENT.
-	public int IncrementSetting(string lKey, int lValue) {
+	public int IncrementSetting(string lKey, int lValue = 1) {
 		int lUpdatedValue;
 
 		this.GetSetting(lKey, out lUpdatedValue);
