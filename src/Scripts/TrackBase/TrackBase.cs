@@ -987,7 +987,7 @@ public class TrackBase
         public float dynamicEndTf = 1f;
     }
 
-    public class ThemedAssetFactory : IThemedAssetPool
+    public class ThemedAssetFactory : IThemedAssetPool, IAssetPool
     {
         public ResourceMan.Context themeContext;
 
