@@ -18,10 +18,5 @@ namespace UnityEngine
                 PlayerLoop.OnEnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && gameObject.activeInHierarchy; }
-        }
     }
 }

@@ -54,11 +54,6 @@ namespace UnityEngine
             PlayerLoop.Invoke(this, methodName, time, -1f);
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            PlayerLoop.Invoke(this, methodName, time, repeatRate);
-        }
-
         public void CancelInvoke()
         {
             PlayerLoop.CancelInvoke(this, null);
