@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.StoreItems;
+using EvneDor.Store.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Jobs 13, 14 and 17: the shop's popups buying with gems, the in-app purchases behind the billing that answers
+    // unpaid, and the characters, outfits and boards chosen.
+    public class ShopTests : Player
+    {
+        private GameObject m_Root;
+
+        // The UI root with the named panels and the managed labels, the managers the game keeps beside it.
+        private UI Stage(params string[] pPanels)
+        {
+            m_Root = new GameObject("UI Root");
+            foreach (string lPanel in pPanels)
+            {
+                Child(m_Root, lPanel).AddComponent<UIPanel>();
+            }
+            Child(m_Root, "ManagedLabel MainMenuBoards").AddComponent<UILabel>();
+            new GameObject("User").AddComponent<User>();
+            new GameObject("LocalisationManager").AddComponent<LocalisationManager>();
+            GameObject lGame = new GameObject("GameController");
+            lGame.AddComponent<MoonBug>();
+            lGame.AddComponent<GameController>();
+            new GameObject("StoreManager").AddComponent<StoreManager>();
+            return Child(m_Root, "UI").AddComponent<UI>();
+        }
+
+        private static GameObject Child(GameObject pParent, string pName)
+        {
+            GameObject lChild = new GameObject(pName);
+            lChild.transform.parent = pParent.transform;
+            return lChild;
+        }
+
+        private T Screen<T>(string pPanel, params string[] pLabels) where T : MonoBehaviour
+        {
+            T lScreen = m_Root.transform.Find(pPanel).gameObject.AddComponent<T>();
+            foreach (string lLabel in pLabels)
+            {
+                typeof(T).GetField(lLabel).SetValue(lScreen, Child(lScreen.gameObject, lLabel).AddComponent<UILabel>());
+            }
+            return lScreen;
+        }
+
+        // The prefab's parts: each empty serialised object or component field of the game's own components gets a child.
+        private static T Built<T>(GameObject pObject) where T : Component
+        {
+            T lComponent = pObject.AddComponent<T>();
+            Fill(lComponent);
+            return lComponent;
+        }
+
+        private static void Fill(Component pComponent)
+        {
+            foreach (FieldInfo lField in pComponent.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type lType = lField.FieldType;
+                if ((lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) && lField.GetValue(pComponent) == null && !lType.IsAbstract
+                    && (lType == typeof(GameObject) || typeof(Component).IsAssignableFrom(lType)))
+                {
+                    GameObject lChild = Child(pComponent.gameObject, lField.Name);
+                    Component lPart = lType == typeof(GameObject) ? null : lChild.AddComponent(lType);
+                    lField.SetValue(pComponent, lPart != null ? (object)lPart : lChild);
+                    if (lPart != null && lType.Assembly == typeof(UI).Assembly)
+                    {
+                        Fill(lPart);
+                    }
+                }
+            }
+        }
+
+        private static int Setting(string pName)
+        {
+            int lValue;
+            User.Instance.GetSetting(pName, out lValue);
+            return lValue;
+        }
+
+        private static StoreItem Item(int pId, string pName, StoreCostPackage pCost, StoreRewardPackage pReward)
+        {
+            return new StoreItem { ItemId = pId, Name = pName, ItemEnabled = true, Consumable = true, Costs = new[] { pCost }, Rewards = new[] { pReward } };
+        }
+
+        // Job 13 and 14: out of gems, the need-more popup offers a gem pack whose buy button goes to the billing, which
+        // answers unpaid; a purchase reported paid waits on the server's receipt check, which offline never answers.
+        [Fact]
+        public void TheSkateboardPopupBuysWithGemsAndTheGemPackItOffersIsNeverPaid()
+        {
+            UI lUI = Stage("SkateboardPopup", "NeedMorePopup", "Shop", "Wait");
+            FuzzNetWWWSpool lSpool = new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
+            GameObject lBilling = new GameObject("InAppPurchase");
+            lBilling.AddComponent<GooglePlayInAppPurchasePlatform>();
+            lBilling.AddComponent<InAppPurchaseManager>();
+            lBilling.AddComponent<InAppPurchaseRewardManager>();
+            GameController.Instance.selnoRelter = new AuthenticatedFuzzNetter(new List<string>());
+            User.Instance.SetSetting("Currency_Gems", 25);
+            StoreItem lPack = Item(301, "Skateboard_1", new GemPackage { Gems = 10 }, new SkateboardRewardPackage { Count = 3 });
+            StoreItem lGems = Item(401, "Gems_2", new InAppPurchaseCost { GooglePlay = "gem_pile" }, new GemRewardPackage { Gems = 50 });
+            GameController.Instance.OnStoreDataCacheManagerReady(new GetStoreFrontsResponse { StoreFronts = new[] {
+                new StoreFront { Name = "Boosts", Items = new[] { lPack } }, new StoreFront { Name = "Currency", Items = new[] { lGems } } } });
+            m_Root.transform.Find("Shop").gameObject.AddComponent<ShopPage>();
+            SkateboardPopup lPopup = Screen<SkateboardPopup>("SkateboardPopup", "quantityRemain", "priceTag");
+            lPopup.priceIcon = lPopup.gameObject.AddComponent<UISprite>();
+            NeedMorePopup lNeedMore = Screen<NeedMorePopup>("NeedMorePopup", "m_title", "m_msg");
+            lNeedMore.m_dialogIcon = lNeedMore.gameObject.AddComponent<UISprite>();
+            lNeedMore.m_ItemTile = Built<StoreItemTile>(Child(lNeedMore.gameObject, "Tile"));
+            UIButton lBuy = Child(lNeedMore.m_ItemTile.transform.Find("m_NonExpandableGroup/m_SingleButton").gameObject, "Buy").AddComponent<UIButton>();
+            bool lFailed = false;
+            StoreManager.Instance.PurchaseFailed += () => lFailed = true;
+
+            lPopup.ShowMenu();
+            Assert.Equal("10", lPopup.priceTag.text);
+            Assert.Equal("0", lPopup.quantityRemain.text);
+            lPopup.PurchaseProduct();
+            lPopup.PurchaseProduct();
+            Assert.Equal(5, Setting("Currency_Gems"));
+            Assert.Equal(6, Setting("Boost_Skateboard"));
+            Assert.Equal("6", lPopup.quantityRemain.text);
+            Assert.Equal("6", lUI.GetLabel("ManagedLabel MainMenuBoards").text);
+
+            lPopup.PurchaseProduct();
+            Assert.Equal(5, Setting("Currency_Gems"));
+            Assert.True(lNeedMore.IsScreenActive);
+            Assert.Equal("Icon_Graphic_Gem", lNeedMore.m_dialogIcon.spriteName);
+            Assert.Same(lGems, lNeedMore.m_ItemTile.StoreItem);
+
+            lBuy.SendMessage("OnClick");
+            Assert.True(lFailed);
+            Assert.False(lUI.GetPanel("Wait").gameObject.activeSelf);
+            Unibiller.CompletePurchaseForTest("gem_pile", "receipt");
+            Assert.Equal(1, lSpool.Count);
+            Assert.Equal(5, Setting("Currency_Gems"));
+            Assert.Equal(6, Setting("Boost_Skateboard"));
+            Assert.True(lNeedMore.IsScreenActive);
+        }
+    }
+}
