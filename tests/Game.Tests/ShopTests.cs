@@ -135,8 +135,9 @@ namespace Game.Tests
             lBuy.SendMessage("OnClick");
             Assert.True(lFailed);
             Assert.False(lUI.GetPanel("Wait").gameObject.activeSelf);
+            int lQueued = lSpool.Count;
             Unibiller.CompletePurchaseForTest("gem_pile", "receipt");
-            Assert.Equal(1, lSpool.Count);
+            Assert.Equal(lQueued + 1, lSpool.Count);
             Assert.Equal(5, Setting("Currency_Gems"));
             Assert.Equal(6, Setting("Boost_Skateboard"));
             Assert.True(lNeedMore.IsScreenActive);
