@@ -142,5 +142,32 @@ namespace Game.Tests
             Assert.Equal(6, Setting("Boost_Skateboard"));
             Assert.True(lNeedMore.IsScreenActive);
         }
+
+        // Job 17: the tokens that a character gathers unlock, as they reach each price, that character's outfits, each with a toast.
+        [Fact]
+        public void TokensUnlockTheCurrentCharactersOutfitsAsTheyReachTheirPrice()
+        {
+            UI lUI = Stage("Character", "ToastMessage", "MainMenu", "MenuButtons", "CharacterScreenRight");
+            m_Root.transform.Find("Character").gameObject.AddComponent<Character>();
+            new GameObject("ToastManager").AddComponent<ToastManager>();
+            new GameObject("BadgeManager").AddComponent<BadgeManager>();
+            new GameObject("CharacterManager").AddComponent<CharacterManager>().m_CharacterIndex = (int)eAvatar.Miderel;
+            MiderelController lMiderel = new GameObject("Miderel").AddComponent<MiderelController>();
+            StoreItem lCool = Item(501, "MiderelCharacter_Cool", new TokenPackage { Tokens = 5 }, new ObjectTagRewardPackage { Tag = "Miderel" });
+            StoreItem lAgent = Item(502, "MiderelCharacter_Agent", new TokenPackage { Tokens = 10 }, new ObjectTagRewardPackage { Tag = "Miderel" });
+            StoreItem lRon = Item(503, "RonCharacter_Agent", new TokenPackage { Tokens = 3 }, new ObjectTagRewardPackage { Tag = "Ronaldo" });
+            lUI.InitStore(new[] { new StoreFront { Name = "Gear", Items = new[] { lAgent, lCool, lRon } } });
+
+            lMiderel.AddTokens(6, true);
+            Assert.Equal(6, Setting("Tokens_Miderel"));
+            Assert.True(User.Instance.CheckPurchase(501));
+            Assert.False(User.Instance.CheckPurchase(502));
+            Assert.False(User.Instance.CheckPurchase(503));
+            Assert.True(lUI.GetPanel("ToastMessage").gameObject.activeSelf);
+
+            lMiderel.AddTokens(4, true);
+            Assert.True(User.Instance.CheckPurchase(502));
+            Assert.False(User.Instance.CheckPurchase(503));
+        }
     }
 }
