@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using EvneDor;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
@@ -11,79 +9,8 @@ namespace Game.Tests
 {
     // Jobs 13, 14 and 17: the shop's popups buying with gems, the in-app purchases behind the billing that answers
     // unpaid, and the characters, outfits and boards chosen.
-    public class ShopTests : Player
+    public class ShopTests : UIStage
     {
-        private GameObject m_Root;
-
-        // The UI root with the named panels and the managed labels, the managers the game keeps beside it.
-        private UI Stage(params string[] pPanels)
-        {
-            m_Root = new GameObject("UI Root");
-            foreach (string lPanel in pPanels)
-            {
-                Child(m_Root, lPanel).AddComponent<UIPanel>();
-            }
-            Child(m_Root, "ManagedLabel MainMenuBoards").AddComponent<UILabel>();
-            new GameObject("User").AddComponent<User>();
-            new GameObject("LocalisationManager").AddComponent<LocalisationManager>();
-            GameObject lGame = new GameObject("GameController");
-            lGame.AddComponent<MoonBug>();
-            lGame.AddComponent<GameController>();
-            new GameObject("StoreManager").AddComponent<StoreManager>();
-            return Child(m_Root, "UI").AddComponent<UI>();
-        }
-
-        private static GameObject Child(GameObject pParent, string pName)
-        {
-            GameObject lChild = new GameObject(pName);
-            lChild.transform.parent = pParent.transform;
-            return lChild;
-        }
-
-        private T Screen<T>(string pPanel, params string[] pLabels) where T : MonoBehaviour
-        {
-            T lScreen = m_Root.transform.Find(pPanel).gameObject.AddComponent<T>();
-            foreach (string lLabel in pLabels)
-            {
-                typeof(T).GetField(lLabel).SetValue(lScreen, Child(lScreen.gameObject, lLabel).AddComponent<UILabel>());
-            }
-            return lScreen;
-        }
-
-        // The prefab's parts: each empty serialised object or component field of the game's own components gets a child.
-        private static T Built<T>(GameObject pObject) where T : Component
-        {
-            T lComponent = pObject.AddComponent<T>();
-            Fill(lComponent);
-            return lComponent;
-        }
-
-        private static void Fill(Component pComponent)
-        {
-            foreach (FieldInfo lField in pComponent.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type lType = lField.FieldType;
-                if ((lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) && lField.GetValue(pComponent) == null && !lType.IsAbstract
-                    && (lType == typeof(GameObject) || typeof(Component).IsAssignableFrom(lType)))
-                {
-                    GameObject lChild = Child(pComponent.gameObject, lField.Name);
-                    Component lPart = lType == typeof(GameObject) ? null : lChild.AddComponent(lType);
-                    lField.SetValue(pComponent, lPart != null ? (object)lPart : lChild);
-                    if (lPart != null && lType.Assembly == typeof(UI).Assembly)
-                    {
-                        Fill(lPart);
-                    }
-                }
-            }
-        }
-
-        private static int Setting(string pName)
-        {
-            int lValue;
-            User.Instance.GetSetting(pName, out lValue);
-            return lValue;
-        }
-
         private static StoreItem Item(int pId, string pName, StoreCostPackage pCost, StoreRewardPackage pReward)
         {
             return new StoreItem { ItemId = pId, Name = pName, ItemEnabled = true, Consumable = true, Costs = new[] { pCost }, Rewards = new[] { pReward } };
