@@ -11,6 +11,25 @@ namespace Game.Tests
     // unpaid, and the characters, outfits and boards chosen.
     public class ShopTests : UIStage
     {
+        // The pool of window frames that the scene keeps for the FFWindows of the screens.
+        private static void Windows()
+        {
+            GameObject lManager = new GameObject("FFWindowManager");
+            lManager.SetActive(false);
+            GameObject lWindow = Child(lManager, "Window");
+            lWindow.AddComponent<UIPanel>();
+            GameObject lBackground = Child(lWindow, "Background");
+            lBackground.AddComponent<UISprite>();
+            Child(lBackground, "FadeBackground").AddComponent<UIButton>();
+            Child(lBackground, "BlurredBackground").AddComponent<UIButton>();
+            GameObject lFrame = Child(lWindow, "Texture Frame");
+            lFrame.AddComponent<UISprite>();
+            lFrame.AddComponent<BoxCollider2D>();
+            Child(lFrame, "Texture Decal").AddComponent<UITexture>().mainTexture = new Texture2D(64, 64, TextureFormat.ARGB32, false);
+            lManager.AddComponent<FFWindowManager>();
+            lManager.SetActive(true);
+        }
+
         private static StoreItem Item(int pId, string pName, StoreCostPackage pCost, StoreRewardPackage pReward)
         {
             return new StoreItem { ItemId = pId, Name = pName, ItemEnabled = true, Consumable = true, Costs = new[] { pCost }, Rewards = new[] { pReward } };
@@ -22,12 +41,11 @@ namespace Game.Tests
         public void TheSkateboardPopupBuysWithGemsAndTheGemPackItOffersIsNeverPaid()
         {
             UI lUI = Stage("SkateboardPopup", "NeedMorePopup", "Shop", "Wait");
-            FuzzNetWWWSpool lSpool = new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
+            FuzzNetWWWSpool lSpool = FuzzNetWWWSpool.Singleton;
             GameObject lBilling = new GameObject("InAppPurchase");
             lBilling.AddComponent<GooglePlayInAppPurchasePlatform>();
             lBilling.AddComponent<InAppPurchaseManager>();
             lBilling.AddComponent<InAppPurchaseRewardManager>();
-            GameController.Instance.selnoRelter = new AuthenticatedFuzzNetter(new List<string>());
             User.Instance.SetSetting("Currency_Gems", 25);
             StoreItem lPack = Item(301, "Skateboard_1", new GemPackage { Gems = 10 }, new SkateboardRewardPackage { Count = 3 });
             StoreItem lGems = Item(401, "Gems_2", new InAppPurchaseCost { GooglePlay = "gem_pile" }, new GemRewardPackage { Gems = 50 });
@@ -95,6 +113,38 @@ namespace Game.Tests
             lMiderel.AddTokens(4, true);
             Assert.True(User.Instance.CheckPurchase(502));
             Assert.False(User.Instance.CheckPurchase(503));
+        }
+
+        // Job 13: the shop opens on its boosts tab, which lists the next level of each upgrade; the tile's buy button buys it
+        // with coins and the tile moves on to the level after.
+        [Fact]
+        public void TheShopListsTheNextUpgradeAndItsTileBuysIt()
+        {
+            UI lUI = Stage("ShopScreen/Shop", "Shop Window", "Shop Menu");
+            new GameObject("HTR2GlobalConfig").AddComponent<HTR2GlobalConfig>();
+            User.Instance.SetSetting("Currency_Coins", 800);
+            StoreItem lLevel1 = Item(201, "Magnet", new CoinPackage { Coins = 300 }, new MagnetUpgrade { Level = 1 });
+            StoreItem lLevel2 = Item(202, "Magnet", new CoinPackage { Coins = 600 }, new MagnetUpgrade { Level = 2 });
+            lUI.InitStore(new[] { new StoreFront { Name = "Upgrades", Items = new[] { lLevel1, lLevel2 } } });
+            GameObject lScreen = m_Root.transform.Find("ShopScreen").gameObject;
+            lScreen.SetActive(false);
+            ShopPage lShop = Built<ShopPage>(lScreen);
+            lShop.m_storeGrid.gameObject.AddComponent<FFGrid>();
+            Child(lShop.m_RadialGrid.gameObject, "BoostsButton");
+            Child(lShop.m_storeHeadingPrefab, "Title").AddComponent<UILabel>();
+            lShop.m_StoreItemTemplate = Built<StoreItemTile>(new GameObject("StoreItemTemplate")).gameObject;
+            Windows();
+            lScreen.SetActive(true);
+
+            lShop.ShowMenu();
+            PlayerLoop.Step(1f / 30f);
+            StoreItemTile lTile = lShop.m_storeGrid.transform.Find("Magnet").GetComponent<StoreItemTile>();
+            Assert.Same(lLevel1, lTile.StoreItem);
+
+            lTile.BuyButtonPressed();
+            Assert.Equal(500, Setting("Currency_Coins"));
+            Assert.Equal(1, Setting("Upgrade_Magnet"));
+            Assert.Same(lLevel2, lTile.StoreItem);
         }
     }
 }

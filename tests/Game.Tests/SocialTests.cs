@@ -8,12 +8,10 @@ namespace Game.Tests
     // Jobs 18, 19 and 20: the top runs, friends and gifting screens, with Facebook never signed in and no server to answer.
     public class SocialTests : UIStage
     {
-        private FuzzNetWWWSpool Offline()
+        private static FuzzNetWWWSpool Offline()
         {
-            FuzzNetWWWSpool lSpool = new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
-            GameController.Instance.selnoRelter = new AuthenticatedFuzzNetter(new List<string>());
             new GameObject("FacebookLoginManager").AddComponent<FacebookLoginManager>();
-            return lSpool;
+            return FuzzNetWWWSpool.Singleton;
         }
 
         // The page is switched on as its tab of the social menu shows it.

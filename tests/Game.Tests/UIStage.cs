@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using EvneDor;
 using System.Reflection;
 using UnityEngine;
 
@@ -25,9 +27,13 @@ namespace Game.Tests
             Child(m_Root, "ManagedLabel MainMenuBoards").AddComponent<UILabel>();
             new GameObject("User").AddComponent<User>();
             new GameObject("LocalisationManager").AddComponent<LocalisationManager>();
+            new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
             GameObject lGame = new GameObject("GameController");
             lGame.AddComponent<MoonBug>();
-            lGame.AddComponent<GameController>();
+            // The game's start is left out (disabled); the offline server client that it would make is set.
+            GameController lController = lGame.AddComponent<GameController>();
+            lController.selnoRelter = new AuthenticatedFuzzNetter(new List<string>());
+            lController.enabled = false;
             new GameObject("StoreManager").AddComponent<StoreManager>();
             return Child(m_Root, "UI").AddComponent<UI>();
         }
