@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using EvneDor;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using EvneDor;
 using UnityEngine;
 using Xunit;
 
