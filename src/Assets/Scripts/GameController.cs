@@ -644,23 +644,23 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 
           if (maxDaysInRow < 7) {
             Debug.LogError("Achievement: Increment regular visitor");
-            GooglePlay.IncrementAchievement(GPGSIds.achievement_regular_visitor, 1);
+            GooglePlay.IncrementAchievement(GPGIDs.achievement_regular_visitor, 1);
           }
 
           if (maxDaysInRow < 30) {
             Debug.LogError("Achievement: Increment old friend");
-            GooglePlay.IncrementAchievement(GPGSIds.achievement_old_friend, 1);
+            GooglePlay.IncrementAchievement(GPGIDs.achievement_old_friend, 1);
           }
         }
         else if (maxDaysInRow < curDaysInRow) {
           if (maxDaysInRow < 7) {
             Debug.LogError("Achievement: Increment regular visitor");
-            GooglePlay.IncrementAchievement(GPGSIds.achievement_regular_visitor, 1);
+            GooglePlay.IncrementAchievement(GPGIDs.achievement_regular_visitor, 1);
           }
 
           if (maxDaysInRow < 30) {
             Debug.LogError("Achievement: Increment old friend");
-            GooglePlay.IncrementAchievement(GPGSIds.achievement_old_friend, 1);
+            GooglePlay.IncrementAchievement(GPGIDs.achievement_old_friend, 1);
           }
 
           SingletonMonoBehaviour<User>.Instance.SetSetting("Days_In_Row_Max", curDaysInRow);
@@ -691,8 +691,8 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
       Debug.LogError("Achievement: Init max");
       //Increment both to at least 1 so the achievements appear
       SingletonMonoBehaviour<User>.Instance.SetSetting("Days_In_Row_Max", 1);
-      GooglePlay.IncrementAchievement(GPGSIds.achievement_regular_visitor, 1);
-      GooglePlay.IncrementAchievement(GPGSIds.achievement_old_friend, 1);
+      GooglePlay.IncrementAchievement(GPGIDs.achievement_regular_visitor, 1);
+      GooglePlay.IncrementAchievement(GPGIDs.achievement_old_friend, 1);
     }
   }
   // ====================

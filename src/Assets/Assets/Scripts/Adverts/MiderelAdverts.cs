@@ -36,6 +36,13 @@ public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts>
 
     private void Start()
     {
+        _adManager = FuzzNetAdManager.CreateInstance(FuzzNetAdManager.LoggingMode.Silent);
+        FuzzNetAdManager.OnPluginCreated = _OnProviderInit;
+        FuzzNetAdManager.OnProcessServerFlags += _OnProcessServerFlags;
+        FuzzNetAdManager.OnPresentSector += _OnAboutToShowSector;
+        FuzzNetAdManager.CustomMetaDataValidationMethod = _CustomMetaDataValidation;
+        SingletonMonoBehaviour<GameController>.Instance.PauseCallback += ApplicationPause;
+        StartCoroutine(_DelayedInit());
     }
 
     private IEnumerator _DelayedInit()
