@@ -12,14 +12,14 @@ namespace Game.Tests
         private SettingsScreen m_Settings;
         private LanguagePopup m_Languages;
         private RedeemCodePanel m_Redeem;
-        private UILabel m_MessageTitle, m_MessageText;
+        private UILabel m_MessageTitle, m_MessageText, m_Title;
 
         // The menu part of the game scene: the managers, the screens that the settings reach, and one row per setting.
         public SettingsTests()
         {
             m_Root = new GameObject("UI Root").transform;
             Add<User>(null);
-            Add<LocalisationManager>(null).Init();
+            LocalisationManager lLocalisation = Add<LocalisationManager>(null);
             GameObject lGame = new GameObject("GameController");
             lGame.AddComponent<MoonBug>();
             lGame.AddComponent<GameController>().enabled = false;
@@ -29,6 +29,8 @@ namespace Game.Tests
             m_Settings.m_table = Add<UITable>(m_Settings.transform);
             m_Settings.m_table.gameObject.AddComponent<FFGrid>();
             m_Settings.m_settingPrefab = SettingRow();
+            m_Title = Add<UILabel>(m_Settings.transform.GetChild(0), "Title");
+            m_Title.gameObject.AddComponent<UILocalisation>().m_Id = "Settings";
             m_Settings.AllSettings = new[] { Setting("Language", "SettingsLanguageCallback"), Setting("ButtonIcon_GooglePlayBadge", "SettingsStatsCallback"), Setting("Redeem", "ButtonOpenRedeemCode") };
 
             m_Languages = Screen<LanguagePopup>("Language");
@@ -52,6 +54,7 @@ namespace Game.Tests
             Set(m_Redeem, "p_Button", Add<UIButton>(m_Redeem.transform));
             Add<UIPanel>(m_Root, "Wait");
             Add<UI>(m_Root);
+            lLocalisation.Init();
             PlayerLoop.Step(1f / 30f);
         }
 
@@ -117,6 +120,7 @@ namespace Game.Tests
         {
             SettingsScreen.Instance.ShowMenu();
             Step(2);
+            Assert.Equal("Settings", m_Title.text);
             Assert.Equal(new[] { "Language", "Log in", "Redeem" }, new[] { Row(0).name.text, Row(1).name.text, Row(2).name.text });
 
             Row(0).button.SendMessage("OnClick");
@@ -175,6 +179,19 @@ namespace Game.Tests
             string lCodes;
             Assert.False(User.Instance.GetSetting("RedeemCodes", out lCodes));
             Assert.Same(m_Redeem, UIScreen.TopScreen);
+        }
+
+        [Fact]
+        public void ThePrivacyMessageIsAcceptedAtStartAndLetsTheGameOn()
+        {
+            PrivacyMessage lPrivacy = Add<PrivacyMessage>(m_Root);
+            lPrivacy.enableOnContinue = new GameObject("Landing");
+            lPrivacy.enableOnContinue.SetActive(false);
+            Step(2);
+
+            Assert.Equal(1, PlayerPrefs.GetInt(PrivacyMessage.PRIVACY_KEY));
+            Assert.True(lPrivacy.enableOnContinue.activeSelf);
+            Assert.True(lPrivacy == null);
         }
     }
 }
