@@ -31,7 +31,7 @@ namespace Game.Tests
             m_Settings.m_settingPrefab = SettingRow();
             m_Title = Add<UILabel>(m_Settings.transform.GetChild(0), "Title");
             m_Title.gameObject.AddComponent<UILocalisation>().m_Id = "Settings";
-            m_Settings.AllSettings = new[] { Setting("Language", "SettingsLanguageCallback"), Setting("ButtonIcon_GooglePlayBadge", "SettingsStatsCallback"), Setting("Redeem", "ButtonOpenRedeemCode") };
+            m_Settings.AllSettings = new[] { Setting("Language", "SettingsLanguageCallback"), Setting("ButtonIcon_GooglePlayBadge", "SettingsStatsCallback"), Setting("Redeem", "ButtonOpenRedeemCode"), Setting("RestorePurchases", "SettingsRestoreCallback") };
 
             m_Languages = Screen<LanguagePopup>("Language");
             m_Languages.m_table = Add<UITable>(m_Languages.transform);
@@ -121,7 +121,7 @@ namespace Game.Tests
             SettingsScreen.Instance.ShowMenu();
             Step(2);
             Assert.Equal("Settings", m_Title.text);
-            Assert.Equal(new[] { "Language", "Log in", "Redeem" }, new[] { Row(0).name.text, Row(1).name.text, Row(2).name.text });
+            Assert.Equal(new[] { "Language", "Log in", "Redeem", "Restore purchases" }, new[] { Row(0).name.text, Row(1).name.text, Row(2).name.text, Row(3).name.text });
 
             Row(0).button.SendMessage("OnClick");
             Step(2);
@@ -152,6 +152,19 @@ namespace Game.Tests
             Assert.False(FFAchievementManager.Instance.LoggedIn);
             Assert.False(FFAchievementManager.Instance.IsLoggingIn);
             Assert.Equal("Log in", Row(1).name.text);
+        }
+
+        [Fact]
+        public void RestoringPurchasesFromTheSettingsReportsNoneRestored()
+        {
+            SettingsScreen.Instance.ShowMenu();
+            Step(2);
+
+            Row(3).button.SendMessage("OnClick");
+
+            Assert.False(UI.Instance.GetPanel("Wait").gameObject.activeSelf);
+            Assert.Equal("Restore purchases", m_MessageTitle.text);
+            Assert.Equal("Your purchases could not be restored.", m_MessageText.text);
         }
 
         [Fact]
