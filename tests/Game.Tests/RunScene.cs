@@ -32,8 +32,8 @@ namespace Game.Tests
             return lGame;
         }
 
-        // The UI root: the named panels (with their managed widgets) under it, then UI.
-        public static UI Ui(params string[] pPanels)
+        // The UI root, with the named panels under it; UI comes last (Ui), once the panels that it collects are in.
+        public static Transform Root(params string[] pPanels)
         {
             typeof(UIScreen).GetField("m_Stack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<UIScreen>());
             Transform lRoot = new GameObject("UI Root").transform;
@@ -41,7 +41,12 @@ namespace Game.Tests
             {
                 Panel(lRoot, lName);
             }
-            return Add<UI>(lRoot);
+            return lRoot;
+        }
+
+        public static UI Ui(Transform pRoot)
+        {
+            return Add<UI>(pRoot);
         }
 
         public static UIPanel Panel(Transform pRoot, string pName, params string[] pLabels)

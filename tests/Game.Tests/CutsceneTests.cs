@@ -1,0 +1,76 @@
+using UnityEngine;
+using WellFired;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Cutscenes: a character's cutscene played on the cutscene camera and stopped, and the fade the cutscenes use.
+    public class CutsceneTests : Player
+    {
+        private static GameObject Child(Transform pParent, string pName)
+        {
+            GameObject lObject = new GameObject(pName);
+            lObject.transform.parent = pParent;
+            return lObject;
+        }
+
+        [Fact]
+        public void ACharacterCutscenePlaysOnTheCutsceneCameraAndStops()
+        {
+            CutsceneManager lCutscenes = RunScene.Add<CutsceneManager>();
+            Transform lRoot = lCutscenes.transform;
+            lCutscenes.m_CutsceneCameraGameObject = Child(lRoot, "CutsceneCamera");
+            lCutscenes.m_CutsceneCameraGameObject.AddComponent<Camera>();
+            lCutscenes.m_SubCutsceneCameraGameObject = Child(lRoot, "SubCutsceneCamera");
+            lCutscenes.m_SubCutsceneCamera = lCutscenes.m_SubCutsceneCameraGameObject.AddComponent<Camera>();
+            lCutscenes.m_CutsceneObjects = Child(lRoot, "CutsceneObjects").transform;
+            GameObject lProp = Child(lCutscenes.m_CutsceneObjects, "Prop");
+            USSequencer lWave = Child(lRoot, "Miderel_Wave").AddComponent<USSequencer>();
+            lCutscenes.m_CutsceneList = new[] { new CutsceneManager.CutsceneItem { m_Name = "Miderel_Wave", m_Cutscene = lWave } };
+
+            RunScene.Step(1);
+            Assert.False(lCutscenes.IsPlaying);
+            Assert.False(lCutscenes.CutsceneCameraGameObject);
+            Assert.False(lProp.activeSelf);
+            Assert.Equal(-1f, lCutscenes.CutsceneCamera.projectionMatrix[3, 2]);
+
+            // The menu plays the character's idle cutscene by name; one it lacks is only reported.
+            lCutscenes.PlayCutscene("Miderel_Missing");
+            Assert.False(lCutscenes.IsPlaying);
+            lCutscenes.PlayCutscene("Miderel_Wave", true);
+            lCutscenes.SetCutsceneTime(1.5f);
+            Assert.True(lCutscenes.IsPlaying);
+            Assert.True(lWave.gameObject.activeSelf);
+            Assert.True(lCutscenes.CutsceneCameraGameObject);
+            Assert.Equal(1.5f, lWave.RunningTime);
+
+            lCutscenes.StopCutscene();
+            Assert.False(lCutscenes.IsPlaying);
+            Assert.False(lWave.gameObject.activeSelf);
+            Assert.False(lCutscenes.CutsceneCameraGameObject);
+            Assert.Equal(0f, lWave.RunningTime);
+        }
+
+        [Fact]
+        public void TheFadeEventCoversTheScreenAlongItsCurveAndHidesItsPanelAtTheEnd()
+        {
+            Transform lRoot = RunScene.Root();
+            UIPanel lFlash = RunScene.Panel(lRoot, "CutsceneFlash");
+            Child(lFlash.transform, "ManagedSprite CutsceneFlash").AddComponent<UISprite>();
+            UI lUi = RunScene.Ui(lRoot);
+            USNGUIFadeScreenEvent lFade = RunScene.Add<USNGUIFadeScreenEvent>();
+            lFade.fadeColour = Color.white;
+
+            lFade.FireEvent();
+            Assert.True(lFlash.gameObject.activeSelf);
+            Assert.Equal(0f, lFlash.alpha);
+            lFade.ProcessEvent(0.5f);
+            Assert.Equal(0.5f, lFlash.alpha, 3);
+            lFade.ProcessEvent(2f);
+            Assert.Equal(1f, lFlash.alpha);
+            Assert.Equal(Color.white, lUi.GetSprite("ManagedSprite CutsceneFlash").color);
+            lFade.EndEvent();
+            Assert.False(lFlash.gameObject.activeSelf);
+        }
+    }
+}
