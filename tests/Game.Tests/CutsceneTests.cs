@@ -7,26 +7,12 @@ namespace Game.Tests
     // Cutscenes: a character's cutscene played on the cutscene camera and stopped, and the fade the cutscenes use.
     public class CutsceneTests : Player
     {
-        private static GameObject Child(Transform pParent, string pName)
-        {
-            GameObject lObject = new GameObject(pName);
-            lObject.transform.parent = pParent;
-            return lObject;
-        }
-
         [Fact]
         public void ACharacterCutscenePlaysOnTheCutsceneCameraAndStops()
         {
-            CutsceneManager lCutscenes = RunScene.Add<CutsceneManager>();
-            Transform lRoot = lCutscenes.transform;
-            lCutscenes.m_CutsceneCameraGameObject = Child(lRoot, "CutsceneCamera");
-            lCutscenes.m_CutsceneCameraGameObject.AddComponent<Camera>();
-            lCutscenes.m_SubCutsceneCameraGameObject = Child(lRoot, "SubCutsceneCamera");
-            lCutscenes.m_SubCutsceneCamera = lCutscenes.m_SubCutsceneCameraGameObject.AddComponent<Camera>();
-            lCutscenes.m_CutsceneObjects = Child(lRoot, "CutsceneObjects").transform;
-            GameObject lProp = Child(lCutscenes.m_CutsceneObjects, "Prop");
-            USSequencer lWave = Child(lRoot, "Miderel_Wave").AddComponent<USSequencer>();
-            lCutscenes.m_CutsceneList = new[] { new CutsceneManager.CutsceneItem { m_Name = "Miderel_Wave", m_Cutscene = lWave } };
+            CutsceneManager lCutscenes = RunScene.Cutscenes("Miderel_Wave");
+            GameObject lProp = RunScene.Child(lCutscenes.m_CutsceneObjects, "Prop");
+            USSequencer lWave = lCutscenes.m_CutsceneList[0].m_Cutscene;
 
             RunScene.Step(1);
             Assert.False(lCutscenes.IsPlaying);
@@ -56,7 +42,7 @@ namespace Game.Tests
         {
             Transform lRoot = RunScene.Root();
             UIPanel lFlash = RunScene.Panel(lRoot, "CutsceneFlash");
-            Child(lFlash.transform, "ManagedSprite CutsceneFlash").AddComponent<UISprite>();
+            RunScene.Child(lFlash.transform, "ManagedSprite CutsceneFlash").AddComponent<UISprite>();
             UI lUi = RunScene.Ui(lRoot);
             USNGUIFadeScreenEvent lFade = RunScene.Add<USNGUIFadeScreenEvent>();
             lFade.fadeColour = Color.white;

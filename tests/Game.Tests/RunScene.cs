@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -30,6 +32,27 @@ namespace Game.Tests
             GameController lGame = lObject.AddComponent<GameController>();
             lGame.enabled = false;
             return lGame;
+        }
+
+        // The cutscene manager with its cameras and the cutscenes named (each inactive until played).
+        public static CutsceneManager Cutscenes(params string[] pNames)
+        {
+            CutsceneManager lCutscenes = Add<CutsceneManager>();
+            Transform lRoot = lCutscenes.transform;
+            lCutscenes.m_CutsceneCameraGameObject = Child(lRoot, "CutsceneCamera");
+            lCutscenes.m_CutsceneCameraGameObject.AddComponent<Camera>();
+            lCutscenes.m_SubCutsceneCameraGameObject = Child(lRoot, "SubCutsceneCamera");
+            lCutscenes.m_SubCutsceneCamera = lCutscenes.m_SubCutsceneCameraGameObject.AddComponent<Camera>();
+            lCutscenes.m_CutsceneObjects = Child(lRoot, "CutsceneObjects").transform;
+            lCutscenes.m_CutsceneList = Array.ConvertAll(pNames, lName => new CutsceneManager.CutsceneItem { m_Name = lName, m_Cutscene = Child(lRoot, lName).AddComponent<WellFired.USSequencer>() });
+            return lCutscenes;
+        }
+
+        public static GameObject Child(Transform pParent, string pName)
+        {
+            GameObject lObject = new GameObject(pName);
+            lObject.transform.parent = pParent;
+            return lObject;
         }
 
         // The UI root, with the named panels under it; UI comes last (Ui), once the panels that it collects are in.
@@ -66,6 +89,52 @@ namespace Game.Tests
         {
             typeof(UISingletonScreen<T>).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return Add<T>(pUi.transform.parent);
+        }
+
+        // Gives each of the component's serialised object fields that is still empty its own child object, as the
+        // scene's objects fill them (singletons and screens aside: the scene holds one of each); pDepth levels down.
+        public static T Wire<T>(T pComponent, int pDepth = 2) where T : Component
+        {
+            for (Type lType = pComponent.GetType(); lType != typeof(MonoBehaviour) && lType != null; lType = lType.BaseType)
+            {
+                foreach (FieldInfo lField in lType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type lFieldType = lField.FieldType;
+                    bool lSerialised = lField.IsPublic || lField.IsDefined(typeof(SerializeField), false);
+                    if (!lSerialised || lField.IsNotSerialized || lField.GetValue(pComponent) as Object != null || !typeof(Object).IsAssignableFrom(lFieldType)
+                        || lFieldType.IsAbstract || typeof(UIScreen).IsAssignableFrom(lFieldType) || IsSingleton(lFieldType))
+                    {
+                        continue;
+                    }
+                    GameObject lChild = new GameObject(lField.Name);
+                    lChild.transform.parent = pComponent.transform;
+                    object lValue = lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform
+                        : typeof(Component).IsAssignableFrom(lFieldType) ? lChild.AddComponent(lFieldType) : null;
+                    if (lValue == null)
+                    {
+                        Object.DestroyImmediate(lChild);
+                        continue;
+                    }
+                    lField.SetValue(pComponent, lValue);
+                    if (pDepth > 1 && lValue is MonoBehaviour lBehaviour)
+                    {
+                        Wire(lBehaviour, pDepth - 1);
+                    }
+                }
+            }
+            return pComponent;
+        }
+
+        private static bool IsSingleton(Type pType)
+        {
+            for (Type lType = pType; lType != null; lType = lType.BaseType)
+            {
+                if (lType.IsGenericType && lType.GetGenericTypeDefinition() == typeof(SingletonMonoBehaviour<>))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public static void Step(int pFrames, float pTime = 1f / 30f)
