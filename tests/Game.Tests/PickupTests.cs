@@ -59,9 +59,7 @@ namespace Game.Tests
             RunScene.Add<LocalisationManager>();
             RunScene.Add<MissionManager>().m_GroupCount = 0;
             Set(RunScene.Idle<MiderelController>(), "m_GameController", RunScene.Game());
-            RunScene.Idle<DailyEventManager>();
             RunScene.Add<OutfitPowerManager>();
-            RunScene.Idle<CameraController>().mainCameraTransform = new GameObject("MainCamera").transform;
             Transform lRoot = RunScene.Root("HUDInternal");
             UI lUi = RunScene.Ui(lRoot);
             HUDEndlessPage lHud = RunScene.Screen<HUDEndlessPage>(lUi);
@@ -71,14 +69,9 @@ namespace Game.Tests
             lHud.m_leftGrid = Child(lHud.transform, "LeftGrid").AddComponent<UIGrid>();
             lHud.Initialise();
 
-            PickupManager lPickups = RunScene.Add<PickupManager>();
-            Set(lPickups, "m_CoinMaterial", new Material());
-            Set(lPickups, "m_Pickups", new[]
-            {
+            PickupManager lPickups = RunScene.Pickups(
                 new Pickup { m_Name = PickupManager.kPickup_CoinSmall, m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() },
-                new Pickup { m_Name = PickupManager.kPickup_Magnet, m_Type = ePickups.Magnet, m_Duration = 10f, m_UpgradeDuration = 5f, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() }
-            });
-            lPickups.m_PickupCollection = lPickups.m_MagnetTransform = lPickups.m_DoubleJumpTransform = Child(lPickups.transform, "Miderel").transform;
+                new Pickup { m_Name = PickupManager.kPickup_Magnet, m_Type = ePickups.Magnet, m_Duration = 10f, m_UpgradeDuration = 5f, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() });
             RunScene.Step(1);
 
             PickupBase lCoin = Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 3f);

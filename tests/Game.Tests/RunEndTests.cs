@@ -45,19 +45,31 @@ namespace Game.Tests
             lAnimations.m_AnimationList.Add(new AnimationManager.AnimationItem { m_Name = "Outfits_HighscoreIdle" });
             CharacterManager lCharacters = RunScene.Idle<CharacterManager>();
             lCharacters.m_CharacterIndex = 0;
-            Set(lCharacters, "m_CurrentCharacter", new CharacterManager.CharacterData { m_CharacterWindowPosition = new GameObject("Window").transform });
+            Set(lCharacters, "m_CurrentCharacter", new CharacterManager.CharacterData
+            {
+                m_CharacterWindowPosition = new GameObject("Window").transform,
+                m_EyeTexture = new[] { new Texture2D(), new Texture2D() },
+                m_MouthTexture = new[] { new Texture2D() }
+            });
+            lCharacters.m_SegmentMaterial = new[] { new Material(), new Material(), new Material() };
+            RunScene.Idle<SwipeInterpreter>();
             RunScene.Add<FacebookLoginManager>();
             RunScene.Add<StoreManager>();
-            RunScene.Add<PlaceholderPickupMgr>();
+            RunScene.Pickups();
             RunScene.Idle<MiderelAdverts>();
             RunScene.Idle<MiderelVideoRecorder>();
             RunScene.Idle<WeeklyHuntManager>().m_huntData = new[] { new WeeklyHuntData(), new WeeklyHuntData(), new WeeklyHuntData() };
             RunScene.Idle<ChallengeManager>();
             RunScene.Idle<FFAchievementManager>();
             ((Behaviour)new GameObject("LetterPickupManager").AddComponent(typeof(UI).Assembly.GetType("LetterPickupManager"))).enabled = false;
-            Transform lRoot = RunScene.Root("SaveMeInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade");
+            Transform lRoot = RunScene.Root("SaveMeInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade", "GrindCombo");
+            GameObject lMultiplier = RunScene.Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier");
+            lMultiplier.AddComponent<UILabel>();
+            lMultiplier.AddComponent<TweenColor>();
+            lRoot.Find("GrindCombo").gameObject.AddComponent<GrindComboPage>();
+            RunScene.Child(lRoot.Find("GrindCombo"), "RailScore");
             m_Ui = RunScene.Ui(lRoot);
-            RunScene.Screen<HUDEndlessPage>(m_Ui);
+            RunScene.Wire(RunScene.Screen<HUDEndlessPage>(m_Ui), 1);
             m_SaveMe = RunScene.Wire(RunScene.Screen<SaveMeScreen>(m_Ui));
             RunScene.Child(m_SaveMe.transform, "SaveMe Gems Cost").AddComponent<UILabel>();
             RunScene.Screen<GoalsEndScreen>(m_Ui);
@@ -90,6 +102,7 @@ namespace Game.Tests
             m_Ui.AddScore(700);
             m_Ui.AddCoins(40);
 
+            // Miderel's crash shows the save-me screen.
             m_SaveMe.ShowMenu();
             RunScene.Step(2);
             Assert.True(m_SaveMe.IsScreenActive);
@@ -107,6 +120,34 @@ namespace Game.Tests
             Assert.Equal("700", Get<UILabel>(Get<BlurCounter>(m_ScoreEnd, "m_ScoreLabel"), "m_PrimaryLabel").text);
             Assert.True(Get<GameObject>(m_ScoreEnd, "m_HighScoreBanner").activeSelf);
             Assert.True(Get<GameObject>(m_ScoreEnd, "m_TileGroup").activeSelf);
+        }
+
+        [Fact]
+        public void PayingAGemSavesTheRunAndDoublesTheNextPrice()
+        {
+            Arrange(500, 3);
+            m_Ui.AddScore(120);
+
+            m_SaveMe.ShowMenu();
+            RunScene.Step(2);
+            UILabel lCost = m_SaveMe.transform.Find("SaveMe Gems Cost").GetComponent<UILabel>();
+            Assert.Equal("1", lCost.text);
+            SaveMeTile lTop = Get<SaveMeTile>(m_SaveMe, "m_TopTile");
+            Assert.True(lTop.gameObject.activeSelf);
+            Assert.Equal("GPG_achievements", Get<UISprite>(lTop, "m_Sprite").spriteName);
+
+            m_SaveMe.gameObject.SendMessage("SaveMeWithGems");
+            RunScene.Step(150);
+            int lGems;
+            User.Instance.GetSetting("Currency_Gems", out lGems);
+            Assert.Equal(2, lGems);
+            Assert.False(m_SaveMe.IsScreenActive);
+            Assert.Equal(GameController.State.Endless, m_Game.state);
+            Assert.True(UISingletonScreen<HUDEndlessPage>.Instance.IsScreenActive);
+
+            m_SaveMe.ShowMenu();
+            RunScene.Step(2);
+            Assert.Equal("2", lCost.text);
         }
     }
 }

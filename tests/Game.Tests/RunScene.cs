@@ -34,6 +34,20 @@ namespace Game.Tests
             return lGame;
         }
 
+        // The pickup manager with the pickups given, and what its Start reaches: the camera and the daily events.
+        public static PickupManager Pickups(params Pickup[] pPickups)
+        {
+            Idle<DailyEventManager>();
+            CameraController lCameras = Idle<CameraController>();
+            lCameras.mainCamera = new GameObject("MainCamera").AddComponent<Camera>();
+            lCameras.mainCameraTransform = lCameras.mainCamera.transform;
+            PickupManager lPickups = Add<PickupManager>();
+            typeof(PickupManager).GetField("m_CoinMaterial", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lPickups, new Material());
+            typeof(PickupManager).GetField("m_Pickups", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lPickups, pPickups);
+            lPickups.m_PickupCollection = lPickups.m_MagnetTransform = lPickups.m_DoubleJumpTransform = Child(lPickups.transform, "Miderel").transform;
+            return lPickups;
+        }
+
         // The cutscene manager with its cameras and the cutscenes named (each inactive until played).
         public static CutsceneManager Cutscenes(params string[] pNames)
         {
