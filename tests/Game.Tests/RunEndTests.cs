@@ -1,4 +1,6 @@
 using System.Reflection;
+using EvneDor.MiderelTrollRace2.StoreItems;
+using EvneDor.Store.Core;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +13,7 @@ namespace Game.Tests
         private SaveMeScreen m_SaveMe;
         private ScoreEndFlow m_ScoreEnd;
         private GameController m_Game;
+        private SaveMeGemsPopup m_GemsPopup;
 
         private static void Set(object pTarget, string pField, object pValue)
         {
@@ -62,7 +65,7 @@ namespace Game.Tests
             RunScene.Idle<ChallengeManager>();
             RunScene.Idle<FFAchievementManager>();
             ((Behaviour)new GameObject("LetterPickupManager").AddComponent(typeof(UI).Assembly.GetType("LetterPickupManager"))).enabled = false;
-            Transform lRoot = RunScene.Root("SaveMeInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade", "GrindCombo");
+            Transform lRoot = RunScene.Root("SaveMeInternal", "SaveMeGemsInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade", "GrindCombo");
             GameObject lMultiplier = RunScene.Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier");
             lMultiplier.AddComponent<UILabel>();
             lMultiplier.AddComponent<TweenColor>();
@@ -72,6 +75,8 @@ namespace Game.Tests
             RunScene.Wire(RunScene.Screen<HUDEndlessPage>(m_Ui), 1);
             m_SaveMe = RunScene.Wire(RunScene.Screen<SaveMeScreen>(m_Ui));
             RunScene.Child(m_SaveMe.transform, "SaveMe Gems Cost").AddComponent<UILabel>();
+            m_GemsPopup = RunScene.Wire(RunScene.Screen<SaveMeGemsPopup>(m_Ui), 1);
+            m_GemsPopup.m_Popup = true;
             RunScene.Screen<GoalsEndScreen>(m_Ui);
             RunScene.Screen<DailyChallengeEndScreen>(m_Ui);
             RunScene.Screen<CelebrityScoopEndFlow>(m_Ui);
@@ -148,6 +153,36 @@ namespace Game.Tests
             m_SaveMe.ShowMenu();
             RunScene.Step(2);
             Assert.Equal("2", lCost.text);
+        }
+
+        [Fact]
+        public void WithoutGemsTheGemsPopupHoldsTheCountdownUntilItCloses()
+        {
+            Arrange(500, 0);
+            StoreItem lPack = new StoreItem
+            {
+                ItemId = 301, Name = "Gems_2", ItemEnabled = true,
+                Costs = new StoreCostPackage[] { new CoinPackage { Coins = 900 } },
+                Rewards = new StoreRewardPackage[] { new GemRewardPackage { Gems = 10 } }
+            };
+            StoreManager.Instance.SetStoreFronts(new[] { new StoreFront { Name = "Currency", Items = new[] { lPack } } });
+            m_SaveMe.ShowMenu();
+            RunScene.Step(2);
+
+            m_SaveMe.gameObject.SendMessage("SaveMeWithGems");
+            RunScene.Step(150);
+            Assert.True(m_GemsPopup.IsScreenActive);
+            Assert.Equal("x10", m_GemsPopup.quantity.text);
+            Assert.Equal("900", m_GemsPopup.priceLabel.text);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(m_SaveMe.IsScreenActive);
+
+            m_GemsPopup.CloseButtonPressed();
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(m_GemsPopup.IsScreenActive);
+            RunScene.Step(150);
+            Assert.False(m_SaveMe.IsScreenActive);
+            Assert.Equal(GameController.State.Result, m_Game.state);
         }
     }
 }
