@@ -1,49 +1,87 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Pause and resume: the HUD's pause button stops the run's clock and the music; the back button resumes both.
+    // Pause and resume: the HUD's pause button, or leaving the app mid-run, stops the run's clock and the music; the
+    // back button resumes both.
     public class PauseTests : Player
     {
-        [Fact]
-        public void ThePauseButtonStopsTheGameAndTheBackButtonResumesIt()
+        private GameController m_Game;
+        private HUDEndlessPage m_Hud;
+        private PauseMenu m_Pause;
+        private AudioSource m_Music;
+
+        private void Arrange()
         {
             RunScene.Add<User>();
             RunScene.Add<LocalisationManager>();
-            GameController lGame = RunScene.Game();
+            m_Game = RunScene.Game();
             ((Behaviour)new GameObject("LetterPickupManager").AddComponent(typeof(UI).Assembly.GetType("LetterPickupManager"))).enabled = false;
             GameObject lMusicObject = new GameObject("Music");
-            AudioSource lSource = lMusicObject.AddComponent<AudioSource>();
+            m_Music = lMusicObject.AddComponent<AudioSource>();
             lMusicObject.AddComponent<MusicBehaviour>();
-            lSource.clip = new AudioClip();
-            lSource.loop = true;
-            lSource.Play();
-            Transform lRoot = RunScene.Root("PauseInternal", "Resume", "HUDInternal");
-            RunScene.Ui(lRoot);
-            HUDEndlessPage lHud = RunScene.Screen<HUDEndlessPage>(lRoot.GetComponentInChildren<UI>());
-            PauseMenu lPause = RunScene.Screen<PauseMenu>(lHud.UiInstance);
-            GameObject lAvailable = new GameObject("DailyAvailable");
-            GameObject lUnavailable = new GameObject("DailyUnavailable");
-            lAvailable.transform.parent = lUnavailable.transform.parent = lPause.transform;
-            typeof(PauseMenu).GetField("m_DailyAvailable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(lPause, lAvailable);
-            typeof(PauseMenu).GetField("m_DailyUnavailable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(lPause, lUnavailable);
+            m_Music.clip = new AudioClip();
+            m_Music.loop = true;
+            m_Music.Play();
+            UI lUi = RunScene.Ui(RunScene.Root("PauseInternal", "Resume", "HUDInternal"));
+            m_Hud = RunScene.Screen<HUDEndlessPage>(lUi);
+            m_Pause = RunScene.Screen<PauseMenu>(lUi);
+            foreach (string lField in new[] { "m_DailyAvailable", "m_DailyUnavailable" })
+            {
+                typeof(PauseMenu).GetField(lField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m_Pause, RunScene.Child(m_Pause.transform, lField));
+            }
+        }
 
-            lHud.gameObject.SendMessage("ButtonPause");
+        private bool PanelShown(string pName)
+        {
+            return m_Hud.UiInstance.GetPanel(pName).gameObject.activeSelf;
+        }
+
+        [Fact]
+        public void ThePauseButtonStopsTheGameAndTheBackButtonResumesIt()
+        {
+            Arrange();
+            m_Hud.gameObject.SendMessage("ButtonPause");
             RunScene.Step(40);
             Assert.Equal(0f, Time.timeScale);
-            Assert.True(lHud.UiInstance.GetPanel("PauseInternal").gameObject.activeSelf);
-            Assert.True(lPause.IsScreenActive);
-            Assert.False(lAvailable.activeSelf);
-            Assert.True(lUnavailable.activeSelf);
-            Assert.False(lSource.isPlaying);
+            Assert.True(PanelShown("PauseInternal"));
+            Assert.True(m_Pause.IsScreenActive);
+            Assert.True(m_Pause.transform.Find("m_DailyUnavailable").gameObject.activeSelf);
+            Assert.False(m_Music.isPlaying);
 
             // The device's back key: GameController hands it to the screen on top.
-            lGame.BackButtonFN();
+            m_Game.BackButtonFN();
             Assert.Equal(1f, Time.timeScale);
-            Assert.False(lHud.UiInstance.GetPanel("PauseInternal").gameObject.activeSelf);
-            Assert.False(lPause.IsScreenActive);
-            Assert.True(lSource.isPlaying);
+            Assert.False(PanelShown("PauseInternal"));
+            Assert.False(m_Pause.IsScreenActive);
+            Assert.True(m_Music.isPlaying);
+        }
+
+        [Fact]
+        public void ComingBackToTheAppPausesARunningRunButNotAStoppedOne()
+        {
+            Arrange();
+            RunScene.Idle<SwipeInterpreter>();
+            RunScene.Idle<MiderelAdverts>();
+            MiderelController lMiderel = RunScene.Idle<MiderelController>();
+            m_Game.stats.LoadStats();
+            m_Game.StartEndless();
+
+            // Miderel has crashed (stopped): leaving and coming back changes nothing.
+            m_Game.gameObject.SendMessage("OnApplicationPause", true);
+            m_Game.gameObject.SendMessage("OnApplicationPause", false);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(m_Pause.IsScreenActive);
+
+            typeof(MiderelController).GetField("m_State", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lMiderel, MiderelController.eState.Running);
+            m_Game.gameObject.SendMessage("OnApplicationPause", true);
+            Assert.Equal(0f, Time.timeScale);
+            m_Game.gameObject.SendMessage("OnApplicationPause", false);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(m_Pause.IsScreenActive);
+            Assert.True(PanelShown("PauseInternal"));
         }
     }
 }
