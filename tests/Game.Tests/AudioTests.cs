@@ -41,5 +41,35 @@ namespace Game.Tests
             Assert.Equal(0f, AudioListener.volume);
             Assert.Same(lMusic.m_Ambient[(int)MusicBehaviour.eAmbient.Theatre].m_Clip, lSource.clip);
         }
+
+        [Fact]
+        public void CoinSoundsPlayFromThePoolRisingInPitchThroughAQuickRunOfCoins()
+        {
+            RunScene.Add<User>();
+            RunScene.Add<MissionManager>().m_GroupCount = 0;
+            MiderelController lMiderel = RunScene.Idle<MiderelController>();
+            lMiderel.m_MiderelTransform = lMiderel.transform;
+            typeof(MiderelController).GetField("m_GameController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(lMiderel, RunScene.Game());
+            RunScene.Ui(RunScene.Root());
+            RunScene.Add<AudioPoolManager>().m_PreLoatCount = 4;
+            AudioPoolClip lClink = Clip(false);
+            PickupManager lPickups = RunScene.Pickups(new Pickup
+            {
+                m_Name = PickupManager.kPickup_CoinSmall, m_Type = ePickups.Coin, m_Value = 1, m_PitchChange = true, m_AudioOnPickedUp = lClink,
+                m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData()
+            });
+            RunScene.Step(1);
+
+            float[] lPitches = new float[4];
+            for (int i = 0; i < 4; i++)
+            {
+                // Three coins half a second apart, then one after a pause.
+                RunScene.Step(i == 0 || i == 3 ? 60 : 15);
+                lPickups.OnPickup(null, PickupManager.kPickup_CoinSmall, true);
+                Assert.Same(lClink.m_Clip, lClink.m_AudioSource.clip);
+                lPitches[i] = lClink.m_AudioSource.pitch;
+            }
+            Assert.Equal(new[] { 1f, 1.01f, 1.02f, 1f }, lPitches);
+        }
     }
 }
