@@ -71,5 +71,36 @@ namespace Game.Tests
             }
             Assert.Equal(new[] { 1f, 1.01f, 1.02f, 1f }, lPitches);
         }
+
+        [Fact]
+        public void AnObstacleSoundsAsMiderelNearsItAndFadesBehindHim()
+        {
+            RunScene.Add<User>();
+            GameController lGame = RunScene.Game();
+            RunScene.Idle<SwipeInterpreter>();
+            RunScene.Add<PerformanceDetector>().calculatePerformanceLevel();
+            MiderelController lMiderel = RunScene.Idle<MiderelController>();
+            lMiderel.m_MiderelTransform = lMiderel.transform;
+            typeof(MiderelController).GetField("m_DrivingVelocity", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(lMiderel, 20f);
+            lGame.StartEndless();
+            GameObject lObstacle = new GameObject("BalloonWall");
+            lObstacle.SetActive(false);
+            lObstacle.transform.position = new Vector3(0f, 0f, 30f);
+            AudioSource lSource = lObstacle.AddComponent<AudioSource>();
+            PlaySFX lSfx = lObstacle.AddComponent<PlaySFX>();
+            lSfx.ObstacleSFX = new[] { new AudioClip() };
+            lSfx.targetTime = 1f;
+            lSfx.minimumPerformance = PerformanceDetector.PerformanceLevel.LOW;
+            lObstacle.SetActive(true);
+
+            RunScene.Step(2);
+            Assert.Null(lSource.clip);
+            lMiderel.transform.position = new Vector3(0f, 0f, 15f);
+            RunScene.Step(1);
+            Assert.Same(lSfx.ObstacleSFX[0], lSource.clip);
+            lMiderel.transform.position = new Vector3(0f, 0f, 45f);
+            RunScene.Step(1);
+            Assert.Equal(0.5f, lSource.volume, 3);
+        }
     }
 }
