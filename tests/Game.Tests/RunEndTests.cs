@@ -56,6 +56,7 @@ namespace Game.Tests
             });
             lCharacters.m_SegmentMaterial = new[] { new Material(), new Material(), new Material() };
             RunScene.Idle<SwipeInterpreter>();
+            RunScene.Wired<Scylla>(true);
             RunScene.Add<FacebookLoginManager>();
             RunScene.Add<StoreManager>();
             RunScene.Pickups();
@@ -69,10 +70,11 @@ namespace Game.Tests
             GameObject lMultiplier = RunScene.Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier");
             lMultiplier.AddComponent<UILabel>();
             lMultiplier.AddComponent<TweenColor>();
+            RunScene.Child(lRoot.Find("HUDInternal"), "ManagedSprite GrindManual").AddComponent<UISprite>();
             lRoot.Find("GrindCombo").gameObject.AddComponent<GrindComboPage>();
             RunScene.Child(lRoot.Find("GrindCombo"), "RailScore");
             m_Ui = RunScene.Ui(lRoot);
-            RunScene.Wire(RunScene.Screen<HUDEndlessPage>(m_Ui), 1);
+            RunScene.Wire(RunScene.Screen<HUDEndlessPage>(m_Ui), 1).m_rightGrid.gameObject.AddComponent<TweenPosition>();
             m_SaveMe = RunScene.Wire(RunScene.Screen<SaveMeScreen>(m_Ui));
             RunScene.Child(m_SaveMe.transform, "SaveMe Gems Cost").AddComponent<UILabel>();
             m_GemsPopup = RunScene.Wire(RunScene.Screen<SaveMeGemsPopup>(m_Ui), 1);
@@ -100,6 +102,14 @@ namespace Game.Tests
             lIntro.onFinished.Add(new EventDelegate(m_ScoreEnd.StartCounting));
         }
 
+        // The run's HUD is up; Miderel crashes, which offers the save-me.
+        private static void Crash()
+        {
+            UISingletonScreen<HUDEndlessPage>.Instance.ShowMenu();
+            MiderelController.Instance.Death();
+            RunScene.Step(2);
+        }
+
         [Fact]
         public void WhenTheSaveMeChancePassesTheScoreScreenShowsTheRunAndSavesItsCoinsAndBest()
         {
@@ -107,9 +117,7 @@ namespace Game.Tests
             m_Ui.AddScore(700);
             m_Ui.AddCoins(40);
 
-            // Miderel's crash shows the save-me screen.
-            m_SaveMe.ShowMenu();
-            RunScene.Step(2);
+            Crash();
             Assert.True(m_SaveMe.IsScreenActive);
             RunScene.Step(120);
             Assert.False(m_SaveMe.IsScreenActive);
@@ -133,8 +141,7 @@ namespace Game.Tests
             Arrange(500, 3);
             m_Ui.AddScore(120);
 
-            m_SaveMe.ShowMenu();
-            RunScene.Step(2);
+            Crash();
             UILabel lCost = m_SaveMe.transform.Find("SaveMe Gems Cost").GetComponent<UILabel>();
             Assert.Equal("1", lCost.text);
             SaveMeTile lTop = Get<SaveMeTile>(m_SaveMe, "m_TopTile");
@@ -150,8 +157,7 @@ namespace Game.Tests
             Assert.Equal(GameController.State.Endless, m_Game.state);
             Assert.True(UISingletonScreen<HUDEndlessPage>.Instance.IsScreenActive);
 
-            m_SaveMe.ShowMenu();
-            RunScene.Step(2);
+            Crash();
             Assert.Equal("2", lCost.text);
         }
 
@@ -166,8 +172,7 @@ namespace Game.Tests
                 Rewards = new StoreRewardPackage[] { new GemRewardPackage { Gems = 10 } }
             };
             StoreManager.Instance.SetStoreFronts(new[] { new StoreFront { Name = "Currency", Items = new[] { lPack } } });
-            m_SaveMe.ShowMenu();
-            RunScene.Step(2);
+            Crash();
 
             m_SaveMe.gameObject.SendMessage("SaveMeWithGems");
             RunScene.Step(150);

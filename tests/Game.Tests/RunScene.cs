@@ -25,6 +25,17 @@ namespace Game.Tests
             return lBehaviour;
         }
 
+        // Added with its serialised object fields wired before it wakes, as a scene object is; idle keeps it from starting.
+        public static T Wired<T>(bool pIdle) where T : MonoBehaviour
+        {
+            GameObject lObject = new GameObject(typeof(T).Name);
+            lObject.SetActive(false);
+            T lBehaviour = Wire(lObject.AddComponent<T>(), 1);
+            lBehaviour.enabled = !pIdle;
+            lObject.SetActive(true);
+            return lBehaviour;
+        }
+
         public static GameController Game()
         {
             GameObject lObject = new GameObject("GameController");
