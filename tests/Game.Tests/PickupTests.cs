@@ -52,8 +52,17 @@ namespace Game.Tests
             return lPickup;
         }
 
-        [Fact]
-        public void AMagnetDrawsACoinInForTheRunAndEndsAfterItsUpgradedTime()
+        private UI m_Ui;
+        private HUDEndlessPage m_Hud;
+        private PickupManager m_Pickups;
+
+        private static Pickup Kind(string pName, ePickups pType, int pValue, float pDuration = 0f, float pUpgradeDuration = 0f)
+        {
+            return new Pickup { m_Name = pName, m_Type = pType, m_Value = pValue, m_Duration = pDuration, m_UpgradeDuration = pUpgradeDuration, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() };
+        }
+
+        // A run's pickups: the manager, Miderel who hears the power-ups begin and end, and the HUD with its pickup bars.
+        private void Arrange()
         {
             RunScene.Add<User>().SetSetting("Upgrade_Magnet", 1);
             RunScene.Add<LocalisationManager>();
@@ -61,43 +70,74 @@ namespace Game.Tests
             Set(RunScene.Idle<MiderelController>(), "m_GameController", RunScene.Game());
             RunScene.Add<OutfitPowerManager>();
             Transform lRoot = RunScene.Root("HUDInternal");
-            UI lUi = RunScene.Ui(lRoot);
-            HUDEndlessPage lHud = RunScene.Screen<HUDEndlessPage>(lUi);
+            Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier").AddComponent<UILabel>();
+            m_Ui = RunScene.Ui(lRoot);
+            m_Hud = RunScene.Screen<HUDEndlessPage>(m_Ui);
             GameObject lBar = PickupBarPrefab();
-            lHud.m_pickupBar = lHud.m_pickupBarSmall = lHud.m_pickupBarNoSkateboards = lHud.m_grindScoreCarrier = lHud.m_subScoreCarrier = lBar;
-            lHud.m_assetPool = Child(lHud.transform, "Pool").transform;
-            lHud.m_leftGrid = Child(lHud.transform, "LeftGrid").AddComponent<UIGrid>();
-            lHud.Initialise();
-
-            PickupManager lPickups = RunScene.Pickups(
-                new Pickup { m_Name = PickupManager.kPickup_CoinSmall, m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() },
-                new Pickup { m_Name = PickupManager.kPickup_Magnet, m_Type = ePickups.Magnet, m_Duration = 10f, m_UpgradeDuration = 5f, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() });
+            m_Hud.m_pickupBar = m_Hud.m_pickupBarSmall = m_Hud.m_pickupBarNoSkateboards = m_Hud.m_grindScoreCarrier = m_Hud.m_subScoreCarrier = lBar;
+            m_Hud.m_assetPool = Child(m_Hud.transform, "Pool").transform;
+            m_Hud.m_leftGrid = Child(m_Hud.transform, "LeftGrid").AddComponent<UIGrid>();
+            m_Hud.Initialise();
+            m_Pickups = RunScene.Pickups(
+                Kind(PickupManager.kPickup_CoinSmall, ePickups.Coin, 1),
+                Kind(PickupManager.kPickup_Magnet, ePickups.Magnet, 0, 10f, 5f),
+                Kind(PickupManager.kPickup_CoinMultiplier, ePickups.CoinMultiplier, 0, 10f),
+                Kind(PickupManager.kPickup_ScoreMultiplier, ePickups.ScoreMultiplier, 0, 10f));
             RunScene.Step(1);
+        }
 
+        // What PickupManager's Update does each frame while the run is on.
+        private void Run(float pSeconds)
+        {
+            for (int i = 0; i < pSeconds * 30; i++)
+            {
+                RunScene.Step(1);
+                m_Pickups.UpdatePickups();
+            }
+        }
+
+        [Fact]
+        public void AMagnetDrawsACoinInForTheRunAndEndsAfterItsUpgradedTime()
+        {
+            Arrange();
             PickupBase lCoin = Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 3f);
             PickupBase lMagnet = Place<PickupBase>(PickupManager.kPickup_Magnet, 1f);
-            // What PickupManager's Update does each frame while the run is on.
-            for (int i = 0; i < 30; i++)
-            {
-                RunScene.Step(1);
-                lPickups.UpdatePickups();
-            }
+            Run(1f);
             Assert.False(lMagnet.gameObject.activeSelf);
             Assert.False(lCoin.gameObject.activeSelf);
-            Assert.Equal(1, lUi.m_Coins);
-            Assert.Equal(1, lUi.MagnetCoins);
-            Assert.True(lPickups.Magnet);
-            PickupBar lShown = lHud.m_leftGrid.GetComponentInChildren<PickupBar>();
+            Assert.Equal(1, m_Ui.m_Coins);
+            Assert.Equal(1, m_Ui.MagnetCoins);
+            Assert.True(m_Pickups.Magnet);
+            PickupBar lShown = m_Hud.m_leftGrid.GetComponentInChildren<PickupBar>();
             Assert.Equal("Icon_Graphic_Magnet", lShown.icon.spriteName);
-            Assert.Equal(15f, lPickups.GetActivePickupHandler(ePickups.Magnet).Duration);
+            Assert.Equal(15f, m_Pickups.GetActivePickupHandler(ePickups.Magnet).Duration);
 
-            for (int i = 0; i < 30 * 15; i++)
-            {
-                RunScene.Step(1);
-                lPickups.UpdatePickups();
-            }
-            Assert.False(lPickups.Magnet);
-            Assert.Null(lPickups.GetActivePickupHandler(ePickups.Magnet));
+            Run(15f);
+            Assert.False(m_Pickups.Magnet);
+            Assert.Null(m_Pickups.GetActivePickupHandler(ePickups.Magnet));
+        }
+
+        [Fact]
+        public void TheMultipliersDoubleCoinsAndScoreWhileTheyLast()
+        {
+            Arrange();
+            Place<PickupBase>(PickupManager.kPickup_CoinMultiplier, 0f);
+            Place<PickupBase>(PickupManager.kPickup_ScoreMultiplier, 0.5f);
+            Run(1f);
+            Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 0f);
+            Run(0.1f);
+            m_Ui.AddScoreMultiplier(10);
+            Assert.Equal(2, m_Ui.m_Coins);
+            Assert.Equal(20, m_Ui.m_Score);
+            Assert.Equal("x2", m_Ui.GetLabel("ManagedLabel ScoreMultiplier").text);
+
+            Run(10f);
+            Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 0f);
+            Run(0.1f);
+            m_Ui.AddScoreMultiplier(10);
+            Assert.Equal(3, m_Ui.m_Coins);
+            Assert.Equal(30, m_Ui.m_Score);
+            Assert.Equal("x1", m_Ui.GetLabel("ManagedLabel ScoreMultiplier").text);
         }
     }
 }
