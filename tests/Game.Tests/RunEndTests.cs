@@ -66,7 +66,7 @@ namespace Game.Tests
             RunScene.Idle<ChallengeManager>();
             RunScene.Idle<FFAchievementManager>();
             ((Behaviour)new GameObject("LetterPickupManager").AddComponent(typeof(UI).Assembly.GetType("LetterPickupManager"))).enabled = false;
-            Transform lRoot = RunScene.Root("SaveMeInternal", "SaveMeGemsInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade", "GrindCombo");
+            Transform lRoot = RunScene.Root("SaveMeInternal", "SaveMeGemsInternal", "HUDInternal", "ScoreEndFlowInner", "Resume", "FlashDeath", "Fade", "GrindCombo", "TopRunResultsInternal");
             GameObject lMultiplier = RunScene.Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier");
             lMultiplier.AddComponent<UILabel>();
             lMultiplier.AddComponent<TweenColor>();
@@ -188,6 +188,42 @@ namespace Game.Tests
             RunScene.Step(150);
             Assert.False(m_SaveMe.IsScreenActive);
             Assert.Equal(GameController.State.Result, m_Game.state);
+        }
+
+        [Fact]
+        public void LastWeeksTopRunCountsUpToItsMedalTapByTap()
+        {
+            Arrange(500, 0);
+            m_Ui.m_MainCameraGO = new GameObject("MainCamera");
+            TopRunResults lTopRun = RunScene.Wire(RunScene.Screen<TopRunResults>(m_Ui));
+            foreach (string lFocal in new[] { "m_FocalControllerRonaldo", "m_FocalControllerMiderel" })
+            {
+                Get<Transform>(lTopRun, lFocal).gameObject.AddComponent<TweenScale>();
+                Get<Transform>(lTopRun, lFocal).gameObject.AddComponent<TweenPosition>().onFinished.Add(new EventDelegate(lTopRun.CharacterTransitionComplete));
+            }
+            Get<AudioSource>(Get<BlurCounter>(lTopRun, "m_ScoreLabel"), "m_ScoreCountStart").clip = new AudioClip();
+
+            // The top runs page's "see results" button, for a gold medal in week 12.
+            RunScene.Step(1);
+            lTopRun.ShowMenu(1500, 12, "Gold");
+            RunScene.Step(2);
+            int lWeek;
+            User.Instance.GetSetting("TopRunWeek", out lWeek);
+            Assert.Equal(12, lWeek);
+            Assert.True(Get<GameObject>(lTopRun, "m_IntroGroup").activeSelf);
+
+            lTopRun.OnPressed();
+            lTopRun.OnPressed();
+            RunScene.Step(60);
+            Assert.Equal("1500", Get<UILabel>(Get<BlurCounter>(lTopRun, "m_ScoreLabel"), "m_PrimaryLabel").text);
+            Assert.True(Get<GameObject>(lTopRun, "m_ScoreGroup").activeSelf);
+            Assert.True(Get<GameObject>(lTopRun, "m_MedalBurst").activeSelf);
+            Assert.Equal("m_Gold(Clone)", MiderelController.Instance.m_CutsceneMysteryBox.transform.GetChild(MiderelController.Instance.m_CutsceneMysteryBox.transform.childCount - 1).name);
+            Assert.False(m_Ui.m_MainCameraGO.activeSelf);
+
+            lTopRun.OnPressed();
+            Assert.False(lTopRun.IsScreenActive);
+            Assert.True(m_Ui.m_MainCameraGO.activeSelf);
         }
     }
 }
