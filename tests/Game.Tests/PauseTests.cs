@@ -25,8 +25,14 @@ namespace Game.Tests
             m_Music.clip = new AudioClip();
             m_Music.loop = true;
             m_Music.Play();
-            UI lUi = RunScene.Ui(RunScene.Root("PauseInternal", "Resume", "HUDInternal"));
-            m_Hud = RunScene.Screen<HUDEndlessPage>(lUi);
+            Transform lRoot = RunScene.Root("PauseInternal", "Resume", "HUDInternal", "GrindCombo");
+            GameObject lMultiplier = RunScene.Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier");
+            lMultiplier.AddComponent<UILabel>();
+            lMultiplier.AddComponent<TweenColor>();
+            lRoot.Find("GrindCombo").gameObject.AddComponent<GrindComboPage>();
+            RunScene.Child(lRoot.Find("GrindCombo"), "RailScore");
+            UI lUi = RunScene.Ui(lRoot);
+            m_Hud = RunScene.Wire(RunScene.Screen<HUDEndlessPage>(lUi), 1);
             m_Pause = RunScene.Screen<PauseMenu>(lUi);
             foreach (string lField in new[] { "m_DailyAvailable", "m_DailyUnavailable" })
             {
@@ -43,11 +49,13 @@ namespace Game.Tests
         public void ThePauseButtonStopsTheGameAndTheBackButtonResumesIt()
         {
             Arrange();
+            m_Hud.ShowMenu();
             m_Hud.gameObject.SendMessage("ButtonPause");
             RunScene.Step(40);
             Assert.Equal(0f, Time.timeScale);
             Assert.True(PanelShown("PauseInternal"));
             Assert.True(m_Pause.IsScreenActive);
+            Assert.False(PanelShown("HUDInternal"));
             Assert.True(m_Pause.transform.Find("m_DailyUnavailable").gameObject.activeSelf);
             Assert.False(m_Music.isPlaying);
 
@@ -56,6 +64,8 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.False(PanelShown("PauseInternal"));
             Assert.False(m_Pause.IsScreenActive);
+            Assert.True(m_Hud.IsScreenActive);
+            Assert.True(PanelShown("HUDInternal"));
             Assert.True(m_Music.isPlaying);
         }
 
