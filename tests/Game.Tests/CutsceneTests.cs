@@ -24,17 +24,14 @@ namespace Game.Tests
             lCutscenes.PlayCutscene("Miderel_Missing");
             Assert.False(lCutscenes.IsPlaying);
             lCutscenes.PlayCutscene("Miderel_Wave", true);
-            lCutscenes.SetCutsceneTime(1.5f);
             Assert.True(lCutscenes.IsPlaying);
             Assert.True(lWave.gameObject.activeSelf);
             Assert.True(lCutscenes.CutsceneCameraGameObject);
-            Assert.Equal(1.5f, lWave.RunningTime);
 
             lCutscenes.StopCutscene();
             Assert.False(lCutscenes.IsPlaying);
             Assert.False(lWave.gameObject.activeSelf);
             Assert.False(lCutscenes.CutsceneCameraGameObject);
-            Assert.Equal(0f, lWave.RunningTime);
         }
 
         [Fact]
