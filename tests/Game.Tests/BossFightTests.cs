@@ -1,0 +1,86 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Job 32: the boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it.
+    public class BossFightTests : Player
+    {
+        [Fact]
+        public void ElCrocoRunsAlongTheLaneThenRollsAndStopsAtItsDistance()
+        {
+            TrackRefSpline lLane = TrackRefSpline.Create();
+            lLane.Add(Vector3.zero, new Vector3(0f, 0f, 50f));
+            lLane.owner = new GameObject("TrackRef").AddComponent<TrackRefBase>();
+            lLane.owner.owner = new GameObject("Track").AddComponent<StaticTrack>();
+            GameObject lBoss = new GameObject("ElCroco");
+            ElCrocoSplineWalker lWalker = lBoss.AddComponent<ElCrocoSplineWalker>();
+            lWalker.model = new GameObject("Model").transform;
+            Animation lAnimation = lWalker.model.gameObject.AddComponent<Animation>();
+            foreach (string lClip in new[] { "Elcroco_RunCycle", "Elcroco_RollIn", "Elcroco_RollCycle" })
+            {
+                lAnimation.AddClip(new AnimationClip(), lClip);
+                lAnimation[lClip].wrapMode = lClip.EndsWith("Cycle") ? WrapMode.Loop : WrapMode.Once;
+            }
+            lWalker.collision = new GameObject("Collision").AddComponent<Rigidbody>();
+            lWalker.speed = 10f;
+            SplineWalkerController lReached = null;
+            lWalker.Initialise(lLane, 5f, 40f, pWalker => lReached = pWalker);
+            Assert.True(lAnimation.IsPlaying("Elcroco_RunCycle"));
+            Assert.Equal(new Vector3(0f, 0f, 5f), lWalker.collision.transform.position);
+
+            for (int i = 0; i < 12; i++)
+            {
+                PlayerLoop.Step(0.1f);
+            }
+            Assert.True(lAnimation.IsPlaying("Elcroco_RunCycle"));
+            Assert.Equal(17f, lWalker.model.position.z, 2);
+
+            for (int i = 0; i < 40; i++)
+            {
+                PlayerLoop.Step(0.1f);
+            }
+            Assert.False(lAnimation.IsPlaying("Elcroco_RunCycle"));
+            Assert.True(lAnimation.IsPlaying("Elcroco_RollCycle"));
+            Assert.Same(lWalker, lReached);
+            Assert.Equal(45f, lWalker.model.position.z, 2);
+        }
+
+        [Fact]
+        public void ReturnFireFliesAlongItsCurveToTheTargetAndExplodes()
+        {
+            GameObject lShot = new GameObject("ReturnFire");
+            lShot.transform.position = new Vector3(0f, 2f, 0f);
+            Component lFire = lShot.AddComponent(typeof(ElCrocoSplineWalker).Assembly.GetType("ReturnFireObject"));
+            foreach (string lSystem in new[] { "m_DustParticleSystem", "m_GroundHitParticleSystem", "m_ExplosionParticleSystem" })
+            {
+                Set(lFire, lSystem, new GameObject(lSystem).AddComponent<ParticleSystem>());
+            }
+            Set(lFire, "m_Animation", lShot.AddComponent<Animation>());
+            Set(lFire, "m_Mesh", new GameObject("Mesh").transform);
+            Set(lFire, "m_CollisionRoot", new GameObject("Collision"));
+            Transform lTarget = new GameObject("ElCroco").transform;
+            lTarget.position = new Vector3(0f, 2f, 20f);
+            int lHits = 0;
+            System.Action<Component> lOnHit = pShot => lHits++;
+            System.Type lType = lFire.GetType();
+            System.Type lCallback = typeof(System.Action<>).MakeGenericType(lType);
+            lType.GetMethod("StartReturnFire").Invoke(lFire, new object[] { new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 2f, lTarget, System.Delegate.CreateDelegate(lCallback, lOnHit.Target, lOnHit.Method) });
+
+            PlayerLoop.Step(0.5f);
+            PlayerLoop.Step(0.5f);
+            Assert.Equal(10f, lShot.transform.position.z, 3);
+            Assert.Equal(0, lHits);
+
+            PlayerLoop.Step(1f);
+            Assert.Equal(lTarget.position, lShot.transform.position);
+            Assert.Equal(1, lHits);
+            Assert.True(((ParticleSystem)lType.GetField("m_ExplosionParticleSystem").GetValue(lFire)).isPlaying);
+        }
+
+        private static void Set(object pTarget, string pField, object pValue)
+        {
+            pTarget.GetType().GetField(pField).SetValue(pTarget, pValue);
+        }
+    }
+}
