@@ -80,6 +80,25 @@ namespace Game.Tests
             Assert.False(lFrame.activeSelf);
         }
 
+        [Fact]
+        public void TheFilterTestAddsEveryFilterToTheMainCameraAndShowsOneAtATime()
+        {
+            GameObject lMain = new GameObject("Main Camera") { tag = "MainCamera" };
+            lMain.AddComponent<Camera>();
+            new GameObject("DebugCameraFXManager").AddComponent<DebugCameraFXManager>();
+            PlayerLoop.Step(0.1f);
+            Behaviour[] lFilters = System.Array.FindAll(lMain.GetComponents<Behaviour>(), pFilter => pFilter.GetType().Name.StartsWith("CameraFilterPack_"));
+            Assert.Equal(93, lFilters.Length);
+            Assert.DoesNotContain(lFilters, pFilter => pFilter.enabled);
+
+            DebugCameraFXManager.Instance.NextFilter();
+            Assert.True(((Behaviour)lMain.GetComponent("CameraFilterPack_AAA_SuperHexagon")).enabled);
+            DebugCameraFXManager.Instance.PrevFilter();
+            Assert.Equal(new[] { "CameraFilterPack_TV_Vintage" }, System.Array.ConvertAll(System.Array.FindAll(lFilters, pFilter => pFilter.enabled), pFilter => pFilter.GetType().Name));
+            DebugCameraFXManager.Instance.ClearFilter();
+            Assert.DoesNotContain(lFilters, pFilter => pFilter.enabled);
+        }
+
         private static GameObject Child(GameObject pParent, string pName)
         {
             GameObject lChild = new GameObject(pName);
