@@ -51,6 +51,77 @@ namespace Game.Tests
             Assert.Equal(new[] { "LaneItems/Coins", "LaneItems/Ducks", "LaneItems/Jumps" }, lSections);
         }
 
+        [Fact]
+        public void TracksAreLaidAheadOfTheTrollAndCulledBehindHimAsHeMoves()
+        {
+            const string kPath = "Prefabs/Track Prefabs/Straight.prefab";
+            StaticTrackRef lStraight = TrackToolTests.Straight(50f);
+            TrackBuilder lBuilder = new GameObject("Builder").AddComponent<TrackBuilder>();
+            lBuilder.data = new GameObject("Data").AddComponent<TrackBuilderData>();
+            lBuilder.data.trackNodesAhead = 3;
+            lBuilder.data.trackSet = lBuilder.data.gameObject.AddComponent<TrackSet>();
+            // The track pool, warmed with pieces as loading the track prefab would.
+            TrackNodePool lPool = TrackToolTests.Node(lBuilder, lStraight).parentPool;
+            lBuilder.activeTracks.Clear();
+            for (int i = 0; i < 8; i++)
+            {
+                TrackNode lNode = TrackToolTests.Node(lBuilder, lStraight);
+                lBuilder.activeTracks.Remove(lNode);
+                lNode.parentPool = lPool;
+                lNode.gameObject.SetActive(false);
+                lPool.available.Add(lNode);
+            }
+            lPool.approxTrackLength = 50f;
+            lBuilder.trackPools.Add(lPool);
+            StaticTrack lTrack = (StaticTrack)lPool.available[0].trackInstance;
+            lTrack.categories = TrackCategory.Start | TrackCategory.Random;
+            IEnumeratorRun(lBuilder.BuildTrackPools(YieldTimer.NeverYield));
+            TrackLayer lCoins = Layer("LaneItems/Coins", LayerCategory.None);
+            lBuilder.laneItemMatrix = Matrix("LaneItems", lTrack, kPath, lCoins, Layer("LaneItems/Gap", LayerCategory.TrackSpacer));
+            lBuilder.boostLayerMatrix = Matrix("Boosts", lTrack, kPath);
+            lBuilder.themedLayerMatrices[s_Day] = new TrackBuilder.ThemedLayerMatrices { theme = s_Day, baseMesh = Matrix("BaseMeshes", lTrack, kPath, Layer("BaseMeshes/Road", LayerCategory.None)), decorations = Matrix("Decorations", lTrack, kPath) };
+            IEnumeratorRun(lBuilder.UpdatePoolsForThemes(new[] { s_Day }, YieldTimer.NeverYield));
+            GameObject lTroll = new GameObject("Miderel");
+            MiderelController lMiderel = lTroll.AddComponent<MiderelController>();
+            lMiderel.enabled = false;
+            EndlessTrackController lEndless = new GameObject("EndlessTrackController").AddComponent<EndlessTrackController>();
+            lEndless.builder = lBuilder;
+            lEndless.builderData = lBuilder.data;
+            lEndless.zoneDimensions.Add(new ZoneDimensions { approxZoneLength = 200f });
+            lEndless.ignoreRepeatingZoneLayers = true;
+
+            // The game's start: the start track, then the zone's tracks until three are ahead.
+            int lAdded = 0;
+            lEndless.Reset();
+            lEndless.SetQueueThemeContext(s_Day);
+            lEndless.EnqueueStartTrack(ref lAdded, 10000f);
+            lEndless.UpdateLayersAhead(ref lAdded);
+            Assert.Equal(4, lBuilder.activeTracks.Count);
+            Assert.Same(lBuilder.activeTracks[0], lEndless.currentNode);
+            Assert.Equal(4, lBuilder.FindLayersAhead());
+            Assert.Equal(new Vector3(0f, 0f, 150f), lBuilder.activeTracks[3].trackInstance.transform.position);
+            // After the start track, the zone's sections each followed by a spacer.
+            Assert.Same(lCoins, lBuilder.activeTracks[1].GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta.layerPrefab);
+            Assert.Equal("LaneItems/Gap", lBuilder.activeTracks[2].GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta.layerPath);
+
+            // The troll runs 120 metres: the piece under him is current, three are ahead and one is kept behind.
+            typeof(MiderelController).GetField("m_InterpolatedLanePosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lMiderel, new Vector3(0f, 0f, 120f));
+            PlayerLoop.Step(0.1f);
+            Assert.Equal(new Vector3(0f, 0f, 100f), lEndless.currentNode.trackInstance.transform.position);
+            Assert.Equal(4, lBuilder.FindLayersAhead());
+            Assert.Equal(5, lBuilder.activeTracks.Count);
+            Assert.Equal(new Vector3(0f, 0f, 50f), lEndless.currentNode.parentNode.trackInstance.transform.position);
+            Assert.Null(lEndless.currentNode.parentNode.parentNode);
+            Assert.Equal(3, lPool.count);
+        }
+
+        private static void IEnumeratorRun(System.Collections.IEnumerator pJob)
+        {
+            while (pJob.MoveNext())
+            {
+            }
+        }
+
         // A track prefab as the track set names it, of the given length.
         private static StaticTrack Track(string pName, TrackCategory pCategories, float pLength)
         {
@@ -64,11 +135,17 @@ namespace Game.Tests
         {
             TrackLayer lLayer = new GameObject(pPath).AddComponent<TrackLayer>();
             lLayer.categoryFlags = pCategories;
+            lLayer.AddConfiguration("Normal");
             return lLayer;
         }
 
         // A loaded layer matrix: each layer cached against the track.
         private static TrackLayerMatrix Matrix(string pName, StaticTrack pTrack, params TrackLayer[] pLayers)
+        {
+            return Matrix(pName, pTrack, "Prefabs/Track Prefabs/" + pTrack.name + ".prefab", pLayers);
+        }
+
+        private static TrackLayerMatrix Matrix(string pName, StaticTrack pTrack, string pPath, params TrackLayer[] pLayers)
         {
             TrackLayerMatrix lMatrix = new GameObject(pName).AddComponent<TrackLayerMatrix>();
             lMatrix.layerMetas = new List<TrackLayerMeta>();
@@ -76,9 +153,10 @@ namespace Game.Tests
             {
                 TrackLayerMeta lMeta = new TrackLayerMeta();
                 lMeta.Initialise(lLayer.name, lLayer, DecorationLevel.Fantastic, new System.Random(1));
-                lMeta.AddTrack("Prefabs/Track Prefabs/" + pTrack.name + ".prefab", pTrack, pTrack);
+                lMeta.AddTrack(pPath, pTrack, pTrack);
                 lMatrix.layerMetas.Add(lMeta);
             }
+            typeof(TrackLayerMatrix).GetMethod("GenerateDictionaries", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lMatrix, null);
             return lMatrix;
         }
     }

@@ -65,7 +65,7 @@ namespace Game.Tests
         }
 
         // A straight reference piece as the track tools make it: one input and one output, an alignment spline and three lanes.
-        private static StaticTrackRef Straight(float pLength)
+        internal static StaticTrackRef Straight(float pLength)
         {
             StaticTrackRef lReference = TrackRefBase.Create<StaticTrackRef>("Straight");
             TrackRefSpline lAlignment = Spline("Alignment", lReference.alignmentSplineGroup, 0f, pLength);
@@ -90,7 +90,7 @@ namespace Game.Tests
         }
 
         // A piece made from the reference and put on a node of the builder, as its track pools do.
-        private static TrackNode Node(TrackBuilder pBuilder, StaticTrackRef pReference)
+        internal static TrackNode Node(TrackBuilder pBuilder, StaticTrackRef pReference)
         {
             TrackNode lNode = new GameObject("Node").AddComponent<TrackNode>();
             TrackNodePool lPool = new GameObject("Pool").AddComponent<TrackNodePool>();
