@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 2: the endless track. The controller queues a zone's sections ahead from the layer matrices that the builder loaded.
+    // Job 2: the endless track. The controller queues a zone's sections from the layer matrices that the builder loaded and lays
+    // them as track pieces ahead of the troll.
     public class EndlessTrackTests : Player
     {
         private static readonly Context s_Day = new Context { themes = new[] { "Core", "VegasDay" } };
@@ -75,12 +76,12 @@ namespace Game.Tests
             lBuilder.trackPools.Add(lPool);
             StaticTrack lTrack = (StaticTrack)lPool.available[0].trackInstance;
             lTrack.categories = TrackCategory.Start | TrackCategory.Random;
-            IEnumeratorRun(lBuilder.BuildTrackPools(YieldTimer.NeverYield));
+            Run(lBuilder.BuildTrackPools(YieldTimer.NeverYield));
             TrackLayer lCoins = Layer("LaneItems/Coins", LayerCategory.None);
             lBuilder.laneItemMatrix = Matrix("LaneItems", lTrack, kPath, lCoins, Layer("LaneItems/Gap", LayerCategory.TrackSpacer));
             lBuilder.boostLayerMatrix = Matrix("Boosts", lTrack, kPath);
             lBuilder.themedLayerMatrices[s_Day] = new TrackBuilder.ThemedLayerMatrices { theme = s_Day, baseMesh = Matrix("BaseMeshes", lTrack, kPath, Layer("BaseMeshes/Road", LayerCategory.None)), decorations = Matrix("Decorations", lTrack, kPath) };
-            IEnumeratorRun(lBuilder.UpdatePoolsForThemes(new[] { s_Day }, YieldTimer.NeverYield));
+            Run(lBuilder.UpdatePoolsForThemes(new[] { s_Day }, YieldTimer.NeverYield));
             GameObject lTroll = new GameObject("Miderel");
             MiderelController lMiderel = lTroll.AddComponent<MiderelController>();
             lMiderel.enabled = false;
@@ -115,7 +116,8 @@ namespace Game.Tests
             Assert.Equal(3, lPool.count);
         }
 
-        private static void IEnumeratorRun(System.Collections.IEnumerator pJob)
+        // Runs a loading job to its end within the frame.
+        private static void Run(System.Collections.IEnumerator pJob)
         {
             while (pJob.MoveNext())
             {
