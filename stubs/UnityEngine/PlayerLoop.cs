@@ -153,6 +153,7 @@ namespace UnityEngine
             s_Posted.Clear();
             s_PendingScene = null;
             s_Loading = 0;
+            AddedComponentsAreSceneContent = false;
             Time.Reset();
             Input.Reset();
         }
@@ -233,9 +234,17 @@ namespace UnityEngine
             }
         }
 
-        internal static void OnComponentAdded(Component pComponent)
+        // While true, a component added with AddComponent counts as scene content, its serialised fields filled as a scene
+        // file leaves them: for tests that build their scene that way. Reset sets it back to false.
+        public static bool AddedComponentsAreSceneContent { get; set; }
+
+        // A component that a scene or a copy deserialises has its serialised fields filled; one added at run time has not.
+        internal static void OnComponentAdded(Component pComponent, bool pDeserialised = false)
         {
-            SerializedCopy.FillNulls(pComponent);
+            if (pDeserialised || s_Loading > 0 || AddedComponentsAreSceneContent)
+            {
+                SerializedCopy.FillNulls(pComponent);
+            }
             if (pComponent is MonoBehaviour lBehaviour)
             {
                 s_Behaviours.Add(lBehaviour);

@@ -115,7 +115,7 @@ namespace UnityEngine
             {
                 if (lPair.Value is Component lComponent && !(lComponent is Transform))
                 {
-                    PlayerLoop.OnComponentAdded(lComponent);
+                    PlayerLoop.OnComponentAdded(lComponent, true);
                 }
             }
             lRoot.SetActive(pSource.activeSelf);
