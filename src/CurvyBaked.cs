@@ -1,4 +1,4 @@
-// Replacement for the game's CurvyBaked: a spline baked into samples (Granularity per segment) of position, tangent and
+// A spline baked into samples (Granularity per segment) of position, tangent and
 // up with their distances, so that track objects find points, orientations and distances along it fast. Baked from a
 // Curvy spline through a transform, or from control points (Catmull-Rom through them, turning with their rotations).
 // The tf of a point is its segment-uniform fraction, as Curvy's.

@@ -1,4 +1,4 @@
-// Replacement for the game's CurvyBakedLine: a baked spline that is a straight line from start to end with one
+// A baked spline that is a straight line from start to end with one
 // rotation, which can be projected between worlds.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's CurvySpline_IsStraightLine: whether a spline's control points lie on the line from its first
+// Whether a spline's control points lie on the line from its first
 // to its last point and keep one orientation, within a tolerance; such a spline is baked as a line.
 using UnityEngine;
 

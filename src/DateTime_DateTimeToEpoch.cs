@@ -1,4 +1,4 @@
-// Replacement for the game's DateTime_DateTimeToEpoch extension: a time in the server's epoch milliseconds.
+// A time in the server's epoch milliseconds.
 using System;
 
 public static class DateTime_DateTimeToEpoch

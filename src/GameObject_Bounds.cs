@@ -1,4 +1,4 @@
-// Replacement for the game's GameObject_Bounds: the bounds of a model's meshes or box colliders, in the space that
+// The bounds of a model's meshes or box colliders, in the space that
 // boundsTransform maps the world to.
 using UnityEngine;
 

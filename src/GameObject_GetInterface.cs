@@ -1,4 +1,4 @@
-// Replacement for the game's GameObject_GetInterface extensions: the component of a GameObject (or of it and its
+// The component of a GameObject (or of it and its
 // parents) that implements an interface.
 using UnityEngine;
 

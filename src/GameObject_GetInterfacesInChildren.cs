@@ -1,4 +1,4 @@
-// Replacement for the game's GameObject_GetInterfacesInChildren extension: the components below a GameObject that
+// The components below a GameObject that
 // implement an interface.
 using UnityEngine;
 

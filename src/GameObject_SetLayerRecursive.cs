@@ -1,4 +1,4 @@
-// Replacement for the game's GameObject_SetLayerRecursive extension: the layer of a GameObject and all below it.
+// The layer of a GameObject and all below it.
 using UnityEngine;
 
 public static class GameObject_SetLayerRecursive

@@ -1,4 +1,4 @@
-// Replacement for the game's Matrix44_GetRotation extension: the rotation part of a transform matrix.
+// The rotation part of a transform matrix.
 using UnityEngine;
 
 public static class Matrix44_GetRotation

@@ -1,4 +1,4 @@
-// Replacement for the game's MonoBehaviour_InvokeFF extensions: Invoke by name after a time or a number of frames,
+// Invoke by name after a time or a number of frames,
 // with arguments, and their cancel and check; run as coroutines of the behaviour.
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Replacement for the game's Quaternion_MirrorYZPlane extension: a rotation reflected in the YZ plane (left and right
+// A rotation reflected in the YZ plane (left and right
 // swapped), as a track object mirrored across the track takes it.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's Random_Next extensions: float and int ranges from a seeded System.Random.
+// Float and int ranges from a seeded System.Random.
 public static class Random_Next
 {
     public static float NextFloat(this System.Random random, float min, float max)

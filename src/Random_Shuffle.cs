@@ -1,4 +1,4 @@
-// Replacement for the game's Random_Shuffle extension: shuffles a list in place (Fisher-Yates), with the engine's random
+// Shuffles a list in place (Fisher-Yates), with the engine's random
 // numbers or with a given generator.
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's String_F extension: string.Format on the format string.
+// String.Format on the format string.
 public static class String_F
 {
     public static string F(this string format, params object[] args)

@@ -1,4 +1,4 @@
-// Replacement for the game's Vector3_SqrMagnitude extension.
+// The squared length of a vector, as a call.
 using UnityEngine;
 
 public static class Vector3_SqrMagnitude

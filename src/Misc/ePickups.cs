@@ -1,4 +1,4 @@
-// Replacement for the game's ePickups: the pickup kinds; PickupManager keeps one bit and one array slot per kind,
+// The pickup kinds; PickupManager keeps one bit and one array slot per kind,
 // and the shop's upgrade list runs from Miderel up to End.
 public enum ePickups
 {

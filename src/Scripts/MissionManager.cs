@@ -1,4 +1,4 @@
-// Replacement for the game's MissionManager: deals missions from the scene's pool into groups (the top mission of each
+// Deals missions from the scene's pool into groups (the top mission of each
 // group is the active one), counts the run's events into them, lists those completed in the run for the end screen,
 // and turns mission points into levels, the level being the player's score multiplier. Kept in User's settings.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the game's ToastManager: shows queued toasts one after another in the "ToastMessage" panel, each for
+// Shows queued toasts one after another in the "ToastMessage" panel, each for
 // a few seconds, and writes each to the log.
 using System.Collections.Generic;
 using UnityEngine;

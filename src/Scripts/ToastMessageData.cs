@@ -1,4 +1,4 @@
-// Replacement for the game's ToastMessageData: one message for the toast strip (a mission done, a letter of the daily
+// One message for the toast strip (a mission done, a letter of the daily
 // word, an item unlocked), with what the strip shows and plays.
 using System;
 using EvneDor.Store.Core;

@@ -1,4 +1,4 @@
-// Replacement for the game's PerformanceDetector: rates the device once, from its memory and processors, for the
+// Rates the device once, from its memory and processors, for the
 // effects, outfits and adverts that the game scales down on weaker devices.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's eSkateboardPower: the powers a skateboard gives, as OutfitPowerManager keeps them.
+// The powers a skateboard gives, as OutfitPowerManager keeps them.
 public enum eSkateboardPower
 {
     SpeedBoost,

@@ -1,4 +1,4 @@
-// Replacement for the game's FFUtils: the device's language code and a snapshot of a render texture.
+// The device's language code and a snapshot of a render texture.
 using System.Globalization;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's UI: the panel manager of the NGUI screens (panels, labels, sprites from UIBase), the run's
+// The panel manager of the NGUI screens (panels, labels, sprites from UIBase), the run's
 // counters that the HUD and the end screens show (score, coins, distance, boosts), and the moves between loading, main
 // menu, run, pause and end of run. Nothing animates: a fade or a camera move lands at once.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the game's eTrackObjectBehaviour: whether a track object shows or hides.
+// Whether a track object shows or hides.
 public enum eTrackObjectBehaviour
 {
     Show,

@@ -1,4 +1,4 @@
-// Replacement for the game's eTrackObjectPickup: the pickups a track object's behaviour can depend on.
+// The pickups a track object's behaviour can depend on.
 public enum eTrackObjectPickup
 {
     Rocket,

@@ -1,4 +1,4 @@
-// Replacement for the game's eTrackObjectSkyMode: how a track object takes part in the sky-coin boost.
+// How a track object takes part in the sky-coin boost.
 public enum eTrackObjectSkyMode
 {
     NoSky,

@@ -1,4 +1,4 @@
-// Replacement for the game's TrackCategory: the categories a track section carries, tested as flags by TrackBase.
+// The categories a track section carries, tested as flags by TrackBase.
 using System;
 
 [Flags]

@@ -1,4 +1,4 @@
-// Replacement for the game's TrackConnectionDirection: which end of a track a connection point sits on.
+// Which end of a track a connection point sits on.
 public enum TrackConnectionDirection
 {
     Input,

@@ -1,4 +1,4 @@
-// Replacement for the game's TrackSplineWalker: walks a distance along a track's spline and on through the splines
+// Walks a distance along a track's spline and on through the splines
 // connected at its ends, and reads the offset curves of a lane walker.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's FFGrid: the component beside a shop or list grid that scrolls its view back to the start.
+// The component beside a shop or list grid that scrolls its view back to the start.
 using UnityEngine;
 
 public class FFGrid : MonoBehaviour

@@ -1,4 +1,4 @@
-// Replacement for the game's FFGridWrap: the radial item wheel (characters, outfits, shop tabs) that centres on one child
+// The radial item wheel (characters, outfits, shop tabs) that centres on one child
 // and reports the centred child; nothing animates, so centring lands at once.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Replacement for the game's eCollisionCutsceneType: the cutscene a collision plays, if any.
+// The cutscene a collision plays, if any.
 public enum eCollisionCutsceneType
 {
     None,

@@ -1,4 +1,4 @@
-// Replacement for the game's Transform_Generic extensions: Generic's attach and clear-out as calls on a transform.
+// Generic's attach and clear-out as calls on a transform.
 using UnityEngine;
 
 public static class Transform_Generic

@@ -1,4 +1,4 @@
-// Replacement for the game's eDailyEventType: the kinds of daily event bulletin.
+// The kinds of daily event bulletin.
 public enum eDailyEventType
 {
     CharacterBonus,

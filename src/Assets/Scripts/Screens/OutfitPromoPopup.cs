@@ -1,4 +1,4 @@
-// Replacement for the game's OutfitPromoPopup: the outfit sale offer that the server's bulletins announce; it knows
+// The outfit sale offer that the server's bulletins announce; it knows
 // whether the sale is running, how long is left, and whether the outfit is already owned.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Replacement for the game's DiamondContainer: the end-of-run gem counter that the mission gems fly to.
+// The end-of-run gem counter that the mission gems fly to.
 using UnityEngine;
 
 public class DiamondContainer : MonoBehaviour

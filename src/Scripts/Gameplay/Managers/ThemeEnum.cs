@@ -1,4 +1,4 @@
-// Replacement for the game's ThemeEnum: the track themes that ThemeData holds a context for.
+// The track themes that ThemeData holds a context for.
 public enum ThemeEnum
 {
     None,

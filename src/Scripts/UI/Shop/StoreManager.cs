@@ -1,4 +1,4 @@
-// Replacement for the game's StoreManager: the shop's store fronts and items. It finds items, buys them with the coins,
+// The shop's store fronts and items. It finds items, buys them with the coins,
 // gems and tokens that User keeps (refusing when they fall short), hands out their rewards, remembers what is owned,
 // and passes real-money purchases to the in-app purchase platform, whose answer comes back through ApplyInAppPurchase.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the game's DailyEventLayouts.DefaultLayout: the daily event panel layout with one picture.
+// The daily event panel layout with one picture.
 using UnityEngine;
 
 namespace DailyEventLayouts

@@ -1,4 +1,4 @@
-// Replacement for the game's DailyEventLayouts.ItemDiscountsLayout: the daily event panel layout with a row of items.
+// The daily event panel layout with a row of items.
 using UnityEngine;
 
 namespace DailyEventLayouts

@@ -1,4 +1,4 @@
-// Replacement for the game's Network.NetworkInitialiser: sets up the game's client of the EvneDor server (an
+// Sets up the game's client of the EvneDor server (an
 // authenticated client with this build's headers, the primary link of the ConnectivityMonitor) and renews its session.
 // The client has no server to reach (BasicFuzzNetter empties its endpoints), so the game runs offline.
 using System;

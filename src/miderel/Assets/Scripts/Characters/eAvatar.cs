@@ -1,4 +1,4 @@
-// Replacement for the game's eAvatar: the playable characters, in the order of CharacterManager's character names.
+// The playable characters, in the order of CharacterManager's character names.
 public enum eAvatar
 {
     Miderel = 0,

@@ -1,4 +1,4 @@
-// Replacement for the game's eOutfitSeriesUnlock: the outfit name that marks an outfit series with no unlock.
+// The outfit name that marks an outfit series with no unlock.
 public enum eOutfitSeriesUnlock
 {
     No
