@@ -24,6 +24,7 @@ namespace Game.Tests
             lGame.enabled = false;
             typeof(GameController).GetField("m_GameState", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lGame, GameController.State.MainMenu);
             m_Managers.AddComponent<CharacterManager>().enabled = false;
+            m_Managers.AddComponent<LocalisationManager>();
             GameObject lRoot = new GameObject("UI Root");
             foreach (string lPanel in pPanels)
             {
@@ -46,6 +47,47 @@ namespace Game.Tests
             {
                 PlayerLoop.Step(1f / 30f);
             }
+        }
+
+        [Fact]
+        public void TheDailyWordCollectedLetterByLetterPaysTheDaysRewardOnce()
+        {
+            Scene();
+            m_User.Purchase(490);
+            GameController.Instance.dailyRewards[0] = new GameController.DailyBonusRewards { quantity = 250 };
+            new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
+            GameController.Instance.selnoRelter = new EvneDor.AuthenticatedFuzzNetter(new List<string>());
+            m_Managers.AddComponent<PlaceholderPickupMgr>();
+            m_Managers.AddComponent<ToastManager>();
+            MissionManager lMissions = m_Managers.AddComponent<MissionManager>();
+            lMissions.m_GroupCount = 1;
+            lMissions.m_MissionPool = new[] { new Mission { m_Name = "Daily", m_ObjectiveType = Mission.EObjectiveType.k_completeDailyChallenge, m_ScalingTarget = new[] { 1 } } };
+            MiderelController lMiderel = m_Managers.AddComponent<MiderelController>();
+            lMiderel.enabled = false;
+            LetterPickupManager lLetters = m_Managers.AddComponent<LetterPickupManager>();
+
+            // What MiderelController's Start asks for.
+            lLetters.GetWordFromServer();
+            lMissions.GetFromServer();
+            string lWord = DailyWordGenerator.GetDailyWord();
+            Assert.Equal(lWord, lLetters.CurrentWord);
+            Assert.True(lLetters.WordActive);
+            for (int i = 0; i < lWord.Length - 1; i++)
+            {
+                lMiderel.SendMessage("PickupCollect_LetterPickup");
+            }
+            lLetters.GetWordFromServer();
+            Assert.Equal(lWord.Length - 1, lLetters.Progress);
+            lMiderel.SendMessage("PickupCollect_LetterPickup");
+            Assert.True(lLetters.TodayComplete);
+
+            lLetters.ApplyDailyReward(false);
+            lLetters.ApplyDailyReward(true);
+            int lCoins;
+            m_User.GetSetting("Currency_Coins", out lCoins);
+            Assert.Equal(250, lCoins);
+            Assert.True(lLetters.HasRewardBeenGiven);
+            Assert.Equal(1, (int)lMissions.GetActiveMissions()[0].TopMission.CurrentCounter);
         }
 
         [Fact]
