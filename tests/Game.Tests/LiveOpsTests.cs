@@ -15,7 +15,7 @@ namespace Game.Tests
 
         // The game scene's managers that these jobs read, the game at its main menu; GameController and
         // CharacterManager hold their state only (their own Start builds the track and the avatar).
-        private void Scene(params string[] pPanels)
+        private void Scene(Action<GameObject> pScreens = null, params string[] pPanels)
         {
             m_Managers = new GameObject("Managers");
             m_User = m_Managers.AddComponent<User>();
@@ -29,6 +29,10 @@ namespace Game.Tests
             foreach (string lPanel in pPanels)
             {
                 Child(lRoot, lPanel).AddComponent<UIPanel>();
+            }
+            if (pScreens != null)
+            {
+                pScreens(lRoot);
             }
             Child(lRoot, "UI").AddComponent<UI>();
             m_Managers.AddComponent<BadgeManager>();
@@ -91,9 +95,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWeeksTokensCountOnTheHUDUpToItsTargetAndPayItsPrize()
+        {
+            Scene(pRoot =>
+            {
+                GameObject lHUD = Child(pRoot, "HUD");
+                lHUD.AddComponent<HUDEndlessPage>().m_tokenHUDRef = Child(lHUD, "Tokens");
+                Child(lHUD, "ManagedLabel Tokens").AddComponent<UILabel>();
+            });
+            m_User.SetSetting("HuntStart", 1);
+            m_User.SetSetting("HuntCount1", 3);
+            MiderelController lMiderel = m_Managers.AddComponent<MiderelController>();
+            lMiderel.enabled = false;
+            WeeklyHuntManager lHunt = m_Managers.AddComponent<WeeklyHuntManager>();
+            lHunt.m_huntData = new[]
+            {
+                new WeeklyHuntData { m_Id = "Gem", m_tokenQuantity = 2, m_rewardQuantity = 5 }, new WeeklyHuntData(), new WeeklyHuntData()
+            };
+            Frames(1);
+            UILabel lLabel = UI.Instance.GetLabel("ManagedLabel Tokens");
+
+            Assert.Equal("0 / 2", lLabel.text);
+            for (int i = 0; i < 3; i++)
+            {
+                lMiderel.SendMessage("PickupCollect_Token");
+            }
+            int lSaved, lGems, lGemsBefore;
+            m_User.GetSetting("HuntCount1", out lSaved);
+            Assert.Equal("2 / 2", lLabel.text);
+            Assert.Equal(2, lSaved);
+            Assert.Equal(3, UI.Instance.m_Tokens);
+            Assert.True(lHunt.WaitingToAwardPrize);
+            m_User.GetSetting("Currency_Gems", out lGemsBefore);
+            lHunt.CollectPrize();
+            m_User.GetSetting("Currency_Gems", out lGems);
+            Assert.Equal(lGemsBefore + 5, lGems);
+            Assert.False(lHunt.WaitingToAwardPrize);
+        }
+
+        [Fact]
         public void TheSavedDailyEventStartsAtTheMainMenuAndOpensTheEventJackpot()
         {
-            Scene("DailyEvent");
+            Scene(null, "DailyEvent");
             m_User.Purchase(490);
             m_User.SetSetting("AccountVersion", 1);
             long lNow = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow);
