@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using EvneDor.MiderelTrollRace2.DailyEventBulletins;
+using EvneDor.MiderelTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.StoreItems;
+using EvneDor.Store.Core;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +46,13 @@ namespace Game.Tests
             GameObject lChild = new GameObject(pName);
             lChild.transform.parent = pParent.transform;
             return lChild;
+        }
+
+        // Sets a serialised field as the scene file would.
+        private static T Set<T>(object pTarget, string pField, T pValue)
+        {
+            pTarget.GetType().BaseType.GetField(pField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pTarget, pValue);
+            return pValue;
         }
 
         private static void Frames(int pCount)
@@ -131,6 +141,53 @@ namespace Game.Tests
             m_User.GetSetting("Currency_Gems", out lGems);
             Assert.Equal(lGemsBefore + 5, lGems);
             Assert.False(lHunt.WaitingToAwardPrize);
+        }
+
+        [Fact]
+        public void TheSavedFlashSaleComesBackInItsPopupAndItsButtonBuysAtTheSalePrice()
+        {
+            FlashSalePopup lPopup = null;
+            UILabel lQuantity = null;
+            Scene(pRoot =>
+            {
+                lPopup = Child(pRoot, "FlashSalePopup").AddComponent<FlashSalePopup>();
+                foreach (string lLabel in new[] { "m_SaveLabel", "m_NameLabel", "m_Quantity" })
+                {
+                    lQuantity = Set(lPopup, lLabel, Child(lPopup.gameObject, lLabel).AddComponent<UILabel>());
+                }
+                Set(lPopup, "m_NewCost", Child(lPopup.gameObject, "NewCost").AddComponent<PriceRewardLabel>());
+                Set(lPopup, "m_OldCost", Child(lPopup.gameObject, "OldCost").AddComponent<PriceRewardLabel>());
+                Set(lPopup, "m_BuyButton", Child(lPopup.gameObject, "Buy").AddComponent<UIButton>());
+                Child(pRoot, "Shop").AddComponent<ShopPage>();
+            });
+            m_User.SetSetting("AccountVersion", 1);
+            m_User.SetSetting("Currency_Coins", 1000);
+            StoreItem lGems = new StoreItem
+            {
+                ItemId = 301, Name = "GemPack", ItemEnabled = true, Consumable = true,
+                Costs = new StoreCostPackage[] { new CoinPackage { Coins = 200 } }, Rewards = new StoreRewardPackage[] { new GemRewardPackage { Gems = 10 } }
+            };
+            SalesBulletin lSale = new SalesBulletin
+            {
+                Identifier = "Gem sale", RewardItem = lGems, OldCosts = new StoreCostPackage[] { new CoinPackage { Coins = 400 } },
+                EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + 3600000
+            };
+            m_User.SetSetting("ActiveFlashSaleV2", lSale.Serialise());
+            m_Managers.AddComponent<StoreManager>();
+            m_Managers.AddComponent<InAppPurchaseManager>();
+            FlashSaleMgr lSales = m_Managers.AddComponent<FlashSaleMgr>();
+            Frames(1);
+
+            Assert.True(lSales.HasActiveSale());
+            Assert.Equal("Gem sale", lSales.activeSale.Identifier);
+            Assert.Equal("x10", lQuantity.text);
+            int lGemsBefore, lGemsAfter, lCoins;
+            m_User.GetSetting("Currency_Gems", out lGemsBefore);
+            lPopup.transform.Find("Buy").gameObject.SendMessage("OnClick");
+            m_User.GetSetting("Currency_Gems", out lGemsAfter);
+            m_User.GetSetting("Currency_Coins", out lCoins);
+            Assert.Equal(800, lCoins);
+            Assert.Equal(lGemsBefore + 10, lGemsAfter);
         }
 
         [Fact]
