@@ -191,6 +191,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APushSaleOfferedAgainFromTheSaveIsMarkedSeenWhenItsPopupCloses()
+        {
+            Scene(pRoot => Child(pRoot, "PushSalePopup").AddComponent<PushSalePopup>());
+            m_Managers.AddComponent<StoreManager>();
+            m_Managers.AddComponent<InAppPurchaseManager>();
+            m_Managers.AddComponent<MessageManager>().MessageTypes = new List<MessageManager.MessageTypePriority>
+            {
+                new MessageManager.MessageTypePriority { typeName = "PushSale", panelName = "PushSale" }
+            };
+            PushSalesBulletin lSale = new PushSalesBulletin { Identifier = "Starter sale", EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + 3600000 };
+            m_User.SetSetting("PushSale", lSale.Serialise());
+            m_Managers.AddComponent<PushSaleMgr>();
+            Frames(1);
+
+            UISingletonScreen<PushSalePopup>.Instance.HideMenu();
+            string lSeen;
+            m_User.GetSetting("PushSale LastSeen", out lSeen);
+            Assert.Equal("Starter sale", lSeen);
+        }
+
+        [Fact]
         public void TheSavedDailyEventStartsAtTheMainMenuAndOpensTheEventJackpot()
         {
             Scene(null, "DailyEvent");
