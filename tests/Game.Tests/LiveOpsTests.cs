@@ -212,6 +212,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheDayOneSkateboardOfferPaysNothingWhenNoVideoIsShown()
+        {
+            SkateboardDay1Offer lOffer = null;
+            Scene(pRoot =>
+            {
+                Child(pRoot, "ManagedLabel MessageMessage").AddComponent<UILabel>();
+                Child(pRoot, "ManagedLabel MessageTitle").AddComponent<UILabel>();
+                Message lMessage = Child(pRoot, "Message").AddComponent<Message>();
+                lMessage.m_SimpleGroup = Child(lMessage.gameObject, "Simple");
+                lMessage.m_YesNoGroup = Child(lMessage.gameObject, "YesNo");
+                lMessage.m_FacebookOrCancelGroup = Child(lMessage.gameObject, "Facebook");
+                lMessage.m_MessageIcon = Child(lMessage.gameObject, "Icon").AddComponent<UISprite>();
+                lOffer = Child(pRoot, "SkateboardDay1").AddComponent<SkateboardDay1Offer>();
+            });
+            m_Managers.AddComponent<MiderelAdverts>();
+            m_User.SetSetting("Day1IncentiveValid", true);
+            Frames(1);
+
+            lOffer.WatchVideo();
+            int lBoards;
+            bool lValid;
+            m_User.GetSetting("Boost_Skateboard", out lBoards);
+            m_User.GetSetting("Day1IncentiveValid", out lValid);
+            Assert.Equal(0, lBoards);
+            Assert.True(lValid);
+            Assert.True(UISingletonScreen<Message>.Instance.IsScreenActive);
+            Assert.Equal(LocalisationManager.Instance.GetLocalisation("NoAd"), UI.Instance.GetLabel("ManagedLabel MessageMessage").text);
+        }
+
+        [Fact]
         public void TheSavedDailyEventStartsAtTheMainMenuAndOpensTheEventJackpot()
         {
             Scene(null, "DailyEvent");

@@ -41,6 +41,7 @@ public class SkateboardDay1Offer : UISingletonScreen<SkateboardDay1Offer>, IMess
     public void WatchVideo()
     {
         MoonBug.Log("Day 1 Offer watch video pressed");
+        SingletonMonoBehaviour<MiderelAdverts>.Instance.DisplayAdvert(MiderelAdverts.AdSector.SKATEBOARD_OFFER, VideoReward);
     }
 
     private void VideoReward(BrivaRo.Adverts.AdvertDisplayResult obj)
