@@ -28,6 +28,9 @@ namespace Game.Tests
             typeof(GameController).GetField("m_GameState", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lGame, GameController.State.MainMenu);
             m_Managers.AddComponent<CharacterManager>().enabled = false;
             m_Managers.AddComponent<LocalisationManager>();
+            // The screens' singletons and the screen on top outlive the player between tests (the game keeps its
+            // screens for its whole life): each test's scene brings its own.
+            typeof(UIScreen).GetField("m_ScreenCurrent", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Forget<Message>();
             Forget<HUDEndlessPage>();
             Forget<FlashSalePopup>();
@@ -45,8 +48,6 @@ namespace Game.Tests
             m_Managers.AddComponent<BadgeManager>();
         }
 
-        // A screen's singleton outlives the player between tests (the game keeps its screens for its whole life):
-        // each test's scene brings its own.
         private static void Forget<T>() where T : class
         {
             typeof(UISingletonScreen<T>).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -59,7 +60,7 @@ namespace Game.Tests
             return lChild;
         }
 
-        // Sets a serialised field as the scene file would.
+        // Sets a serialised field of a sale popup's base as the scene file would.
         private static T Set<T>(object pTarget, string pField, T pValue)
         {
             pTarget.GetType().BaseType.GetField(pField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pTarget, pValue);
