@@ -58,11 +58,24 @@ namespace UnityEngine
         {
             foreach (FieldInfo lField in SerializedFields(pTarget.GetType()))
             {
-                if (lField.GetValue(pTarget) != null)
+                Type lType = lField.FieldType;
+                object lSet = lField.GetValue(pTarget);
+                // An array of a serialisable class has no null element once deserialised (new T[3] in a field initialiser).
+                if (lSet is Array lArray && lType.IsArray && pDepth < MaxDepth && IsSerializableClass(lType.GetElementType()))
+                {
+                    for (int i = 0; i < lArray.Length; i++)
+                    {
+                        if (lArray.GetValue(i) == null)
+                        {
+                            lArray.SetValue(Activator.CreateInstance(lType.GetElementType(), true), i);
+                            FillNulls(lArray.GetValue(i), pDepth + 1);
+                        }
+                    }
+                }
+                if (lSet != null)
                 {
                     continue;
                 }
-                Type lType = lField.FieldType;
                 object lValue = null;
                 if (lType == typeof(string))
                 {
