@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UILabel (outside code, not served): a plain widget that holds its text, font and font size.
+// Stand-in for NGUI's UILabel (outside code, not served): a plain widget that holds its text, font and font size;
+// its width follows the font size, as a label sized to its text does.
 using UnityEngine;
 
 public class UILabel : UIWidget
@@ -23,7 +24,14 @@ public class UILabel : UIWidget
     public int fontSize
     {
         get { return m_FontSize; }
-        set { m_FontSize = value; }
+        set
+        {
+            if (m_FontSize > 0 && value >= 0)
+            {
+                width = width * value / m_FontSize;
+            }
+            m_FontSize = value;
+        }
     }
 
     public Color gradientBottom

@@ -60,6 +60,35 @@ namespace Game.Tests
             return lChild;
         }
 
+        // A scene object as the editor wires it: each unset component or GameObject field that the script serialises
+        // gets a child of its own, named after the field (the game's own scripts there wired in turn). The object
+        // wakes when its parent is activated.
+        private static T Wired<T>(GameObject pParent, string pName) where T : MonoBehaviour
+        {
+            T lScript = Child(pParent, pName).AddComponent<T>();
+            Wire(lScript);
+            return lScript;
+        }
+
+        private static void Wire(Component pScript)
+        {
+            foreach (FieldInfo lField in pScript.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Type lType = lField.FieldType;
+                bool lSerialised = lField.IsPublic || lField.IsDefined(typeof(SerializeField));
+                if (lSerialised && lField.GetValue(pScript) == null && (lType == typeof(GameObject) || typeof(Component).IsAssignableFrom(lType)))
+                {
+                    GameObject lChild = Child(pScript.gameObject, lField.Name);
+                    Component lPart = lType == typeof(GameObject) ? null : lChild.AddComponent(lType);
+                    lField.SetValue(pScript, lPart == null ? lChild : (object)lPart);
+                    if (lPart != null && lType.Assembly == typeof(UI).Assembly)
+                    {
+                        Wire(lPart);
+                    }
+                }
+            }
+        }
+
         // Sets a serialised field of a sale popup's base as the scene file would.
         private static T Set<T>(object pTarget, string pField, T pValue)
         {
@@ -80,7 +109,6 @@ namespace Game.Tests
         {
             Scene();
             m_User.Purchase(490);
-            GameController.Instance.dailyRewards[0] = new GameController.DailyBonusRewards { quantity = 250 };
             new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
             GameController.Instance.selnoRelter = new EvneDor.AuthenticatedFuzzNetter(new List<string>());
             m_Managers.AddComponent<PlaceholderPickupMgr>();
@@ -107,12 +135,49 @@ namespace Game.Tests
             lMiderel.SendMessage("PickupCollect_LetterPickup");
             Assert.True(lLetters.TodayComplete);
 
+            // The daily challenge page, opened from the goals menu: the word, collected, and the five days' rewards.
+            GameObject lPageRoot = new GameObject("DailyChallenge");
+            lPageRoot.SetActive(false);
+            DailyChallengePage lPage = Wired<DailyChallengePage>(lPageRoot, "Page");
+            Transform lDisplay = lPage.transform.Find("m_WordDisplay");
+            lDisplay.Find("m_RegionWidget").GetComponent<UIWidget>().width = 300;
+            GameObject lLetter = lDisplay.Find("m_LetterTemplate").gameObject;
+            foreach (string lState in new[] { "Uncollected", "Collected" })
+            {
+                GameObject lLabel = Child(lLetter, lState);
+                lLabel.AddComponent<UILabel>();
+                lLabel.AddComponent<TweenAlpha>();
+                lLabel.AddComponent<TweenScale>();
+            }
+            for (int i = 1; i <= 5; i++)
+            {
+                GameController.Instance.dailyRewards[i - 1].quantity = 250 * i;
+                // The tile's sparkle is an effect of its own, left out.
+                UnityEngine.Object.DestroyImmediate(Wired<DailyChallengeTile>(lPage.gameObject, "Day" + i + " Block").transform.Find("m_RazelDazzel").gameObject);
+            }
+            lPageRoot.SetActive(true);
+            Frames(30 * lWord.Length + 5);
+            Transform lTable = lDisplay.transform.Find("m_Table");
+            Assert.True(lPage.transform.Find("m_wordActive").gameObject.activeSelf);
+            Assert.Equal(lWord.Length, lTable.childCount);
+            for (int i = 0; i < lWord.Length; i++)
+            {
+                Assert.True(lTable.GetChild(i).Find("Collected").gameObject.activeSelf);
+                Assert.Equal(lWord.Substring(i, 1).ToUpper(), lTable.GetChild(i).Find("Collected").GetComponent<UILabel>().text);
+            }
+            Assert.Equal("750", lPage.transform.Find("Day3 Block/m_QuantityLabel").GetComponent<UILabel>().text);
+            Assert.True(lPage.transform.Find("Day1 Block/m_DayLabel").gameObject.activeSelf);
+
             lLetters.ApplyDailyReward(false);
             lLetters.ApplyDailyReward(true);
             int lCoins;
             m_User.GetSetting("Currency_Coins", out lCoins);
             Assert.Equal(250, lCoins);
             Assert.True(lLetters.HasRewardBeenGiven);
+            lPageRoot.SetActive(false);
+            lPageRoot.SetActive(true);
+            Assert.True(lPage.transform.Find("m_wordComplete").gameObject.activeSelf);
+            Assert.False(lPage.transform.Find("m_wordActive").gameObject.activeSelf);
             Assert.Equal(1, (int)lMissions.GetActiveMissions()[0].TopMission.CurrentCounter);
         }
 
