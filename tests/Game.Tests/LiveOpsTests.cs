@@ -104,8 +104,8 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void TheDailyWordCollectedLetterByLetterPaysTheDaysRewardOnce()
+        // The daily word's managers, the bonus character (whose word comes first) already won.
+        private LetterPickupManager DailyWordScene()
         {
             Scene();
             m_User.Purchase(490);
@@ -116,9 +116,16 @@ namespace Game.Tests
             MissionManager lMissions = m_Managers.AddComponent<MissionManager>();
             lMissions.m_GroupCount = 1;
             lMissions.m_MissionPool = new[] { new Mission { m_Name = "Daily", m_ObjectiveType = Mission.EObjectiveType.k_completeDailyChallenge, m_ScalingTarget = new[] { 1 } } };
-            MiderelController lMiderel = m_Managers.AddComponent<MiderelController>();
-            lMiderel.enabled = false;
-            LetterPickupManager lLetters = m_Managers.AddComponent<LetterPickupManager>();
+            m_Managers.AddComponent<MiderelController>().enabled = false;
+            return m_Managers.AddComponent<LetterPickupManager>();
+        }
+
+        [Fact]
+        public void TheDailyWordCollectedLetterByLetterPaysTheDaysRewardOnce()
+        {
+            LetterPickupManager lLetters = DailyWordScene();
+            MiderelController lMiderel = MiderelController.Instance;
+            MissionManager lMissions = MissionManager.Instance;
 
             // What MiderelController's Start asks for.
             lLetters.GetWordFromServer();
@@ -179,6 +186,31 @@ namespace Game.Tests
             Assert.True(lPage.transform.Find("m_wordComplete").gameObject.activeSelf);
             Assert.False(lPage.transform.Find("m_wordActive").gameObject.activeSelf);
             Assert.Equal(1, (int)lMissions.GetActiveMissions()[0].TopMission.CurrentCounter);
+        }
+
+        // A word's day runs from 8 in the morning: one started before 8 keeps its letters from run to run until then.
+        [Fact]
+        public void AWordStartedBeforeEightInTheMorningKeepsItsLettersFromRunToRun()
+        {
+            string lZone = Environment.GetEnvironmentVariable("TZ");
+            int lOffset = ((3 - DateTime.UtcNow.Hour) % 24 + 24) % 24;
+            lOffset = lOffset > 12 ? lOffset - 24 : lOffset;
+            Environment.SetEnvironmentVariable("TZ", lOffset == 0 ? "Etc/GMT" : "Etc/GMT" + (lOffset > 0 ? "-" : "+") + Math.Abs(lOffset));
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.True(DateTime.Now.Hour < 8);
+                LetterPickupManager lLetters = DailyWordScene();
+                lLetters.GetWordFromServer();
+                MiderelController.Instance.SendMessage("PickupCollect_LetterPickup");
+                lLetters.GetWordFromServer();
+                Assert.Equal(1, lLetters.Progress);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", lZone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -199,7 +199,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
             SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallengeComplete", false);
 
             //store the word we completed and cleared if it hasnt been cleared
-            SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupDay", dayofyear);
+            SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupDay", DateTime.Now.Hour < 8 ? dayofyear - 1 : dayofyear);
             SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupProgress", 0);
             m_letterProgress = 0;
 
