@@ -11,6 +11,9 @@ namespace Game.Tests
         [Fact]
         public void ABadgeShowsOnTheMenuButtonUntilThePlayerTapsIt()
         {
+            // The badges that other tests left in the game's static list of buttons are not this game's.
+            ((System.Collections.IList)typeof(BadgeManager.ScreenButtonReferenceWithCallback.ScreenButtonReference)
+                .GetField("m_activeReferences", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Transform lRoot = new GameObject("UI Root").transform;
             GameObject lPanel = new GameObject("MainMenu");
             lPanel.AddComponent<UIPanel>();
