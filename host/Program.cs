@@ -2,6 +2,7 @@
 // steps frames and reads the player's typed commands. No game rule lives here.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,9 +75,156 @@ public static class Program
         Set(lController, "m_PotatoPopup", new GameObject("PotatoPopup"));
     }
 
-    // Scene 1: the game scene.
+    // Scene 1: the game scene: its root objects, each with the serialised values that the code reads.
     private static void BuildGameScene()
     {
+        GameController lGame = Root<GameController>("GameController");
+        lGame.gameObject.AddComponent<MoonBug>();
+        Set(lGame, "themeData", new[] { Theme() });
+        Set(lGame, "endlessControllerReference", Root<EndlessTrackController>("EndlessTrackReference"));
+        LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
+        lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
+        // The managers that need no value set: a root object each, named after its script.
+        foreach (string lScript in new[] { "User", "FuzzNetWWWSpool", "SwipeInterpreter", "ConnectivityMonitor", "AspectControl", "PerformanceDetector",
+            "PickupManager", "PlaceholderPickupMgr", "LetterPickupManager", "CharacterManager", "StoreManager", "MissionManager", "TrackParticleMgr",
+            "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
+            "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
+            "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "CameraCullController", "FFAchievementManager",
+            "BulletinManager", "MetricsManager", "Scylla" })
+        {
+            GameObject lRoot = new GameObject(lScript);
+            Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
+        }
+        Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
+        Root<MiderelController>("Miderel");
+        Root<CameraController>("Camera");
+        GameObject lUIRoot = new GameObject("UI Root");
+        Child(lUIRoot, "UI", typeof(UI));
+        // Every screen on the panel of its name, with its widgets; the widgets that UI finds by name.
+        foreach (Type lScreen in typeof(UIScreen).Assembly.GetTypes().Where(lType => typeof(UIScreen).IsAssignableFrom(lType) && !lType.IsAbstract && !lType.ContainsGenericParameters))
+        {
+            UIScreen lScript = (UIScreen)Child(lUIRoot, lScreen.Name, lScreen, true);
+            lScript.name = string.IsNullOrEmpty(lScript.ScreenName) ? lScreen.Name : lScript.ScreenName;
+            if (lScript is LoadingScreen)
+            {
+                Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
+            }
+        }
+        Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
+        GameObject lManaged = new GameObject("Managed");
+        lManaged.transform.parent = lUIRoot.transform;
+        foreach (string lLabel in new[] { "Tokens", "HUDScore", "ScoreMultiplier", "TopRun", "TotalCoins", "TotalDistance", "TotalTokens", "MainMenuBoards", "MessageMessage", "MessageTitle" })
+        {
+            Child(lManaged, "ManagedLabel " + lLabel, typeof(UILabel));
+        }
+    }
+
+    // The theme that the scene's GameController lists: its contexts name the theme folders of the Resources.
+    private static ThemeData Theme()
+    {
+        ResourceMan.Context lContext = new ResourceMan.Context { themes = new[] { "Core" } };
+        return new ThemeData { identifier = "Vegas", day = lContext, dayBridge = lContext, night = lContext, nightBridge = lContext, introModel = "Prefabs/Intro.model.prefab" };
+    }
+
+    // A root object of the scene with its script, and the children its serialised fields name.
+    private static T Root<T>(string pName) where T : Component
+    {
+        T lScript = new GameObject(pName).AddComponent<T>();
+        Widgets(lScript);
+        return lScript;
+    }
+
+    // A child object with its script (a screen also holds the UIPanel that UI shows under its name).
+    private static Component Child(GameObject pParent, string pName, Type pScript, bool pPanel = false)
+    {
+        GameObject lChild = new GameObject(pName);
+        lChild.transform.parent = pParent.transform;
+        if (pPanel)
+        {
+            lChild.AddComponent<UIPanel>();
+        }
+        Component lScript = lChild.AddComponent(pScript);
+        Widgets(lScript);
+        return lScript;
+    }
+
+    // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field
+    // gets a child object holding it, as the scene's hierarchy gives them, and each asset field a blank asset; plain
+    // serialised values come as the engine's loader gives them: empty strings, arrays and lists, classes built.
+    private static void Widgets(Component pScript)
+    {
+        Fill(pScript, pScript.GetType(), pScript, 0);
+    }
+
+    private static void Fill(object pTarget, Type pType, Component pScript, int pDepth)
+    {
+        for (Type lType = pType; lType != null && lType != typeof(MonoBehaviour) && lType != typeof(object); lType = lType.BaseType)
+        {
+            foreach (FieldInfo lField in lType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type lFieldType = lField.FieldType;
+                object lValue = lField.GetValue(pTarget);
+                if (!(lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) || lField.IsNotSerialized || lFieldType.IsAbstract)
+                {
+                    continue;
+                }
+                if (typeof(UnityEngine.Object).IsAssignableFrom(lFieldType))
+                {
+                    if (lValue as UnityEngine.Object != null || pDepth > 0 || lFieldType.Assembly != typeof(GameObject).Assembly && !Widget(lFieldType))
+                    {
+                        continue;
+                    }
+                    if (typeof(Component).IsAssignableFrom(lFieldType) || lFieldType == typeof(GameObject))
+                    {
+                        GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
+                        lChild.transform.parent = pScript.transform;
+                        lValue = lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType);
+                    }
+                    else
+                    {
+                        lValue = Blank(lFieldType);
+                    }
+                }
+                else if (lValue == null && lFieldType == typeof(string))
+                {
+                    lValue = "";
+                }
+                else if (lFieldType.IsArray)
+                {
+                    Type lElement = lFieldType.GetElementType();
+                    Array lArray = (Array)lValue ?? Array.CreateInstance(lElement, 0);
+                    for (int i = 0; i < lArray.Length && lElement.IsClass && lElement.IsSerializable && lElement.GetConstructor(Type.EmptyTypes) != null && pDepth < 4; i++)
+                    {
+                        lArray.SetValue(lArray.GetValue(i) ?? Activator.CreateInstance(lElement), i);
+                        Fill(lArray.GetValue(i), lElement, pScript, pDepth + 1);
+                    }
+                    lValue = lArray;
+                }
+                else if (lValue == null && lFieldType.IsGenericType && lFieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                {
+                    lValue = Activator.CreateInstance(lFieldType);
+                }
+                else if (lFieldType.IsClass && lFieldType.IsSerializable && pDepth < 4 && lFieldType.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    lValue = lValue ?? Activator.CreateInstance(lFieldType);
+                    Fill(lValue, lFieldType, pScript, pDepth + 1);
+                }
+                lField.SetValue(pTarget, lValue);
+            }
+        }
+    }
+
+    // A script of the game that a scene gives as a widget child: a component that is neither a screen nor a singleton.
+    private static bool Widget(Type pType)
+    {
+        return typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
+    }
+
+    // A blank asset of the type (material, texture...), as the engine gives missing art.
+    private static object Blank(Type pType)
+    {
+        ConstructorInfo lConstructor = pType.GetConstructors().OrderBy(lFound => lFound.GetParameters().Length).FirstOrDefault();
+        return lConstructor?.Invoke(Array.ConvertAll(lConstructor.GetParameters(), lParameter => lParameter.ParameterType.IsValueType ? Activator.CreateInstance(lParameter.ParameterType) : null));
     }
 
     // Sets a serialised field as the scene file would.
