@@ -18,7 +18,7 @@ public static class Program
         PlayerLoop.RegisterScene(1, "Game", BuildGameScene);
         SceneManager.LoadScene(0);
         Step(3);
-        Console.WriteLine("Commands: step [N] | send <GameObject> <Method> [value] | quit");
+        Console.WriteLine("Commands: step [N] | swipe left|right|up|down | tap | send <GameObject> <Method> [value] | quit");
         string lLine;
         while ((lLine = Console.ReadLine()) != null)
         {
@@ -34,6 +34,20 @@ public static class Program
             if (lWords[0] == "step")
             {
                 Step(lWords.Length > 1 ? int.Parse(lWords[1]) : 1);
+            }
+            else if (lWords[0] == "swipe" && lWords.Length == 2 && s_Swipes.TryGetValue(lWords[1], out Vector2 lDirection))
+            {
+                // A finger down at the centre, moved a quarter of the screen's height, lifted: a frame each.
+                Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+                Touch(TouchPhase.Began, lCentre);
+                Touch(TouchPhase.Moved, lCentre + lDirection * (Screen.height / 4f));
+                Touch(TouchPhase.Ended, lCentre + lDirection * (Screen.height / 4f));
+            }
+            else if (lWords[0] == "tap")
+            {
+                Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+                Touch(TouchPhase.Began, lCentre);
+                Touch(TouchPhase.Ended, lCentre);
             }
             else if (lWords[0] == "send" && lWords.Length >= 3)
             {
@@ -53,6 +67,18 @@ public static class Program
         }
         PlayerLoop.Quit();
         return 0;
+    }
+
+    private static readonly System.Collections.Generic.Dictionary<string, Vector2> s_Swipes = new System.Collections.Generic.Dictionary<string, Vector2>
+    {
+        { "left", new Vector2(-1f, 0f) }, { "right", new Vector2(1f, 0f) }, { "up", new Vector2(0f, 1f) }, { "down", new Vector2(0f, -1f) }
+    };
+
+    // One finger on the screen for one frame, as the engine reports touches.
+    private static void Touch(TouchPhase pPhase, Vector2 pPosition)
+    {
+        Input.SetTouches(new Touch { phase = pPhase, position = pPosition });
+        Step(1);
     }
 
     private static void Step(int pFrames)
