@@ -115,7 +115,7 @@ public static class Program
             "PickupManager", "PlaceholderPickupMgr", "LetterPickupManager", "CharacterManager", "StoreManager", "MissionManager", "TrackParticleMgr",
             "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
-            "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "CameraCullController", "FFAchievementManager",
+            "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
             "BulletinManager", "MetricsManager", "Scylla" })
         {
             GameObject lRoot = new GameObject(lScript);
@@ -123,7 +123,19 @@ public static class Program
         }
         Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
         Root<MiderelController>("Miderel");
-        Root<CameraController>("Camera");
+        // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
+        GameObject lRig = new GameObject("CameraController");
+        lRig.AddComponent<MiderelCurvedWorldController>();
+        CameraController lCamera = lRig.AddComponent<CameraController>();
+        lCamera.defaultBehaviour = "Follow";
+        lCamera.mainCamera = Child(lRig, "Main Camera", typeof(Camera)) as Camera;
+        lCamera.mainCameraTransform = lCamera.mainCamera.transform;
+        lCamera.mainCamera.gameObject.AddComponent(typeof(GameController).Assembly.GetType("CameraCullController"));
+        foreach (Type lBehaviour in typeof(CameraBehaviour).Assembly.GetTypes().Where(lType => lType.IsSubclassOf(typeof(CameraBehaviour))))
+        {
+            Child(lRig, "Camera_" + lBehaviour.Name.Replace("CameraBehaviour", ""), lBehaviour);
+        }
+        Widgets(lCamera);
         GameObject lUIRoot = new GameObject("UI Root");
         Child(lUIRoot, "UI", typeof(UI));
         // Every screen on the panel of its name, with its widgets; the widgets that UI finds by name.
@@ -182,6 +194,8 @@ public static class Program
         Fill(pScript, pScript.GetType(), pScript, 0);
     }
 
+    private static int s_Nesting;
+
     private static void Fill(object pTarget, Type pType, Component pScript, int pDepth)
     {
         for (Type lType = pType; lType != null && lType != typeof(MonoBehaviour) && lType != typeof(object); lType = lType.BaseType)
@@ -205,6 +219,12 @@ public static class Program
                         GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
                         lChild.transform.parent = pScript.transform;
                         lValue = lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType);
+                        if (Widget(lFieldType))
+                        {
+                            s_Nesting++;
+                            Widgets((Component)lValue);
+                            s_Nesting--;
+                        }
                     }
                     else
                     {
@@ -240,10 +260,11 @@ public static class Program
         }
     }
 
-    // A script of the game that a scene gives as a widget child: a component that is neither a screen nor a singleton.
+    // A script of the game that a scene gives as a widget child of a root script: a component that is neither a screen nor a
+    // singleton.
     private static bool Widget(Type pType)
     {
-        return typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
+        return s_Nesting == 0 && typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
     }
 
     // A blank asset of the type (material, texture...), as the engine gives missing art.

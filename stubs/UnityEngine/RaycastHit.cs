@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RaycastHit (Unity engine): what a cast hit; casts find nothing in this player.
+// Stand-in for UnityEngine.RaycastHit (Unity engine): what a cast hit.
 namespace UnityEngine
 {
     public struct RaycastHit
