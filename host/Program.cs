@@ -107,12 +107,18 @@ public static class Program
         GameController lGame = Root<GameController>("GameController");
         lGame.gameObject.AddComponent<MoonBug>();
         Set(lGame, "themeData", new[] { Theme() });
-        Set(lGame, "endlessControllerReference", Root<EndlessTrackController>("EndlessTrackReference"));
+        EndlessTrackController lTrack = Root<EndlessTrackController>("EndlessTrackReference");
+        lTrack.timeSpeedCurve = lTrack.gameObject.AddComponent<SpeedTimeCurve>();
+        lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
+        lTrack.builderData.trackSet = lTrack.gameObject.AddComponent<TrackSet>();
+        lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
+        lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
+        Set(lGame, "endlessControllerReference", lTrack);
         LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
         lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
         // The managers that need no value set: a root object each, named after its script.
         foreach (string lScript in new[] { "User", "FuzzNetWWWSpool", "SwipeInterpreter", "ConnectivityMonitor", "AspectControl", "PerformanceDetector",
-            "PickupManager", "PlaceholderPickupMgr", "LetterPickupManager", "CharacterManager", "StoreManager", "MissionManager", "TrackParticleMgr",
+            "PickupManager", "PlaceholderPickupMgr", "LetterPickupManager", "StoreManager", "MissionManager", "TrackParticleMgr",
             "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
@@ -121,6 +127,17 @@ public static class Program
             GameObject lRoot = new GameObject(lScript);
             Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
         }
+        // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.
+        CharacterManager lCharacters = Root<CharacterManager>("CharacterManager");
+        lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
+            m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
+            m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
+            m_EyeTexture = new[] { new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
+        lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
+        lCharacters.m_AvatarTextures = new Texture2D[7];
+        lCharacters.m_WingsuitTextures = new Texture2D[7];
+        (lCharacters.m_RootBone, lCharacters.m_HipBone, lCharacters.m_HeadBone, lCharacters.m_FaceBone, lCharacters.m_MeshBone) = ("Root", "Hips", "Head", "Face", "Mesh");
+        (lCharacters.m_LeftFootBone, lCharacters.m_RightFootBone, lCharacters.m_SkateboardBoardBone, lCharacters.m_SkateboardWheelBone) = ("FootL", "FootR", "Board", "Wheels");
         Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
         Root<MiderelController>("Miderel");
         // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
@@ -135,7 +152,7 @@ public static class Program
         {
             Child(lRig, "Camera_" + lBehaviour.Name.Replace("CameraBehaviour", ""), lBehaviour);
         }
-        Widgets(lCamera);
+        lCamera.mainCameraSkyQuad = Child(lRig, "Sky", typeof(MeshRenderer)) as MeshRenderer;
         GameObject lUIRoot = new GameObject("UI Root");
         Child(lUIRoot, "UI", typeof(UI));
         // Every screen on the panel of its name, with its widgets; the widgets that UI finds by name.
@@ -182,19 +199,24 @@ public static class Program
             lChild.AddComponent<UIPanel>();
         }
         Component lScript = lChild.AddComponent(pScript);
-        Widgets(lScript);
+        if (pScript.Assembly == typeof(GameController).Assembly)
+        {
+            Widgets(lScript, pPanel);
+        }
         return lScript;
     }
 
     // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field
     // gets a child object holding it, as the scene's hierarchy gives them, and each asset field a blank asset; plain
     // serialised values come as the engine's loader gives them: empty strings, arrays and lists, classes built.
-    private static void Widgets(Component pScript)
+    private static void Widgets(Component pScript, bool pScripts = false)
     {
+        s_Scripts = pScripts;
         Fill(pScript, pScript.GetType(), pScript, 0);
     }
 
     private static int s_Nesting;
+    private static bool s_Scripts;
 
     private static void Fill(object pTarget, Type pType, Component pScript, int pDepth)
     {
@@ -222,7 +244,7 @@ public static class Program
                         if (Widget(lFieldType))
                         {
                             s_Nesting++;
-                            Widgets((Component)lValue);
+                            Widgets((Component)lValue, true);
                             s_Nesting--;
                         }
                     }
@@ -264,7 +286,7 @@ public static class Program
     // singleton.
     private static bool Widget(Type pType)
     {
-        return s_Nesting == 0 && typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
+        return s_Scripts && s_Nesting == 0 && typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
     }
 
     // A blank asset of the type (material, texture...), as the engine gives missing art.

@@ -10,6 +10,8 @@ namespace UnityEngine
         private readonly Transform m_Transform;
         private bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        // A prefab's root: an asset outside the scene, whose scripts do not run; its copies do.
+        internal bool m_Asset;
         private string m_Tag = "Untagged";
 
         public int layer;
@@ -77,7 +79,7 @@ namespace UnityEngine
             get
             {
                 Transform lParent = m_Transform.parent;
-                return m_ActiveSelf && !m_Destroyed && (lParent == null || lParent.gameObject.activeInHierarchy);
+                return m_ActiveSelf && !m_Destroyed && !m_Asset && (lParent == null || lParent.gameObject.activeInHierarchy);
             }
         }
 
