@@ -118,11 +118,11 @@ public static class Program
         lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
         // The managers that need no value set: a root object each, named after its script.
         foreach (string lScript in new[] { "User", "FuzzNetWWWSpool", "SwipeInterpreter", "ConnectivityMonitor", "AspectControl", "PerformanceDetector",
-            "PickupManager", "PlaceholderPickupMgr", "LetterPickupManager", "StoreManager", "MissionManager", "TrackParticleMgr",
+            "PickupManager", "LetterPickupManager", "StoreManager", "MissionManager", "TrackParticleMgr",
             "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
-            "BulletinManager", "MetricsManager", "Scylla" })
+            "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig" })
         {
             GameObject lRoot = new GameObject(lScript);
             Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
@@ -164,13 +164,28 @@ public static class Program
             {
                 Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
             }
+            else if (lScript is MainMenuScreen)
+            {
+                Children((GameObject)Get(lScript, "m_watchVideo"), "Gem", "Dice");
+            }
         }
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
         GameObject lManaged = new GameObject("Managed");
         lManaged.transform.parent = lUIRoot.transform;
-        foreach (string lLabel in new[] { "Tokens", "HUDScore", "ScoreMultiplier", "TopRun", "TotalCoins", "TotalDistance", "TotalTokens", "MainMenuBoards", "MessageMessage", "MessageTitle" })
+        foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
+            "MainMenuBoards", "MessageMessage", "MessageTitle", "ScoreMultiplier", "Tokens", "TopRun", "TotalCoins", "TotalDistance", "TotalTokens" })
         {
             Child(lManaged, "ManagedLabel " + lLabel, typeof(UILabel));
+        }
+        Child(lManaged, "ManagedLable SkateboardName", typeof(UILabel));
+        foreach (string lSprite in new[] { "CharacterInfoToken", "CutsceneFlash", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
+            "GiftBoxReward TapContinue", "GiftBoxRewardCollect Reward", "GrindManual" })
+        {
+            Child(lManaged, "ManagedSprite " + lSprite, typeof(UISprite));
+        }
+        foreach (string lButton in new[] { "CharacterInfo", "CharacterInfo2", "GearBuyUpgrade", "HeadGearBuyUpgrade", "SkateboardBuyUpgrade" })
+        {
+            Child(lManaged, "ManagedButton " + lButton, typeof(UIButton));
         }
     }
 
@@ -294,6 +309,19 @@ public static class Program
     {
         ConstructorInfo lConstructor = pType.GetConstructors().OrderBy(lFound => lFound.GetParameters().Length).FirstOrDefault();
         return lConstructor?.Invoke(Array.ConvertAll(lConstructor.GetParameters(), lParameter => lParameter.ParameterType.IsValueType ? Activator.CreateInstance(lParameter.ParameterType) : null));
+    }
+
+    private static void Children(GameObject pParent, params string[] pNames)
+    {
+        foreach (string lName in pNames)
+        {
+            new GameObject(lName).transform.parent = pParent.transform;
+        }
+    }
+
+    private static object Get(object pTarget, string pField)
+    {
+        return pTarget.GetType().GetField(pField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(pTarget);
     }
 
     // Sets a serialised field as the scene file would.
