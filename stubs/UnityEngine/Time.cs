@@ -9,7 +9,14 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        private static float s_Stepped;
+        private static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+
+        // The stepped frames' time plus the real time spent: it moves on within a frame too, as the game's yield timers need.
+        public static float realtimeSinceStartup
+        {
+            get { return s_Stepped + (float)s_Clock.Elapsed.TotalSeconds; }
+        }
         public static float timeSinceLevelLoad { get; private set; }
         public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -29,7 +36,7 @@ namespace UnityEngine
             fixedTime = time;
             timeSinceLevelLoad += deltaTime;
             unscaledTime += pDeltaTime;
-            realtimeSinceStartup += pDeltaTime;
+            s_Stepped += pDeltaTime;
             frameCount++;
         }
 
@@ -40,7 +47,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = s_Stepped = timeSinceLevelLoad = fixedTime = 0f;
+            s_Clock.Restart();
             frameCount = 0;
             s_TimeScale = 1f;
         }
