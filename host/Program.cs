@@ -122,7 +122,8 @@ public static class Program
             "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
-            "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig" })
+            "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig", "FlashSaleMgr", "PushSaleMgr", "LocalNotificationsMgr",
+            "LastPlayedHelper", "UIConnectivityBridge", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
         {
             GameObject lRoot = new GameObject(lScript);
             Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
@@ -167,6 +168,7 @@ public static class Program
             else if (lScript is MainMenuScreen)
             {
                 Children((GameObject)Get(lScript, "m_watchVideo"), "Gem", "Dice");
+                Widgets(((Transform)Get(lScript, "m_ChracterGrid")).gameObject.AddComponent<FFGridWrap>(), true);
             }
         }
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
