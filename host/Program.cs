@@ -223,94 +223,38 @@ public static class Program
         return lScript;
     }
 
-    // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field
-    // gets a child object holding it, as the scene's hierarchy gives them, and each asset field a blank asset; plain
-    // serialised values come as the engine's loader gives them: empty strings, arrays and lists, classes built.
+    // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field gets
+    // a child object holding it, as the scene's hierarchy gives them (a screen's own widget scripts too), and each asset
+    // field a blank asset. Plain values are the engine's serialiser's (SerializedCopy).
     private static void Widgets(Component pScript, bool pScripts = false)
     {
-        s_Scripts = pScripts;
-        Fill(pScript, pScript.GetType(), pScript, 0);
-    }
-
-    private static int s_Nesting;
-    private static bool s_Scripts;
-
-    private static void Fill(object pTarget, Type pType, Component pScript, int pDepth)
-    {
-        for (Type lType = pType; lType != null && lType != typeof(MonoBehaviour) && lType != typeof(object); lType = lType.BaseType)
+        for (Type lType = pScript.GetType(); lType != typeof(MonoBehaviour); lType = lType.BaseType)
         {
             foreach (FieldInfo lField in lType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 Type lFieldType = lField.FieldType;
-                object lValue = lField.GetValue(pTarget);
-                if (!(lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) || lField.IsNotSerialized || lFieldType.IsAbstract)
+                bool lScript = pScripts && typeof(MonoBehaviour).IsAssignableFrom(lFieldType) && !typeof(UIScreen).IsAssignableFrom(lFieldType)
+                    && lFieldType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
+                if (!(lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) || lField.IsNotSerialized || lFieldType.IsAbstract
+                    || !typeof(UnityEngine.Object).IsAssignableFrom(lFieldType) || lField.GetValue(pScript) as UnityEngine.Object != null
+                    || lFieldType.Assembly != typeof(GameObject).Assembly && !lScript)
                 {
                     continue;
                 }
-                if (typeof(UnityEngine.Object).IsAssignableFrom(lFieldType))
+                if (typeof(Component).IsAssignableFrom(lFieldType) || lFieldType == typeof(GameObject))
                 {
-                    if (lValue as UnityEngine.Object != null || pDepth > 0 || lFieldType.Assembly != typeof(GameObject).Assembly && !Widget(lFieldType))
-                    {
-                        continue;
-                    }
-                    if (typeof(Component).IsAssignableFrom(lFieldType) || lFieldType == typeof(GameObject))
-                    {
-                        GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
-                        lChild.transform.parent = pScript.transform;
-                        lValue = lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType);
-                        if (Widget(lFieldType))
-                        {
-                            s_Nesting++;
-                            Widgets((Component)lValue, true);
-                            s_Nesting--;
-                        }
-                    }
-                    else
-                    {
-                        lValue = Blank(lFieldType);
-                    }
+                    GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
+                    lChild.transform.parent = pScript.transform;
+                    lField.SetValue(pScript, lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType));
                 }
-                else if (lValue == null && lFieldType == typeof(string))
+                else
                 {
-                    lValue = "";
+                    // An asset (material, texture...): a blank one, as the engine gives missing art.
+                    ConstructorInfo lConstructor = lFieldType.GetConstructors().OrderBy(lFound => lFound.GetParameters().Length).FirstOrDefault();
+                    lField.SetValue(pScript, lConstructor?.Invoke(Array.ConvertAll(lConstructor.GetParameters(), lParameter => lParameter.ParameterType.IsValueType ? Activator.CreateInstance(lParameter.ParameterType) : null)));
                 }
-                else if (lFieldType.IsArray)
-                {
-                    Type lElement = lFieldType.GetElementType();
-                    Array lArray = (Array)lValue ?? Array.CreateInstance(lElement, 0);
-                    for (int i = 0; i < lArray.Length && lElement.IsClass && lElement.IsSerializable && lElement.GetConstructor(Type.EmptyTypes) != null && pDepth < 4; i++)
-                    {
-                        lArray.SetValue(lArray.GetValue(i) ?? Activator.CreateInstance(lElement), i);
-                        Fill(lArray.GetValue(i), lElement, pScript, pDepth + 1);
-                    }
-                    lValue = lArray;
-                }
-                else if (lValue == null && lFieldType.IsGenericType && lFieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
-                {
-                    lValue = Activator.CreateInstance(lFieldType);
-                }
-                else if (lFieldType.IsClass && lFieldType.IsSerializable && pDepth < 4 && lFieldType.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    lValue = lValue ?? Activator.CreateInstance(lFieldType);
-                    Fill(lValue, lFieldType, pScript, pDepth + 1);
-                }
-                lField.SetValue(pTarget, lValue);
             }
         }
-    }
-
-    // A script of the game that a scene gives as a widget child of a root script: a component that is neither a screen nor a
-    // singleton.
-    private static bool Widget(Type pType)
-    {
-        return s_Scripts && s_Nesting == 0 && typeof(MonoBehaviour).IsAssignableFrom(pType) && !typeof(UIScreen).IsAssignableFrom(pType) && pType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
-    }
-
-    // A blank asset of the type (material, texture...), as the engine gives missing art.
-    private static object Blank(Type pType)
-    {
-        ConstructorInfo lConstructor = pType.GetConstructors().OrderBy(lFound => lFound.GetParameters().Length).FirstOrDefault();
-        return lConstructor?.Invoke(Array.ConvertAll(lConstructor.GetParameters(), lParameter => lParameter.ParameterType.IsValueType ? Activator.CreateInstance(lParameter.ParameterType) : null));
     }
 
     private static void Children(GameObject pParent, params string[] pNames)

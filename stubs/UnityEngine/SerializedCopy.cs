@@ -58,8 +58,26 @@ namespace UnityEngine
         {
             foreach (FieldInfo lField in SerializedFields(pTarget.GetType()))
             {
-                if (lField.GetValue(pTarget) != null)
+                if (lField.GetValue(pTarget) is Array lArray && pDepth < MaxDepth && IsSerializableClass(lArray.GetType().GetElementType()))
                 {
+                    // An array that the script sized holds an element for each slot, as the scene file lists them.
+                    for (int i = 0; i < lArray.Length; i++)
+                    {
+                        if (lArray.GetValue(i) == null)
+                        {
+                            lArray.SetValue(Activator.CreateInstance(lArray.GetType().GetElementType(), true), i);
+                            FillNulls(lArray.GetValue(i), pDepth + 1);
+                        }
+                    }
+                }
+                object lSet = lField.GetValue(pTarget);
+                if (lSet != null)
+                {
+                    // A class that the script built is filled in as well.
+                    if (pDepth < MaxDepth && IsSerializableClass(lSet.GetType()))
+                    {
+                        FillNulls(lSet, pDepth + 1);
+                    }
                     continue;
                 }
                 Type lType = lField.FieldType;
