@@ -90,7 +90,7 @@ public static class Program
     }
 
     // Scene 0: the landing screen, with the splash texture that the scene holds.
-    private static void BuildLandingScene()
+    public static void BuildLandingScene()
     {
         GameObject lScreen = new GameObject("ScreenTexture");
         GameObject lLanding = new GameObject("LandingSceneController");
@@ -102,7 +102,7 @@ public static class Program
     }
 
     // Scene 1: the game scene: its root objects, each with the serialised values that the code reads.
-    private static void BuildGameScene()
+    public static void BuildGameScene()
     {
         GameController lGame = Root<GameController>("GameController");
         lGame.gameObject.AddComponent<MoonBug>();

@@ -6,19 +6,23 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 1, the start: the landing scene hands on to the game scene, whose User keeps the player's settings on disk,
-    // and the loading screen shows the progress it is given.
+    // Job 1, the start: the host's two scenes, from the landing scene through the loading screen to the main menu; the
+    // settings that the first start writes are read back, not written again, by the next start.
     public class StartTests : Player
     {
         [Fact]
-        public void LandingSceneLoadsTheGameSceneWhoseUserSavesAndReloadsTheSettings()
+        public void TheGameLoadsToTheMainMenuAndTheNextStartReadsTheSavedSettings()
         {
-            UITexture lScreen = Start();
-            Assert.NotNull(lScreen.mainTexture);
+            Start();
+            Assert.True(UISingletonScreen<MainMenuScreen>.Instance.IsScreenActive);
+            Assert.False(UISingletonScreen<LoadingScreen>.Instance.IsScreenActive);
+            ClippedProgressBar lBar = (ClippedProgressBar)typeof(LoadingScreen).GetField("progressBar", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UISingletonScreen<LoadingScreen>.Instance);
+            Assert.Equal(1f, lBar.value);
+            User.Instance.GetSetting("FirstPlayedDate", out long lFirstPlayed);
+            User.Instance.GetSetting("Boost_Skateboard", out int lBoards);
             User.Instance.GetSetting("Currency_Gems", out int lGems);
-            Assert.Equal(5, lGems);
-            User.Instance.IncrementSetting("Currency_Gems", 3);
-            User.Instance.SetSetting("BestScore", 1200);
+            Assert.Equal(new[] { 4, 5 }, new[] { lBoards, lGems });
+            User.Instance.SetSetting("Boost_Skateboard", 3);
             PlayerLoop.Step(1f / 30f);
 
             // The next start, from the saved file alone.
@@ -28,54 +32,24 @@ namespace Game.Tests
             PlayerLoop.Reset();
             Application.persistentDataPath = lNext;
             Start();
+            User.Instance.GetSetting("FirstPlayedDate", out long lFirstPlayedAgain);
+            User.Instance.GetSetting("Boost_Skateboard", out lBoards);
             User.Instance.GetSetting("Currency_Gems", out lGems);
-            User.Instance.GetSetting("BestScore", out int lBest);
-            Assert.Equal(new[] { 8, 1200 }, new[] { lGems, lBest });
+            Assert.Equal(lFirstPlayed, lFirstPlayedAgain);
+            Assert.Equal(new[] { 3, 5 }, new[] { lBoards, lGems });
         }
 
-        [Fact]
-        public void LoadingScreenBarFollowsTheLoadingProgress()
+        // Scenes 0 and 1 as the host registers them, stepped from scene 0 until the main menu.
+        private static void Start()
         {
-            GameObject lPanel = new GameObject("Loading");
-            lPanel.AddComponent<UIPanel>();
-            LoadingScreen lLoading = lPanel.AddComponent<LoadingScreen>();
-            ClippedProgressBar lBar = new GameObject("Bar").AddComponent<ClippedProgressBar>();
-            Set(lLoading, "progressBar", lBar);
-            Set(lLoading, "m_ScreenTexture", lPanel.AddComponent<UITexture>());
-            Set(lBar, "m_ClippingPanel", new GameObject("Clip").AddComponent<UIPanel>());
-            PlayerLoop.Step(1f / 30f);
-
-            lLoading.SetLoadingProgress(0.25f);
-            PlayerLoop.Step(1f / 30f);
-            Assert.Equal(0.25f, lBar.value);
-            lLoading.SetLoadingProgress(1f);
-            PlayerLoop.Step(1f / 30f);
-            Assert.Equal(1f, lBar.value);
-        }
-
-        // Scenes 0 and 1 as the host registers them (scene 1 here holds the User only), from scene 0 on.
-        private static UITexture Start()
-        {
-            UITexture lScreen = null;
-            PlayerLoop.RegisterScene(0, "Landing", () =>
-            {
-                LandingSceneController lLanding = new GameObject("LandingSceneController").AddComponent<LandingSceneController>();
-                Set(lLanding, "m_ScreenTexture", lScreen = new GameObject("ScreenTexture").AddComponent<UITexture>());
-                Set(lLanding, "m_WorldScreen", new Texture2D());
-            });
-            PlayerLoop.RegisterScene(1, "Game", () => new GameObject("User").AddComponent<User>());
+            PlayerLoop.RegisterScene(0, "Landing", Program.BuildLandingScene);
+            PlayerLoop.RegisterScene(1, "Game", Program.BuildGameScene);
             SceneManager.LoadScene(0);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 300 && GameController.Instance?.state != GameController.State.MainMenu; i++)
             {
                 PlayerLoop.Step(1f / 30f);
             }
-            Assert.NotNull(User.Instance);
-            return lScreen;
-        }
-
-        private static void Set(object pTarget, string pField, object pValue)
-        {
-            pTarget.GetType().GetField(pField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pTarget, pValue);
+            Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
         }
     }
 }
