@@ -2,6 +2,7 @@
 // steps frames and reads the player's typed commands. No game rule lives here.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,7 +18,7 @@ public static class Program
         PlayerLoop.RegisterScene(1, "Game", BuildGameScene);
         SceneManager.LoadScene(0);
         Step(3);
-        Console.WriteLine("Commands: step [N] | send <GameObject> <Method> [value] | quit");
+        Console.WriteLine("Commands: step [N] | swipe left|right|up|down | tap | send <GameObject> <Method> [value] | quit");
         string lLine;
         while ((lLine = Console.ReadLine()) != null)
         {
@@ -33,6 +34,20 @@ public static class Program
             if (lWords[0] == "step")
             {
                 Step(lWords.Length > 1 ? int.Parse(lWords[1]) : 1);
+            }
+            else if (lWords[0] == "swipe" && lWords.Length == 2 && s_Swipes.TryGetValue(lWords[1], out Vector2 lDirection))
+            {
+                // A finger down at the centre, moved a quarter of the screen's height, lifted: a frame each.
+                Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+                Touch(TouchPhase.Began, lCentre);
+                Touch(TouchPhase.Moved, lCentre + lDirection * (Screen.height / 4f));
+                Touch(TouchPhase.Ended, lCentre + lDirection * (Screen.height / 4f));
+            }
+            else if (lWords[0] == "tap")
+            {
+                Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+                Touch(TouchPhase.Began, lCentre);
+                Touch(TouchPhase.Ended, lCentre);
             }
             else if (lWords[0] == "send" && lWords.Length >= 3)
             {
@@ -54,6 +69,18 @@ public static class Program
         return 0;
     }
 
+    private static readonly System.Collections.Generic.Dictionary<string, Vector2> s_Swipes = new System.Collections.Generic.Dictionary<string, Vector2>
+    {
+        { "left", new Vector2(-1f, 0f) }, { "right", new Vector2(1f, 0f) }, { "up", new Vector2(0f, 1f) }, { "down", new Vector2(0f, -1f) }
+    };
+
+    // One finger on the screen for one frame, as the engine reports touches.
+    private static void Touch(TouchPhase pPhase, Vector2 pPosition)
+    {
+        Input.SetTouches(new Touch { phase = pPhase, position = pPosition });
+        Step(1);
+    }
+
     private static void Step(int pFrames)
     {
         for (int i = 0; i < pFrames; i++)
@@ -63,7 +90,7 @@ public static class Program
     }
 
     // Scene 0: the landing screen, with the splash texture that the scene holds.
-    private static void BuildLandingScene()
+    public static void BuildLandingScene()
     {
         GameObject lScreen = new GameObject("ScreenTexture");
         GameObject lLanding = new GameObject("LandingSceneController");
@@ -74,9 +101,173 @@ public static class Program
         Set(lController, "m_PotatoPopup", new GameObject("PotatoPopup"));
     }
 
-    // Scene 1: the game scene.
-    private static void BuildGameScene()
+    // Scene 1: the game scene: its root objects, each with the serialised values that the code reads.
+    public static void BuildGameScene()
     {
+        GameController lGame = Root<GameController>("GameController");
+        lGame.gameObject.AddComponent<MoonBug>();
+        Set(lGame, "themeData", new[] { Theme() });
+        EndlessTrackController lTrack = Root<EndlessTrackController>("EndlessTrackReference");
+        lTrack.timeSpeedCurve = lTrack.gameObject.AddComponent<SpeedTimeCurve>();
+        lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
+        lTrack.builderData.trackSet = lTrack.gameObject.AddComponent<TrackSet>();
+        lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
+        lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
+        Set(lGame, "endlessControllerReference", lTrack);
+        LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
+        lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
+        // The managers that need no value set: a root object each, named after its script.
+        foreach (string lScript in new[] { "User", "FuzzNetWWWSpool", "SwipeInterpreter", "ConnectivityMonitor", "AspectControl", "PerformanceDetector",
+            "PickupManager", "LetterPickupManager", "StoreManager", "MissionManager", "TrackParticleMgr",
+            "DailyEventManager", "InAppPurchaseManager", "CameraFilterManager", "MysteryBoxManager", "BadgeManager", "MusicBehaviour", "EffectsManager", "MiderelAdverts",
+            "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
+            "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
+            "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig", "FlashSaleMgr", "PushSaleMgr", "LocalNotificationsMgr",
+            "LastPlayedHelper", "UIConnectivityBridge", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
+        {
+            GameObject lRoot = new GameObject(lScript);
+            Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
+        }
+        // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.
+        CharacterManager lCharacters = Root<CharacterManager>("CharacterManager");
+        lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
+            m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
+            m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
+            m_EyeTexture = new[] { new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
+        lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
+        lCharacters.m_AvatarTextures = new Texture2D[7];
+        lCharacters.m_WingsuitTextures = new Texture2D[7];
+        (lCharacters.m_RootBone, lCharacters.m_HipBone, lCharacters.m_HeadBone, lCharacters.m_FaceBone, lCharacters.m_MeshBone) = ("Root", "Hips", "Head", "Face", "Mesh");
+        (lCharacters.m_LeftFootBone, lCharacters.m_RightFootBone, lCharacters.m_SkateboardBoardBone, lCharacters.m_SkateboardWheelBone) = ("FootL", "FootR", "Board", "Wheels");
+        Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
+        Root<MiderelController>("Miderel");
+        // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
+        GameObject lRig = new GameObject("CameraController");
+        lRig.AddComponent<MiderelCurvedWorldController>();
+        CameraController lCamera = lRig.AddComponent<CameraController>();
+        lCamera.defaultBehaviour = "Follow";
+        lCamera.mainCamera = Child(lRig, "Main Camera", typeof(Camera)) as Camera;
+        lCamera.mainCameraTransform = lCamera.mainCamera.transform;
+        lCamera.mainCamera.gameObject.AddComponent(typeof(GameController).Assembly.GetType("CameraCullController"));
+        foreach (Type lBehaviour in typeof(CameraBehaviour).Assembly.GetTypes().Where(lType => lType.IsSubclassOf(typeof(CameraBehaviour))))
+        {
+            Child(lRig, "Camera_" + lBehaviour.Name.Replace("CameraBehaviour", ""), lBehaviour);
+        }
+        lCamera.mainCameraSkyQuad = Child(lRig, "Sky", typeof(MeshRenderer)) as MeshRenderer;
+        GameObject lUIRoot = new GameObject("UI Root");
+        Child(lUIRoot, "UI", typeof(UI));
+        // Every screen on the panel of its name, with its widgets; the widgets that UI finds by name.
+        foreach (Type lScreen in typeof(UIScreen).Assembly.GetTypes().Where(lType => typeof(UIScreen).IsAssignableFrom(lType) && !lType.IsAbstract && !lType.ContainsGenericParameters))
+        {
+            UIScreen lScript = (UIScreen)Child(lUIRoot, lScreen.Name, lScreen, true);
+            lScript.name = string.IsNullOrEmpty(lScript.ScreenName) ? lScreen.Name : lScript.ScreenName;
+            if (lScript is LoadingScreen)
+            {
+                Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
+            }
+            else if (lScript is MainMenuScreen)
+            {
+                Children((GameObject)Get(lScript, "m_watchVideo"), "Gem", "Dice");
+                Widgets(((Transform)Get(lScript, "m_ChracterGrid")).gameObject.AddComponent<FFGridWrap>(), true);
+            }
+        }
+        Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
+        GameObject lManaged = new GameObject("Managed");
+        lManaged.transform.parent = lUIRoot.transform;
+        foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
+            "MainMenuBoards", "MessageMessage", "MessageTitle", "ScoreMultiplier", "Tokens", "TopRun", "TotalCoins", "TotalDistance", "TotalTokens" })
+        {
+            Child(lManaged, "ManagedLabel " + lLabel, typeof(UILabel));
+        }
+        Child(lManaged, "ManagedLable SkateboardName", typeof(UILabel));
+        foreach (string lSprite in new[] { "CharacterInfoToken", "CutsceneFlash", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
+            "GiftBoxReward TapContinue", "GiftBoxRewardCollect Reward", "GrindManual" })
+        {
+            Child(lManaged, "ManagedSprite " + lSprite, typeof(UISprite));
+        }
+        foreach (string lButton in new[] { "CharacterInfo", "CharacterInfo2", "GearBuyUpgrade", "HeadGearBuyUpgrade", "SkateboardBuyUpgrade" })
+        {
+            Child(lManaged, "ManagedButton " + lButton, typeof(UIButton));
+        }
+    }
+
+    // The theme that the scene's GameController lists: its contexts name the theme folders of the Resources.
+    private static ThemeData Theme()
+    {
+        ResourceMan.Context lContext = new ResourceMan.Context { themes = new[] { "Core" } };
+        return new ThemeData { identifier = "Vegas", day = lContext, dayBridge = lContext, night = lContext, nightBridge = lContext, introModel = "Prefabs/Intro.model.prefab" };
+    }
+
+    // A root object of the scene with its script, and the children its serialised fields name.
+    private static T Root<T>(string pName) where T : Component
+    {
+        T lScript = new GameObject(pName).AddComponent<T>();
+        Widgets(lScript);
+        return lScript;
+    }
+
+    // A child object with its script (a screen also holds the UIPanel that UI shows under its name).
+    private static Component Child(GameObject pParent, string pName, Type pScript, bool pPanel = false)
+    {
+        GameObject lChild = new GameObject(pName);
+        lChild.transform.parent = pParent.transform;
+        if (pPanel)
+        {
+            lChild.AddComponent<UIPanel>();
+        }
+        Component lScript = lChild.AddComponent(pScript);
+        if (pScript.Assembly == typeof(GameController).Assembly)
+        {
+            Widgets(lScript, pPanel);
+        }
+        return lScript;
+    }
+
+    // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field gets
+    // a child object holding it, as the scene's hierarchy gives them (a screen's own widget scripts too), and each asset
+    // field a blank asset. Plain values are the engine's serialiser's (SerializedCopy).
+    private static void Widgets(Component pScript, bool pScripts = false)
+    {
+        for (Type lType = pScript.GetType(); lType != typeof(MonoBehaviour); lType = lType.BaseType)
+        {
+            foreach (FieldInfo lField in lType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type lFieldType = lField.FieldType;
+                bool lScript = pScripts && typeof(MonoBehaviour).IsAssignableFrom(lFieldType) && !typeof(UIScreen).IsAssignableFrom(lFieldType)
+                    && lFieldType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) == null;
+                if (!(lField.IsPublic || lField.IsDefined(typeof(SerializeField), false)) || lField.IsNotSerialized || lFieldType.IsAbstract
+                    || !typeof(UnityEngine.Object).IsAssignableFrom(lFieldType) || lField.GetValue(pScript) as UnityEngine.Object != null
+                    || lFieldType.Assembly != typeof(GameObject).Assembly && !lScript)
+                {
+                    continue;
+                }
+                if (typeof(Component).IsAssignableFrom(lFieldType) || lFieldType == typeof(GameObject))
+                {
+                    GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
+                    lChild.transform.parent = pScript.transform;
+                    lField.SetValue(pScript, lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType));
+                }
+                else
+                {
+                    // An asset (material, texture...): a blank one, as the engine gives missing art.
+                    ConstructorInfo lConstructor = lFieldType.GetConstructors().OrderBy(lFound => lFound.GetParameters().Length).FirstOrDefault();
+                    lField.SetValue(pScript, lConstructor?.Invoke(Array.ConvertAll(lConstructor.GetParameters(), lParameter => lParameter.ParameterType.IsValueType ? Activator.CreateInstance(lParameter.ParameterType) : null)));
+                }
+            }
+        }
+    }
+
+    private static void Children(GameObject pParent, params string[] pNames)
+    {
+        foreach (string lName in pNames)
+        {
+            new GameObject(lName).transform.parent = pParent.transform;
+        }
+    }
+
+    private static object Get(object pTarget, string pField)
+    {
+        return pTarget.GetType().GetField(pField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(pTarget);
     }
 
     // Sets a serialised field as the scene file would.

@@ -58,24 +58,29 @@ namespace UnityEngine
         {
             foreach (FieldInfo lField in SerializedFields(pTarget.GetType()))
             {
-                Type lType = lField.FieldType;
-                object lSet = lField.GetValue(pTarget);
-                // An array of a serialisable class has no null element once deserialised (new T[3] in a field initialiser).
-                if (lSet is Array lArray && lType.IsArray && pDepth < MaxDepth && IsSerializableClass(lType.GetElementType()))
+                if (lField.GetValue(pTarget) is Array lArray && pDepth < MaxDepth && IsSerializableClass(lArray.GetType().GetElementType()))
                 {
+                    // An array that the script sized holds an element for each slot, as the scene file lists them.
                     for (int i = 0; i < lArray.Length; i++)
                     {
                         if (lArray.GetValue(i) == null)
                         {
-                            lArray.SetValue(Activator.CreateInstance(lType.GetElementType(), true), i);
+                            lArray.SetValue(Activator.CreateInstance(lArray.GetType().GetElementType(), true), i);
                             FillNulls(lArray.GetValue(i), pDepth + 1);
                         }
                     }
                 }
+                object lSet = lField.GetValue(pTarget);
                 if (lSet != null)
                 {
+                    // A class that the script built is filled in as well.
+                    if (pDepth < MaxDepth && IsSerializableClass(lSet.GetType()))
+                    {
+                        FillNulls(lSet, pDepth + 1);
+                    }
                     continue;
                 }
+                Type lType = lField.FieldType;
                 object lValue = null;
                 if (lType == typeof(string))
                 {

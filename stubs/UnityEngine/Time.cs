@@ -1,22 +1,21 @@
-// Stand-in for UnityEngine.Time (Unity engine): the clock that PlayerLoop.Step moves on; the real time also moves on with
-// the work done inside a frame, as the loaders that share out their work by it expect.
-using System.Diagnostics;
-
+// Stand-in for UnityEngine.Time (Unity engine): the clock that PlayerLoop.Step moves on.
 namespace UnityEngine
 {
     public static class Time
     {
         private static float s_TimeScale = 1f;
-        private static float s_RealtimeAtStep;
-        private static readonly Stopwatch s_SinceStep = Stopwatch.StartNew();
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
+        private static float s_Stepped;
+        private static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+
+        // The stepped frames' time plus the real time spent: it moves on within a frame too, as the game's yield timers need.
         public static float realtimeSinceStartup
         {
-            get { return s_RealtimeAtStep + (float)s_SinceStep.Elapsed.TotalSeconds; }
+            get { return s_Stepped + (float)s_Clock.Elapsed.TotalSeconds; }
         }
         public static float timeSinceLevelLoad { get; private set; }
         public static float fixedTime { get; private set; }
@@ -37,8 +36,7 @@ namespace UnityEngine
             fixedTime = time;
             timeSinceLevelLoad += deltaTime;
             unscaledTime += pDeltaTime;
-            s_RealtimeAtStep = realtimeSinceStartup + pDeltaTime;
-            s_SinceStep.Restart();
+            s_Stepped += pDeltaTime;
             frameCount++;
         }
 
@@ -49,8 +47,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = s_RealtimeAtStep = timeSinceLevelLoad = fixedTime = 0f;
-            s_SinceStep.Restart();
+            time = deltaTime = unscaledTime = unscaledDeltaTime = s_Stepped = timeSinceLevelLoad = fixedTime = 0f;
+            s_Clock.Restart();
             frameCount = 0;
             s_TimeScale = 1f;
         }
