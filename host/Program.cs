@@ -111,6 +111,9 @@ public static class Program
         lTrack.timeSpeedCurve = lTrack.gameObject.AddComponent<SpeedTimeCurve>();
         lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
         lTrack.builderData.trackSet = lTrack.gameObject.AddComponent<TrackSet>();
+        lTrack.builderData.trackSet.entries = new System.Collections.Generic.List<TrackPrefabInfo> { new TrackPrefabInfo { trackPrefabPath = "Prefabs/Track Prefabs/Straight.prefab", instances = 6 } };
+        lTrack.builderData.laneitemMatrixPath = "Prefabs/LaneItems.layermatrix.prefab";
+        lTrack.builderData.boostLayerMatrixPath = "Prefabs/Boosts.layermatrix.prefab";
         lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
         lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
         Set(lGame, "endlessControllerReference", lTrack);

@@ -73,14 +73,18 @@ public class UI : UIBase<UI>
         UpdateValues();
     }
 
-    // The play button of the main menu: a run starts (the intro, then the run, where Miderel shows the HUD).
+    // The play button of the main menu: the track's first pieces are laid, then a run starts (the intro, then the run,
+    // where Miderel shows the HUD).
     public void PlayEndlessStartCallback()
     {
         ResetValues();
         UpdateValues();
         GameController lGame = SingletonMonoBehaviour<GameController>.Instance;
-        lGame.GameIntro();
-        lGame.StartEndless();
+        lGame.StartCoroutine(lGame.FinishInitialisingTrack(() =>
+        {
+            lGame.GameIntro();
+            lGame.StartEndless();
+        }));
     }
 
     // The save-me chance has passed: the end-of-run screens, the score last.
