@@ -130,14 +130,25 @@ public static class Program
             "LastPlayedHelper", "UIConnectivityBridge", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
         {
             GameObject lRoot = new GameObject(lScript);
-            Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
+            if (lScript == "MusicBehaviour")
+            {
+                // The music player's source, and a clip for each music and ambient sound.
+                lRoot.AddComponent<AudioSource>();
+            }
+            Component lAdded = lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript));
+            Widgets(lAdded);
+            if (lAdded is MusicBehaviour lMusic)
+            {
+                lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
+                lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
+            }
         }
         // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.
         CharacterManager lCharacters = Root<CharacterManager>("CharacterManager");
         lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
             m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
             m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
-            m_EyeTexture = new[] { new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
+            m_EyeTexture = new[] { new Texture2D(), new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
         lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
         lCharacters.m_AvatarTextures = new Texture2D[7];
         lCharacters.m_WingsuitTextures = new Texture2D[7];
@@ -176,6 +187,7 @@ public static class Program
             }
         }
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
+        Children(Child(lUIRoot, "GrindCombo", typeof(GrindComboPage), true).gameObject, "RailScore");
         GameObject lManaged = new GameObject("Managed");
         lManaged.transform.parent = lUIRoot.transform;
         foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
@@ -184,6 +196,7 @@ public static class Program
             Child(lManaged, "ManagedLabel " + lLabel, typeof(UILabel));
         }
         Child(lManaged, "ManagedLable SkateboardName", typeof(UILabel));
+        lManaged.transform.Find("ManagedLabel ScoreMultiplier").gameObject.AddComponent<TweenColor>();
         foreach (string lSprite in new[] { "CharacterInfoToken", "CutsceneFlash", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
             "GiftBoxReward TapContinue", "GiftBoxRewardCollect Reward", "GrindManual" })
         {
