@@ -137,7 +137,13 @@ public static class Program
             }
             Component lAdded = lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript));
             Widgets(lAdded);
-            if (lAdded is MusicBehaviour lMusic)
+            if (lAdded is Scylla lScylla)
+            {
+                // The chasing boss's clip and horns.
+                lScylla.m_Animation.AddClip(new AnimationClip(), "OnFoot_Cycle");
+                lScylla.m_HornClips = new[] { new AudioClip() };
+            }
+            else if (lAdded is MusicBehaviour lMusic)
             {
                 lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
                 lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
@@ -155,7 +161,9 @@ public static class Program
         (lCharacters.m_RootBone, lCharacters.m_HipBone, lCharacters.m_HeadBone, lCharacters.m_FaceBone, lCharacters.m_MeshBone) = ("Root", "Hips", "Head", "Face", "Mesh");
         (lCharacters.m_LeftFootBone, lCharacters.m_RightFootBone, lCharacters.m_SkateboardBoardBone, lCharacters.m_SkateboardWheelBone) = ("FootL", "FootR", "Board", "Wheels");
         Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
-        Root<MiderelController>("Miderel");
+        // The troll: his body rides under the root that follows his lane.
+        MiderelController lTroll = Root<MiderelController>("Miderel");
+        lTroll.m_MiderelTransform.parent = lTroll.m_MiderelTransformRoot;
         // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
         GameObject lRig = new GameObject("CameraController");
         lRig.AddComponent<MiderelCurvedWorldController>();

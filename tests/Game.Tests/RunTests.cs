@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public class RunTests : Player
+    {
+        private readonly ITestOutputHelper m_Out;
+        public RunTests(ITestOutputHelper pOut) { m_Out = pOut; PlayerLoop.AddedComponentsAreSceneContent = false; }
+
+        [Fact]
+        public void ARun()
+        {
+            PlayerLoop.RegisterScene(0, "Landing", Program.BuildLandingScene);
+            PlayerLoop.RegisterScene(1, "Game", Program.BuildGameScene);
+            SceneManager.LoadScene(0);
+            for (int i = 0; i < 300 && GameController.Instance?.state != GameController.State.MainMenu; i++)
+            {
+                PlayerLoop.Step(1f / 30f);
+            }
+            for (int i = 0; i < 30; i++) PlayerLoop.Step(1f / 30f);
+            GameObject.Find("MainMenu").SendMessage("Callback_StartGame");
+            for (int i = 0; i < 200; i++)
+            {
+                PlayerLoop.Step(1f / 30f);
+                if (i % 10 == 0)
+                {
+                    MiderelController m = MiderelController.Instance;
+                    m_Out.WriteLine($"{i} {GameController.Instance.state} pos={m.m_MiderelTransform.position} lane={m.InterpolatedLanePosition} d={m.Distance} node={GameController.Instance.endlessController.currentNode?.name}");
+                }
+            }
+        }
+    }
+}
