@@ -118,6 +118,10 @@ public static class Program
         lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
         lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
         Set(lGame, "endlessControllerReference", lTrack);
+        // The first run's track: the tutorial's section, which ends the tutorial.
+        lGame.tutorialTrackList = lGame.gameObject.AddComponent<TrackSectionListData>();
+        lGame.tutorialTrackList.sections = new[] { new TrackSectionData { name = "Tutorial", laneItems = new[] { "Prefabs/Track Layers/LaneItems/Tutorial.prefab" },
+            laneItemCriteria = new TrackSectionData.Criteria { trackCatsRequire = TrackCategory.Random } } };
         LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
         lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
         // The managers that need no value set: a root object each, named after its script.
@@ -143,6 +147,12 @@ public static class Program
                 lScylla.m_Animation.AddClip(new AnimationClip(), "OnFoot_Cycle");
                 lScylla.m_HornClips = new[] { new AudioClip() };
             }
+            else if (lAdded is TrackOptimiser lOptimiser)
+            {
+                // No limit on the track objects shown or hidden in a frame.
+                lOptimiser.enableLimits = Enumerable.Repeat(-1, lOptimiser.enableLimits.Length).ToArray();
+                lOptimiser.disableLimits = Enumerable.Repeat(-1, lOptimiser.disableLimits.Length).ToArray();
+            }
             else if (lAdded is MusicBehaviour lMusic)
             {
                 lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
@@ -164,6 +174,10 @@ public static class Program
         // The troll: his body rides under the root that follows his lane.
         MiderelController lTroll = Root<MiderelController>("Miderel");
         lTroll.m_MiderelTransform.parent = lTroll.m_MiderelTransformRoot;
+        // The pickups: coins, gathered in a box that rides with the troll.
+        PickupManager lPickups = GameObject.Find("PickupManager").GetComponent<PickupManager>();
+        Set(lPickups, "m_Pickups", new[] { new Pickup { m_Name = "Coin", m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData(), m_AudioOnPickedUp = new AudioPoolClip(), m_AudioLoop = new AudioPoolClip() } });
+        lPickups.m_PickupCollection.parent = lTroll.m_MiderelTransform;
         // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
         GameObject lRig = new GameObject("CameraController");
         lRig.AddComponent<MiderelCurvedWorldController>();

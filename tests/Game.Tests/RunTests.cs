@@ -28,6 +28,8 @@ namespace Game.Tests
                 if (i % 10 == 0)
                 {
                     MiderelController m = MiderelController.Instance;
+                    foreach (TrackNode n in GameController.Instance.endlessController.builder.activeTracks) { var mg = n.GetLayerMgr(TrackNode.LayerMgrId.LaneItem); m_Out.WriteLine($"  node {n.name} {n.trackInstance.transform.position} {mg.layerMeta?.layerPath} children={mg.transform.childCount} data={(mg.layerMeta == null ? -1 : mg.layerMeta.GetConfigCache(mg.layerConfigIdx).orderedTrackObjectData.Length)} it={mg.layerTrackCache?.iterations}"); }
+                    foreach (Collider c in Object.FindObjectsOfType<Collider>()) m_Out.WriteLine($"   {c.name} {c.gameObject.layer} {c.tag} {c.transform.position} {c.gameObject.activeInHierarchy} {c.enabled}");
                     m_Out.WriteLine($"{i} {GameController.Instance.state} pos={m.m_MiderelTransform.position} lane={m.InterpolatedLanePosition} d={m.Distance} node={GameController.Instance.endlessController.currentNode?.name}");
                 }
             }

@@ -2,7 +2,7 @@
 public enum eTrackObjectSkyMode
 {
     NoSky,
-    Floor,
+    Floor = NoSky,
     SkyPartial,
     SkyComplete
 }
