@@ -112,6 +112,7 @@ public static class Program
         lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
         lTrack.builderData.trackSet = lTrack.gameObject.AddComponent<TrackSet>();
         lTrack.builderData.trackSet.entries = new System.Collections.Generic.List<TrackPrefabInfo> { new TrackPrefabInfo { trackPrefabPath = "Prefabs/Track Prefabs/Straight.prefab", instances = 6 } };
+        lTrack.ignoreRepeatingZoneLayers = true;
         lTrack.zoneDimensions = new System.Collections.Generic.List<ZoneDimensions> { new ZoneDimensions { approxZoneLength = 200f } };
         lTrack.builderData.laneitemMatrixPath = "Prefabs/LaneItems.layermatrix.prefab";
         lTrack.builderData.boostLayerMatrixPath = "Prefabs/Boosts.layermatrix.prefab";
