@@ -203,6 +203,10 @@ public static class Program
             {
                 Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
             }
+            else if (lScript is HUDEndlessPage lHud)
+            {
+                lHud.m_rightGrid.gameObject.AddComponent<TweenPosition>();
+            }
             else if (lScript is MainMenuScreen)
             {
                 Children((GameObject)Get(lScript, "m_watchVideo"), "Gem", "Dice");
