@@ -132,7 +132,7 @@ public static class Program
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
             "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig", "FlashSaleMgr", "PushSaleMgr", "LocalNotificationsMgr",
-            "LastPlayedHelper", "UIConnectivityBridge", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
+            "LastPlayedHelper", "UIConnectivityBridge", "FacebookLoginManager", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
         {
             GameObject lRoot = new GameObject(lScript);
             if (lScript == "MusicBehaviour")
@@ -165,7 +165,8 @@ public static class Program
         lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
             m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
             m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
-            m_EyeTexture = new[] { new Texture2D(), new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
+            m_EyeTexture = new[] { new Texture2D(), new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender"),
+            m_CharacterWindowPosition = new GameObject("CharacterWindowPosition").transform } };
         lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
         lCharacters.m_AvatarTextures = new Texture2D[7];
         lCharacters.m_WingsuitTextures = new Texture2D[7];
@@ -206,6 +207,20 @@ public static class Program
             else if (lScript is HUDEndlessPage lHud)
             {
                 lHud.m_rightGrid.gameObject.AddComponent<TweenPosition>();
+            }
+            else if (lScript is ScoreEndFlow)
+            {
+                // The tweens that move the score and the troll's frame.
+                foreach (string lGroup in new[] { "m_ScoreGroup", "m_FocalControllerMiderel", "m_FocalControllerRonaldo" })
+                {
+                    GameObject lTweened = Get(lScript, lGroup) is Transform lTransform ? lTransform.gameObject : (GameObject)Get(lScript, lGroup);
+                    lTweened.AddComponent<TweenScale>();
+                    lTweened.AddComponent<TweenPosition>();
+                }
+            }
+            else if (lScript is SaveMeScreen)
+            {
+                Child(lScript.gameObject, "SaveMe Gems Cost", typeof(UILabel));
             }
             else if (lScript is MainMenuScreen)
             {
@@ -290,6 +305,11 @@ public static class Program
                     GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
                     lChild.transform.parent = pScript.transform;
                     lField.SetValue(pScript, lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType));
+                    if (lScript)
+                    {
+                        // A screen's own widget script holds its widgets in turn.
+                        Widgets((Component)lField.GetValue(pScript));
+                    }
                 }
                 else
                 {

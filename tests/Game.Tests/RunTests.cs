@@ -22,7 +22,7 @@ namespace Game.Tests
             }
             for (int i = 0; i < 30; i++) PlayerLoop.Step(1f / 30f);
             GameObject.Find("MainMenu").SendMessage("Callback_StartGame");
-            for (int i = 0; i < 300; i++)
+            for (int i = 0; i < 500; i++)
             {
                 if (i == 100) { Input.SetTouches(new Touch { phase = TouchPhase.Began, position = new Vector2(Screen.width / 2f, Screen.height / 2f) }); }
                 if (i == 101) { Input.SetTouches(new Touch { phase = TouchPhase.Moved, position = new Vector2(Screen.width / 2f - Screen.height / 4f, Screen.height / 2f) }); }
