@@ -217,6 +217,8 @@ public static class Program
                     lTweened.AddComponent<TweenScale>();
                     lTweened.AddComponent<TweenPosition>();
                 }
+                // The score's entrance ends by counting up the run.
+                ((TweenPosition)Get(lScript, "m_InitialScoreTween")).onFinished.Add(new EventDelegate(lScript, "StartCounting"));
             }
             else if (lScript is SaveMeScreen)
             {
