@@ -217,6 +217,13 @@ public static class Program
                     lTweened.AddComponent<TweenScale>();
                     lTweened.AddComponent<TweenPosition>();
                 }
+                // The counters of the score and the coins, with their labels and the sound of counting.
+                foreach (string lCounter in new[] { "m_ScoreLabel", "m_GoldLabel" })
+                {
+                    BlurCounter lBlur = (BlurCounter)Get(lScript, lCounter);
+                    Widgets(lBlur);
+                    ((AudioSource)Get(lBlur, "m_ScoreCountStart")).clip = new AudioClip();
+                }
                 // The score's entrance ends by counting up the run.
                 ((TweenPosition)Get(lScript, "m_InitialScoreTween")).onFinished.Add(new EventDelegate(lScript, "StartCounting"));
             }
@@ -307,11 +314,6 @@ public static class Program
                     GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
                     lChild.transform.parent = pScript.transform;
                     lField.SetValue(pScript, lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType));
-                    if (lScript)
-                    {
-                        // A screen's own widget script holds its widgets in turn.
-                        Widgets((Component)lField.GetValue(pScript));
-                    }
                 }
                 else
                 {
