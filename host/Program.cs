@@ -230,6 +230,8 @@ public static class Program
             else if (lScript is SaveMeScreen)
             {
                 Child(lScript.gameObject, "SaveMe Gems Cost", typeof(UILabel));
+                Widgets((Component)Get(lScript, "m_TopTile"));
+                Widgets((Component)Get(lScript, "m_BottomTile"));
             }
             else if (lScript is MainMenuScreen)
             {
