@@ -137,7 +137,7 @@ public static class Program
             GameObject lRoot = new GameObject(lScript);
             if (lScript == "MusicBehaviour")
             {
-                // The music player's source, and a clip for each music and ambient sound.
+                // The music player's source.
                 lRoot.AddComponent<AudioSource>();
             }
             Component lAdded = lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript));
@@ -156,6 +156,7 @@ public static class Program
             }
             else if (lAdded is MusicBehaviour lMusic)
             {
+                // A clip for each music and ambient sound.
                 lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
                 lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
             }
