@@ -242,6 +242,7 @@ public static class Program
         }
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
         Children(Child(lUIRoot, "GrindCombo", typeof(GrindComboPage), true).gameObject, "RailScore");
+        Child(lUIRoot, "Character InfoWindow", typeof(UIPanel));
         GameObject lManaged = new GameObject("Managed");
         lManaged.transform.parent = lUIRoot.transform;
         foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
