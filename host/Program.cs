@@ -111,9 +111,18 @@ public static class Program
         lTrack.timeSpeedCurve = lTrack.gameObject.AddComponent<SpeedTimeCurve>();
         lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
         lTrack.builderData.trackSet = lTrack.gameObject.AddComponent<TrackSet>();
+        lTrack.builderData.trackSet.entries = new System.Collections.Generic.List<TrackPrefabInfo> { new TrackPrefabInfo { trackPrefabPath = "Prefabs/Track Prefabs/Straight.prefab", instances = 6 } };
+        lTrack.ignoreRepeatingZoneLayers = true;
+        lTrack.zoneDimensions = new System.Collections.Generic.List<ZoneDimensions> { new ZoneDimensions { approxZoneLength = 200f } };
+        lTrack.builderData.laneitemMatrixPath = "Prefabs/LaneItems.layermatrix.prefab";
+        lTrack.builderData.boostLayerMatrixPath = "Prefabs/Boosts.layermatrix.prefab";
         lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
         lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
         Set(lGame, "endlessControllerReference", lTrack);
+        // The first run's track: the tutorial's section, which ends the tutorial.
+        lGame.tutorialTrackList = lGame.gameObject.AddComponent<TrackSectionListData>();
+        lGame.tutorialTrackList.sections = new[] { new TrackSectionData { name = "Tutorial", laneItems = new[] { "Prefabs/Track Layers/LaneItems/Tutorial.prefab" },
+            laneItemCriteria = new TrackSectionData.Criteria { trackCatsRequire = TrackCategory.Random } } };
         LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
         lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
         // The managers that need no value set: a root object each, named after its script.
@@ -123,24 +132,55 @@ public static class Program
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
             "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig", "FlashSaleMgr", "PushSaleMgr", "LocalNotificationsMgr",
-            "LastPlayedHelper", "UIConnectivityBridge", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
+            "LastPlayedHelper", "UIConnectivityBridge", "FacebookLoginManager", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
         {
             GameObject lRoot = new GameObject(lScript);
-            Widgets(lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript)));
+            if (lScript == "MusicBehaviour")
+            {
+                // The music player's source.
+                lRoot.AddComponent<AudioSource>();
+            }
+            Component lAdded = lRoot.AddComponent(typeof(GameController).Assembly.GetTypes().First(lType => lType.Name == lScript));
+            Widgets(lAdded);
+            if (lAdded is Scylla lScylla)
+            {
+                // The chasing boss's clip and horns.
+                lScylla.m_Animation.AddClip(new AnimationClip(), "OnFoot_Cycle");
+                lScylla.m_HornClips = new[] { new AudioClip() };
+            }
+            else if (lAdded is TrackOptimiser lOptimiser)
+            {
+                // No limit on the track objects shown or hidden in a frame.
+                lOptimiser.enableLimits = Enumerable.Repeat(-1, lOptimiser.enableLimits.Length).ToArray();
+                lOptimiser.disableLimits = Enumerable.Repeat(-1, lOptimiser.disableLimits.Length).ToArray();
+            }
+            else if (lAdded is MusicBehaviour lMusic)
+            {
+                // A clip for each music and ambient sound.
+                lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
+                lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
+            }
         }
         // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.
         CharacterManager lCharacters = Root<CharacterManager>("CharacterManager");
         lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
             m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
             m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
-            m_EyeTexture = new[] { new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender") } };
+            m_EyeTexture = new[] { new Texture2D(), new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender"),
+            m_CharacterWindowPosition = new GameObject("CharacterWindowPosition").transform } };
         lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
         lCharacters.m_AvatarTextures = new Texture2D[7];
         lCharacters.m_WingsuitTextures = new Texture2D[7];
         (lCharacters.m_RootBone, lCharacters.m_HipBone, lCharacters.m_HeadBone, lCharacters.m_FaceBone, lCharacters.m_MeshBone) = ("Root", "Hips", "Head", "Face", "Mesh");
         (lCharacters.m_LeftFootBone, lCharacters.m_RightFootBone, lCharacters.m_SkateboardBoardBone, lCharacters.m_SkateboardWheelBone) = ("FootL", "FootR", "Board", "Wheels");
         Root<CutsceneManager>("CutsceneManager").m_CutsceneCameraGameObject.AddComponent<Camera>();
-        Root<MiderelController>("Miderel");
+        // The troll: his body rides under the root that follows his lane.
+        MiderelController lTroll = Root<MiderelController>("Miderel");
+        lTroll.m_MiderelTransform.parent = lTroll.m_MiderelTransformRoot;
+        // The pickups: coins, gathered in a box that rides with the troll.
+        PickupManager lPickups = GameObject.Find("PickupManager").GetComponent<PickupManager>();
+        Set(lPickups, "m_Pickups", new[] { new Pickup { m_Name = "Coin", m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData(), m_AudioOnPickedUp = new AudioPoolClip(), m_AudioLoop = new AudioPoolClip() } });
+        lPickups.m_PickupCollection.parent = lTroll.m_MiderelTransform;
         // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
         GameObject lRig = new GameObject("CameraController");
         lRig.AddComponent<MiderelCurvedWorldController>();
@@ -165,6 +205,35 @@ public static class Program
             {
                 Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
             }
+            else if (lScript is HUDEndlessPage lHud)
+            {
+                lHud.m_rightGrid.gameObject.AddComponent<TweenPosition>();
+            }
+            else if (lScript is ScoreEndFlow)
+            {
+                // The tweens that move the score and the troll's frame.
+                foreach (string lGroup in new[] { "m_ScoreGroup", "m_FocalControllerMiderel", "m_FocalControllerRonaldo" })
+                {
+                    GameObject lTweened = Get(lScript, lGroup) is Transform lTransform ? lTransform.gameObject : (GameObject)Get(lScript, lGroup);
+                    lTweened.AddComponent<TweenScale>();
+                    lTweened.AddComponent<TweenPosition>();
+                }
+                // The counters of the score and the coins, with their labels and the sound of counting.
+                foreach (string lCounter in new[] { "m_ScoreLabel", "m_GoldLabel" })
+                {
+                    BlurCounter lBlur = (BlurCounter)Get(lScript, lCounter);
+                    Widgets(lBlur);
+                    ((AudioSource)Get(lBlur, "m_ScoreCountStart")).clip = new AudioClip();
+                }
+                // The score's entrance ends by counting up the run.
+                ((TweenPosition)Get(lScript, "m_InitialScoreTween")).onFinished.Add(new EventDelegate(lScript, "StartCounting"));
+            }
+            else if (lScript is SaveMeScreen)
+            {
+                Child(lScript.gameObject, "SaveMe Gems Cost", typeof(UILabel));
+                Widgets((Component)Get(lScript, "m_TopTile"));
+                Widgets((Component)Get(lScript, "m_BottomTile"));
+            }
             else if (lScript is MainMenuScreen)
             {
                 Children((GameObject)Get(lScript, "m_watchVideo"), "Gem", "Dice");
@@ -172,6 +241,8 @@ public static class Program
             }
         }
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
+        Children(Child(lUIRoot, "GrindCombo", typeof(GrindComboPage), true).gameObject, "RailScore");
+        Child(lUIRoot, "Character InfoWindow", typeof(UIPanel));
         GameObject lManaged = new GameObject("Managed");
         lManaged.transform.parent = lUIRoot.transform;
         foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
@@ -180,6 +251,7 @@ public static class Program
             Child(lManaged, "ManagedLabel " + lLabel, typeof(UILabel));
         }
         Child(lManaged, "ManagedLable SkateboardName", typeof(UILabel));
+        lManaged.transform.Find("ManagedLabel ScoreMultiplier").gameObject.AddComponent<TweenColor>();
         foreach (string lSprite in new[] { "CharacterInfoToken", "CutsceneFlash", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
             "GiftBoxReward TapContinue", "GiftBoxRewardCollect Reward", "GrindManual" })
         {
