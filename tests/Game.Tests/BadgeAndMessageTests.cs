@@ -45,7 +45,6 @@ namespace Game.Tests
 
         private static T Screen<T>(Transform pRoot, string pPanel) where T : UIScreen
         {
-            typeof(T).BaseType.GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             GameObject lScreen = new GameObject(typeof(T).Name);
             lScreen.transform.parent = pRoot;
             new GameObject(pPanel).AddComponent<UIPanel>().transform.parent = lScreen.transform;

@@ -28,13 +28,6 @@ namespace Game.Tests
             typeof(GameController).GetField("m_GameState", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lGame, GameController.State.MainMenu);
             m_Managers.AddComponent<CharacterManager>().enabled = false;
             m_Managers.AddComponent<LocalisationManager>();
-            // The screens' singletons and the screen on top outlive the player between tests (the game keeps its
-            // screens for its whole life): each test's scene brings its own.
-            typeof(UIScreen).GetField("m_ScreenCurrent", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            Forget<Message>();
-            Forget<HUDEndlessPage>();
-            Forget<FlashSalePopup>();
-            Forget<PushSalePopup>();
             GameObject lRoot = new GameObject("UI Root");
             foreach (string lPanel in pPanels)
             {
@@ -46,11 +39,6 @@ namespace Game.Tests
             }
             Child(lRoot, "UI").AddComponent<UI>();
             m_Managers.AddComponent<BadgeManager>();
-        }
-
-        private static void Forget<T>() where T : class
-        {
-            typeof(UISingletonScreen<T>).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         private static GameObject Child(GameObject pParent, string pName)

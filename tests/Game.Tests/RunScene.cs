@@ -112,7 +112,6 @@ namespace Game.Tests
 
         public static T Screen<T>(UI pUi) where T : UIScreen
         {
-            typeof(UISingletonScreen<T>).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return Add<T>(pUi.transform.parent);
         }
 

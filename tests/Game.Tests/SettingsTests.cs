@@ -65,10 +65,8 @@ namespace Game.Tests
             return lObject.AddComponent<T>();
         }
 
-        // The screen singletons live as long as the process, as the game's UI does: each test starts its own.
         private T Screen<T>(string pPanel) where T : UIScreen
         {
-            typeof(T).BaseType.GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             T lScreen = Add<T>(m_Root);
             Add<UIPanel>(lScreen.transform, pPanel);
             return lScreen;
