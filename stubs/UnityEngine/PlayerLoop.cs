@@ -155,7 +155,7 @@ namespace UnityEngine
             s_Loading = 0;
             AddedComponentsAreSceneContent = false;
             Time.Reset();
-            Input.Reset();
+            Input.EndFrame();
         }
 
         internal static void LoadScene(int pBuildIndex, string pName)
