@@ -18,6 +18,9 @@ public class User : UserBase<User>
 
 	public List<int> PurchaseList => this.m_PurchaseList;
 
+	// The header that tells the server whose request it is: the player's anonymous identifier.
+	public KeyValuePair<string, string> UserHeader => new KeyValuePair<string, string>("anonymousidentifier", AnonymousIdentifierManager.AnonymousIdentifier);
+
 	public override void Awake()
 	{
 		base.Awake();

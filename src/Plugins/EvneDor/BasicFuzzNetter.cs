@@ -100,6 +100,16 @@ namespace EvneDor {
             endPointUrls.Add (endpointkey);
         }
 
+        // A request to send through this fuzznetter: its headers and callback are set on it before Send.
+        public FuzzNetRequest CreateRequest (FuzzNetRequest request) {
+            return request;
+        }
+
+        public void Send (FuzzNetRequest request, RequestResponseDelegate callback) {
+            request.fuzznetRequestCompleteCallback = new Action<FuzzNetRequest>(callback);
+            Send(request);
+        }
+
         public void Send (FuzzNetRequest request) {
             Send(new FuzzNetRequest[] { request }, null);
         }
@@ -114,6 +124,7 @@ namespace EvneDor {
 
             Dictionary<string, string> headers = new Dictionary<string, string>();
             PopulateRequestHeaders(headers, options);
+            foreach (FuzzNetRequest request in requests) request.PopulateHeaders(headers);
 
             StringBuilder requestStringBuilder = new StringBuilder();
             requestStringBuilder.Append("{\"r\": [");

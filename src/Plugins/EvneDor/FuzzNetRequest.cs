@@ -12,6 +12,22 @@ namespace EvneDor
         public FuzzNetError fuzznetError;
         public Action<FuzzNetRequest> fuzznetRequestCompleteCallback;
 
+        private Dictionary<string, string> m_Headers = new Dictionary<string, string>();
+
+        // A header (name and value) that the request is sent with, beside the fuzznetter's own.
+        public void UseHeader(KeyValuePair<string, string> header)
+        {
+            m_Headers[header.Key] = header.Value;
+        }
+
+        public void PopulateHeaders(Dictionary<string, string> headers)
+        {
+            foreach (KeyValuePair<string, string> lHeader in m_Headers)
+            {
+                headers[lHeader.Key] = lHeader.Value;
+            }
+        }
+
         protected override void SerialiseMembers(Dictionary<string, object> json)
         {
             base.SerialiseMembers(json);

@@ -21,11 +21,11 @@ public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 		{
 			var sale = new PushSalesBulletin();
             sale.Deserialise(Json.Deserialize(jsonEncoded) as Dictionary<string, object>); //this shouldnt be null as we found jsonEncoded above
-            activeSale = sale;
             
 			//check server time here!!
 			if (lastSeenIdentifier != sale.Identifier && sale.EndTimestamp > FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
 			{
+				activeSale = sale;
 				SingletonMonoBehaviour<MessageManager>.Instance.CreateMessage("PushSale", sale); //just show the offer again
 			}
 		}

@@ -314,7 +314,7 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
         else
         {
             //Turn the ui back on once failed to pay in the gems.
-            UISingletonScreen<SaveMeGemsPopup>.Instance.ShowMenu(SaveMeCount);
+            ResumeTimer();
         }
     }
     

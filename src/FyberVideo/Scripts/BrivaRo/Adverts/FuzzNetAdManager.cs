@@ -215,8 +215,11 @@ namespace BrivaRo.Adverts
             //Create our request for new priority data
             AdPriority.AdPriority.GetAdPriority lPriorityRequest = new AdPriority.AdPriority.GetAdPriority("android");
 			User lUser = User.Instance;
-			FuzzNetRequest lRequest = lPriorityRequest;
-			lRequest.fuzznetRequestCompleteCallback = (request) =>
+			FuzzNetRequest lRequest = m_FuzzNet.CreateRequest(lPriorityRequest);
+			lRequest.UseHeader(ConnectWithPlus.CONNECT_WITH_PLUS_HEADER);
+			lRequest.UseHeader(lUser.UserHeader);
+			lRequest.UseHeader(Device.DeviceHeader);
+			m_FuzzNet.Send(lRequest,(request) => 
             {
                 if (request.fuzznetError != null)
                 {
@@ -243,8 +246,7 @@ namespace BrivaRo.Adverts
                     DebugLogWarning("Failed to return PriorityResponse object.");
                     _LoadCachedPriorityList();
                 }
-            };
-			m_FuzzNet.Send(lRequest, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
+            });
         }
 
         void _LoadCachedPriorityList()

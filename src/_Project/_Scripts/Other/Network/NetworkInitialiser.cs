@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using EvneDor;
+using EvneDor.Session.Simple;
 using UnityEngine;
 
 namespace Network
@@ -22,16 +23,22 @@ namespace Network
             ConnectivityMonitor.Primary.OnSessionRequiresReauthentication = (pFuzzNetter, pDone) => RefreshSession(pFuzzNetter, pRequest => pDone(pFuzzNetter.Session != null));
         }
 
-        // Drops the session so that the next sign-in (as the player's current identifier) makes a new one; with no server
-        // none is made, and the callback is told at once.
+        // Drops the session and signs in again as the player's current identifier; the session that the server answers with
+        // is kept. With no server the request ends in a network error, and the callback is told so.
         public static void RefreshSession(AuthenticatedFuzzNetter pFuzzNetter, Action<FuzzNetRequest> pOnComplete)
         {
             Debug.Log("[Network] Session refresh for " + AnonymousIdentifierManager.AnonymousIdentifier);
             pFuzzNetter.Session = null;
-            if (pOnComplete != null)
+            SimpleSignIn lSignIn = new SimpleSignIn(AnonymousIdentifierManager.AnonymousIdentifier);
+            lSignIn.fuzznetRequestCompleteCallback = pRequest =>
             {
-                pOnComplete(null);
-            }
+                pFuzzNetter.Session = pRequest.fuzznetResponse as FuzzNetSession;
+                if (pOnComplete != null)
+                {
+                    pOnComplete(pRequest);
+                }
+            };
+            pFuzzNetter.Send(lSignIn, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
         }
     }
 }
