@@ -1,6 +1,7 @@
 // The start: does the Unity player's part. It sets the folders, registers the scenes of the build, loads scene 0,
 // steps frames and reads the player's typed commands. No game rule lives here.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,7 +19,7 @@ public static class Program
         PlayerLoop.RegisterScene(1, "Game", BuildGameScene);
         SceneManager.LoadScene(0);
         Step(3);
-        Console.WriteLine("Commands: step [N] | swipe left|right|up|down | tap | send <GameObject> <Method> [value] | quit");
+        Console.WriteLine("Commands: step [N] | swipe left|right|up|down | tap | send <GameObject> <Method> [value] | type <field> <text> | quit");
         string lLine;
         while ((lLine = Console.ReadLine()) != null)
         {
@@ -57,7 +58,19 @@ public static class Program
                     Console.WriteLine("No active GameObject named " + lWords[1]);
                     continue;
                 }
-                lTarget.SendMessage(lWords[2], lWords.Length > 3 ? string.Join(" ", lWords, 3, lWords.Length - 3) : null);
+                lTarget.SendMessage(lWords[2], lWords.Length > 3 ? Value(string.Join(" ", lWords, 3, lWords.Length - 3)) : null);
+                Step(1);
+            }
+            else if (lWords[0] == "type" && lWords.Length >= 3)
+            {
+                // Text typed into a field, as the keyboard gives it.
+                UIInput lField = GameObject.Find(lWords[1])?.GetComponent<UIInput>();
+                if (lField == null)
+                {
+                    Console.WriteLine("No active field named " + lWords[1]);
+                    continue;
+                }
+                lField.value = string.Join(" ", lWords, 2, lWords.Length - 2);
                 Step(1);
             }
             else
@@ -67,6 +80,20 @@ public static class Program
         }
         PlayerLoop.Quit();
         return 0;
+    }
+
+    // A message's value as the button's parameter holds it: a bool, an int or a float where it reads as one.
+    private static object Value(string pText)
+    {
+        if (bool.TryParse(pText, out bool lBool))
+        {
+            return lBool;
+        }
+        if (int.TryParse(pText, NumberStyles.Integer, CultureInfo.InvariantCulture, out int lInt))
+        {
+            return lInt;
+        }
+        return float.TryParse(pText, NumberStyles.Float, CultureInfo.InvariantCulture, out float lFloat) ? lFloat : (object)pText;
     }
 
     private static readonly System.Collections.Generic.Dictionary<string, Vector2> s_Swipes = new System.Collections.Generic.Dictionary<string, Vector2>
@@ -132,7 +159,7 @@ public static class Program
             "OutfitPowerManager", "BoostPickupController", "WeeklyHuntManager", "ChallengeManager", "MessageManager", "FollowManager",
             "InAppPurchaseRewardManager", "ToastManager", "AudioPoolManager", "TrackOptimiser", "FFAchievementManager",
             "BulletinManager", "MetricsManager", "Scylla", "HTR2GlobalConfig", "FlashSaleMgr", "PushSaleMgr", "LocalNotificationsMgr",
-            "LastPlayedHelper", "UIConnectivityBridge", "FacebookLoginManager", "MiderelVideoRecorder", "FFWindowManager", "MyGamezSDKHelper", "AudioController" })
+            "LastPlayedHelper", "UIConnectivityBridge", "FacebookLoginManager", "MiderelVideoRecorder", "MyGamezSDKHelper", "AudioController" })
         {
             GameObject lRoot = new GameObject(lScript);
             if (lScript == "MusicBehaviour")
@@ -195,12 +222,31 @@ public static class Program
         }
         lCamera.mainCameraSkyQuad = Child(lRig, "Sky", typeof(MeshRenderer)) as MeshRenderer;
         GameObject lUIRoot = new GameObject("UI Root");
-        Child(lUIRoot, "UI", typeof(UI));
-        // Every screen on the panel of its name, with its widgets; the widgets that UI finds by name.
-        foreach (Type lScreen in typeof(UIScreen).Assembly.GetTypes().Where(lType => typeof(UIScreen).IsAssignableFrom(lType) && !lType.IsAbstract && !lType.ContainsGenericParameters))
+        UI lUI = (UI)Child(lUIRoot, "UI", typeof(UI));
+        // The wait panel, whose cancel button is the back button while it waits.
+        ((UIButton)Child(Child(lUIRoot, "Wait", typeof(UIPanel)).gameObject, "WaitCancel", typeof(UIButton))).onClick.Add(new EventDelegate(lUI, "WaitBackButtonPressed"));
+        // The frames that FFWindowManager lends to each open FFWindow, named Window0<n> as UI's top panel skips them.
+        GameObject lWindows = Child(lUIRoot, "FFWindowManager", typeof(FFWindowManager)).gameObject;
+        for (int i = 0; i < 8; i++)
         {
-            UIScreen lScript = (UIScreen)Child(lUIRoot, lScreen.Name, lScreen, true);
-            lScript.name = string.IsNullOrEmpty(lScript.ScreenName) ? lScreen.Name : lScript.ScreenName;
+            GameObject lFrame = Child(lWindows, "Window0" + i, typeof(UIPanel)).gameObject;
+            GameObject lBackground = Child(lFrame, "Background", typeof(UIWidget)).gameObject;
+            Child(lBackground, "FadeBackground", typeof(UIButton));
+            Child(lBackground, "BlurredBackground", typeof(UIButton));
+            GameObject lTexture = Child(lFrame, "Texture Frame", typeof(UISprite)).gameObject;
+            lTexture.AddComponent<BoxCollider2D>();
+            ((UITexture)Child(lTexture, "Texture Decal", typeof(UITexture))).mainTexture = new Texture2D();
+        }
+        // Every screen on an object of its name that stays active, its panel (named by its ScreenName) a child that holds the
+        // widgets; the widgets that UI finds by name.
+        foreach (Type lScreen in typeof(UIScreen).Assembly.GetTypes().Where(lType => typeof(UIScreen).IsAssignableFrom(lType) && !lType.IsAbstract && !lType.ContainsGenericParameters
+            && lType != typeof(GiftBoxRewardPage) && lType != typeof(WeeklyHuntPage)))
+        {
+            GameObject lHolder = new GameObject(lScreen.Name);
+            lHolder.transform.parent = lUIRoot.transform;
+            UIScreen lScript = (UIScreen)lHolder.AddComponent(lScreen);
+            GameObject lPanel = Child(lHolder, string.IsNullOrEmpty(lScript.ScreenName) ? lScreen.Name : lScript.ScreenName, typeof(UIPanel)).gameObject;
+            Widgets(lScript, true, lPanel.transform);
             if (lScript is LoadingScreen)
             {
                 Set(lScript, "hintIdentifiers", new[] { "Hint_1" });
@@ -230,9 +276,15 @@ public static class Program
             }
             else if (lScript is SaveMeScreen)
             {
-                Child(lScript.gameObject, "SaveMe Gems Cost", typeof(UILabel));
+                Child(lPanel, "SaveMe Gems Cost", typeof(UILabel));
                 Widgets((Component)Get(lScript, "m_TopTile"));
                 Widgets((Component)Get(lScript, "m_BottomTile"));
+            }
+            else if (lScript is RedeemCodePanel)
+            {
+                // The code field shows what is typed; the button sends it.
+                ((UIInput)Get(lScript, "p_Input")).onChange.Add(new EventDelegate(lScript, "OnInput"));
+                ((UIButton)Get(lScript, "p_Button")).onClick.Add(new EventDelegate(lScript, "OnSubmit"));
             }
             else if (lScript is MainMenuScreen)
             {
@@ -240,9 +292,13 @@ public static class Program
                 Widgets(((Transform)Get(lScript, "m_ChracterGrid")).gameObject.AddComponent<FFGridWrap>(), true);
             }
         }
+        // The pages that sit on their panel, which the code shows and reads.
+        Child(lUIRoot, "GiftBoxReward", typeof(GiftBoxRewardPage), true);
+        Child(lUIRoot, "WeeklyHunt", typeof(WeeklyHuntPage), true);
         Child(lUIRoot, "DailyEvent", typeof(DailyEventPage), true);
         Children(Child(lUIRoot, "GrindCombo", typeof(GrindComboPage), true).gameObject, "RailScore");
-        Child(lUIRoot, "Character InfoWindow", typeof(UIPanel));
+        Child(lUIRoot, "Character InfoWindow", typeof(UIPanel)).gameObject.AddComponent<FFWindow>();
+        Child(Child(lUIRoot, "CutsceneFlash", typeof(UIPanel)).gameObject, "ManagedSprite CutsceneFlash", typeof(UISprite));
         GameObject lManaged = new GameObject("Managed");
         lManaged.transform.parent = lUIRoot.transform;
         foreach (string lLabel in new[] { "CharacterInfoName", "GearName", "GearTooltip", "GiftBoxRewardReward", "HUDScore", "HeadGearName", "HeadGearTooltip",
@@ -252,7 +308,7 @@ public static class Program
         }
         Child(lManaged, "ManagedLable SkateboardName", typeof(UILabel));
         lManaged.transform.Find("ManagedLabel ScoreMultiplier").gameObject.AddComponent<TweenColor>();
-        foreach (string lSprite in new[] { "CharacterInfoToken", "CutsceneFlash", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
+        foreach (string lSprite in new[] { "CharacterInfoToken", "DefaultAchievement", "DefaultLeaderboard", "GPGAchievement", "GPGLeaderobard",
             "GiftBoxReward TapContinue", "GiftBoxRewardCollect Reward", "GrindManual" })
         {
             Child(lManaged, "ManagedSprite " + lSprite, typeof(UISprite));
@@ -298,7 +354,7 @@ public static class Program
     // The scene's content under a script: each empty serialised GameObject, Transform or engine/NGUI component field gets
     // a child object holding it, as the scene's hierarchy gives them (a screen's own widget scripts too), and each asset
     // field a blank asset. Plain values are the engine's serialiser's (SerializedCopy).
-    private static void Widgets(Component pScript, bool pScripts = false)
+    private static void Widgets(Component pScript, bool pScripts = false, Transform pParent = null)
     {
         for (Type lType = pScript.GetType(); lType != typeof(MonoBehaviour); lType = lType.BaseType)
         {
@@ -316,7 +372,7 @@ public static class Program
                 if (typeof(Component).IsAssignableFrom(lFieldType) || lFieldType == typeof(GameObject))
                 {
                     GameObject lChild = new GameObject(lField.Name.StartsWith("m_") ? lField.Name.Substring(2) : lField.Name);
-                    lChild.transform.parent = pScript.transform;
+                    lChild.transform.parent = pParent ?? pScript.transform;
                     lField.SetValue(pScript, lFieldType == typeof(GameObject) ? lChild : lFieldType == typeof(Transform) ? lChild.transform : lChild.AddComponent(lFieldType));
                 }
                 else

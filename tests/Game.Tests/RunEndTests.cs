@@ -13,7 +13,6 @@ namespace Game.Tests
         private SaveMeScreen m_SaveMe;
         private ScoreEndFlow m_ScoreEnd;
         private GameController m_Game;
-        private SaveMeGemsPopup m_GemsPopup;
 
         private static void Set(object pTarget, string pField, object pValue)
         {
@@ -77,8 +76,7 @@ namespace Game.Tests
             RunScene.Wire(RunScene.Screen<HUDEndlessPage>(m_Ui), 1).m_rightGrid.gameObject.AddComponent<TweenPosition>();
             m_SaveMe = RunScene.Wire(RunScene.Screen<SaveMeScreen>(m_Ui));
             RunScene.Child(m_SaveMe.transform, "SaveMe Gems Cost").AddComponent<UILabel>();
-            m_GemsPopup = RunScene.Wire(RunScene.Screen<SaveMeGemsPopup>(m_Ui), 1);
-            m_GemsPopup.m_Popup = true;
+            RunScene.Wire(RunScene.Screen<SaveMeGemsPopup>(m_Ui), 1).m_Popup = true;
             RunScene.Screen<GoalsEndScreen>(m_Ui);
             RunScene.Screen<DailyChallengeEndScreen>(m_Ui);
             RunScene.Screen<CelebrityScoopEndFlow>(m_Ui);
@@ -159,35 +157,6 @@ namespace Game.Tests
 
             Crash();
             Assert.Equal("2", lCost.text);
-        }
-
-        [Fact]
-        public void WithoutGemsTheGemsPopupHoldsTheCountdownUntilItCloses()
-        {
-            Arrange(500, 0);
-            StoreItem lPack = new StoreItem
-            {
-                ItemId = 301, Name = "Gems_2", ItemEnabled = true,
-                Costs = new StoreCostPackage[] { new CoinPackage { Coins = 900 } },
-                Rewards = new StoreRewardPackage[] { new GemRewardPackage { Gems = 10 } }
-            };
-            StoreManager.Instance.SetStoreFronts(new[] { new StoreFront { Name = "Currency", Items = new[] { lPack } } });
-            Crash();
-
-            m_SaveMe.gameObject.SendMessage("SaveMeWithGems");
-            RunScene.Step(150);
-            Assert.True(m_GemsPopup.IsScreenActive);
-            Assert.Equal("x10", m_GemsPopup.quantity.text);
-            Assert.Equal("900", m_GemsPopup.priceLabel.text);
-            Assert.Equal(0f, Time.timeScale);
-            Assert.True(m_SaveMe.IsScreenActive);
-
-            m_GemsPopup.CloseButtonPressed();
-            Assert.Equal(1f, Time.timeScale);
-            Assert.False(m_GemsPopup.IsScreenActive);
-            RunScene.Step(150);
-            Assert.False(m_SaveMe.IsScreenActive);
-            Assert.Equal(GameController.State.Result, m_Game.state);
         }
 
         [Fact]

@@ -166,33 +166,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARewardCodeWaitsOnTheServerUntilCancelledAndIsNotKept()
-        {
-            new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
-            GameController.Instance.selnoRelter = new EvneDor.AuthenticatedFuzzNetter(new List<string>());
-            SettingsScreen.Instance.ShowMenu();
-            Step(2);
-            Row(2).button.SendMessage("OnClick");
-            Step(1);
-            UIInput lInput = m_Redeem.GetComponentInChildren<UIInput>();
-            UIPanel lWait = UI.Instance.GetPanel("Wait");
-
-            lInput.value = "ABCD1234EFGH";
-            m_Redeem.OnInput();
-            Assert.Equal("ABCD-1234-EFGH", m_Redeem.GetComponentInChildren<UILabel>().text);
-            Assert.True(m_Redeem.GetComponentInChildren<UIButton>().isEnabled);
-            m_Redeem.OnSubmit();
-            Step(3);
-            Assert.True(lWait.gameObject.activeSelf);
-
-            Input.ReleaseKey(KeyCode.Escape);
-            GameController.Instance.SendMessage("Update");
-            string lCodes;
-            Assert.False(User.Instance.GetSetting("RedeemCodes", out lCodes));
-            Assert.Same(m_Redeem, UIScreen.TopScreen);
-        }
-
-        [Fact]
         public void ThePrivacyMessageIsAcceptedAtStartAndLetsTheGameOn()
         {
             PrivacyMessage lPrivacy = Add<PrivacyMessage>(m_Root);

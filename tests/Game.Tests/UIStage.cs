@@ -84,26 +84,5 @@ namespace Game.Tests
                 }
             }
         }
-
-        // A serialised field, read as the scene would show it.
-        protected static T Field<T>(object pOwner, string pName)
-        {
-            for (Type lType = pOwner.GetType(); lType != null; lType = lType.BaseType)
-            {
-                FieldInfo lField = lType.GetField(pName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (lField != null)
-                {
-                    return (T)lField.GetValue(pOwner);
-                }
-            }
-            throw new MissingFieldException(pName);
-        }
-
-        protected static int Setting(string pName)
-        {
-            int lValue;
-            User.Instance.GetSetting(pName, out lValue);
-            return lValue;
-        }
     }
 }

@@ -299,12 +299,14 @@ public class UI : UIBase<UI>
         m_Waiting = pShow;
     }
 
+    // The wait is cancelled: its listeners are told, and the wait ends.
     private void WaitBackButtonPressed()
     {
         if (OnWaitBackButtonPressed != null)
         {
             OnWaitBackButtonPressed();
         }
+        DisplayWaitPanelWithCancelButton(false);
     }
 
     // Hides the active panels but the one named; the caller shows them again later.
