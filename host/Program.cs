@@ -8,7 +8,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public static class Program
+public static partial class Program
 {
     private const float FrameTime = 1f / 30f;
 
@@ -317,7 +317,20 @@ public static class Program
         {
             Child(lManaged, "ManagedButton " + lButton, typeof(UIButton));
         }
+        // The parts that each area of the game reads: the track and its pickups; the camera, effects, cutscenes and sound;
+        // the goals; the store; the other menus.
+        TrackParts(lUIRoot);
+        LookParts(lUIRoot);
+        GoalsParts(lUIRoot);
+        StoreParts(lUIRoot);
+        MenuParts(lUIRoot);
     }
+
+    static partial void TrackParts(GameObject pUIRoot);
+    static partial void LookParts(GameObject pUIRoot);
+    static partial void GoalsParts(GameObject pUIRoot);
+    static partial void StoreParts(GameObject pUIRoot);
+    static partial void MenuParts(GameObject pUIRoot);
 
     // The theme that the scene's GameController lists: its contexts name the theme folders of the Resources.
     private static ThemeData Theme()
