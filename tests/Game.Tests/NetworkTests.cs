@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 31: the network client. The server is gone, so a request is checked as the JSON it would post,
-    // and an answer as the objects HandleResponses makes of it.
-    public class NetworkTests : Player
+    // Job 31: the network client. The server is gone, so a request is checked as the JSON it would post, an answer as the
+    // objects HandleResponses makes of it, and the game's own client from the host's scene 1 as it runs offline.
+    public class NetworkTests : HostGame
     {
         [Fact]
         public void ARequestSerialisesWithItsClassnameAndMembers()
@@ -45,20 +45,21 @@ namespace Game.Tests
             Assert.Equal("Session expired", Assert.IsType<SessionAuthenticationError>(lRequests[1].fuzznetError).message);
         }
 
+        // Offline by the code's own choice: the game's client has no endpoint. Signing out of a social network makes a new
+        // provisional identifier, whose session refresh the spool drops unanswered: no session.
         [Fact]
-        public void WithNoEndpointTheSpoolDropsARequestUnanswered()
+        public void OfflineSigningOutMakesANewProvisionalIdentifierAndNoSession()
         {
-            FuzzNetWWWSpool lSpool = new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
-            BasicFuzzNetter lFuzzNetter = new BasicFuzzNetter(new List<string>());
-            bool lAnswered = false;
-            EventChallengeRequest lRequest = new EventChallengeRequest { fuzznetRequestCompleteCallback = pRequest => lAnswered = true };
+            StartGame();
+            Assert.Empty(GameController.Instance.selnoRelter.endPointUrls);
+            string lFirst = AnonymousIdentifierManager.AnonymousIdentifier;
+            Assert.Equal(lFirst, PlayerPrefs.GetString("AnonymousIdentifier"));
 
-            lFuzzNetter.Send(lRequest);
-            PlayerLoop.Step(1f / 30f);
-            PlayerLoop.Step(1f / 30f);
-
-            Assert.Equal(0, lSpool.Count);
-            Assert.False(lAnswered);
+            AnonymousIdentifierManager.OnSocialNetworkLogout();
+            Step(5);
+            Assert.NotEqual(lFirst, PlayerPrefs.GetString("AnonymousIdentifier"));
+            Assert.True(AnonymousIdentifierManager.AnonymousIdentifierIsProvisional);
+            Assert.Null(GameController.Instance.selnoRelter.Session);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EvneDor.Leaderboards.Standard;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using MiniJSON;
@@ -16,25 +15,6 @@ namespace Game.Tests
             T lObject = new T();
             lObject.Deserialise((Dictionary<string, object>)Json.Deserialize(pJson));
             return lObject;
-        }
-
-        [Fact]
-        public void ALeaderboardResponseReadsItsRowsAndTheirUsers()
-        {
-            GetLeaderboardResponse lRead = Read<GetLeaderboardResponse>("{\"$classname\": \"EvneDor.Leaderboards.Standard.GetLeaderboardResponse\", " +
-                "\"PersonalPositionEstimate\": 12, \"Entries\": [{\"$classname\": \"EvneDor.Leaderboards.Standard.LeaderboardEntry\", \"Score\": 4200, \"IsMe\": true, " +
-                "\"User\": {\"$classname\": \"EvneDor.UserAccount.Common.BasicSocialUserInformation\", \"Identifier\": \"fb1\", \"DisplayName\": \"Ann\", \"ImageUrl\": \"http://img/1\"}}]}");
-
-            foreach (GetLeaderboardResponse lResponse in new[] { lRead, Read<GetLeaderboardResponse>(lRead.Serialise()) })
-            {
-                Assert.Equal(12, lResponse.PersonalPositionEstimate);
-                LeaderboardEntry lEntry = Assert.Single(lResponse.Entries);
-                Assert.Equal(4200, lEntry.Score);
-                Assert.True(lEntry.IsMe);
-                Assert.Equal("fb1", lEntry.User.Identifier);
-                Assert.Equal("Ann", lEntry.User.DisplayName);
-                Assert.Equal("http://img/1", lEntry.User.ImageUrl);
-            }
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Network
         }
 
         // Drops the session and signs in again as the player's current identifier; the session that the server answers with
-        // is kept. With no server the request ends in a network error, and the callback is told so.
+        // is kept. With no server the spool drops the request unanswered.
         public static void RefreshSession(AuthenticatedFuzzNetter pFuzzNetter, Action<FuzzNetRequest> pOnComplete)
         {
             Debug.Log("[Network] Session refresh for " + AnonymousIdentifierManager.AnonymousIdentifier);
