@@ -183,9 +183,9 @@ public static partial class Program
             }
             else if (lAdded is MusicBehaviour lMusic)
             {
-                // A clip for each music and ambient sound.
-                lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
-                lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip() }).ToArray();
+                // A looping clip for each music and ambient sound.
+                lMusic.m_Music = Enumerable.Range(0, 2).Select(i => new AudioPoolClip { m_Clip = new AudioClip(), m_Loop = true }).ToArray();
+                lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip(), m_Loop = true }).ToArray();
             }
         }
         // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.

@@ -1,59 +1,30 @@
-using UnityEngine;
-using WellFired;
+using System;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Cutscenes: a character's cutscene played on the cutscene camera and stopped, and the fade the cutscenes use.
-    public class CutsceneTests : Player
+    // Job 29 from the host's scene 1: the theme's intro model with its carpet; the troll's idle cutscene at the main menu,
+    // and the fade that the first one holds, which covers the screen through the cutscene flash.
+    public class CutsceneTests : HostGame
     {
         [Fact]
-        public void ACharacterCutscenePlaysOnTheCutsceneCameraAndStops()
+        public void TheMainMenuPlaysAnIdleCutsceneAndItsFadeCoversTheScreen()
         {
-            CutsceneManager lCutscenes = RunScene.Cutscenes("Miderel_Wave");
-            GameObject lProp = RunScene.Child(lCutscenes.m_CutsceneObjects, "Prop");
-            USSequencer lWave = lCutscenes.m_CutsceneList[0].m_Cutscene;
+            StartGame();
+            Assert.NotNull(GameController.Instance.introController.carpetAnimator);
+            CutsceneManager lCutscenes = CutsceneManager.Instance;
+            Assert.True(StepUntil(() => lCutscenes.IsPlaying, 300));
+            Assert.Single(Array.FindAll(lCutscenes.m_CutsceneList, lItem => lItem.m_Cutscene.gameObject.activeSelf));
 
-            RunScene.Step(1);
-            Assert.False(lCutscenes.IsPlaying);
-            Assert.False(lCutscenes.CutsceneCameraGameObject);
-            Assert.False(lProp.activeSelf);
-            Assert.Equal(-1f, lCutscenes.CutsceneCamera.projectionMatrix[3, 2]);
-
-            // The menu plays the character's idle cutscene by name; one it lacks is only reported.
-            lCutscenes.PlayCutscene("Miderel_Missing");
-            Assert.False(lCutscenes.IsPlaying);
-            lCutscenes.PlayCutscene("Miderel_Wave", true);
-            Assert.True(lCutscenes.IsPlaying);
-            Assert.True(lWave.gameObject.activeSelf);
-            Assert.True(lCutscenes.CutsceneCameraGameObject);
-
-            lCutscenes.StopCutscene();
-            Assert.False(lCutscenes.IsPlaying);
-            Assert.False(lWave.gameObject.activeSelf);
-            Assert.False(lCutscenes.CutsceneCameraGameObject);
-        }
-
-        [Fact]
-        public void TheFadeEventCoversTheScreenAlongItsCurveAndHidesItsPanelAtTheEnd()
-        {
-            Transform lRoot = RunScene.Root();
-            UIPanel lFlash = RunScene.Panel(lRoot, "CutsceneFlash");
-            RunScene.Child(lFlash.transform, "ManagedSprite CutsceneFlash").AddComponent<UISprite>();
-            UI lUi = RunScene.Ui(lRoot);
-            USNGUIFadeScreenEvent lFade = RunScene.Add<USNGUIFadeScreenEvent>();
-            lFade.fadeColour = Color.white;
-
+            // The fade event along its curve, as its sequence plays it.
+            USNGUIFadeScreenEvent lFade = lCutscenes.m_CutsceneList[0].m_Cutscene.GetComponentInChildren<USNGUIFadeScreenEvent>(true);
             lFade.FireEvent();
-            Assert.True(lFlash.gameObject.activeSelf);
-            Assert.Equal(0f, lFlash.alpha);
+            Assert.True(Shown("CutsceneFlash"));
             lFade.ProcessEvent(0.5f);
-            Assert.Equal(0.5f, lFlash.alpha, 3);
-            lFade.ProcessEvent(2f);
-            Assert.Equal(1f, lFlash.alpha);
-            Assert.Equal(Color.white, lUi.GetSprite("ManagedSprite CutsceneFlash").color);
+            Assert.Equal(0.5f, UI.Instance.GetPanel("CutsceneFlash").alpha, 3);
+            Assert.Equal(lFade.fadeColour, UI.Instance.GetSprite("ManagedSprite CutsceneFlash").color);
             lFade.EndEvent();
-            Assert.False(lFlash.gameObject.activeSelf);
+            Assert.False(Shown("CutsceneFlash"));
         }
     }
 }

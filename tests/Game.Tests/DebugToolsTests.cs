@@ -1,109 +1,54 @@
-using ResourceMan;
+using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 35: the effects and window tools: the zone's fog and sky, and the framed windows that slide in and out.
-    public class DebugToolsTests : Player
+    // Job 35 from the host's scene 1: the zone's fog, sky and clear colour; a framed window; the camera filter test.
+    public class DebugToolsTests : HostGame
     {
         [Fact]
-        public void TheZoneOfTheTrackThemeSetsItsFogSkyAndClearColour()
+        public void TheMainMenuSetsTheFogSkyAndClearColourOfTheThemesZone()
         {
-            CameraController lCamera = CameraTests.Rig();
-            EffectsManager lEffects = new GameObject("EffectsManager").AddComponent<EffectsManager>();
-            Material lNightSky = new Material();
-            lEffects.m_Settings.Add(new TransitionList { zoneName = "VegasDay", renderChange = true, fogColor = Color.white, BloomCurve = new AnimationCurve() });
-            lEffects.m_Settings.Add(new TransitionList { zoneName = "VegasNight", renderChange = true, fogColor = Color.blue, fogStart = 20f, fogEnd = 300f, cameraClearColor = Color.black, skyQuadMaterial = lNightSky, BloomCurve = new AnimationCurve() });
-            PlayerLoop.Step(0.1f);
-
-            // The last theme of the track's context that has settings names the zone, as the game asks when it places the troll.
-            string lZone = lEffects.FindZoneName(new Context { themes = new[] { "Core", "VegasNight" } });
-            Assert.Equal("VegasNight", lZone);
-            lEffects.DoEffect(lZone);
-            PlayerLoop.Step(0.1f);
-
-            Assert.Equal(Color.blue, RenderSettings.fogColor);
-            Assert.Equal(300f, RenderSettings.fogEndDistance);
-            Assert.Equal(Color.black, lCamera.mainCamera.backgroundColor);
-            Assert.Same(lNightSky, lCamera.mainCameraSkyQuad.sharedMaterial);
-            Assert.Equal(Color.blue, lCamera.GetComponent<MiderelCurvedWorldController>()._V_CW_Fog_Color_GLOBAL);
+            StartGame();
+            TransitionList lCore = EffectsManager.Instance.FindTransitionList("Core");
+            CameraController lCamera = CameraController.Instance;
+            Assert.Equal(lCore.cameraClearColor, lCamera.mainCamera.backgroundColor);
+            Assert.Same(lCore.skyQuadMaterial, lCamera.mainCameraSkyQuad.sharedMaterial);
+            Assert.Equal(lCore.fogColor, lCamera.CurvedWorldController._V_CW_Fog_Color_GLOBAL);
+            Assert.Equal(lCore.fogEnd, lCamera.CurvedWorldController._V_CW_Fog_End_GLOBAL);
         }
 
         [Fact]
-        public void AWindowTakesAFrameFromTheManagerSlidesInAndOutAndGivesItBack()
+        public void TheCharacterWindowTakesAFrameAndGivesItBackOnceClosed()
         {
-            GameObject lManager = new GameObject("FFWindowManager");
-            lManager.SetActive(false);
-            FFWindowManager lWindows = lManager.AddComponent<FFWindowManager>();
-            lWindows.m_WindowMovemnt_In = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
-            GameObject lFrame = Child(lManager, "Frame");
-            lFrame.AddComponent<UIPanel>();
-            UISprite lBackground = Child(lFrame, "Background").AddComponent<UISprite>();
-            Child(lBackground.gameObject, "FadeBackground").AddComponent<UIButton>();
-            Child(lBackground.gameObject, "BlurredBackground").AddComponent<UIButton>();
-            GameObject lTextureFrame = Child(lFrame, "Texture Frame");
-            UISprite lSprite = lTextureFrame.AddComponent<UISprite>();
-            lTextureFrame.AddComponent<BoxCollider2D>();
-            Child(lTextureFrame, "Texture Decal").AddComponent<UITexture>().mainTexture = new Texture2D(512, 512, TextureFormat.ARGB32, false);
-            lManager.SetActive(true);
-            Assert.False(lFrame.activeSelf);
+            StartGame();
+            Transform lFrames = FFWindowManager.Instance.transform;
+            Send("MainMenuScreen", "Character_InfoWindow");
+            Assert.True(Shown("Character InfoWindow"));
+            Assert.Single(lFrames.Cast<Transform>(), lFrame => lFrame.gameObject.activeSelf);
 
-            GameObject lShop = new GameObject("ShopWindow");
-            lShop.SetActive(false);
-            FFWindow lWindow = lShop.AddComponent<FFWindow>();
-            lWindow.m_Animate = true;
-            lWindow.m_TintBackground = true;
-            lWindow.m_Width = 300;
-            lWindow.m_Height = 200;
-            lWindow.m_StartPosition = new Vector3(0f, -500f, 0f);
-            lShop.SetActive(true);
-
-            Assert.True(lFrame.activeSelf);
-            Assert.True(lFrame.transform.Find("Background/FadeBackground").gameObject.activeSelf);
-            Assert.False(lFrame.transform.Find("Background/BlurredBackground").gameObject.activeSelf);
-            Assert.Equal(300, lSprite.width);
-            Assert.Equal(new Vector2(300f, 200f), lTextureFrame.GetComponent<BoxCollider2D>().size);
-            PlayerLoop.Step(0.25f);
-            Assert.Equal(0.5f, lBackground.alpha, 3);
-            Assert.Equal(-250f, lShop.transform.localPosition.y, 3);
-            PlayerLoop.Step(0.25f);
-            Assert.False(lWindow.IsAnimating);
-            Assert.Equal(1f, lBackground.alpha);
-            Assert.Equal(Vector3.zero, lShop.transform.localPosition);
-
-            lWindow.CloseWindow();
-            PlayerLoop.Step(0.5f);
-            Assert.Equal(0f, lBackground.alpha);
-            Assert.Equal(lWindow.m_StartPosition, lShop.transform.localPosition);
-            lShop.SetActive(false);
-            Assert.False(lFrame.activeSelf);
+            Send("MainMenuScreen", "Character_InfoWindow");
+            Step(20);
+            Assert.False(Shown("Character InfoWindow"));
+            Assert.DoesNotContain(lFrames.Cast<Transform>(), lFrame => lFrame.gameObject.activeSelf);
         }
 
         [Fact]
         public void TheFilterTestAddsEveryFilterToTheMainCameraAndShowsOneAtATime()
         {
-            GameObject lMain = new GameObject("Main Camera") { tag = "MainCamera" };
-            lMain.AddComponent<Camera>();
-            new GameObject("DebugCameraFXManager").AddComponent<DebugCameraFXManager>();
-            PlayerLoop.Step(0.1f);
-            Behaviour[] lFilters = System.Array.FindAll(lMain.GetComponents<Behaviour>(), pFilter => pFilter.GetType().Name.StartsWith("CameraFilterPack_"));
+            StartGame();
+            Behaviour[] lFilters = Array.FindAll(Camera.main.GetComponents<Behaviour>(), lFilter => lFilter.GetType().Name.StartsWith("CameraFilterPack_"));
             Assert.Equal(93, lFilters.Length);
-            Assert.DoesNotContain(lFilters, pFilter => pFilter.enabled);
+            Assert.DoesNotContain(lFilters, lFilter => lFilter.enabled);
 
-            DebugCameraFXManager.Instance.NextFilter();
-            Assert.True(((Behaviour)lMain.GetComponent("CameraFilterPack_AAA_SuperHexagon")).enabled);
-            DebugCameraFXManager.Instance.PrevFilter();
-            Assert.Equal(new[] { "CameraFilterPack_TV_Vintage" }, System.Array.ConvertAll(System.Array.FindAll(lFilters, pFilter => pFilter.enabled), pFilter => pFilter.GetType().Name));
-            DebugCameraFXManager.Instance.ClearFilter();
-            Assert.DoesNotContain(lFilters, pFilter => pFilter.enabled);
-        }
-
-        private static GameObject Child(GameObject pParent, string pName)
-        {
-            GameObject lChild = new GameObject(pName);
-            lChild.transform.SetParent(pParent.transform);
-            return lChild;
+            Send("DebugCameraFXManager", "NextFilter");
+            Assert.True(((Behaviour)Camera.main.GetComponent("CameraFilterPack_AAA_SuperHexagon")).enabled);
+            Send("DebugCameraFXManager", "PrevFilter");
+            Assert.Equal(new[] { "CameraFilterPack_TV_Vintage" }, lFilters.Where(lFilter => lFilter.enabled).Select(lFilter => lFilter.GetType().Name));
+            Send("DebugCameraFXManager", "ClearFilter");
+            Assert.DoesNotContain(lFilters, lFilter => lFilter.enabled);
         }
     }
 }

@@ -74,7 +74,7 @@ public class UI : UIBase<UI>
     }
 
     // The play button of the main menu: the track's first pieces are laid, then a run starts (the intro, then the run,
-    // where Miderel shows the HUD).
+    // where Miderel shows the HUD and leaps in under the theme's start camera before the follow camera takes him).
     public void PlayEndlessStartCallback()
     {
         ResetValues();
@@ -84,6 +84,7 @@ public class UI : UIBase<UI>
         {
             lGame.GameIntro();
             lGame.StartEndless();
+            SingletonMonoBehaviour<MiderelController>.Instance.StartRunningStartDelay();
         }));
     }
 
