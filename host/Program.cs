@@ -121,6 +121,9 @@ public static partial class Program
     {
         GameObject lScreen = new GameObject("ScreenTexture");
         GameObject lLanding = new GameObject("LandingSceneController");
+        // The privacy message, accepted as it starts, lets the landing go on.
+        lLanding.SetActive(false);
+        new GameObject("PrivacyMessage").AddComponent<PrivacyMessage>().enableOnContinue = lLanding;
         LandingSceneController lController = lLanding.AddComponent<LandingSceneController>();
         Set(lController, "m_ScreenTexture", lScreen.AddComponent<UITexture>());
         Set(lController, "m_WorldScreen", new Texture2D());

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,6 +27,19 @@ namespace Game.Tests
             SceneManager.LoadScene(0);
             Assert.True(StepUntil(() => GameController.Instance?.state == GameController.State.MainMenu, 300));
             Step(5);
+        }
+
+        // The player quits, and the game starts again from the saved file alone.
+        protected static void NextStart()
+        {
+            PlayerLoop.Quit();
+            string lNext = Path.Combine(Application.persistentDataPath, "next");
+            Directory.CreateDirectory(lNext);
+            File.Copy(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), Path.Combine(lNext, "PlayerPrefs.json"));
+            PlayerLoop.Reset();
+            ForgetTheLastGame();
+            Application.persistentDataPath = lNext;
+            StartGame();
         }
 
         protected static void Step(int pFrames)

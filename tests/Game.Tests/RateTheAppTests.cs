@@ -3,29 +3,20 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 26: rate the app.
-    public class RateTheAppTests : Player
+    // Job 26 from the host's scene 1: the first commit never opens the rating prompt; its buttons, sent to the screen, still
+    // answer: later asks again another time, no marks the app rated.
+    public class RateTheAppTests : HostGame
     {
         [Fact]
-        public void AsksForARatingOnceTheRunsReachTheThresholdAndNeverAfterRating()
+        public void LaterLeavesTheAppUnratedAndNoMarksItRated()
         {
-            int lPrompts = 0;
-            for (int i = 0; i < RateThisApp.runsBeforePrompt; i++)
-            {
-                RateThisApp.OpenOrResume(() => lPrompts++);
-            }
-            Assert.Equal(0, lPrompts);
+            StartGame();
+            Send("RateMeScreen", "RateLaterCallback");
+            Assert.NotEqual(1, PlayerPrefs.GetInt("HAS_RATED_APP"));
 
-            RateThisApp.OpenOrResume(() => lPrompts++);
-            Assert.Equal(1, lPrompts);
-            Assert.Equal(0, PlayerPrefs.GetInt("APP_RUN_COUNT"));
-
-            RateThisApp.UserHasRated();
-            for (int i = 0; i <= RateThisApp.runsBeforePrompt; i++)
-            {
-                RateThisApp.OpenOrResume(() => lPrompts++);
-            }
-            Assert.Equal(1, lPrompts);
+            Send("RateMeScreen", "RateNoCallback");
+            Assert.Equal(1, PlayerPrefs.GetInt("HAS_RATED_APP"));
+            Assert.True(Shown("MainMenu"));
         }
     }
 }

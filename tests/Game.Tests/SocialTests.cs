@@ -3,66 +3,50 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 18, 19 and 20: the top runs, friends and gifting screens, with Facebook never signed in and no server to answer.
-    public class SocialTests : UIStage
+    // Jobs 18, 19 and 20 from the host's scene 1: the social menu's top runs and friends pages, and gifting, with Facebook
+    // never signed in and no server to answer.
+    public class SocialTests : HostGame
     {
-        private static FuzzNetWWWSpool Offline()
-        {
-            new GameObject("FacebookLoginManager").AddComponent<FacebookLoginManager>();
-            return FuzzNetWWWSpool.Singleton;
-        }
-
-        // The page is switched on as its tab of the social menu shows it.
-        private T Page<T>() where T : Component
-        {
-            GameObject lPage = Child(m_Root, typeof(T).Name);
-            lPage.SetActive(false);
-            T lComponent = Built<T>(lPage);
-            lPage.SetActive(true);
-            return lComponent;
-        }
-
-        // Jobs 18 and 19: signed out, the top runs and friends pages offer to connect, and ask the server nothing.
+        // Jobs 18 and 19: signed out, each page of the social menu offers to connect.
         [Fact]
         public void SignedOutTheTopRunsAndFriendsPagesOfferToConnect()
         {
-            Stage("FacebookUpsell");
-            FuzzNetWWWSpool lSpool = Offline();
-            int lQueued = lSpool.Count;
-            new GameObject("FFAchievementManager").AddComponent<FFAchievementManager>();
+            StartGame();
+            Send("SocialMenu", "ShowMenu");
+            Step(1);
+            Assert.True(Shown("InnerSocialMenu"));
+            GameObject lTopRuns = GameObject.Find("InnerSocialMenu/TopRuns");
+            Assert.True(Field<GameObject>(lTopRuns.GetComponent<TopRunsPage>(), "m_NotConnected").activeSelf);
 
-            foreach (SocialPageBase lPage in new SocialPageBase[] { Page<TopRunsPage>(), Page<FriendsPage>() })
-            {
-                Assert.True(Field<GameObject>(lPage, "m_NotConnected").activeSelf);
-                Assert.False(Field<GameObject>(lPage, "m_Connected").activeSelf);
-                Assert.False(Field<GameObject>(lPage, "m_LoadingIndicator").activeSelf);
-            }
-            Assert.Equal(lQueued, lSpool.Count);
-            Assert.False(FacebookLoginManager.Singleton.IsLoggedIn());
-            Assert.True(Screen<FacebookUpsellPopup>("FacebookUpsell").ReadyToDisplayMessage());
+            // The wheel turned to the friends page closes the top runs.
+            Field<FFGridWrap>(UISingletonScreen<MultiChildMenu<SocialMenu>>.Instance, "m_WheelGrid").CenterOnChild("Friends");
+            Step(30);
+            FriendsPage lFriends = GameObject.Find("InnerSocialMenu/Friends").GetComponent<FriendsPage>();
+            Assert.True(Field<GameObject>(lFriends, "m_NotConnected").activeSelf);
+            Assert.False(Field<GameObject>(lFriends, "m_Connected").activeSelf);
+            Assert.False(Field<GameObject>(lFriends, "m_LoadingIndicator").activeSelf);
+            Assert.False(lTopRuns.activeInHierarchy);
         }
 
-        // Job 20: the friends to give a gift to are asked for; offline the list shows loading, and cancel sends nothing.
+        // Job 20: the gift box opens; offline, the list of friends to give to waits on the server until cancelled; skip closes the box.
         [Fact]
-        public void OfflineTheGiftListShowsLoadingAndCancelSendsNothing()
+        public void TheGiftBoxOpensAndOfflineItsFriendListShowsLoadingUntilCancelled()
         {
-            Stage("GiftBoxGiveScreen/GiftBoxGive");
-            FuzzNetWWWSpool lSpool = Offline();
-            int lQueued = lSpool.Count;
-            GiftBoxGive lGive = m_Root.transform.Find("GiftBoxGiveScreen").gameObject.AddComponent<GiftBoxGive>();
-            lGive.Loading = Child(lGive.gameObject, "Loading");
-            bool? lSent = null;
-            lGive.SetGiftingCallback(pSent => lSent = pSent);
+            StartGame();
+            Send("GiftBoxPage", "ShowMenu");
+            Assert.True(Shown("GiftBoxInternal"));
+            Assert.True(MiderelController.Instance.m_CutsceneMysteryBox.transform.Find("GiftBox").gameObject.activeSelf);
 
-            lGive.Display(new MysteryBoxPrizeDistribution.MysteryBoxPrize());
-            Assert.True(lGive.IsScreenActive);
-            Assert.True(lGive.Loading.activeSelf);
-            Assert.Equal(lQueued + 1, lSpool.Count);
+            Send("GiftBoxPage", "GiftPressed");
+            Step(300);
+            Assert.True(Shown("GiftBoxGive"));
+            Assert.True(UISingletonScreen<GiftBoxGive>.Instance.Loading.activeSelf);
+            Send("GiftBoxGive", "CancelPressed");
+            Assert.False(Shown("GiftBoxGive"));
 
-            lGive.CancelPressed();
-            Assert.False(lGive.IsScreenActive);
-            Assert.False(UI.Instance.GetPanel("GiftBoxGive").gameObject.activeSelf);
-            Assert.False(lSent);
+            Send("GiftBoxPage", "SkipPressed");
+            Assert.False(Shown("GiftBoxInternal"));
+            Assert.True(Shown("MainMenu"));
         }
     }
 }

@@ -1,0 +1,88 @@
+// The game scene's parts of the other menus: settings and language, the social pages, gifting, the main menu's badges and
+// the Google Play ids, set as the scene sets them.
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void MenuParts(GameObject pUIRoot)
+    {
+        // Settings: a row per setting, built in its table from the row template.
+        SettingsScreen lSettings = pUIRoot.GetComponentInChildren<SettingsScreen>(true);
+        lSettings.m_table.gameObject.AddComponent<FFGrid>();
+        Widgets(lSettings.m_settingPrefab.AddComponent<SettingsPanel>());
+        AudioController lAudio = GameObject.Find("AudioController").GetComponent<AudioController>();
+        lSettings.AllSettings = new[]
+        {
+            Setting(lSettings, "ButtonIcon_Sound", "Sound", "SettingsSoundCallback", new PropertyReference(lAudio, "sfxEnabled")),
+            Setting(lSettings, "ButtonIcon_Music", "Music", "SettingsMusicCallback", new PropertyReference(lAudio, "musicEnabled")),
+            Setting(lSettings, "ButtonIcon_Language", "Language", "SettingsLanguageCallback"),
+            Setting(lSettings, "ButtonIcon_GooglePlayBadge", "Login", "SettingsStatsCallback"),
+            Setting(lSettings, "ButtonIcon_Redeem", "Redeem", "ButtonOpenRedeemCode"),
+            Setting(lSettings, "ButtonIcon_Restore", "RestorePurchases", "SettingsRestoreCallback"),
+            Setting(lSettings, "ButtonIcon_Tutorial", "Tutorial", "SettingsTutorialCallback"),
+        };
+        // The language list: a row with its label and button per language.
+        LanguagePopup lLanguages = pUIRoot.GetComponentInChildren<LanguagePopup>(true);
+        lLanguages.m_table.gameObject.AddComponent<FFGrid>();
+        lLanguages.m_languageRowPrefab.AddComponent<UILabel>();
+        lLanguages.m_languageRowPrefab.AddComponent<UIButton>();
+
+        // The social menu: its wheel's items and the pages they name, each a window with its widgets; the gifts page.
+        SocialMenu lSocial = pUIRoot.GetComponentInChildren<SocialMenu>(true);
+        Transform lWheel = ((FFGridWrap)Get(lSocial, "m_WheelGrid")).transform;
+        Set(lSocial, "m_ChildScreens", new[] { SocialPage(lWheel, "TopRuns", typeof(TopRunsPage)), SocialPage(lWheel, "Friends", typeof(FriendsPage)) });
+        Widgets((Component)Get(lSocial, "m_GiftingPage"), true);
+
+        // The gift box that the gift screen shows in the mystery box's place, unless the mystery boxes' parts hold it already.
+        Transform lBoxes = GameObject.Find("Miderel").GetComponent<MiderelController>().m_CutsceneMysteryBox.transform;
+        if (lBoxes.Find("GiftBox") == null)
+        {
+            Children(lBoxes.gameObject, "GiftBox");
+        }
+
+        // Badges: the badge that a badged button shows, its count bound to a label; the main menu's badged buttons.
+        BadgeManager lBadges = GameObject.Find("BadgeManager").GetComponent<BadgeManager>();
+        lBadges.basicBadge.AddComponent<UISprite>();
+        Child(lBadges.basicBadge, "Count", typeof(UILabel)).gameObject.AddComponent<PropertyBinding>();
+        GameObject lDailyEvent = (GameObject)Get(pUIRoot.GetComponentInChildren<MainMenuScreen>(true), "m_DailyEvent");
+        lDailyEvent.AddComponent<UISprite>();
+        lDailyEvent.AddComponent<BadgeComponent>();
+        foreach (string lButton in new[] { "Leaderboards", "Celebrity" })
+        {
+            Child(lDailyEvent.transform.parent.gameObject, lButton, typeof(UISprite)).gameObject.AddComponent<BadgeComponent>();
+        }
+
+        // Google Play: the achievements and leaderboards, by the names the code reports them under and their ids.
+        FFAchievementManager lAchievements = GameObject.Find("FFAchievementManager").GetComponent<FFAchievementManager>();
+        FieldInfo[] lIds = typeof(GPGIDs).GetFields();
+        lAchievements.m_Achievements = lIds.Where(lId => lId.Name.StartsWith("achievement_")).Select(lId => new FFAchievementManager.FAchievement { m_Name = Title(lId.Name.Substring(12)), m_ID = (string)lId.GetValue(null) }).ToArray();
+        lAchievements.m_Leaderboards = lIds.Where(lId => lId.Name.StartsWith("leaderboard_")).Select(lId => new FFAchievementManager.FLeaderboard { m_Name = "Best" + Title(lId.Name.Substring(12)), m_ID = (string)lId.GetValue(null) }).ToArray();
+    }
+
+    // A row of the settings: a toggle where it shows a value, else a button.
+    private static SettingsScreen.SettingInfo Setting(SettingsScreen pSettings, string pIcon, string pName, string pHandler, PropertyReference pValue = null)
+    {
+        return new SettingsScreen.SettingInfo { iconName = pIcon, settingName = pName, buttonNameEnabled = pValue == null ? "" : "TurnOff", buttonNameDisabled = pValue == null ? "" : "TurnOn",
+            onClick = new EventDelegate(pSettings, pHandler), currentValue = pValue ?? new PropertyReference(), availableInPause = true };
+    }
+
+    // A page of the social menu: its wheel item and its window, of the same name, which the menu shows.
+    private static FFWindow SocialPage(Transform pWheel, string pName, System.Type pPage)
+    {
+        Children(pWheel.gameObject, pName);
+        GameObject lPage = new GameObject(pName);
+        lPage.SetActive(false);
+        lPage.transform.parent = pWheel.parent;
+        lPage.AddComponent<UIPanel>();
+        Widgets(lPage.AddComponent(pPage), true);
+        return lPage.AddComponent<FFWindow>();
+    }
+
+    // "social_butterfly" as "SocialButterfly".
+    private static string Title(string pName)
+    {
+        return string.Concat(pName.Split('_').Select(lWord => char.ToUpperInvariant(lWord[0]) + lWord.Substring(1)));
+    }
+}
