@@ -1,5 +1,3 @@
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -18,15 +16,8 @@ namespace Game.Tests
             User.Instance.GetSetting("FirstPlayedDate", out long lFirstPlayed);
             Assert.Equal(new[] { 4, 5 }, new[] { Setting("Boost_Skateboard"), Setting("Currency_Gems") });
             User.Instance.SetSetting("Boost_Skateboard", 3);
-            Step(1);
 
-            // The next start, from the saved file alone.
-            string lNext = Path.Combine(Application.persistentDataPath, "next");
-            Directory.CreateDirectory(lNext);
-            File.Copy(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), Path.Combine(lNext, "PlayerPrefs.json"));
-            PlayerLoop.Reset();
-            Application.persistentDataPath = lNext;
-            StartGame();
+            NextStart();
             User.Instance.GetSetting("FirstPlayedDate", out long lFirstPlayedAgain);
             Assert.Equal(lFirstPlayed, lFirstPlayedAgain);
             Assert.Equal(new[] { 3, 5 }, new[] { Setting("Boost_Skateboard"), Setting("Currency_Gems") });
