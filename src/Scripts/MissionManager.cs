@@ -220,13 +220,19 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
     #endregion
 
     #region End of run
+    // The end screen works through a list of its own.
     public List<Mission> GetCompletedLastRun()
     {
-        return m_CompletedLastRun;
+        return new List<Mission>(m_CompletedLastRun);
     }
 
+    // The end screen is done with the run's missions: those still at the top of their group leave it.
     public void ClearSessionList()
     {
+        foreach (Mission lMission in m_CompletedLastRun)
+        {
+            PostGameComplete(lMission);
+        }
         m_CompletedLastRun.Clear();
     }
 

@@ -24,6 +24,7 @@ namespace Game.Tests
             Assert.Equal(0f, Time.timeScale);
             Assert.True(Shown("PauseInternal"));
             Assert.False(Shown("HUDInternal"));
+            Assert.Equal(LetterPickupManager.Instance.CurrentWord.Length, Field<DailyWordDisplay>(UISingletonScreen<PauseMenu>.Instance, "m_DailyWord").transform.Find("Table").childCount);
 
             // The device's back key: GameController hands it to the screen on top.
             Input.ReleaseKey(KeyCode.Escape);

@@ -1,0 +1,93 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Jobs 6 and 9, from the host's scene 1: missions dealt from the scene's pool count a run's events; a run that completes
+    // one goes through the goals end screen, which pays its points and gems, before the score screen saves the run; the
+    // missions and points are found again at the next start, and the goals menu shows them.
+    public class MissionTests : HostGame
+    {
+        // A player's saved missions, by name, each with its progress.
+        private static void SaveMissions(params (string, float)[][] pGroups)
+        {
+            for (int i = 0; i < pGroups.Length; i++)
+            {
+                string lMissions = string.Join(",", pGroups[i].Select(lMission => "{\"m_Name\":\"" + lMission.Item1 + "\",\"m_Counter\":" + lMission.Item2.ToString("0.0")
+                    + ",\"m_Complete\":false}"));
+                PlayerPrefs.SetString("MissionGroup" + i, "{\"kVersion\":1,\"m_debugName\":\"Group" + i + "\",\"m_missions\":[" + lMissions + "]}");
+            }
+        }
+
+        private static string[] Missions(int pGroup)
+        {
+            return MissionManager.Instance.GetActiveMissions()[pGroup].Missions.Select(lMission => lMission.m_Name).ToArray();
+        }
+
+        // A run that completes the rare mission at the top of the first group (its coins 248 of 250) and no other, up to the
+        // goals end screen.
+        private static void RunToTheGoalsScreen()
+        {
+            SaveMissions(new[] { ("CoinHoard", 248f), ("Jumps", 3f), ("Rolls", 0f) }, new[] { ("Gifts", 0f), ("Pokes", 0f), ("Score", 0f) },
+                new[] { ("MysteryBoxes", 0f), ("Rings", 0f), ("Bumps", 0f) });
+            StartGame();
+            Assert.Equal(new[] { "CoinHoard", "Jumps", "Rolls" }, Missions(0));
+            Assert.Equal(3f, MissionManager.Instance.GetActiveMissions()[0].Missions[1].CurrentCounter);
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<GoalsEndScreen>.Instance.IsScreenActive, 600));
+            Assert.False(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+        }
+
+        [Fact]
+        public void ARunThatCompletesAMissionPaysItOnTheGoalsScreenBeforeTheScoreScreenSavesTheRun()
+        {
+            RunToTheGoalsScreen();
+
+            // The card's point flies to the level's bar, then the rare mission's gem: two points and its two gems.
+            Step(60);
+            Assert.Equal(new[] { 7, 2, 0 }, new[] { Setting("Currency_Gems"), Setting("MissionScore"), Setting("Currency_Coins") });
+            Send("GoalsEndScreen", "Next");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+            Assert.Equal(6, Setting("Currency_Coins"));
+            Assert.Equal("Jumps", Missions(0)[0]);
+            PlayerLoop.Quit();
+
+            // The next start: another life of the game, which forgot this one, from the saved file alone.
+            string lNext = Path.Combine(Application.persistentDataPath, "next");
+            Directory.CreateDirectory(lNext);
+            File.Copy(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), Path.Combine(lNext, "PlayerPrefs.json"));
+            PlayerLoop.Reset();
+            typeof(Player).GetMethod("ForgetTheLastGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Application.persistentDataPath = lNext;
+            StartGame();
+            Assert.Equal(new[] { "Jumps", "Rolls" }, Missions(0).Take(2));
+            Assert.Equal(3f, MissionManager.Instance.GetActiveMissions()[0].TopMission.CurrentCounter);
+            Assert.Equal(2, MissionManager.Instance.CurrentScore);
+
+            // The goals menu opens on the missions: a card for each group's mission, the top one with its progress.
+            Send("GoalsMenu", "ShowMenu");
+            Step(2);
+            Assert.True(Shown("Missions"));
+            Assert.Equal("3/20", GameObject.Find("Mission_Jumps").GetComponent<MissionCard>().transform.Find("ProgressLabel").GetComponent<UILabel>().text);
+        }
+
+        // Tapped through, the screen pays what is left at once, and the mission leaves its group once.
+        [Fact]
+        public void TappingThroughTheGoalsScreenPaysTheMissionOnce()
+        {
+            RunToTheGoalsScreen();
+            Send("GoalsEndScreen", "Next");
+            Send("GoalsEndScreen", "Next");
+            Step(30);
+            Send("GoalsEndScreen", "Next");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+            Assert.Equal(new[] { 7, 1 }, new[] { Setting("Currency_Gems"), Setting("MissionScore") });
+            Assert.Equal(new[] { "Jumps", "Rolls" }, Missions(0).Take(2));
+        }
+    }
+}

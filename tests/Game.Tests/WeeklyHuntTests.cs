@@ -1,0 +1,57 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
+    // are saved; at the target the end of the run pays the week's prize, and the week's tile of the hunt page in the goals menu
+    // shows it done.
+    public class WeeklyHuntTests : HostGame
+    {
+        [Fact]
+        public void TheWeeksTokensCountUpToItsTargetAndTheEndOfTheRunPaysItsPrize()
+        {
+            StartGame();
+            int lWeek = WeeklyHuntManager.Instance.GetCurrentWeek();
+            int lTarget = WeeklyHuntManager.Instance.GetTarget(lWeek);
+            Assert.Equal("0 / " + lTarget, UI.Instance.GetLabel("ManagedLabel Tokens").text);
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            // Tokens picked up: what the token pickup's own code sends to the troll.
+            for (int i = 0; i < lTarget - 1; i++)
+            {
+                Send("Miderel", "PickupCollect_Token");
+            }
+            Assert.Equal((lTarget - 1) + " / " + lTarget, UI.Instance.GetLabel("ManagedLabel Tokens").text);
+            Assert.False(WeeklyHuntManager.Instance.WaitingToAwardPrize);
+            Send("Miderel", "PickupCollect_Token");
+            Send("Miderel", "PickupCollect_Token");
+            Assert.Equal(lTarget + " / " + lTarget, UI.Instance.GetLabel("ManagedLabel Tokens").text);
+            Assert.Equal(lTarget, Setting("HuntCount" + lWeek));
+            Assert.True(WeeklyHuntManager.Instance.WaitingToAwardPrize);
+            Swipe(-1f);
+
+            // After the run the celebrity scoop's end screen pays the week's prize.
+            Assert.True(StepUntil(() => UISingletonScreen<CelebrityScoopEndFlow>.Instance.IsScreenActive, 600));
+            Step(5);
+            Assert.True(Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeSelf);
+            string lPrize = new[] { "Currency_Coins", "Boost_Skateboard", "Currency_Gems" }[lWeek - 1];
+            int lBefore = Setting(lPrize);
+            Send("CelebrityScoopEndFlow", "Collect");
+            Assert.Equal(lBefore + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), Setting(lPrize));
+            Assert.False(WeeklyHuntManager.Instance.WaitingToAwardPrize);
+            Send("CelebrityScoopEndFlow", "Next");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+            Step(150);
+            Send("ScoreEndFlow", "HomePressed");
+            Step(30);
+
+            Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
+            Step(2);
+            Assert.True(Shown("WeeklyHunt"));
+            Transform lTile = UI.Instance.GetPanel("WeeklyHunt").transform.Find("TileGrid/Week_" + lWeek);
+            Assert.Equal("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), lTile.Find("PrizeLabel").GetComponent<UILabel>().text);
+            Assert.Equal(LocalisationManager.Instance.GetLocalisation("Complete"), lTile.Find("SecondaryProgressLabel").GetComponent<UILabel>().text);
+        }
+    }
+}
