@@ -1,0 +1,90 @@
+// The store's part of the game scene: the shop, the character screen, the mystery boxes, the sales and the messages.
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void StoreParts(GameObject pUIRoot)
+    {
+        // The main menu's character wheel: a tile with its thumbnail for each character, in a scroll view; the coins
+        // counter, whose button opens the shop.
+        MainMenuScreen lMenu = pUIRoot.GetComponentInChildren<MainMenuScreen>(true);
+        Child(lMenu.m_ChracterSubPanel, "Thumbnail", typeof(UITexture));
+        lMenu.m_ChracterGrid.gameObject.AddComponent<UIScrollView>();
+        CoinsContainer lCoins = (CoinsContainer)Child(lMenu.GetComponentInChildren<UIPanel>(true).gameObject, "CoinsContainer", typeof(CoinsContainer));
+        lCoins.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(lCoins, "AddCoinsCallback"));
+
+        // The shop: its wheel of tabs, the grid of tiles with its headings, and the tile that each item gets.
+        ShopPage lShop = pUIRoot.GetComponentInChildren<ShopPage>(true);
+        Children(lShop.m_RadialGrid.gameObject, "BoostsButton", "ShopButton");
+        lShop.m_storeGrid.gameObject.AddComponent<FFGrid>();
+        Child(lShop.m_storeHeadingPrefab, "Title", typeof(UILabel));
+        lShop.m_StoreItemTemplate.SetActive(false);
+        Tile(lShop.m_StoreItemTemplate.AddComponent<StoreItemTile>());
+        Tile(pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_ItemTile);
+
+        // The character screen: a wheel each of boards, outfits and hats (in the order of its panels) on a side panel that
+        // slides in, with a tile for each item, its thumbnail and its marks; an info window each, whose buy button shows the
+        // price beside the panels of the fully upgraded, the token price and the item without upgrades.
+        Character lCharacter = pUIRoot.GetComponentInChildren<Character>(true);
+        Child(lCharacter.gameObject, "CharacterScreenLeft", typeof(UIPanel));
+        (lCharacter.m_ItemGrids, lCharacter.m_ItemPenels, lCharacter.m_SubCameraPosition) = (new Transform[3], new GameObject[3], new Transform[3]);
+        lCharacter.m_StickerColorList = new[] { Color.white, Color.green, Color.yellow };
+        string[] lFronts = { "Skateboard", "Gear", "Headgear" };
+        string[] lWindows = { "Skateboard", "Outfit", "Accessory" };
+        string[] lSides = { "CharacterScreenBottom", "CharacterScreenRight", "CharacterScreenTop" };
+        string[] lButtons = { "SkateboardBuyUpgrade", "GearBuyUpgrade", "HeadGearBuyUpgrade" };
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject lSide = Child(lCharacter.gameObject, lSides[i], typeof(UIPanel)).gameObject;
+            GameObject lWheel = Child(Child(lSide, "Anchor", typeof(TweenPosition)).gameObject, "Wheel", typeof(TweenPosition)).gameObject;
+            lWheel.AddComponent<UIScrollView>();
+            lCharacter.m_ItemGrids[i] = Child(lWheel, lFronts[i] + "Grid", typeof(FFGridWrap)).transform;
+            GameObject lTile = lCharacter.m_ItemPenels[i] = new GameObject(lFronts[i] + "Tile");
+            lTile.transform.parent = lSide.transform;
+            lTile.SetActive(false);
+            lTile.AddComponent<UITexture>();
+            lTile.AddComponent<BadgeComponent>();
+            Children(lTile, "Sprite Locked", "Sprite DailyEvent");
+            Child(lTile, "Label Discount", typeof(UILabel));
+            lCharacter.m_SubCameraPosition[i] = new GameObject(lFronts[i] + "Camera").transform;
+            lCharacter.m_SubCameraPosition[i].parent = lCharacter.transform;
+            GameObject lWindow = Child(lCharacter.gameObject, lWindows[i] + " InfoWindow", typeof(UIPanel)).gameObject;
+            lWindow.AddComponent<FFWindow>();
+            Transform lBuy = pUIRoot.transform.Find("Managed/ManagedButton " + lButtons[i]);
+            lBuy.parent = Child(lWindow, "Buy", typeof(UIWidget)).transform;
+            Children(lBuy.parent.gameObject, "FullyUpgraded", "NoUpgrades", "Upgrade_0", "Upgrade_1", "Upgrade_2");
+            GameObject lTokens = Child(lBuy.parent.gameObject, "Tokens", typeof(UIWidget)).gameObject;
+            Child(lTokens, "Label Tokens", typeof(UILabel));
+            Child(lTokens, "Sprite Icon", typeof(UISprite));
+            Child(lBuy.gameObject, "BuyUpgradeLabel", typeof(UILabel));
+            GameObject lPrice = Child(lBuy.gameObject, "PriceInfo", typeof(UIWidget)).gameObject;
+            Children(lPrice, "Label Collect", "Label Trial", "LabelFree");
+            Child(lPrice, "Label Cost", typeof(UILabel));
+            Child(lPrice, "Label DiscountCost", typeof(UILabel));
+            Child(lPrice, "Sprite Icon", typeof(UISprite));
+        }
+    }
+
+    // A store item tile: its expandable layout (boosts, upgrades), whose main button buys, and its plain layout
+    // (in-app purchases), whose button the shop sets.
+    private static void Tile(StoreItemTile pTile)
+    {
+        Wire(pTile);
+        ((GameObject)Get(Get(pTile, "m_ExpandableGroup"), "m_PrimaryButton")).AddComponent<UIButton>().onClick.Add(new EventDelegate(pTile, "BuyButtonPressed"));
+        ((GameObject)Get(Get(pTile, "m_NonExpandableGroup"), "m_SingleButton")).AddComponent<UIButton>();
+    }
+
+    // A script with its widgets, and the game's own scripts among them with theirs.
+    private static void Wire(Component pScript)
+    {
+        Widgets(pScript, true);
+        foreach (FieldInfo lField in pScript.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if (lField.GetValue(pScript) is MonoBehaviour lPart && lPart.GetType().Assembly == typeof(GameController).Assembly && lPart.transform.parent == pScript.transform)
+            {
+                Wire(lPart);
+            }
+        }
+    }
+}
