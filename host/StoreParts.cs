@@ -1,4 +1,5 @@
 // The store's part of the game scene: the shop, the character screen, the mystery boxes, the sales and the messages.
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -64,6 +65,40 @@ public static partial class Program
             Child(lPrice, "Label DiscountCost", typeof(UILabel));
             Child(lPrice, "Sprite Icon", typeof(UISprite));
         }
+
+        // The messages of the main menu, one a visit, in the order they come first: each type that the game creates, the
+        // panel that shows it, and how often and how soon it may show; the starter pack's view of each character.
+        MessageManager lMessages = GameObject.Find("MessageManager").GetComponent<MessageManager>();
+        lMessages.m_MaxTriggersPerScreen = 1;
+        lMessages.MessageTypes = new List<MessageManager.MessageTypePriority>();
+        foreach ((string lType, string lPanel, float lRuns) in new[] { ("NewContent", "NewContent", 0f), ("PushSale", "PushSale", 0f), ("FlashSale", "FlashSale", 0f),
+            ("StarterPackPromo", "StarterPackPromo", 1f), ("SkateboardDay1", "SkateboardDay1Reward", 1f), ("DoubleCoinsPromo", "DoubleCoinsPromo", 2f),
+            ("MeetCharacter", "MeetCharacter", 2f), ("CanAffordPopup", "CanAffordPopup", 1f), ("GiftRequest", "GiftRequest", 0f), ("Interstitial", "MenuInterstitial", 3f),
+            ("RateThisApp", "RateThisApp", 5f) })
+        {
+            lMessages.MessageTypes.Add(new MessageManager.MessageTypePriority { typeName = lType, panelName = lPanel, firstShownRuns = lRuns, allowOnFirstBoot = lRuns == 0f,
+                displayBlackout = 24f, activeScreens = new List<string> { "MainMenu" } });
+        }
+
+        // The mystery boxes: the boxes that the box screen shows by name, the effect of opening one, and the prizes of
+        // each kind of box by rarity, each with its model.
+        GameObject lBoxes = GameObject.Find("Miderel").GetComponent<MiderelController>().m_CutsceneMysteryBox;
+        Children(lBoxes, "Mystery_Box", "Mystery_Box_Green", "Mystery_Box_Gold", "GiftBox");
+        Child(lBoxes, "OpenEffect", typeof(ParticleSystem));
+        MysteryBoxManager lPrizes = GameObject.Find("MysteryBoxManager").GetComponent<MysteryBoxManager>();
+        lPrizes.mysteryBoxPrizes.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 4f, ("Coin", "LootBag", 50, 100)), Rarity("Rare", 1f, ("Board", "skateboard", 1, 3), ("Gem", "Gems", 1, 3)) };
+        lPrizes.mysteryBoxLite.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 20, 50), ("Board", "skateboard", 1, 2)) };
+        lPrizes.superMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 3f, ("Coin", "LootBag", 200, 500)), Rarity("Rare", 1f, ("Gem", "Gems", 5, 10)) };
+        lPrizes.giftMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 50, 100)) };
+        pUIRoot.GetComponentInChildren<StarterPackPromoPopup>(true).m_CharacterData = new[] { new CharacterManager.WindowDisplayData(), new CharacterManager.WindowDisplayData(), new CharacterManager.WindowDisplayData() };
+    }
+
+    // A rarity of mystery box prizes: each prize's kind (MysteryBox_<kind>), its model and how many it gives.
+    private static MysteryBoxPrizeDistribution.Rarities Rarity(string pName, float pProbability, params (string, string, int, int)[] pPrizes)
+    {
+        return new MysteryBoxPrizeDistribution.Rarities { m_Id = pName, probability = pProbability, prizes = new List<(string, string, int, int)>(pPrizes).ConvertAll(lPrize =>
+            new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = "MysteryBox_" + lPrize.Item1, m_rewardModel = Resources.Load<GameObject>("MysteryBox/" + lPrize.Item2), probability = 1f,
+                quantityMin = lPrize.Item3, quantityMax = lPrize.Item4 }) };
     }
 
     // A store item tile: its expandable layout (boosts, upgrades), whose main button buys, and its plain layout

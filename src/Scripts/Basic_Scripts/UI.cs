@@ -63,6 +63,7 @@ public class UI : UIBase<UI>
         UISingletonScreen<LoadingScreen>.Instance.HideMenu();
         FadeScreen(false, Color.black);
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
+        StarterPackPromoPopup.CreateMessage();
     }
 
     public void InitStore(StoreFront[] pStoreFronts)
@@ -79,6 +80,7 @@ public class UI : UIBase<UI>
     {
         ResetValues();
         UpdateValues();
+        SingletonMonoBehaviour<MessageManager>.Instance.OnNewRunStarted();
         GameController lGame = SingletonMonoBehaviour<GameController>.Instance;
         lGame.StartCoroutine(lGame.FinishInitialisingTrack(() =>
         {
@@ -127,6 +129,7 @@ public class UI : UIBase<UI>
         FadeScreen(false, Color.black);
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
         FrontendCharacterUpdate();
+        StarterPackPromoPopup.CreateMessage();
     }
 
     public void Pause()

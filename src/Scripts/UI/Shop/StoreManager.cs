@@ -294,7 +294,8 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
             MysteryBoxManager.EMysteryBoxType lType;
             if (SingletonMonoBehaviour<UI>.Instance != null)
             {
-                MysteryBoxRewardsPage.OpenMenu(false, Enum.TryParse(pItem.Name.Substring(pItem.Name.IndexOf('_') + 1), out lType) ? lType : MysteryBoxManager.EMysteryBoxType.Standard);
+                MysteryBoxRewardsPage.SetType(Enum.TryParse(pItem.Name.Substring(pItem.Name.IndexOf('_') + 1), out lType) ? lType : MysteryBoxManager.EMysteryBoxType.Standard);
+                UISingletonScreen<MysteryBoxRewardsPage>.Instance.ShowMenu();
             }
         }
         if (SingletonMonoBehaviour<UI>.Instance != null)
