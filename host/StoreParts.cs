@@ -80,6 +80,11 @@ public static partial class Program
                 displayBlackout = 24f, activeScreens = new List<string> { "MainMenu" } });
         }
 
+        // A message box, and the save-me gems offer, show over the screen that asks, which stays as it is beneath (the end
+        // screen is not shown and paid again when the box closes).
+        pUIRoot.GetComponentInChildren<Message>(true).m_Popup = true;
+        pUIRoot.GetComponentInChildren<SaveMeGemsPopup>(true).m_Popup = true;
+
         // The mystery boxes: the boxes that the box screen shows by name, the effect of opening one, and the prizes of
         // each kind of box by rarity, each with its model.
         GameObject lBoxes = GameObject.Find("Miderel").GetComponent<MiderelController>().m_CutsceneMysteryBox;
@@ -90,7 +95,13 @@ public static partial class Program
         lPrizes.mysteryBoxLite.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 20, 50), ("Board", "skateboard", 1, 2)) };
         lPrizes.superMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 3f, ("Coin", "LootBag", 200, 500)), Rarity("Rare", 1f, ("Gem", "Gems", 5, 10)) };
         lPrizes.giftMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 50, 100)) };
+
+        // The popups that show the troll beside what they offer: the starter pack for each character, the item that the
+        // player can now afford, and the troll met in his cool outfit.
         pUIRoot.GetComponentInChildren<StarterPackPromoPopup>(true).m_CharacterData = new[] { new CharacterManager.WindowDisplayData(), new CharacterManager.WindowDisplayData(), new CharacterManager.WindowDisplayData() };
+        Set(pUIRoot.GetComponentInChildren<CanAffordPopup>(true), "m_DisplayData", new[] { new CanAffordPopup.CharacterInfo() });
+        Set(pUIRoot.GetComponentInChildren<MeetCharacterPopup>(true), "m_MiderelData", new MeetCharacterPopup.CharacterData { characterId = eAvatar.Miderel, titleText = "Character_Meet_Title",
+            bodyText = "Character_Meet_Message", displayData = new CharacterManager.WindowDisplayData(), outfit = "Cool" });
     }
 
     // A rarity of mystery box prizes: each prize's kind (MysteryBox_<kind>), its model and how many it gives.
