@@ -14,6 +14,11 @@ public static partial class Program
         lMenu.m_ChracterGrid.gameObject.AddComponent<UIScrollView>();
         CoinsContainer lCoins = (CoinsContainer)Child(lMenu.GetComponentInChildren<UIPanel>(true).gameObject, "CoinsContainer", typeof(CoinsContainer));
         lCoins.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(lCoins, "AddCoinsCallback"));
+        // The main menu's tiles of the offers running out, each with its timer.
+        foreach (string lTile in new[] { "m_flashSale", "m_StarterPackTile", "m_DoubleCoinTimerTile", "m_OutfitTimerTile" })
+        {
+            Child((GameObject)Get(lMenu, lTile), "Timer", typeof(UILabel));
+        }
 
         // The shop: its wheel of tabs, the grid of tiles with its headings, and the tile that each item gets.
         ShopPage lShop = pUIRoot.GetComponentInChildren<ShopPage>(true);

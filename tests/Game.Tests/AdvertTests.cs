@@ -1,43 +1,30 @@
-using System;
-using System.Collections.Generic;
-using BrivaRo.Adverts;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 22: adverts and video rewards. The ad priority list ships with no sector, and the server is gone, so no advert shows.
-    public class AdvertTests : Player
+    // Job 22 from the host's scene 1: no advert is ever shown, so doubling the end screen's coins with a video tells the
+    // player so; the message closes over the end screen, which has paid the run once.
+    public class AdvertTests : HostGame
     {
         [Fact]
-        public void AVideoRewardAskedForEndsWithNoAdvertShown()
+        public void DoublingTheRunsCoinsWithNoAdvertSaysSoAndPaysTheRunOnce()
         {
-            new GameObject("User").AddComponent<User>();
-            new GameObject("FuzzNet").AddComponent<FuzzNetWWWSpool>();
-            GameObject lGame = new GameObject("GameController");
-            lGame.AddComponent<MoonBug>();
-            lGame.AddComponent<GameController>().enabled = false;
-            GameController.Instance.selnoRelter = new EvneDor.AuthenticatedFuzzNetter(new List<string>());
-            new GameObject("PerformanceDetector").AddComponent<PerformanceDetector>();
-            MiderelAdverts lAdverts = new GameObject("Adverts").AddComponent<MiderelAdverts>();
-            for (int i = 0; i < 3; i++)
-            {
-                PlayerLoop.Step(1f / 30f);
-            }
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 900));
+            Step(90);
+            Assert.Equal(6, Setting("Currency_Coins"));
 
-            int lInitDay;
-            Assert.True(User.Instance.GetSetting("FuzzyAds_LastInit", out lInitDay));
-            Assert.Equal(DateTime.Now.DayOfYear, lInitDay);
-            Assert.Same(FuzzNetAdManager.Instance, lAdverts.GetManagerHack());
-            Assert.False(lAdverts.IsAdSectorAvailable(MiderelAdverts.AdSector.DOUBLE_VIDEO));
-            Assert.Null(lAdverts.GetSector(MiderelAdverts.AdSector.SAVE_ME));
-
-            List<AdvertDisplayResult> lResults = new List<AdvertDisplayResult>();
-            lAdverts.DisplayAdvert(MiderelAdverts.AdSector.DOUBLE_VIDEO, lResults.Add);
-            lAdverts.DisplayAdvert(MiderelAdverts.AdSector.INTERSTITIAL, lResults.Add);
-            lAdverts.DisplayAdvert(MiderelAdverts.AdSector.INTERSTITIAL, lResults.Add);
-            Assert.Equal(new[] { AdvertDisplayResult.Failed, AdvertDisplayResult.Failed, AdvertDisplayResult.NotReady }, lResults);
-            Assert.False(lAdverts.isTakeoverAdActive);
+            Send("ScoreEndFlow", "DoubleNowPressed");
+            Assert.True(Shown("Message"));
+            Assert.Equal(LocalisationManager.Instance.GetLocalisation("NoAd"), UI.Instance.GetLabel("ManagedLabel MessageMessage").text);
+            Send("Message", "OnTickPressed");
+            Step(90);
+            Assert.False(Shown("Message"));
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+            Assert.Equal(6, Setting("Currency_Coins"));
         }
     }
 }

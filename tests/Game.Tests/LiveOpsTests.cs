@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using EvneDor.MiderelTrollRace2.DailyEventBulletins;
-using EvneDor.MiderelTrollRace2.GameBulletins;
-using EvneDor.MiderelTrollRace2.StoreItems;
-using EvneDor.Store.Core;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 10, 11, 12 and 15: the daily word, the weekly hunt, the daily events and the sales that run around the runs.
+    // Jobs 10, 11 and 12: the daily word, the weekly hunt and the daily events that run around the runs.
     public class LiveOpsTests : Player
     {
         private GameObject m_Managers;
@@ -75,13 +72,6 @@ namespace Game.Tests
                     }
                 }
             }
-        }
-
-        // Sets a serialised field of a sale popup's base as the scene file would.
-        private static T Set<T>(object pTarget, string pField, T pValue)
-        {
-            pTarget.GetType().BaseType.GetField(pField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pTarget, pValue);
-            return pValue;
         }
 
         private static void Frames(int pCount)
@@ -238,104 +228,6 @@ namespace Game.Tests
             m_User.GetSetting("Currency_Gems", out lGems);
             Assert.Equal(lGemsBefore + 5, lGems);
             Assert.False(lHunt.WaitingToAwardPrize);
-        }
-
-        [Fact]
-        public void TheSavedFlashSaleComesBackInItsPopupAndItsButtonBuysAtTheSalePrice()
-        {
-            FlashSalePopup lPopup = null;
-            UILabel lQuantity = null;
-            Scene(pRoot =>
-            {
-                lPopup = Child(pRoot, "FlashSalePopup").AddComponent<FlashSalePopup>();
-                foreach (string lLabel in new[] { "m_SaveLabel", "m_NameLabel", "m_Quantity" })
-                {
-                    lQuantity = Set(lPopup, lLabel, Child(lPopup.gameObject, lLabel).AddComponent<UILabel>());
-                }
-                Set(lPopup, "m_NewCost", Child(lPopup.gameObject, "NewCost").AddComponent<PriceRewardLabel>());
-                Set(lPopup, "m_OldCost", Child(lPopup.gameObject, "OldCost").AddComponent<PriceRewardLabel>());
-                Set(lPopup, "m_BuyButton", Child(lPopup.gameObject, "Buy").AddComponent<UIButton>());
-                Child(pRoot, "Shop").AddComponent<ShopPage>();
-            });
-            m_User.SetSetting("AccountVersion", 1);
-            m_User.SetSetting("Currency_Coins", 1000);
-            StoreItem lGems = new StoreItem
-            {
-                ItemId = 301, Name = "GemPack", ItemEnabled = true, Consumable = true,
-                Costs = new StoreCostPackage[] { new CoinPackage { Coins = 200 } }, Rewards = new StoreRewardPackage[] { new GemRewardPackage { Gems = 10 } }
-            };
-            SalesBulletin lSale = new SalesBulletin
-            {
-                Identifier = "Gem sale", RewardItem = lGems, OldCosts = new StoreCostPackage[] { new CoinPackage { Coins = 400 } },
-                EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + 3600000
-            };
-            m_User.SetSetting("ActiveFlashSaleV2", lSale.Serialise());
-            m_Managers.AddComponent<StoreManager>();
-            m_Managers.AddComponent<InAppPurchaseManager>();
-            FlashSaleMgr lSales = m_Managers.AddComponent<FlashSaleMgr>();
-            Frames(1);
-
-            Assert.True(lSales.HasActiveSale());
-            Assert.Equal("Gem sale", lSales.activeSale.Identifier);
-            Assert.Equal("x10", lQuantity.text);
-            int lGemsBefore, lGemsAfter, lCoins;
-            m_User.GetSetting("Currency_Gems", out lGemsBefore);
-            lPopup.transform.Find("Buy").gameObject.SendMessage("OnClick");
-            m_User.GetSetting("Currency_Gems", out lGemsAfter);
-            m_User.GetSetting("Currency_Coins", out lCoins);
-            Assert.Equal(800, lCoins);
-            Assert.Equal(lGemsBefore + 10, lGemsAfter);
-        }
-
-        [Fact]
-        public void APushSaleOfferedAgainFromTheSaveIsMarkedSeenWhenItsPopupCloses()
-        {
-            Scene(pRoot => Child(pRoot, "PushSalePopup").AddComponent<PushSalePopup>());
-            m_Managers.AddComponent<StoreManager>();
-            m_Managers.AddComponent<InAppPurchaseManager>();
-            m_Managers.AddComponent<MessageManager>().MessageTypes = new List<MessageManager.MessageTypePriority>
-            {
-                new MessageManager.MessageTypePriority { typeName = "PushSale", panelName = "PushSale" }
-            };
-            PushSalesBulletin lSale = new PushSalesBulletin { Identifier = "Starter sale", EndTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.UtcNow) + 3600000 };
-            m_User.SetSetting("PushSale", lSale.Serialise());
-            m_Managers.AddComponent<PushSaleMgr>();
-            Frames(1);
-
-            UISingletonScreen<PushSalePopup>.Instance.HideMenu();
-            string lSeen;
-            m_User.GetSetting("PushSale LastSeen", out lSeen);
-            Assert.Equal("Starter sale", lSeen);
-        }
-
-        [Fact]
-        public void TheDayOneSkateboardOfferPaysNothingWhenNoVideoIsShown()
-        {
-            SkateboardDay1Offer lOffer = null;
-            Scene(pRoot =>
-            {
-                Child(pRoot, "ManagedLabel MessageMessage").AddComponent<UILabel>();
-                Child(pRoot, "ManagedLabel MessageTitle").AddComponent<UILabel>();
-                Message lMessage = Child(pRoot, "Message").AddComponent<Message>();
-                lMessage.m_SimpleGroup = Child(lMessage.gameObject, "Simple");
-                lMessage.m_YesNoGroup = Child(lMessage.gameObject, "YesNo");
-                lMessage.m_FacebookOrCancelGroup = Child(lMessage.gameObject, "Facebook");
-                lMessage.m_MessageIcon = Child(lMessage.gameObject, "Icon").AddComponent<UISprite>();
-                lOffer = Child(pRoot, "SkateboardDay1").AddComponent<SkateboardDay1Offer>();
-            });
-            m_Managers.AddComponent<MiderelAdverts>();
-            m_User.SetSetting("Day1IncentiveValid", true);
-            Frames(1);
-
-            lOffer.WatchVideo();
-            int lBoards;
-            bool lValid;
-            m_User.GetSetting("Boost_Skateboard", out lBoards);
-            m_User.GetSetting("Day1IncentiveValid", out lValid);
-            Assert.Equal(0, lBoards);
-            Assert.True(lValid);
-            Assert.True(UISingletonScreen<Message>.Instance.IsScreenActive);
-            Assert.Equal(LocalisationManager.Instance.GetLocalisation("NoAd"), UI.Instance.GetLabel("ManagedLabel MessageMessage").text);
         }
 
         [Fact]

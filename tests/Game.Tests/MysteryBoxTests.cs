@@ -1,55 +1,44 @@
-using System.Collections.Generic;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 16: mystery boxes, their prize drawn from the scene's distribution and paid to the player.
-    public class MysteryBoxTests : Player
+    // Job 16 from the host's scene 1: a mystery box, from the main menu's video button or bought in the shop, opens on the box
+    // screen, shows the prize drawn from the scene's prizes and pays it.
+    public class MysteryBoxTests : HostGame
     {
-        private static MysteryBoxPrizeDistribution.Rarities Rarity(float pProbability, MysteryBoxPrizeDistribution.eJackPotType pJackpot, string pPrize, int pQuantity)
+        // Collects the box on the box screen: its prize's model shows, and the prize has been paid to the setting that it fills.
+        private static void CollectAndCheckThePrizeIsPaid()
         {
-            return new MysteryBoxPrizeDistribution.Rarities
-            {
-                probability = pProbability, jackpotType = pJackpot,
-                prizes = new List<MysteryBoxPrizeDistribution.MysteryBoxPrize>
-                {
-                    new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = pPrize, probability = 2f, quantityMin = pQuantity, quantityMax = pQuantity + 1 }
-                }
-            };
+            Assert.True(Shown("MysteryBoxInternal"));
+            string[] lSettings = { "Currency_Coins", "Currency_Gems", "Boost_Skateboard" };
+            int[] lBefore = System.Array.ConvertAll(lSettings, Setting);
+            Send("MysteryBoxRewardsPage", "MysteryBoxCollect");
+            MysteryBoxPrizeDistribution.MysteryBoxPrize lPrize = Field<MysteryBoxPrizeDistribution.MysteryBoxPrize>(UISingletonScreen<MysteryBoxRewardsPage>.Instance, "mysteryBoxReward");
+            int lPaid = System.Array.IndexOf(new[] { "MysteryBox_Coin", "MysteryBox_Gem", "MysteryBox_Board" }, lPrize.m_Id);
+            Assert.True(lPrize.quantityAwarded > 0);
+            Assert.Equal(lBefore[lPaid] + lPrize.quantityAwarded, Setting(lSettings[lPaid]));
+            Assert.True(Field<UnityEngine.Transform>(UISingletonScreen<MysteryBoxRewardsPage>.Instance, "mysteryBoxPrize").gameObject.activeInHierarchy);
+            Step(40);
+            Assert.True(Field<UnityEngine.GameObject>(UISingletonScreen<MysteryBoxRewardsPage>.Instance, "m_ContinueButton").activeSelf);
+            Send("MysteryBoxRewardsPage", "MysteryBoxTapToContinue");
+            Assert.False(Shown("MysteryBoxInternal"));
         }
 
         [Fact]
-        public void AStandardBoxPaysItsPrizeAndKeepsTheEventJackpotForDailyEventDays()
+        public void ABoxFromTheVideoButtonOrTheShopOpensShowsItsPrizeAndPaysIt()
         {
-            GameObject lScene = new GameObject("Managers");
-            User lUser = lScene.AddComponent<User>();
-            GameObject lUI = new GameObject("UI");
-            lUI.transform.parent = new GameObject("UI Root").transform;
-            lUI.AddComponent<UI>();
-            lScene.AddComponent<DailyEventManager>().enabled = false;
-            CharacterManager lCharacters = lScene.AddComponent<CharacterManager>();
-            lCharacters.enabled = false;
-            lCharacters.m_CharacterIndex = 0;
-            MysteryBoxManager lBoxes = lScene.AddComponent<MysteryBoxManager>();
-            lBoxes.mysteryBoxPrizes.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities>
-            {
-                Rarity(3f, MysteryBoxPrizeDistribution.eJackPotType.None, "MysteryBox_Coin", 150),
-                Rarity(1f, MysteryBoxPrizeDistribution.eJackPotType.DailyEventJackpot, "MysteryBox_Jackpot", 5000)
-            };
-            PlayerLoop.Step(1f / 30f);
+            StartGame();
+            Send("MainMenuScreen", "ShowVideoAd");
+            CollectAndCheckThePrizeIsPaid();
+            Assert.True(Shown("MainMenu"));
 
-            Assert.Equal(0.75f, lBoxes.mysteryBoxPrizes.m_rarities[0].probability);
-            Assert.Equal(1f, lBoxes.mysteryBoxPrizes.m_rarities[0].prizes[0].probability);
-            for (int i = 0; i < 20; i++)
-            {
-                MysteryBoxPrizeDistribution.MysteryBoxPrize lPrize = lBoxes.GenerateRandomPrize();
-                Assert.Equal("MysteryBox_Coin", lPrize.m_Id);
-                lBoxes.RewardPlayerForPrize(lPrize);
-            }
-            int lCoins;
-            lUser.GetSetting("Currency_Coins", out lCoins);
-            Assert.Equal(20 * 150, lCoins);
+            User.Instance.SetSetting("Currency_Coins", 10);
+            Send("CoinsContainer", "OnClick");
+            Step(2);
+            Send("Boosts_601", "BuyButtonPressed");
+            Assert.Equal(0, Setting("Currency_Coins"));
+            CollectAndCheckThePrizeIsPaid();
+            Assert.True(Shown("Shop"));
         }
     }
 }

@@ -134,32 +134,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PayingAGemSavesTheRunAndDoublesTheNextPrice()
-        {
-            Arrange(500, 3);
-            m_Ui.AddScore(120);
-
-            Crash();
-            UILabel lCost = m_SaveMe.transform.Find("SaveMe Gems Cost").GetComponent<UILabel>();
-            Assert.Equal("1", lCost.text);
-            SaveMeTile lTop = Get<SaveMeTile>(m_SaveMe, "m_TopTile");
-            Assert.True(lTop.gameObject.activeSelf);
-            Assert.Equal("GPG_achievements", Get<UISprite>(lTop, "m_Sprite").spriteName);
-
-            m_SaveMe.gameObject.SendMessage("SaveMeWithGems");
-            RunScene.Step(150);
-            int lGems;
-            User.Instance.GetSetting("Currency_Gems", out lGems);
-            Assert.Equal(2, lGems);
-            Assert.False(m_SaveMe.IsScreenActive);
-            Assert.Equal(GameController.State.Endless, m_Game.state);
-            Assert.True(UISingletonScreen<HUDEndlessPage>.Instance.IsScreenActive);
-
-            Crash();
-            Assert.Equal("2", lCost.text);
-        }
-
-        [Fact]
         public void LastWeeksTopRunCountsUpToItsMedalTapByTap()
         {
             Arrange(500, 0);

@@ -5,23 +5,52 @@ namespace Game.Tests
     // Job 7, save me, from the host's scene 1: after a crash the save-me screen offers to go on for gems.
     public class SaveMeTests : HostGame
     {
-        [Fact]
-        public void WithTooFewGemsTheCountdownGoesOnToTheScoreScreenWhichSavesTheCoins()
+        private static void Crash(int pGems)
         {
             StartGame();
-            User.Instance.SetSetting("Currency_Gems", 0);
+            User.Instance.SetSetting("Currency_Gems", pGems);
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Swipe(-1f);
             Assert.True(StepUntil(() => UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive, 600));
+            Step(1);
+        }
 
+        // Too few gems: the gems offer sells the shipped gem pack, whose purchase ends unpaid; closed, the countdown goes on.
+        [Fact]
+        public void WithTooFewGemsTheGemPackOfferedEndsUnpaidAndTheCountdownGoesOnToTheScoreScreen()
+        {
+            Crash(0);
             Send("SaveMeScreen", "SaveMeWithGems");
             Assert.Equal(0, Setting("Currency_Gems"));
             Assert.True(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
+
+            Send("SaveMeGemsPopup", "ShowMenu", 1);
+            Assert.True(Shown("SaveMeGemsInternal"));
+            Assert.Equal("x50", UISingletonScreen<SaveMeGemsPopup>.Instance.quantity.text);
+            Send("buyButton", "OnClick");
+            Assert.Equal(0, Setting("Currency_Gems"));
+            Send("SaveMeGemsPopup", "CloseButtonPressed");
             Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 300));
             Step(90);
             Assert.Equal(GameController.State.Result, GameController.Instance.state);
             Assert.Equal(6, Setting("Currency_Coins"));
+        }
+
+        [Fact]
+        public void PayingAGemSavesTheRunAndDoublesTheNextPrice()
+        {
+            Crash(3);
+            UILabel lCost = UISingletonScreen<SaveMeScreen>.Instance.transform.FindInChildren("SaveMe Gems Cost").GetComponent<UILabel>();
+            Assert.Equal("1", lCost.text);
+
+            Send("SaveMeScreen", "SaveMeWithGems");
+            Step(150);
+            Assert.Equal(2, Setting("Currency_Gems"));
+            Assert.False(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
+            Assert.Equal(GameController.State.Endless, GameController.Instance.state);
+            Assert.True(Shown("HUDInternal"));
+            Assert.Equal(2, Field<int>(UISingletonScreen<SaveMeScreen>.Instance, "SaveMeCount"));
         }
     }
 }
