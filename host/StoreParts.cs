@@ -26,8 +26,8 @@ public static partial class Program
         lShop.m_storeGrid.gameObject.AddComponent<FFGrid>();
         Child(lShop.m_storeHeadingPrefab, "Title", typeof(UILabel));
         lShop.m_StoreItemTemplate.SetActive(false);
-        Tile(lShop.m_StoreItemTemplate.AddComponent<StoreItemTile>());
-        Tile(pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_ItemTile);
+        StoreTile(lShop.m_StoreItemTemplate.AddComponent<StoreItemTile>());
+        StoreTile(pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_ItemTile);
 
         // The character screen: a wheel each of boards, outfits and hats (in the order of its panels) on a side panel that
         // slides in, with a tile for each item, its thumbnail and its marks; an info window each, whose buy button shows the
@@ -47,8 +47,7 @@ public static partial class Program
             lWheel.AddComponent<UIScrollView>();
             lCharacter.m_ItemGrids[i] = Child(lWheel, lFronts[i] + "Grid", typeof(FFGridWrap)).transform;
             GameObject lTile = lCharacter.m_ItemPenels[i] = new GameObject(lFronts[i] + "Tile");
-            lTile.transform.parent = lSide.transform;
-            lTile.SetActive(false);
+            lTile.transform.parent = lCharacter.transform;
             lTile.AddComponent<UITexture>();
             lTile.AddComponent<BadgeComponent>();
             Children(lTile, "Sprite Locked", "Sprite DailyEvent");
@@ -96,10 +95,10 @@ public static partial class Program
         Children(lBoxes, "Mystery_Box", "Mystery_Box_Green", "Mystery_Box_Gold", "GiftBox");
         Child(lBoxes, "OpenEffect", typeof(ParticleSystem));
         MysteryBoxManager lPrizes = GameObject.Find("MysteryBoxManager").GetComponent<MysteryBoxManager>();
-        lPrizes.mysteryBoxPrizes.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 4f, ("Coin", "LootBag", 50, 100)), Rarity("Rare", 1f, ("Board", "skateboard", 1, 3), ("Gem", "Gems", 1, 3)) };
-        lPrizes.mysteryBoxLite.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 20, 50), ("Board", "skateboard", 1, 2)) };
-        lPrizes.superMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 3f, ("Coin", "LootBag", 200, 500)), Rarity("Rare", 1f, ("Gem", "Gems", 5, 10)) };
-        lPrizes.giftMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { Rarity("Common", 1f, ("Coin", "LootBag", 50, 100)) };
+        lPrizes.mysteryBoxPrizes.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 4f, ("Coin", "LootBag", 50, 100)), PrizeRarity("Rare", 1f, ("Board", "skateboard", 1, 3), ("Gem", "Gems", 1, 3)) };
+        lPrizes.mysteryBoxLite.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 1f, ("Coin", "LootBag", 20, 50), ("Board", "skateboard", 1, 2)) };
+        lPrizes.superMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 3f, ("Coin", "LootBag", 200, 500)), PrizeRarity("Rare", 1f, ("Gem", "Gems", 5, 10)) };
+        lPrizes.giftMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 1f, ("Coin", "LootBag", 50, 100)) };
 
         // The popups that show the troll beside what they offer: the starter pack for each character, the item that the
         // player can now afford, and the troll met in his cool outfit.
@@ -110,7 +109,7 @@ public static partial class Program
     }
 
     // A rarity of mystery box prizes: each prize's kind (MysteryBox_<kind>), its model and how many it gives.
-    private static MysteryBoxPrizeDistribution.Rarities Rarity(string pName, float pProbability, params (string, string, int, int)[] pPrizes)
+    private static MysteryBoxPrizeDistribution.Rarities PrizeRarity(string pName, float pProbability, params (string, string, int, int)[] pPrizes)
     {
         return new MysteryBoxPrizeDistribution.Rarities { m_Id = pName, probability = pProbability, prizes = new List<(string, string, int, int)>(pPrizes).ConvertAll(lPrize =>
             new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = "MysteryBox_" + lPrize.Item1, m_rewardModel = Resources.Load<GameObject>("MysteryBox/" + lPrize.Item2), probability = 1f,
@@ -119,22 +118,22 @@ public static partial class Program
 
     // A store item tile: its expandable layout (boosts, upgrades), whose main button buys, and its plain layout
     // (in-app purchases), whose button the shop sets.
-    private static void Tile(StoreItemTile pTile)
+    private static void StoreTile(StoreItemTile pTile)
     {
-        Wire(pTile);
+        StoreWidgets(pTile);
         ((GameObject)Get(Get(pTile, "m_ExpandableGroup"), "m_PrimaryButton")).AddComponent<UIButton>().onClick.Add(new EventDelegate(pTile, "BuyButtonPressed"));
         ((GameObject)Get(Get(pTile, "m_NonExpandableGroup"), "m_SingleButton")).AddComponent<UIButton>();
     }
 
     // A script with its widgets, and the game's own scripts among them with theirs.
-    private static void Wire(Component pScript)
+    private static void StoreWidgets(Component pScript)
     {
         Widgets(pScript, true);
         foreach (FieldInfo lField in pScript.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
         {
             if (lField.GetValue(pScript) is MonoBehaviour lPart && lPart.GetType().Assembly == typeof(GameController).Assembly && lPart.transform.parent == pScript.transform)
             {
-                Wire(lPart);
+                StoreWidgets(lPart);
             }
         }
     }
