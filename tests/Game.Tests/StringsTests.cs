@@ -28,6 +28,11 @@ namespace Game.Tests
                 foreach (StoreItem lItem in lFront.Items)
                 {
                     bool lWorn = lFront.Name == "Gear" || lFront.Name == "Headgear" || lFront.Name == "Skateboard";
+                    if (lWorn && lItem.Name == "Default")
+                    {
+                        // What the troll wears at first is never named.
+                        continue;
+                    }
                     lKeys.Add(lWorn ? StoreItemExtensions.GetLocalisedId(lItem.Name) : "Store_" + lItem.Name);
                     string lLong = "LongStoreDescription_" + lItem.Name;
                     if (lFront.Name == "Boosts")
