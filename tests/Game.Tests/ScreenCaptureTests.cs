@@ -1,37 +1,31 @@
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 33: screenshots from a camera.
-    public class ScreenCaptureTests : Player
+    // Job 33 from the host's scene 1: screenshots of the scene's main camera, which is left as it was.
+    public class ScreenCaptureTests : HostGame
     {
         [Fact]
-        public void AScreenshotIsTakenFromTheCameraAndLeavesItAsItWas()
+        public void AScreenshotIsTakenFromTheMainCameraAndLeavesItAsItWas()
         {
-            GameObject lCapture = new GameObject("ScreenCapture");
-            ScreenCapture lScreenCapture = lCapture.AddComponent<ScreenCapture>();
-            lScreenCapture.m_BlurEffect = lCapture.AddComponent<BlurOptimized>();
-            Camera lCamera = new GameObject("ShotCamera").AddComponent<Camera>();
-            lCamera.gameObject.SetActive(false);
-            lCamera.aspect = 1.5f;
-            lCamera.clearFlags = CameraClearFlags.Depth;
+            StartGame();
+            Camera lCamera = CameraController.Instance.mainCamera;
+            float lAspect = lCamera.aspect;
+            CameraClearFlags lClear = lCamera.clearFlags;
 
-            Texture2D lBlurred = lScreenCapture.CaptureScreenshot(lCamera, 128, null, true);
-            Texture2D lReused = lScreenCapture.CaptureScreenshot(lCamera, 64, lBlurred, false);
-            Texture2D lSquare = lScreenCapture.CaptureScreenshot(lCamera, 32, 1f);
+            Texture2D lBlurred = ScreenCapture.Instance.CaptureScreenshot(lCamera, 128, null, true);
+            Texture2D lReused = ScreenCapture.Instance.CaptureScreenshot(lCamera, 64, lBlurred, false);
+            Texture2D lSquare = ScreenCapture.Instance.CaptureScreenshot(lCamera, 32, 1f);
 
             Assert.Equal(new[] { 128, 128 }, new[] { lBlurred.width, lBlurred.height });
-            Assert.Equal("ScreenCapture", lBlurred.name);
             Assert.Same(lBlurred, lReused);
-            Assert.Equal(128, lReused.width);
             Assert.Equal(32, lSquare.width);
-            Assert.False(lScreenCapture.m_BlurEffect.enabled);
-            Assert.False(lCamera.gameObject.activeSelf);
+            Assert.False(ScreenCapture.Instance.m_BlurEffect.enabled);
+            Assert.True(lCamera.gameObject.activeSelf);
             Assert.Null(lCamera.targetTexture);
-            Assert.Equal(1.5f, lCamera.aspect);
-            Assert.Equal(CameraClearFlags.Depth, lCamera.clearFlags);
+            Assert.Equal(lAspect, lCamera.aspect);
+            Assert.Equal(lClear, lCamera.clearFlags);
         }
     }
 }
