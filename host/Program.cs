@@ -146,9 +146,9 @@ public static partial class Program
         lTrack.builderData.baseMeshMatrixPath = "Prefabs/BaseMesh.layermatrix.prefab";
         lTrack.builderData.decorationMatrixPath = "Prefabs/Decorations.layermatrix.prefab";
         Set(lGame, "endlessControllerReference", lTrack);
-        // The first run's track: the tutorial's section, which ends the tutorial.
+        // The first run's track: the tutorial's section, which ends the tutorial, a gap, then coins down the left lane before a barrier.
         lGame.tutorialTrackList = lGame.gameObject.AddComponent<TrackSectionListData>();
-        lGame.tutorialTrackList.sections = new[] { new TrackSectionData { name = "Tutorial", laneItems = new[] { "Prefabs/Track Layers/LaneItems/Tutorial.prefab" },
+        lGame.tutorialTrackList.sections = new[] { new TrackSectionData { name = "Tutorial", laneItems = new[] { "Prefabs/Track Layers/LaneItems/Tutorial.prefab", "Prefabs/Track Layers/LaneItems/Gap.prefab", "Prefabs/Track Layers/LaneItems/CoinsThenBarrier.prefab" },
             laneItemCriteria = new TrackSectionData.Criteria { trackCatsRequire = TrackCategory.Random } } };
         LocalisationManager lLocalisation = Root<LocalisationManager>("LocalisationManager");
         lLocalisation.LanguageOverrides = new LocalisationManager.FontLanguageOverride[0];
@@ -204,10 +204,6 @@ public static partial class Program
         // The troll: his body rides under the root that follows his lane.
         MiderelController lTroll = Root<MiderelController>("Miderel");
         lTroll.m_MiderelTransform.parent = lTroll.m_MiderelTransformRoot;
-        // The pickups: coins, gathered in a box that rides with the troll.
-        PickupManager lPickups = GameObject.Find("PickupManager").GetComponent<PickupManager>();
-        Set(lPickups, "m_Pickups", new[] { new Pickup { m_Name = "Coin", m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData(), m_AudioOnPickedUp = new AudioPoolClip(), m_AudioLoop = new AudioPoolClip() } });
-        lPickups.m_PickupCollection.parent = lTroll.m_MiderelTransform;
         // The camera rig: the main camera, and a behaviour per child named Camera_<name>.
         GameObject lRig = new GameObject("CameraController");
         lRig.AddComponent<MiderelCurvedWorldController>();
