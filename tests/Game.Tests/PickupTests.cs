@@ -1,143 +1,73 @@
-using System.Reflection;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Pickups: coins collected into the run's count, and a timed power-up (the magnet) with its HUD bar and upgrade.
-    public class PickupTests : Player
+    // Job 5, pickups and power-ups, from the host's scene 1: the start boost's button and the placeholders that the sections lay
+    // give the troll every kind of pickup in a run, each with its effect.
+    public class PickupTests : HostGame
     {
-        private static void Set(object pTarget, string pField, object pValue)
-        {
-            pTarget.GetType().GetField(pField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(pTarget, pValue);
-        }
-
-        private static GameObject Child(Transform pParent, string pName)
-        {
-            GameObject lObject = new GameObject(pName);
-            lObject.transform.parent = pParent;
-            return lObject;
-        }
-
-        // The HUD's pickup bar prefab: icon, dial and quantity, with the tweens that bring it in and out.
-        private static GameObject PickupBarPrefab()
-        {
-            GameObject lBar = new GameObject("PickupBar");
-            lBar.SetActive(false);
-            PickupBar lPickupBar = lBar.AddComponent<PickupBar>();
-            lPickupBar.icon = Child(lBar.transform, "Icon").AddComponent<UISprite>();
-            lPickupBar.quantity = Child(lBar.transform, "Quantity").AddComponent<UILabel>();
-            lPickupBar.tweenPosition = Child(lBar.transform, "Tween").AddComponent<TweenPosition>();
-            lPickupBar.tweenAlpha = lPickupBar.icon.gameObject.AddComponent<TweenAlpha>();
-            Set(lPickupBar, "progressBar", Child(lBar.transform, "Progress").AddComponent<UISprite>());
-            Set(lPickupBar, "_dialPivot", Child(lBar.transform, "Dial").AddComponent<UIWidget>());
-            return lBar;
-        }
-
-        private static PickupBase Place<T>(string pTag, float pZ) where T : PickupBase
-        {
-            GameObject lObject = new GameObject(pTag);
-            lObject.SetActive(false);
-            lObject.tag = pTag;
-            lObject.transform.position = new Vector3(0f, 0f, pZ);
-            T lPickup = lObject.AddComponent<T>();
-            if (lPickup is CoinPickup lCoin)
-            {
-                lCoin.coinTransform = lObject.transform;
-                lCoin.glowRenderer = Child(lObject.transform, "Glow").AddComponent<MeshRenderer>();
-                lCoin.coinModel = Child(lObject.transform, "Coin");
-                lCoin.footballModel = Child(lObject.transform, "Football");
-            }
-            lObject.SetActive(true);
-            return lPickup;
-        }
-
-        private UI m_Ui;
-        private HUDEndlessPage m_Hud;
-        private PickupManager m_Pickups;
-
-        private static Pickup Kind(string pName, ePickups pType, int pValue, float pDuration = 0f, float pUpgradeDuration = 0f)
-        {
-            return new Pickup { m_Name = pName, m_Type = pType, m_Value = pValue, m_Duration = pDuration, m_UpgradeDuration = pUpgradeDuration, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() };
-        }
-
-        // A run's pickups: the manager, Miderel who hears the power-ups begin and end, and the HUD with its pickup bars.
-        private void Arrange()
-        {
-            RunScene.Add<User>().SetSetting("Upgrade_Magnet", 1);
-            RunScene.Add<LocalisationManager>();
-            RunScene.Add<MissionManager>().m_GroupCount = 0;
-            Set(RunScene.Idle<MiderelController>(), "m_GameController", RunScene.Game());
-            RunScene.Add<OutfitPowerManager>();
-            Transform lRoot = RunScene.Root("HUDInternal");
-            Child(lRoot.Find("HUDInternal"), "ManagedLabel ScoreMultiplier").AddComponent<UILabel>();
-            m_Ui = RunScene.Ui(lRoot);
-            m_Hud = RunScene.Screen<HUDEndlessPage>(m_Ui);
-            GameObject lBar = PickupBarPrefab();
-            m_Hud.m_pickupBar = m_Hud.m_pickupBarSmall = m_Hud.m_pickupBarNoSkateboards = m_Hud.m_grindScoreCarrier = m_Hud.m_subScoreCarrier = lBar;
-            m_Hud.m_assetPool = Child(m_Hud.transform, "Pool").transform;
-            m_Hud.m_leftGrid = Child(m_Hud.transform, "LeftGrid").AddComponent<UIGrid>();
-            m_Hud.Initialise();
-            m_Pickups = RunScene.Pickups(
-                Kind(PickupManager.kPickup_CoinSmall, ePickups.Coin, 1),
-                Kind(PickupManager.kPickup_Magnet, ePickups.Magnet, 0, 10f, 5f),
-                Kind(PickupManager.kPickup_CoinMultiplier, ePickups.CoinMultiplier, 0, 10f),
-                Kind(PickupManager.kPickup_ScoreMultiplier, ePickups.ScoreMultiplier, 0, 10f));
-            RunScene.Step(1);
-        }
-
-        // What PickupManager's Update does each frame while the run is on.
-        private void Run(float pSeconds)
-        {
-            for (int i = 0; i < pSeconds * 30; i++)
-            {
-                RunScene.Step(1);
-                m_Pickups.UpdatePickups();
-            }
-        }
-
         [Fact]
-        public void AMagnetDrawsACoinInForTheRunAndEndsAfterItsUpgradedTime()
+        public void ARunGivesEveryKindOfPickupWithItsEffectAndEachPowerUpEndsAfterItsUpgradedTime()
         {
-            Arrange();
-            PickupBase lCoin = Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 3f);
-            PickupBase lMagnet = Place<PickupBase>(PickupManager.kPickup_Magnet, 1f);
-            Run(1f);
-            Assert.False(lMagnet.gameObject.activeSelf);
-            Assert.False(lCoin.gameObject.activeSelf);
-            Assert.Equal(1, m_Ui.m_Coins);
-            Assert.Equal(1, m_Ui.MagnetCoins);
-            Assert.True(m_Pickups.Magnet);
-            PickupBar lShown = m_Hud.m_leftGrid.GetComponentInChildren<PickupBar>();
-            Assert.Equal("Icon_Graphic_Magnet", lShown.icon.spriteName);
-            Assert.Equal(15f, m_Pickups.GetActivePickupHandler(ePickups.Magnet).Duration);
+            StartGame();
+            User.Instance.SetSetting("Boost_BoostStart", 1);
+            User.Instance.SetSetting("Upgrade_Magnet", 1);
+            PickupManager lPickups = PickupManager.Instance;
+            MiderelController lTroll = MiderelController.Instance;
+            // Each pickup as the troll takes it; the time each power-up ran; the coins that each coin added under a multiplier.
+            HashSet<ePickups> lTaken = new HashSet<ePickups>();
+            Dictionary<ePickups, float> lStarted = new Dictionary<ePickups, float>();
+            Dictionary<ePickups, float> lRan = new Dictionary<ePickups, float>();
+            List<int> lDoubled = new List<int>();
+            int lCoins = 0;
+            float lHighest = 0f;
+            for (ePickups lKind = ePickups.Coin; lKind < ePickups.Count; lKind++)
+            {
+                lPickups.AddPickupEventDelegate(lKind, (pKind, pBegan) =>
+                {
+                    if (pKind == ePickups.Coin && lPickups.CoinMultipler)
+                    {
+                        lDoubled.Add(UI.Instance.m_Coins - lCoins);
+                    }
+                    lCoins = UI.Instance.m_Coins;
+                    if (pBegan)
+                    {
+                        lTaken.Add(pKind);
+                        lStarted[pKind] = Time.time;
+                    }
+                    else
+                    {
+                        lRan[pKind] = Time.time - lStarted[pKind];
+                    }
+                });
+            }
+            int lBoards = Setting("Boost_Skateboard");
+            int lGems = Setting("Currency_Gems");
 
-            Run(15f);
-            Assert.False(m_Pickups.Magnet);
-            Assert.Null(m_Pickups.GetActivePickupHandler(ePickups.Magnet));
-        }
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Send("BoostStartUIController", "OnButtonBoostInventory");
+            Assert.Equal(0, Setting("Boost_BoostStart"));
+            // Every kind is taken, the laid board kept, a coin drawn in by the magnet and one taken under the coin multiplier; the
+            // magnet and the rocket have ended.
+            ePickups[] lKinds = { ePickups.BoostStart, ePickups.CointRing, ePickups.Gem, ePickups.Token, ePickups.LetterPickup, ePickups.Magnet,
+                ePickups.CoinMultiplier, ePickups.ScoreMultiplier, ePickups.Rocket, ePickups.DoubleJump, ePickups.CoinJump, ePickups.CoinBag };
+            Assert.True(StepUntil(() =>
+            {
+                lHighest = Mathf.Max(lHighest, lPickups.Boosting ? lTroll.m_MiderelTransform.position.y : 0f);
+                return lTaken.IsSupersetOf(lKinds) && Setting("Boost_Skateboard") > lBoards && UI.Instance.MagnetCoins > 0 && lDoubled.Count > 0
+                    && lRan.ContainsKey(ePickups.Magnet) && lRan.ContainsKey(ePickups.Rocket);
+            }, 6000));
 
-        [Fact]
-        public void TheMultipliersDoubleCoinsAndScoreWhileTheyLast()
-        {
-            Arrange();
-            Place<PickupBase>(PickupManager.kPickup_CoinMultiplier, 0f);
-            Place<PickupBase>(PickupManager.kPickup_ScoreMultiplier, 0.5f);
-            Run(1f);
-            Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 0f);
-            Run(0.1f);
-            m_Ui.AddScoreMultiplier(10);
-            Assert.Equal(2, m_Ui.m_Coins);
-            Assert.Equal(20, m_Ui.m_Score);
-            Assert.Equal("x2", m_Ui.GetLabel("ManagedLabel ScoreMultiplier").text);
-
-            Run(10f);
-            Place<CoinPickup>(PickupManager.kPickup_CoinSmall, 0f);
-            Run(0.1f);
-            m_Ui.AddScoreMultiplier(10);
-            Assert.Equal(3, m_Ui.m_Coins);
-            Assert.Equal(30, m_Ui.m_Score);
-            Assert.Equal("x1", m_Ui.GetLabel("ManagedLabel ScoreMultiplier").text);
+            Assert.All(lDoubled, pAdded => Assert.Equal(2, pAdded));
+            Assert.True(Setting("Currency_Gems") > lGems && UI.Instance.m_Tokens > 0 && Setting("LetterPickupProgress") > 0);
+            // The rocket flew at the sky coins' height for its time and to the end of the track piece where it ran out; the
+            // magnet ran for its time with the player's upgrade.
+            Assert.Equal(lTroll.m_SkyCoins_Height, lHighest, 1);
+            Assert.InRange(lRan[ePickups.Rocket], 5f, 5f + 50f / lTroll.m_RocketBoostSpeed + kFrame);
+            Assert.Equal(12.5f, lRan[ePickups.Magnet], 1);
         }
     }
 }

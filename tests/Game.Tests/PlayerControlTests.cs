@@ -3,49 +3,38 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 3, player control: a finger's swipes and taps, as the engine reports the touches, become the lane changes,
-    // jump, duck and skateboard that the troll's controller reads from the input controller.
-    public class PlayerControlTests : Player
+    // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
+    // him; he jumps and ducks; a double tap puts him on a skateboard, on which he grinds the rail that a section lays.
+    public class PlayerControlTests : HostGame
     {
         [Fact]
-        public void SwipesAndTapsSetTheStatesThatTheTrollReads()
+        public void SwipesMoveTheTrollWithinTheWallsHeJumpsDucksAndOnADoubleTapBoardsAndGrindsARail()
         {
-            new GameObject("AspectControl").AddComponent<AspectControl>();
-            SwipeInterpreter lSwipes = new GameObject("SwipeInterpreter").AddComponent<SwipeInterpreter>();
-            PlayerLoop.Step(1f / 30f);
-            InputController lInput = lSwipes.InputController;
-
-            Assert.Equal(InputController.State.Left, Swipe(lSwipes, new Vector2(-200f, 10f)));
-            Assert.Equal(InputController.State.Right, Swipe(lSwipes, new Vector2(200f, -10f)));
-            Assert.Equal(InputController.State.Up, Swipe(lSwipes, new Vector2(20f, 200f)));
-            Assert.Equal(InputController.State.Down, Swipe(lSwipes, new Vector2(0f, -200f)));
-            // A finger that barely moves is a tap; a second one within a second is a double tap (the skateboard).
-            for (int i = 0; i < 40; i++)
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(300);
+            MiderelController lTroll = MiderelController.Instance;
+            foreach ((float lSwipe, float lLane) in new[] { (1f, 3f), (1f, 3f), (-1f, 0f) })
             {
-                PlayerLoop.Step(1f / 30f);
+                Swipe(lSwipe);
+                Step(15);
+                Assert.Equal(lLane, lTroll.InterpolatedLanePosition.x);
             }
-            Assert.Equal(InputController.State.Tap, Swipe(lSwipes, new Vector2(5f, 5f)));
-            Assert.Equal(InputController.State.DoubleTap, Swipe(lSwipes, Vector2.zero));
-            Assert.True(lInput.WasActivated(InputController.State.DoubleTap));
-        }
+            Swipe(0f, 1f);
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y > 2f, 20));
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 60));
+            Swipe(0f, -1f);
+            Assert.True(Field<bool>(lTroll, "m_DuckingState"));
 
-        // One frame of the input controller with a finger down at the centre, moved by the offset and lifted: the state set.
-        private static InputController.State Swipe(SwipeInterpreter pSwipes, Vector2 pOffset)
-        {
-            InputController lInput = pSwipes.InputController;
-            lInput.Update();
-            Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            pSwipes.ProcessSwipeFromTouch(new Touch { phase = TouchPhase.Began, position = lCentre });
-            pSwipes.ProcessSwipeFromTouch(new Touch { phase = TouchPhase.Moved, position = lCentre + pOffset });
-            pSwipes.ProcessSwipeFromTouch(new Touch { phase = TouchPhase.Ended, position = lCentre + pOffset });
-            for (InputController.State lState = InputController.State.Left; lState < InputController.State._Count; lState++)
-            {
-                if (lInput.IsActive(lState))
-                {
-                    return lState;
-                }
-            }
-            return InputController.State._Count;
+            // When a rail lies ahead and he is on the ground, a double tap spends one of the player's boards.
+            Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode.GetAnyChildNode().GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
+                == "Prefabs/Track Layers/LaneItems/Rail.prefab" && lTroll.m_MiderelTransform.position.y == 0f && !PickupManager.Instance.Boosting && !PickupManager.Instance.CoinJump && !PickupManager.Instance.Skateboard, 3000));
+            int lBoards = Setting("Boost_Skateboard");
+            Swipe(0f);
+            Swipe(0f);
+            Assert.Equal(MiderelController.eAnimationPrefix.Board, lTroll.AnimationPrefix);
+            Assert.Equal(lBoards - 1, Setting("Boost_Skateboard"));
+            Assert.True(StepUntil(() => lTroll.AnimationPrefix == MiderelController.eAnimationPrefix.Grind, 150));
         }
     }
 }
