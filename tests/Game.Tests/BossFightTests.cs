@@ -6,6 +6,12 @@ namespace Game.Tests
     // Job 32: the boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it.
     public class BossFightTests : Player
     {
+        // Nothing in the game places El Croco or his return fire: they are built here as a prefab would give them.
+        public BossFightTests()
+        {
+            PlayerLoop.AddedComponentsAreSceneContent = true;
+        }
+
         [Fact]
         public void ElCrocoRunsAlongTheLaneThenRollsAndStopsAtItsDistance()
         {

@@ -14,12 +14,6 @@ namespace Game.Tests
     {
         protected const float kFrame = 1f / 30f;
 
-        protected HostGame()
-        {
-            // As in the player: what the game adds at run time keeps its null fields.
-            PlayerLoop.AddedComponentsAreSceneContent = false;
-        }
-
         protected static void StartGame()
         {
             PlayerLoop.RegisterScene(0, "Landing", Program.BuildLandingScene);
