@@ -5,11 +5,11 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 30 from the host's scene 1: the settings' buttons turn music and sound off and save it; a run then plays the
-    // ambient sound in the music's place, on and on, and a barrier sounds as the troll nears it.
+    // ambient sound in the music's place, on and on, each coin picked up clinks, and a barrier sounds as the troll nears it.
     public class AudioTests : HostGame
     {
         [Fact]
-        public void WithMusicOffARunPlaysTheAmbientSoundAndABarrierSoundsAsTheTrollNearsIt()
+        public void WithMusicOffARunPlaysTheAmbientSoundACoinClinksAndABarrierSoundsAsTheTrollNearsIt()
         {
             StartGame();
             Send("MainMenuScreen", "ShowSettingsScreen");
@@ -22,11 +22,16 @@ namespace Game.Tests
 
             Send("SettingsScreen", "HideMenu");
             Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
             PlaySFX lBarrier = null;
             Assert.True(StepUntil(() => (lBarrier = Array.Find(UnityEngine.Object.FindObjectsOfType<PlaySFX>(), lSfx => lSfx.GetComponent<AudioSource>().clip != null)) != null, 600));
             float lAhead = lBarrier.transform.position.z - MiderelController.Instance.m_MiderelTransform.position.z;
             Assert.InRange(lAhead, 0f, MiderelController.Instance.DrivingVelocity * lBarrier.targetTime);
             Assert.Same(lBarrier.ObstacleSFX[0], lBarrier.GetComponent<AudioSource>().clip);
+            AudioPoolClip lClink = Field<Pickup[]>(PickupManager.Instance, "m_Pickups")[0].m_AudioOnPickedUp;
+            Assert.True(UI.Instance.m_Coins > 0);
+            Assert.Same(lClink.m_Clip, lClink.m_AudioSource.clip);
             AudioSource lMusic = MusicBehaviour.Instance.GetComponent<AudioSource>();
             Assert.True(lMusic.isPlaying);
             Assert.Same(MusicBehaviour.Instance.m_Ambient[(int)MusicBehaviour.eAmbient.Theatre].m_Clip, lMusic.clip);
