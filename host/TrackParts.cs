@@ -80,11 +80,11 @@ public static partial class Program
         Set(lBoostStart, "m_BoostStartGuages", lGauges);
         // The powers of outfits and boards, named after their store items.
         OutfitPowerManager lPowers = GameObject.Find("OutfitPowerManager").GetComponent<OutfitPowerManager>();
-        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("Cap_Upgrade1", eOutfitPower.MagnetTimer, 10),
-            Power("Hoodie", eOutfitPower.ScoreMultiplierTimer, 10), Power("Trainers", eOutfitPower.DoubleJumpTimer, 10) };
+        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("MiderelCharacter_Cool", eOutfitPower.MagnetTimer, 10),
+            Power("MiderelCharacter_Cool_Headgear_Upgrade1", eOutfitPower.ScoreMultiplierTimer, 10) };
         lPowers.m_SkateboardPowers = new System.Collections.Generic.List<OutfitPowerManager.SkateboardPower> {
-            new OutfitPowerManager.SkateboardPower("Default_Upgrade1", 1) { m_PowerType = eSkateboardPower.JumpHeight },
-            new OutfitPowerManager.SkateboardPower("Default_Upgrade2", 2) { m_PowerType = eSkateboardPower.SpeedBoost, m_Value = 5 } };
+            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade1", 1) { m_PowerType = eSkateboardPower.JumpHeight },
+            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade2", 2) { m_PowerType = eSkateboardPower.SpeedBoost, m_Value = 5 } };
     }
 
     // A kind of pickup that a placeholder lays, collected when met or running for its time.
