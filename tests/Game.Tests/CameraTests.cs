@@ -19,7 +19,7 @@ namespace Game.Tests
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Assert.Equal("Camera_FollowThemeStart", lCamera.CurrentBehaviour.name);
-            Assert.True(StepUntil(() => MiderelController.Instance.Distance > 200f, 900));
+            Assert.True(StepUntil(() => MiderelController.Instance.Distance > 100f, 900));
             Assert.Equal("Camera_Follow", lCamera.CurrentBehaviour.name);
             // Above and behind him: 1 up, 3 back scaled by the aspect.
             Vector3 lTroll = MiderelController.Instance.FloorPosition;

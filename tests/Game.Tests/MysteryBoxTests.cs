@@ -2,8 +2,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 16 from the host's scene 1: a mystery box, from the main menu's video button or bought in the shop, opens on the box
-    // screen, shows the prize drawn from the scene's prizes and pays it.
+    // Job 16 from the host's scene 1: a mystery box, from the main menu's video button, bought in the shop or picked up in a
+    // run, opens on the box screen, shows the prize drawn from the scene's prizes and pays it.
     public class MysteryBoxTests : HostGame
     {
         // Collects the box on the box screen: its prize's model shows, and the prize has been paid to the setting that it fills.
@@ -25,7 +25,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABoxFromTheVideoButtonOrTheShopOpensShowsItsPrizeAndPaysIt()
+        public void ABoxFromTheVideoButtonTheShopOrARunOpensShowsItsPrizeAndPaysIt()
         {
             StartGame();
             Send("MainMenuScreen", "ShowVideoAd");
@@ -39,6 +39,24 @@ namespace Game.Tests
             Assert.Equal(0, Setting("Currency_Coins"));
             CollectAndCheckThePrizeIsPaid();
             Assert.True(Shown("Shop"));
+
+            // One picked up in a run (what the box pickup's own code sends to the troll) opens at the run's end, before the score.
+            Send("ShopPage", "HideMenu");
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Send("Miderel", "PickupCollect_MysteryBox");
+            Swipe(-1f);
+            for (int i = 0; i < 900 && !Shown("MysteryBoxInternal"); i++)
+            {
+                // A run that completed a mission too passes the goals screen first, which opens the box once a tap moves it on.
+                if (i % 30 == 29 && UISingletonScreen<GoalsEndScreen>.Instance.IsScreenActive)
+                {
+                    UISingletonScreen<GoalsEndScreen>.Instance.Next();
+                }
+                Step(1);
+            }
+            CollectAndCheckThePrizeIsPaid();
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
         }
     }
 }

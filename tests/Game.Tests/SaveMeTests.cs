@@ -45,11 +45,9 @@ namespace Game.Tests
             Assert.Equal("1", lCost.text);
 
             Send("SaveMeScreen", "SaveMeWithGems");
-            Step(150);
             Assert.Equal(2, Setting("Currency_Gems"));
             Assert.False(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
-            Assert.Equal(GameController.State.Endless, GameController.Instance.state);
-            Assert.True(Shown("HUDInternal"));
+            Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Endless && Shown("HUDInternal"), 150));
             Assert.Equal(2, Field<int>(UISingletonScreen<SaveMeScreen>.Instance, "SaveMeCount"));
         }
     }

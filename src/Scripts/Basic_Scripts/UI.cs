@@ -74,11 +74,13 @@ public class UI : UIBase<UI>
         UpdateValues();
     }
 
-    // The play button of the main menu: the track's first pieces are laid, then a run starts (the intro, then the run,
-    // where Miderel shows the HUD and leaps in under the theme's start camera before the follow camera takes him).
+    // The play button of the main menu: the troll's run counters start again, the track's first pieces are laid, then a run
+    // starts (the intro, then the run, where Miderel shows the HUD and leaps in under the theme's start camera before the
+    // follow camera takes him).
     public void PlayEndlessStartCallback()
     {
         ResetValues();
+        SingletonMonoBehaviour<MiderelController>.Instance.NewGame();
         UpdateValues();
         SingletonMonoBehaviour<MessageManager>.Instance.OnNewRunStarted();
         GameController lGame = SingletonMonoBehaviour<GameController>.Instance;
@@ -107,6 +109,11 @@ public class UI : UIBase<UI>
         if (UISingletonScreen<CelebrityScoopEndFlow>.Instance.NeedToShow())
         {
             lPages.Add(UISingletonScreen<CelebrityScoopEndFlow>.Instance);
+        }
+        // The mystery boxes picked up in the run open before the score, unless the goals screen opens them.
+        if (SingletonMonoBehaviour<MiderelController>.Instance.MysteryBoxesCollected > 0 && !lPages.Contains(UISingletonScreen<GoalsEndScreen>.Instance))
+        {
+            lPages.Add(UISingletonScreen<MysteryBoxRewardsPage>.Instance);
         }
         lPages.Add(UISingletonScreen<ScoreEndFlow>.Instance);
         for (int i = lPages.Count - 1; i > 0; i--)
