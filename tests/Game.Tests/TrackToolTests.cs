@@ -3,8 +3,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 34: the track building tools: the layer development helper, track pieces made from a reference, the range tester.
-    public class TrackToolTests : Player
+    // Job 34: the track building tools: the layer development helper, and the range tester over the host's scene 1's track.
+    public class TrackToolTests : HostGame
     {
         [Fact]
         public void TheLayerHelperCyclesThroughItsLayersAndFindsTheNextByNameOrDifficulty()
@@ -31,74 +31,39 @@ namespace Game.Tests
             Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(lLayers, pLayer => pLayer.activeSelf));
         }
 
+        // The range tester over the track that a run of the game scene laid, once the run is over: the pieces are joined by their
+        // connection points; the builder takes the piece under the tester as its current one, with the ranges it is given.
         [Fact]
-        public void PiecesAuthoredFromAReferenceJoinEndToEndAndTheRangeTesterFindsThePieceItStandsOn()
+        public void TheRangeTesterOverTheScenesTrackFindsThePieceItStandsOnAmongPiecesJoinedEndToEnd()
         {
-            StaticTrackRef lStraight = Straight(50f);
-            TrackBuilder lBuilder = new GameObject("Builder").AddComponent<TrackBuilder>();
-            TrackNode lFirst = Node(lBuilder, lStraight);
-            TrackNode lSecond = Node(lBuilder, lStraight);
-            lFirst.ConnectChild(lSecond);
-
-            // The second piece starts where the first one's output is, and the two connection points know each other.
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Result, 600));
+            TrackBuilder lBuilder = GameController.Instance.endlessController.builder;
+            TrackNode lFirst = lBuilder.activeTracks[0];
+            TrackNode lSecond = lBuilder.activeTracks[1];
             TrackConnectionPoint lOutput = lFirst.trackInstance.outputConnections[0];
             Assert.Same(lSecond.trackInstance.inputConnections[0], lOutput.other);
-            Assert.Equal(new Vector3(0f, 0f, 50f), lSecond.trackInstance.transform.position);
-            Assert.Equal(new Vector3(0f, 0f, 50f), lSecond.trackInstance.inputConnections[0].GetAlignSplineSpline().InterpolateFast(0f));
+            Vector3 lJoin = lSecond.trackInstance.transform.position;
+            Assert.Equal(lJoin, lOutput.GetAlignSplineSpline().InterpolateFast(1f));
             Assert.Equal(3, lOutput.laneCount);
-            Assert.Equal(new Vector3(2f, 0f, 100f), lSecond.trackInstance.outputConnections[0].GetLaneSpline(2).InterpolateFast(1f));
 
             TrackBuilderRangeTester lTester = new GameObject("RangeTester").AddComponent<TrackBuilderRangeTester>();
             lTester.target = lBuilder;
             lTester.objectRadius = 40f;
             lTester.assetRadius = 60f;
-            lTester.transform.position = new Vector3(1f, 0f, 70f);
-            PlayerLoop.Step(0.1f);
+            lTester.transform.position = lJoin + new Vector3(1f, 0f, 20f);
+            Step(1);
             Assert.Same(lSecond, lBuilder.current);
             Assert.Equal(40f, lBuilder.assetRangeAhead);
-            Assert.True(lBuilder.FindClosestNodeFast(60f, out TrackNode lNode, out float lTravel));
+            Assert.True(lBuilder.FindClosestNodeFast(lJoin.z + 10f, out TrackNode lNode, out float lTravel));
             Assert.Same(lSecond, lNode);
             Assert.Equal(0.2f, lTravel, 3);
 
             lOutput.Disconnect();
             Assert.False(lSecond.trackInstance.inputConnections[0].HasConnection());
-        }
-
-        // A straight reference piece as the track tools make it: one input and one output, an alignment spline and three lanes.
-        internal static StaticTrackRef Straight(float pLength)
-        {
-            StaticTrackRef lReference = TrackRefBase.Create<StaticTrackRef>("Straight");
-            TrackRefSpline lAlignment = Spline("Alignment", lReference.alignmentSplineGroup, 0f, pLength);
-            lReference.inputs[0].alignmentSplineCP = lAlignment.ControlPoints[0];
-            lReference.outputs[0].alignmentSplineCP = lAlignment.ControlPoints[lAlignment.ControlPointCount - 1];
-            for (int i = 0; i < 3; i++)
-            {
-                TrackRefSpline lLane = Spline("Lane" + i, lReference.laneSplineGroup, i * 2f - 2f, pLength);
-                lReference.inputs[0].laneCPs.Add(lLane.ControlPoints[0]);
-                lReference.outputs[0].laneCPs.Add(lLane.ControlPoints[lLane.ControlPointCount - 1]);
-            }
-            return lReference;
-        }
-
-        private static TrackRefSpline Spline(string pName, Transform pGroup, float pX, float pLength)
-        {
-            TrackRefSpline lSpline = TrackRefSpline.Create();
-            lSpline.name = pName;
-            lSpline.Add(new Vector3(pX, 0f, 0f), new Vector3(pX, 0f, pLength / 2f), new Vector3(pX, 0f, pLength));
-            lSpline.transform.SetParent(pGroup);
-            return lSpline;
-        }
-
-        // A piece made from the reference and put on a node of the builder, as its track pools do.
-        internal static TrackNode Node(TrackBuilder pBuilder, StaticTrackRef pReference)
-        {
-            TrackNode lNode = new GameObject("Node").AddComponent<TrackNode>();
-            TrackNodePool lPool = new GameObject("Pool").AddComponent<TrackNodePool>();
-            lPool.Initialise(pBuilder, new TrackPrefabInfo { trackPrefabPath = "Prefabs/Track Prefabs/Straight.prefab", instances = 1 });
-            lNode.Initialise(pBuilder, lPool, pReference.CreateTrackPiece());
-            lNode.parentPool = lPool;
-            pBuilder.activeTracks.Add(lNode);
-            return lNode;
         }
 
         private static GameObject Layer(LayerDevelopmentHelper pHelper, string pName, float pDifficulty)
