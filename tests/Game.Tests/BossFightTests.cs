@@ -3,22 +3,24 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 32: the boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it.
-    public class BossFightTests : Player
+    // Job 32: the boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it. Nothing in
+    // the game places either: they are built here as a prefab would give them.
+    public class BossFightTests : HostGame
     {
-        // Nothing in the game places El Croco or his return fire: they are built here as a prefab would give them.
-        public BossFightTests()
-        {
-            PlayerLoop.AddedComponentsAreSceneContent = true;
-        }
-
+        // On the middle lane of the track that a run of the host's scene laid, once the run is over.
         [Fact]
         public void ElCrocoRunsAlongTheLaneThenRollsAndStopsAtItsDistance()
         {
-            TrackRefSpline lLane = TrackRefSpline.Create();
-            lLane.Add(Vector3.zero, new Vector3(0f, 0f, 50f));
-            lLane.owner = new GameObject("TrackRef").AddComponent<TrackRefBase>();
-            lLane.owner.owner = new GameObject("Track").AddComponent<StaticTrack>();
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Result, 600));
+            TrackBase lPiece = GameController.Instance.endlessController.builder.activeTracks[1].trackInstance;
+            TrackRefSpline lLane = lPiece.laneSplines[1];
+            float lStart = lPiece.transform.position.z;
+            // From here, what is added comes with its serialised values filled, as a prefab's do.
+            PlayerLoop.AddedComponentsAreSceneContent = true;
             GameObject lBoss = new GameObject("ElCroco");
             ElCrocoSplineWalker lWalker = lBoss.AddComponent<ElCrocoSplineWalker>();
             lWalker.model = new GameObject("Model").transform;
@@ -33,14 +35,14 @@ namespace Game.Tests
             SplineWalkerController lReached = null;
             lWalker.Initialise(lLane, 5f, 40f, pWalker => lReached = pWalker);
             Assert.True(lAnimation.IsPlaying("Elcroco_RunCycle"));
-            Assert.Equal(new Vector3(0f, 0f, 5f), lWalker.collision.transform.position);
+            Assert.Equal(lStart + 5f, lWalker.collision.transform.position.z, 2);
 
             for (int i = 0; i < 12; i++)
             {
                 PlayerLoop.Step(0.1f);
             }
             Assert.True(lAnimation.IsPlaying("Elcroco_RunCycle"));
-            Assert.Equal(17f, lWalker.model.position.z, 2);
+            Assert.Equal(lStart + 17f, lWalker.model.position.z, 2);
 
             for (int i = 0; i < 40; i++)
             {
@@ -49,7 +51,7 @@ namespace Game.Tests
             Assert.False(lAnimation.IsPlaying("Elcroco_RunCycle"));
             Assert.True(lAnimation.IsPlaying("Elcroco_RollCycle"));
             Assert.Same(lWalker, lReached);
-            Assert.Equal(45f, lWalker.model.position.z, 2);
+            Assert.Equal(lStart + 45f, lWalker.model.position.z, 2);
         }
 
         [Fact]
