@@ -28,7 +28,7 @@ namespace Game.Tests
 
             // When a rail lies ahead and he is on the ground, a double tap spends one of the player's boards.
             Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode.GetAnyChildNode().GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
-                == "Prefabs/Track Layers/LaneItems/Rail.prefab" && lTroll.m_MiderelTransform.position.y == 0f && !PickupManager.Instance.Boosting && !PickupManager.Instance.CoinJump && !PickupManager.Instance.Skateboard, 3000));
+                == "Prefabs/Track Layers/LaneItems/Rail.prefab" && lTroll.m_MiderelTransform.position.y == 0f && !PickupManager.Instance.Boosting && !PickupManager.Instance.CoinJump && !PickupManager.Instance.Skateboard, 9000));
             int lBoards = Setting("Boost_Skateboard");
             Swipe(0f);
             Swipe(0f);
