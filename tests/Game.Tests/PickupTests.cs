@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -54,12 +55,24 @@ namespace Game.Tests
             // magnet and the rocket have ended.
             ePickups[] lKinds = { ePickups.BoostStart, ePickups.CointRing, ePickups.Gem, ePickups.Token, ePickups.LetterPickup, ePickups.Magnet,
                 ePickups.CoinMultiplier, ePickups.ScoreMultiplier, ePickups.Rocket, ePickups.DoubleJump, ePickups.CoinJump, ePickups.CoinBag };
-            Assert.True(StepUntil(() =>
+            Func<bool> lAllTaken = () => lTaken.IsSupersetOf(lKinds) && Setting("Boost_Skateboard") > lBoards && UI.Instance.MagnetCoins > 0 && lDoubled.Count > 0
+                && lRan.ContainsKey(ePickups.Magnet) && lRan.ContainsKey(ePickups.Rocket);
+            // Once the rocket has run, the troll keeps to the right lane, which is empty there, through the section that lays it, so
+            // that no other rocket flies him over the sections that lay the rest.
+            bool lDodging = false;
+            for (int i = 0; i < 6000 && !lAllTaken(); i++)
             {
                 lHighest = Mathf.Max(lHighest, lPickups.Boosting ? lTroll.m_MiderelTransform.position.y : 0f);
-                return lTaken.IsSupersetOf(lKinds) && Setting("Boost_Skateboard") > lBoards && UI.Instance.MagnetCoins > 0 && lDoubled.Count > 0
-                    && lRan.ContainsKey(ePickups.Magnet) && lRan.ContainsKey(ePickups.Rocket);
-            }, 6000));
+                bool lDodge = lRan.ContainsKey(ePickups.Rocket) && GameController.Instance.endlessController.currentNode.GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
+                    == "Prefabs/Track Layers/LaneItems/Jumps.prefab";
+                if (lDodge != lDodging)
+                {
+                    lDodging = lDodge;
+                    Swipe(lDodge ? 1f : -1f);
+                }
+                Step(1);
+            }
+            Assert.True(lAllTaken());
 
             Assert.All(lDoubled, pAdded => Assert.Equal(2, pAdded));
             Assert.True(Setting("Currency_Gems") > lGems && UI.Instance.m_Tokens > 0 && Setting("LetterPickupProgress") > 0);

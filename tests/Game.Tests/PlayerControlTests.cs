@@ -26,9 +26,12 @@ namespace Game.Tests
             Swipe(0f, -1f);
             Assert.True(Field<bool>(lTroll, "m_DuckingState"));
 
-            // When a rail lies ahead and he is on the ground, a double tap spends one of the player's boards.
+            // In the right lane, which lays no pickup that lifts him, he waits for a rail ahead; back in the middle lane, on the
+            // ground, a double tap spends one of the player's boards.
+            Swipe(1f);
             Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode.GetAnyChildNode().GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
                 == "Prefabs/Track Layers/LaneItems/Rail.prefab" && lTroll.m_MiderelTransform.position.y == 0f && !PickupManager.Instance.Boosting && !PickupManager.Instance.CoinJump && !PickupManager.Instance.Skateboard, 9000));
+            Swipe(-1f);
             int lBoards = Setting("Boost_Skateboard");
             Swipe(0f);
             Swipe(0f);
