@@ -16,8 +16,10 @@ public static partial class Program
             Child(lCamera.gameObject, "Camera_" + lName, typeof(CameraBehaviourFollow));
         }
         lCamera.mainCamera.tag = "MainCamera";
-        // The screenshots of the main camera, blurred or not.
-        lCamera.mainCamera.gameObject.AddComponent<ScreenCapture>().m_BlurEffect = lCamera.mainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.BlurOptimized>();
+        // The screenshots of the main camera, blurred or not; the blur is off until a screenshot turns it on.
+        ScreenCapture lCapture = lCamera.mainCamera.gameObject.AddComponent<ScreenCapture>();
+        lCapture.m_BlurEffect = lCamera.mainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.BlurOptimized>();
+        lCapture.m_BlurEffect.enabled = false;
         pUIRoot.GetComponentInChildren<UI>(true).m_MainCameraGO = lCamera.mainCamera.gameObject;
         // The filters that an outfit names, each by its component's name; the debug test of every filter.
         Root<DebugCameraFXManager>("DebugCameraFXManager");

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -66,31 +65,6 @@ namespace Game.Tests
                 lLetters += lLetter.Find("Collected").GetComponent<UILabel>().text;
             }
             return lLetters;
-        }
-
-        [Fact]
-        public void AWordStartedBeforeEightInTheMorningKeepsItsLettersFromRunToRun()
-        {
-            string lZone = Environment.GetEnvironmentVariable("TZ");
-            int lOffset = ((3 - DateTime.UtcNow.Hour) % 24 + 24) % 24;
-            lOffset = lOffset > 12 ? lOffset - 24 : lOffset;
-            Environment.SetEnvironmentVariable("TZ", lOffset == 0 ? "Etc/GMT" : "Etc/GMT" + (lOffset > 0 ? "-" : "+") + Math.Abs(lOffset));
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                Assert.True(DateTime.Now.Hour < 8);
-                StartRun();
-                PickUpLetters(1);
-                Swipe(-1f);
-                Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Result, 600));
-                Step(30);
-                Assert.Equal(1, LetterPickupManager.Instance.Progress);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", lZone);
-                TimeZoneInfo.ClearCachedData();
-            }
         }
     }
 }

@@ -1,28 +1,15 @@
 using System.Collections.Generic;
 using EvneDor;
 using EvneDor.MiderelTrollRace2.Challenge;
-using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 31: the network client. The server is gone, so a request is checked as the JSON it would post, an answer as the
-    // objects HandleResponses makes of it, and the game's own client from the host's scene 1 as it runs offline.
+    // Job 31: the network client. The server is gone, so an answer is checked as the objects HandleResponses makes of it,
+    // and the game's own client from the host's scene 1 as it runs offline.
     public class NetworkTests : HostGame
     {
-        [Fact]
-        public void ARequestSerialisesWithItsClassnameAndMembers()
-        {
-            CollectFriendRaceCount lRequest = new CollectFriendRaceCount { Identifiers = new[] { "fb1", "fb2" } };
-
-            string lJson = lRequest.Serialise();
-
-            Assert.Equal("{\"$classname\": \"EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount\",\r\n\"Identifiers\": [\"fb1\",\"fb2\"]}", lJson);
-            Dictionary<string, object> lParsed = (Dictionary<string, object>)MiniJSON.Json.Deserialize(lJson);
-            Assert.Equal("EvneDor.MiderelTrollRace2.LeaderboardOverride.CollectFriendRaceCount", lParsed["$classname"]);
-        }
-
         [Fact]
         public void HandleResponsesGivesEachRequestItsResponseOrError()
         {

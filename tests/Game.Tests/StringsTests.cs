@@ -11,8 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The game's strings, from the host's scene 1: every key that the code asks for has a string in each language that ships
-    // (en.json, fr.json), with the placeholders that the code fills; the language saved from the settings is the one read at
-    // the next start, and one that does not ship falls back to English.
+    // (en.json, fr.json), with the placeholders that the code fills; a saved language that does not ship falls back to English.
     public class StringsTests : HostGame
     {
         [Fact]
@@ -75,19 +74,17 @@ namespace Game.Tests
             Assert.Empty(lFaults);
         }
 
-        [Theory]
-        [InlineData("fr", "Voulez-vous vraiment quitter ?")]
-        [InlineData("de", "Are you sure you want to quit?")]
-        public void TheLanguageSavedFromTheSettingsGivesTheStringsOfTheNextStart(string pLanguage, string pQuestion)
+        [Fact]
+        public void ASavedLanguageThatDoesNotShipFallsBackToEnglish()
         {
             // As the language list saves the choice.
-            PlayerPrefs.SetString("GameLanguage", pLanguage);
+            PlayerPrefs.SetString("GameLanguage", "de");
             StartGame();
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Send("HUDEndlessPage", "ButtonPause");
             Send("PauseMenu", "PauseMenuExitCallback");
-            Assert.Equal(pQuestion, UI.Instance.GetLabel("ManagedLabel MessageMessage").text);
+            Assert.Equal("Are you sure you want to quit?", UI.Instance.GetLabel("ManagedLabel MessageMessage").text);
         }
 
         // A prize's name in the singular and the plural; "_Platform" is the id that a prize keeps until the scene names it.

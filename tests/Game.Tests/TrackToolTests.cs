@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,29 +7,35 @@ namespace Game.Tests
     // Job 34: the track building tools: the layer development helper, and the range tester over the host's scene 1's track.
     public class TrackToolTests : HostGame
     {
+        // The theme's lane-item layers, laid under the helper in the order of their layer matrix, as a developer lays them to
+        // look through them one at a time.
         [Fact]
-        public void TheLayerHelperCyclesThroughItsLayersAndFindsTheNextByNameOrDifficulty()
+        public void TheLayerHelperCyclesThroughTheShippedLayersAndFindsTheNextByNameOrCategory()
         {
             LayerDevelopmentHelper lHelper = new GameObject("Layers").AddComponent<LayerDevelopmentHelper>();
-            GameObject[] lLayers = { Layer(lHelper, "Coins Easy", 0.2f), Layer(lHelper, "Jumps", 0.5f), Layer(lHelper, "Coins Hard", 0.8f) };
+            foreach (TrackLayerMatrixData.LayerEntry lEntry in Resources.Load<GameObject>("Core/Prefabs/LaneItems.layermatrix").GetComponent<TrackLayerMatrixData>().layers)
+            {
+                Object.Instantiate(Resources.Load<GameObject>("Core/" + lEntry.trackLayerPath.Replace(".prefab", "")), lHelper.transform);
+            }
+            Assert.Equal(7, lHelper.transform.childCount);
 
             lHelper.CycleNext();
-            Assert.Equal("Jumps", lHelper.currentName);
-            Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(lLayers, pLayer => pLayer.activeSelf));
+            Assert.StartsWith("Magnet", lHelper.currentName);
+            Assert.Equal(new[] { 1 }, Active(lHelper));
+            lHelper.CyclePrevious();
+            lHelper.CyclePrevious();
+            Assert.StartsWith("Tutorial", lHelper.currentName);
 
             lHelper.searchName = "Coins";
             lHelper.CycleNameNext();
-            Assert.Equal("Coins Hard", lHelper.currentName);
-            Assert.Equal(0.8f, lHelper.currentDifficulty);
-            Assert.Equal(2, lHelper.searchCount);
-            Assert.Same(lLayers[2].GetComponent<TrackLayer>(), lHelper.GetCurrent());
+            Assert.StartsWith("CoinsThenBarrier", lHelper.currentName);
+            Assert.Equal(1, lHelper.searchCount);
+            Assert.Same(lHelper.transform.GetChild(0).GetComponent<TrackLayer>(), lHelper.GetCurrent());
 
-            lHelper.CycleNext();
-            Assert.Equal("Coins Easy", lHelper.currentName);
-            lHelper.searchDifficulty = 0.5f;
-            lHelper.CylcleDifficultyPrevious();
-            Assert.Equal("Jumps", lHelper.currentName);
-            Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(lLayers, pLayer => pLayer.activeSelf));
+            lHelper.searchCategoryInclude = LayerCategory.TrackSpacer;
+            lHelper.CycleCategoryPrevious();
+            Assert.StartsWith("Gap", lHelper.currentName);
+            Assert.Equal(new[] { 5 }, Active(lHelper));
         }
 
         // The range tester over the track that a run of the game scene laid, once the run is over: the pieces are joined by their
@@ -66,12 +73,10 @@ namespace Game.Tests
             Assert.False(lSecond.trackInstance.inputConnections[0].HasConnection());
         }
 
-        private static GameObject Layer(LayerDevelopmentHelper pHelper, string pName, float pDifficulty)
+        // The children of the helper that are shown.
+        private static int[] Active(LayerDevelopmentHelper pHelper)
         {
-            GameObject lLayer = new GameObject(pName);
-            lLayer.transform.SetParent(pHelper.transform);
-            lLayer.AddComponent<TrackLayer>().difficultyRating = pDifficulty;
-            return lLayer;
+            return Enumerable.Range(0, pHelper.transform.childCount).Where(i => pHelper.transform.GetChild(i).gameObject.activeSelf).ToArray();
         }
     }
 }

@@ -1,6 +1,4 @@
 using UnityEngine;
-//using EvneDor.MiderelTrollRace2.Messages.MessageTypes;
-//using EvneDor.MiderelTrollRace2.Enums;
 
 /// <summary>
 ///  A singleton to show when people should rate the app. Reffers mostly to RateThisApp

@@ -1,8 +1,5 @@
 using UnityEngine;
-//using EvneDor.Anno;
 using EvneDor.MiderelTrollRace2.StoreItems;
-//using EvneDor.MiderelTrollRace2.Enums;
-//using EvneDor.MiderelTrollRace2.GameModes.EndlessRun.Messages.MessageTypes;
 using EvneDor.Store.Core;
 
 public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>

@@ -107,8 +107,6 @@ public enum LocalisationEnum
 		Celebrity_Scoop_Objective,
 		Celebrity_Scoop_Subheader,
 		CelebrityScoopInstructionShort,
-		CelebScoop_OfferItem,
-		CelebScoop_OfferOutfit,
 		Challenge,
 		Challenge_Beat,
 		Challenge_ByBeatingCoins,
@@ -1197,5 +1195,7 @@ public enum LocalisationEnum
 		YouHave_X,
 		YoureAllOut,
 		YourScore,
+		CelebScoop_OfferItem,
+		CelebScoop_OfferOutfit,
 		_MAX
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using EvneDor;
-//using EvneDor.Attributes.State;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using Object = UnityEngine.Object;

@@ -9,7 +9,6 @@ using EvneDor.Leaderboards.Standard;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.MiderelTrollRace2.Gifting;
 
-//using Logging = EvneDor.Logging;
 using BrivaRo.Metrics;
 
 public class GiftBoxGive : UISingletonScreen<GiftBoxGive>

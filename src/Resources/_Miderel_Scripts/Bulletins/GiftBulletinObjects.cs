@@ -1,7 +1,6 @@
 using EvneDor.Bulletin.Core;
 using EvneDor.Leaderboards.Standard;
 using EvneDor.Store.Core;
-//using EvneDor.Tourney.Common;
 using EvneDor.UserAccount.Common;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ using EvneDor;
 using EvneDor.Store;
 using EvneDor.Store.Core;
 using EvneDor.MiderelTrollRace2.StoreItems;
-//using EvneDor.MiderelTrollRace2.Gameplay;
 
 public class ShopPage : ShopBaseSingleton<ShopPage>
 {
