@@ -82,16 +82,26 @@ public static partial class Program
         }
 
         // The weekly hunt: three weeks from a Monday, each with its prize for the week's tokens; its grand prize, the celebrity
-        // scoop, a pack of the store; the page's tile for each week and the labels of the pack's price.
+        // scoop, a pack of the store, with the page's lines for it won and not yet; the page's tile for each week and the labels
+        // of the pack's price.
         WeeklyHuntManager lHunt = GameObject.Find("WeeklyHuntManager").GetComponent<WeeklyHuntManager>();
         lHunt.m_huntData = new[] { Prize("MysteryBox_Coin", "Icon_Graphic_Coin", 10, 500), Prize("MysteryBox_Board", "Icon_Graphic_Skateboard", 15, 3), Prize("Gem", "Icon_Graphic_Gem", 20, 5) };
         Set(lHunt, "HuntStartDateWorld", new DateTimeProperty(HuntStart()));
-        Set(lHunt, "m_ScoopPrize", new ScoopPrizeData { ItemName = "CelebrityScoop", ProductCategory = "BoostIAP", IsOutfit = true });
+        ScoopPrizeData lScoop = new ScoopPrizeData { ItemName = "CelebrityScoop", ProductCategory = "BoostIAP", IsOutfit = true };
+        Set(lScoop, "m_AvailableLocalization", LocalisationEnum.Celebrity_Scoop_Objective);
+        Set(lScoop, "m_UnlockedLocalization", LocalisationEnum.You_Have_Won);
+        Set(lHunt, "m_ScoopPrize", lScoop);
         WeeklyHuntPage lHuntPage = lGoalsPanel.GetComponentInChildren<WeeklyHuntPage>(true);
         Component lTile = Child(lPrefabs, "Weekly_Hunt_Tile", typeof(WeeklyHuntTile));
         Widgets(lTile, true);
         Set(lHuntPage, "m_TileTemplate", lTile.gameObject);
         lHuntPage.m_price = new[] { "Price", "PriceOutfit" }.Select(lPrice => (PriceRewardLabel)Child(lHuntPage.gameObject, lPrice, typeof(PriceRewardLabel))).ToArray();
+        // The hunt's end screen: its prize popup holds the week's prize and the grand prize layouts.
+        CelebrityScoopEndFlow lHuntEnd = pUIRoot.GetComponentInChildren<CelebrityScoopEndFlow>(true);
+        foreach (string lLayout in new[] { "m_StandardLayout", "m_GrandPrizeLayout" })
+        {
+            ((GameObject)Get(lHuntEnd, lLayout)).transform.parent = ((GameObject)Get(lHuntEnd, "m_WeeklyPopup")).transform;
+        }
 
         // The daily event page's layouts: one picture, or a row of them.
         DailyEventPage lEvent = lGoalsPanel.GetComponentInChildren<DailyEventPage>(true);

@@ -137,6 +137,8 @@ public static partial class Program
         GameController lGame = Root<GameController>("GameController");
         lGame.gameObject.AddComponent<MoonBug>();
         Set(lGame, "themeData", new[] { Theme() });
+        // The theme's city, as the hunt's title names it.
+        Set(lGame, "m_CityEnum", LocalisationEnum.City_LasVegas);
         EndlessTrackController lTrack = Root<EndlessTrackController>("EndlessTrackReference");
         lTrack.timeSpeedCurve = lTrack.gameObject.AddComponent<SpeedTimeCurve>();
         lTrack.builderData = lTrack.gameObject.AddComponent<TrackBuilderData>();
@@ -191,13 +193,14 @@ public static partial class Program
                 lMusic.m_Ambient = Enumerable.Range(0, 5).Select(i => new AudioPoolClip { m_Clip = new AudioClip(), m_Loop = true }).ToArray();
             }
         }
-        // The characters: the troll's rig and animations (prefabs of the Resources), the bones the manager finds by name.
+        // The characters (the troll, and Ronaldo, whom the hunt's scoop shows): the troll's rig and animations (prefabs of the
+        // Resources), which Ronaldo's blank art shares, the bones the manager finds by name.
         CharacterManager lCharacters = Root<CharacterManager>("CharacterManager");
-        lCharacters.m_CharacterList = new[] { new CharacterManager.CharacterData { m_Name = "Miderel", m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
+        lCharacters.m_CharacterList = new[] { "Miderel", "Ronaldo" }.Select(lName => new CharacterManager.CharacterData { m_Name = lName, m_CharacterBase = Resources.Load<GameObject>("Characters/Miderel"),
             m_AnimationManager = Resources.Load<GameObject>("Characters/MiderelAnimations"), m_DefaultOutfit = Enumerable.Repeat("Default", 10).ToArray(), m_DefaultWingsuit = Enumerable.Repeat("Default", 6).ToArray(),
             m_DefaultGear = "Default", m_DefaultSkateboard = "Default", m_UVRefrence = new GameObject("UVReference"),
             m_EyeTexture = new[] { new Texture2D(), new Texture2D() }, m_MouthTexture = new[] { new Texture2D() }, m_HatRender = new GameObject("HatRender"),
-            m_CharacterWindowPosition = new GameObject("CharacterWindowPosition").transform } };
+            m_CharacterWindowPosition = new GameObject("CharacterWindowPosition").transform }).ToArray();
         lCharacters.m_SegmentMaterial = Enumerable.Range(0, 10).Select(i => new Material()).ToArray();
         lCharacters.m_AvatarTextures = new Texture2D[7];
         lCharacters.m_WingsuitTextures = new Texture2D[7];

@@ -20,13 +20,17 @@ public static partial class Program
             Child((GameObject)Get(lMenu, lTile), "Timer", typeof(UILabel));
         }
 
-        // The shop: its wheel of tabs, the grid of tiles with its headings, and the tile that each item gets.
+        // The shop: its wheel of tabs; it and the mini shop each have a grid of tiles with its headings, and the tile that
+        // each item gets.
         ShopPage lShop = pUIRoot.GetComponentInChildren<ShopPage>(true);
         Children(lShop.m_RadialGrid.gameObject, "BoostsButton", "ShopButton");
-        lShop.m_storeGrid.gameObject.AddComponent<FFGrid>();
-        Child(lShop.m_storeHeadingPrefab, "Title", typeof(UILabel));
-        lShop.m_StoreItemTemplate.SetActive(false);
-        StoreTile(lShop.m_StoreItemTemplate.AddComponent<StoreItemTile>());
+        foreach (ShopBase lShopBase in new ShopBase[] { lShop, pUIRoot.GetComponentInChildren<MiniShopPopup>(true) })
+        {
+            lShopBase.m_storeGrid.gameObject.AddComponent<FFGrid>();
+            Child(lShopBase.m_storeHeadingPrefab, "Title", typeof(UILabel));
+            lShopBase.m_StoreItemTemplate.SetActive(false);
+            StoreTile(lShopBase.m_StoreItemTemplate.AddComponent<StoreItemTile>());
+        }
         StoreTile(pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_ItemTile);
 
         // The character screen: a wheel each of boards, outfits and hats (in the order of its panels) on a side panel that
@@ -99,6 +103,18 @@ public static partial class Program
         lPrizes.mysteryBoxLite.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 1f, ("Coin", "LootBag", 20, 50), ("Board", "skateboard", 1, 2)) };
         lPrizes.superMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 3f, ("Coin", "LootBag", 200, 500)), PrizeRarity("Rare", 1f, ("Gem", "Gems", 5, 10)) };
         lPrizes.giftMysteryBox.m_rarities = new List<MysteryBoxPrizeDistribution.Rarities> { PrizeRarity("Common", 1f, ("Coin", "LootBag", 50, 100)) };
+        // The prizes popup: a grid for each rarity in its scroll view, the row of prizes that a grid holds, and a prize with its
+        // icon and label.
+        MysteryBoxPrizePopup lPrizePopup = pUIRoot.GetComponentInChildren<MysteryBoxPrizePopup>(true);
+        for (int i = 0; i < lPrizePopup.grids.Length; i++)
+        {
+            lPrizePopup.grids[i] = (UIGrid)Child(((Component)Get(lPrizePopup, "m_scrollView")).gameObject, "Grid" + i, typeof(UIGrid));
+            lPrizePopup.grids[i].gameObject.AddComponent<UIWidget>();
+        }
+        lPrizePopup.prizeGridItem.AddComponent<UIGrid>().maxPerLine = 3;
+        lPrizePopup.categoryItemPrefab.AddComponent<UIWidget>();
+        Child(lPrizePopup.categoryItemPrefab, "Sprite", typeof(UISprite));
+        Child(lPrizePopup.categoryItemPrefab, "Label", typeof(UILabel));
 
         // The popups that show the troll beside what they offer: the starter pack for each character, the item that the
         // player can now afford, and the troll met in his cool outfit.
@@ -108,11 +124,12 @@ public static partial class Program
             bodyText = "Character_Meet_Message", displayData = new CharacterManager.WindowDisplayData(), outfit = "Cool" });
     }
 
-    // A rarity of mystery box prizes: each prize's kind (MysteryBox_<kind>), its model and how many it gives.
+    // A rarity of mystery box prizes: each prize's kind (MysteryBox_<kind>), its icon, its model and how many it gives.
     private static MysteryBoxPrizeDistribution.Rarities PrizeRarity(string pName, float pProbability, params (string, string, int, int)[] pPrizes)
     {
         return new MysteryBoxPrizeDistribution.Rarities { m_Id = pName, probability = pProbability, prizes = new List<(string, string, int, int)>(pPrizes).ConvertAll(lPrize =>
-            new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = "MysteryBox_" + lPrize.Item1, m_rewardModel = Resources.Load<GameObject>("MysteryBox/" + lPrize.Item2), probability = 1f,
+            new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = "MysteryBox_" + lPrize.Item1,
+                m_atlasSprite = "Icon_Graphic_" + (lPrize.Item1 == "Board" ? "Skateboard" : lPrize.Item1), m_rewardModel = Resources.Load<GameObject>("MysteryBox/" + lPrize.Item2), probability = 1f,
                 quantityMin = lPrize.Item3, quantityMax = lPrize.Item4 }) };
     }
 

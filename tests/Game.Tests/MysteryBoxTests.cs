@@ -1,9 +1,10 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
 {
     // Job 16 from the host's scene 1: a mystery box, from the main menu's video button, bought in the shop or picked up in a
-    // run, opens on the box screen, shows the prize drawn from the scene's prizes and pays it.
+    // run, opens on the box screen (whose prizes button lists the scene's prizes), shows the prize drawn from them and pays it.
     public class MysteryBoxTests : HostGame
     {
         // Collects the box on the box screen: its prize's model shows, and the prize has been paid to the setting that it fills.
@@ -29,6 +30,11 @@ namespace Game.Tests
         {
             StartGame();
             Send("MainMenuScreen", "ShowVideoAd");
+            // Its prizes button lists the scene's prizes of each rarity, then the box is back.
+            Send("MysteryBoxRewardsPage", "OpenPrizePanel");
+            Assert.Equal(new[] { "100 Coins", "3 Boards", "3 Gems" },
+                UISingletonScreen<MysteryBoxPrizePopup>.Instance.grids.SelectMany(lGrid => lGrid.GetComponentsInChildren<UILabel>()).Select(lLabel => lLabel.text));
+            Send("MysteryBoxPrizePopup", "HideMenu");
             CollectAndCheckThePrizeIsPaid();
             Assert.True(Shown("MainMenu"));
 

@@ -3,8 +3,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 13, 14 and 17 from the host's scene 1 and the shipped catalogue: the shop buys upgrades and boosts with coins, the
-    // in-app purchases end unpaid behind the billing stand-in, and the character screen buys and equips a board.
+    // Jobs 13, 14 and 17 from the host's scene 1 and the shipped catalogue: the shop buys upgrades and boosts with coins and the
+    // mini shop offers the currency packs, the in-app purchases end unpaid behind the billing stand-in, and the character screen
+    // buys and equips a board.
     public class ShopTests : HostGame
     {
         private static void OpenShop()
@@ -31,6 +32,12 @@ namespace Game.Tests
             Assert.Equal(new[] { 2, 1 }, new[] { Setting("Currency_Coins"), Setting("Upgrade_Magnet") });
             Assert.True(Shown("NeedMorePopup"));
             Assert.Equal("Coins_1", UISingletonScreen<NeedMorePopup>.Instance.m_ItemTile.StoreItem.Name);
+
+            // The mini shop offers the catalogue's currency packs.
+            Send("NeedMorePopup", "HideMenu");
+            Send("MiniShopPopup", "ShowMenu");
+            Step(2);
+            Assert.Equal(new[] { "Coins_1", "Gems_2" }, MiniShopPopup.Instance.m_storeGrid.GetComponentsInChildren<StoreItemTile>().Select(lTile => lTile.StoreItem.Name));
         }
 
         // Unibill starts with the catalogue's products; a gem pack's purchase fails through the game's own failure path, and

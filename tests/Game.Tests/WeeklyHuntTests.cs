@@ -4,8 +4,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
-    // are saved; at the target the end of the run pays the week's prize, and the week's tile of the hunt page in the goals menu
-    // shows it done.
+    // are saved; at the target the end of the run pays the week's prize once, and the week's tile of the hunt page in the goals
+    // menu shows it done; the page's prizes button shows the scoop's outfit.
     public class WeeklyHuntTests : HostGame
     {
         [Fact]
@@ -39,6 +39,9 @@ namespace Game.Tests
             int lBefore = Setting(lPrize);
             Send("CelebrityScoopEndFlow", "Collect");
             Assert.Equal(lBefore + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), Setting(lPrize));
+            // Its popup closed, a second collect pays nothing.
+            Send("CelebrityScoopEndFlow", "Collect");
+            Assert.Equal(lBefore + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), Setting(lPrize));
             Assert.False(WeeklyHuntManager.Instance.WaitingToAwardPrize);
             Send("CelebrityScoopEndFlow", "Next");
             Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
@@ -49,9 +52,20 @@ namespace Game.Tests
             Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
             Step(2);
             Assert.True(Shown("WeeklyHunt"));
+            WeeklyHuntPage lPage = UI.Instance.GetPanel("WeeklyHunt").GetComponent<WeeklyHuntPage>();
+            Assert.Equal(new[] { "Las Vegas Weekly Hunt", "Collect tokens to win the prize!", "You have won!" },
+                new[] { lPage.m_TitleLabel.text, Field<UILabel>(lPage, "m_AvailableLabel").text, Field<UILabel>(lPage, "m_CompleteLabel").text });
             Transform lTile = UI.Instance.GetPanel("WeeklyHunt").transform.Find("TileGrid/Week_" + lWeek);
             Assert.Equal("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), lTile.Find("PrizeLabel").GetComponent<UILabel>().text);
             Assert.Equal(LocalisationManager.Instance.GetLocalisation("Complete"), lTile.Find("SecondaryProgressLabel").GetComponent<UILabel>().text);
+
+            // Its prizes button shows Ronaldo in the scoop's outfit; closed, the troll is back.
+            Send("WeeklyHunt", "OpenPrizes");
+            Assert.True(Shown("ScoopUpsellInner"));
+            Assert.Equal(((int)eAvatar.Ronaldo, "RonCharacter_Scoop_Torso"), (CharacterManager.Instance.CharacterIndex, CharacterManager.Instance.CurrentOutfit["Torso"]));
+            Send("CelebrityScoopUpsellPopup", "HideMenu");
+            Assert.Equal((int)eAvatar.Miderel, CharacterManager.Instance.CharacterIndex);
+            Assert.NotNull(MiderelController.Instance.m_MiderelAnimationManager);
         }
     }
 }
