@@ -6,7 +6,8 @@ namespace Game.Tests
 {
     // Job 10, the daily word, from the host's scene 1, for a player who has won the bonus character: the day's word's
     // letters picked up in a run show on the end screen, which pays the day's reward once the word is complete, and once
-    // only; the goals menu's page shows the word done. A word's day runs from 8 in the morning.
+    // only; the goals menu's page shows the word done, and the next day's word the streak's next day, unless a day was
+    // skipped. A word's day runs from 8 in the morning.
     public class DailyWordTests : HostGame
     {
         private static void StartRun()
@@ -29,6 +30,11 @@ namespace Game.Tests
 
         [Fact]
         public void TheWordsLettersPickedUpInARunPayTheDaysRewardOnceTheWordIsComplete()
+        {
+            AtNoon(WordDoneAndTheStreak);
+        }
+
+        private static void WordDoneAndTheStreak()
         {
             StartRun();
             string lWord = DailyWordGenerator.GetDailyWord().ToUpper();
@@ -55,6 +61,42 @@ namespace Game.Tests
             DailyChallengePage lPage = UI.Instance.GetPanel("DailyChallenge").GetComponent<DailyChallengePage>();
             Assert.True(Field<GameObject>(lPage, "m_wordComplete").activeSelf);
             Assert.Equal("250", lPage.transform.Find("Day1 Block/QuantityLabel").GetComponent<UILabel>().text);
+
+            // The save of a word done a day earlier: the next day's word is Day 2 of the streak; two days earlier, a day
+            // was skipped and the streak starts again at Day 1.
+            User.Instance.GetSetting("DailyChallengeCompleteTime", out long lDeadline);
+            int lWordDay = Setting("LetterPickupDay");
+            foreach ((int lDaysEarlier, string lToday) in new[] { (1, "Day2 Block"), (2, "Day1 Block") })
+            {
+                User.Instance.SetSetting("DailyChallengeComplete", true);
+                User.Instance.SetSetting("DailyChallengeCompleteTime", lDeadline - lDaysEarlier * 86400000L);
+                User.Instance.SetSetting("LetterPickupDay", lWordDay - lDaysEarlier);
+                NextStart();
+                Send("GoalsMenu", "ShowMenuWithTarget", "DailyChallenge");
+                Step(2);
+                lPage = UI.Instance.GetPanel("DailyChallenge").GetComponent<DailyChallengePage>();
+                Assert.Equal(LocalisationManager.Instance.GetLocalisation("Today"), lPage.transform.Find(lToday + "/DayLabel").GetComponent<UILabel>().text);
+            }
+        }
+
+        // The clock at noon, whatever the hour, by the time zone: a word's day runs from 8 in the morning, and a streak goes
+        // on until the end of the day after its last word's.
+        private static void AtNoon(Action pPlay)
+        {
+            string lZone = Environment.GetEnvironmentVariable("TZ");
+            int lOffset = ((12 - DateTime.UtcNow.Hour) % 24 + 24) % 24;
+            lOffset = lOffset > 12 ? lOffset - 24 : lOffset;
+            Environment.SetEnvironmentVariable("TZ", lOffset == 0 ? "Etc/GMT" : "Etc/GMT" + (lOffset > 0 ? "-" : "+") + Math.Abs(lOffset));
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                pPlay();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", lZone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         private static string Letters(Transform pTable)
