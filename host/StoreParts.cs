@@ -88,6 +88,11 @@ public static partial class Program
         // screen is not shown and paid again when the box closes).
         pUIRoot.GetComponentInChildren<Message>(true).m_Popup = true;
         pUIRoot.GetComponentInChildren<SaveMeGemsPopup>(true).m_Popup = true;
+        // The main menu's messages show over it too, and close back to it as it was.
+        foreach (string lMessage in new[] { "StarterPackPromoPopup", "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "SkateboardDay1Offer", "MeetCharacterPopup", "NewContent", "GiftRequestPopup" })
+        {
+            pUIRoot.transform.Find(lMessage).GetComponent<UIScreen>().m_Popup = true;
+        }
 
         // The mystery boxes: the boxes that the box screen shows by name, the effect of opening one, and the prizes of
         // each kind of box by rarity, each with its model.

@@ -33,6 +33,7 @@ namespace Game.Tests
 
             Send("MainMenuScreen", "OpenFlashSale");
             Assert.True(Shown("FlashSale"));
+            Assert.True(Shown("MainMenu"));
             Send("BuyButton", "OnClick");
             Assert.Equal(new[] { 800, lGems + 10 }, new[] { Setting("Currency_Coins"), Setting("Currency_Gems") });
         }
@@ -47,6 +48,7 @@ namespace Game.Tests
             Assert.False(Shown("PushSale"));
 
             Send("PushSalePopup", "ShowMenu");
+            Assert.True(Shown("MainMenu"));
             Send("PushSalePopup", "TryHideMenu");
             Send("Message", "OnTickPressed");
             Assert.False(Shown("PushSale"));
@@ -60,6 +62,7 @@ namespace Game.Tests
             StartGame();
             int lBoards = Setting("Boost_Skateboard");
             Send("SkateboardDay1Offer", "ShowMenu");
+            Assert.True(Shown("MainMenu"));
             Send("SkateboardDay1Offer", "WatchVideo");
             User.Instance.GetSetting("Day1IncentiveValid", out bool lValid);
             Assert.True(lValid);
@@ -84,6 +87,7 @@ namespace Game.Tests
             Send("PauseMenu", "PauseMenuExitCallback");
             Send("Message", "OnTickPressed");
             Assert.True(StepUntil(() => Shown("StarterPackPromo"), 300));
+            Assert.True(TheMainMenuStaysWithTheTroll());
             Assert.Equal("StarterPackPromo", MessageManager.Instance.GetActiveMessage().messageTypeName);
             Assert.Equal(1, Setting("NumberOfRuns"));
 
@@ -91,6 +95,26 @@ namespace Game.Tests
             Send("StarterPackPromoPopup", "PurchaseProduct");
             Assert.Equal(lGems, Setting("Currency_Gems"));
             Assert.False(User.Instance.CheckPurchase(701));
+        }
+
+        // The main menu's other messages (an item the player can afford, a character to meet, new content) show over it too.
+        [Fact]
+        public void TheMainMenusOtherMessagesShowOverIt()
+        {
+            StartGame();
+            foreach ((string lScreen, string lPanel) in new[] { ("CanAffordPopup", "CanAffordPopup"), ("MeetCharacterPopup", "MeetCharacter"), ("NewContent", "NewContent") })
+            {
+                Send(lScreen, "ShowMenu");
+                Assert.True(Shown(lPanel));
+                Assert.True(TheMainMenuStaysWithTheTroll());
+                Send(lScreen, "HideMenu");
+            }
+        }
+
+        // A message shows over the main menu, which stays shown, the troll's layer with it.
+        private static bool TheMainMenuStaysWithTheTroll()
+        {
+            return Shown("MainMenu") && (CameraController.Instance.mainCamera.cullingMask & 1 << 13) != 0;
         }
     }
 }
