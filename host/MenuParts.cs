@@ -41,6 +41,8 @@ public static partial class Program
         {
             Children(lBoxes.gameObject, "GiftBox");
         }
+        // The friends to give the opened gift to show over the gift box, which keeps it.
+        pUIRoot.GetComponentInChildren<GiftBoxGive>(true).m_Popup = true;
 
         // Badges: the badge that a badged button shows, its count bound to a label; the main menu's badged buttons.
         BadgeManager lBadges = GameObject.Find("BadgeManager").GetComponent<BadgeManager>();

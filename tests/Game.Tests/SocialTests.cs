@@ -28,7 +28,8 @@ namespace Game.Tests
             Assert.False(lTopRuns.activeInHierarchy);
         }
 
-        // Job 20: the gift box opens; offline, the list of friends to give to waits on the server until cancelled; skip closes the box.
+        // Job 20: the gift box opens, and its gift; offline, the list of friends to give it to waits on the server until cancelled,
+        // and the gift stays to be given; skip closes the box.
         [Fact]
         public void TheGiftBoxOpensAndOfflineItsFriendListShowsLoadingUntilCancelled()
         {
@@ -36,6 +37,10 @@ namespace Game.Tests
             Send("GiftBoxPage", "ShowMenu");
             Assert.True(Shown("GiftBoxInternal"));
             Assert.True(MiderelController.Instance.m_CutsceneMysteryBox.transform.Find("GiftBox").gameObject.activeSelf);
+            Send("GiftBoxPage", "OpenPressed");
+            Step(60);
+            GameObject lGive = Field<GameObject>(UISingletonScreen<GiftBoxPage>.Instance, "m_GiftButton");
+            Assert.True(lGive.activeSelf);
 
             Send("GiftBoxPage", "GiftPressed");
             Step(300);
@@ -43,6 +48,7 @@ namespace Game.Tests
             Assert.True(UISingletonScreen<GiftBoxGive>.Instance.Loading.activeSelf);
             Send("GiftBoxGive", "CancelPressed");
             Assert.False(Shown("GiftBoxGive"));
+            Assert.True(lGive.activeSelf);
 
             Send("GiftBoxPage", "SkipPressed");
             Assert.False(Shown("GiftBoxInternal"));
