@@ -44,13 +44,16 @@ public static partial class Program
         // The friends to give the opened gift to show over the gift box, which keeps it.
         pUIRoot.GetComponentInChildren<GiftBoxGive>(true).m_Popup = true;
 
-        // Badges: the badge that a badged button shows, its count bound to a label; the main menu's badged buttons.
+        // Badges: the badge that a badged button shows, its count bound to a label; the main menu's badged buttons, the daily
+        // event's opening the event's page.
         BadgeManager lBadges = GameObject.Find("BadgeManager").GetComponent<BadgeManager>();
         lBadges.basicBadge.AddComponent<UISprite>();
         Child(lBadges.basicBadge, "Count", typeof(UILabel)).gameObject.AddComponent<PropertyBinding>();
-        GameObject lDailyEvent = (GameObject)Get(pUIRoot.GetComponentInChildren<MainMenuScreen>(true), "m_DailyEvent");
+        MainMenuScreen lMenu = pUIRoot.GetComponentInChildren<MainMenuScreen>(true);
+        GameObject lDailyEvent = (GameObject)Get(lMenu, "m_DailyEvent");
         lDailyEvent.AddComponent<UISprite>();
         lDailyEvent.AddComponent<BadgeComponent>();
+        lDailyEvent.AddComponent<UIButton>().onClick.Add(new EventDelegate(lMenu, "OpenDailyEvent"));
         foreach (string lButton in new[] { "Leaderboards", "Celebrity" })
         {
             Child(lDailyEvent.transform.parent.gameObject, lButton, typeof(UISprite)).gameObject.AddComponent<BadgeComponent>();

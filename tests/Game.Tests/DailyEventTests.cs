@@ -20,7 +20,7 @@ namespace Game.Tests
             StartGame();
             Assert.Equal(eDailyEventType.MysteryBoxBonus, DailyEventManager.Instance.currentEvent.type);
 
-            Send("MainMenuScreen", "OpenDailyEvent");
+            Send("DailyEvent", "OnClick");
             Step(2);
             Assert.True(Shown("DailyEvent"));
             DailyEventPage lPage = UI.Instance.GetPanel("DailyEvent").GetComponent<DailyEventPage>();
