@@ -15,19 +15,27 @@ public static partial class Program
         AudioController lAudio = GameObject.Find("AudioController").GetComponent<AudioController>();
         lSettings.AllSettings = new[]
         {
-            Setting(lSettings, "ButtonIcon_Sound", "Sound", "SettingsSoundCallback", new PropertyReference(lAudio, "sfxEnabled")),
-            Setting(lSettings, "ButtonIcon_Music", "Music", "SettingsMusicCallback", new PropertyReference(lAudio, "musicEnabled")),
-            Setting(lSettings, "ButtonIcon_Language", "Language", "SettingsLanguageCallback"),
-            Setting(lSettings, "ButtonIcon_GooglePlayBadge", "Login", "SettingsStatsCallback"),
-            Setting(lSettings, "ButtonIcon_Redeem", "Redeem", "ButtonOpenRedeemCode"),
-            Setting(lSettings, "ButtonIcon_Restore", "RestorePurchases", "SettingsRestoreCallback"),
-            Setting(lSettings, "ButtonIcon_Tutorial", "Tutorial", "SettingsTutorialCallback"),
+            Setting(lSettings, "ButtonIcon_Sound", "Sound", "SettingsSoundCallback", "TurnOff", "TurnOn", new PropertyReference(lAudio, "sfxEnabled")),
+            Setting(lSettings, "ButtonIcon_Music", "Music", "SettingsMusicCallback", "TurnOff", "TurnOn", new PropertyReference(lAudio, "musicEnabled")),
+            Setting(lSettings, "ButtonIcon_Language", "Language", "SettingsLanguageCallback", "Select", "Select"),
+            Setting(lSettings, "ButtonIcon_GooglePlayBadge", "Login", "SettingsStatsCallback", "Connect", "Connect"),
+            Setting(lSettings, "ButtonIcon_Redeem", "Redeem", "ButtonOpenRedeemCode", "Open", "Open"),
+            Setting(lSettings, "ButtonIcon_Restore", "RestorePurchases", "SettingsRestoreCallback", "Restore", "Restore"),
+            Setting(lSettings, "ButtonIcon_Tutorial", "Tutorial", "SettingsTutorialCallback", "Play", "Play"),
         };
         // The language list: a row with its label and button per language.
         LanguagePopup lLanguages = pUIRoot.GetComponentInChildren<LanguagePopup>(true);
         lLanguages.m_table.gameObject.AddComponent<FFGrid>();
         lLanguages.m_languageRowPrefab.AddComponent<UILabel>();
         lLanguages.m_languageRowPrefab.AddComponent<UIButton>();
+        // The labels of fixed text on the screens of the settings, the reward code and the shop's disclaimer, each reading its
+        // string in the player's language.
+        foreach ((string lPanel, string lLabel, string lKey) in new[] { ("SettingsScreen/Settings", "Title", "Settings"), ("LanguagePopup/Language", "Title", "Language"),
+            ("RedeemCodePanel/RedeemCodeEntry", "Title", "RedeemCode"), ("RedeemCodePanel/RedeemCodeEntry", "Prompt", "EnterRedeemCode"),
+            ("DisclaimerPopup/Disclaimer", "Title", "Disclaimer_Title"), ("DisclaimerPopup/Disclaimer", "Text", "Disclaimer_Text") })
+        {
+            Child(pUIRoot.transform.Find(lPanel).gameObject, lLabel, typeof(UILabel)).gameObject.AddComponent<UILocalisation>().m_Id = lKey;
+        }
 
         // The social menu: its wheel's items and the pages they name, each a window with its widgets; the gifts page.
         SocialMenu lSocial = pUIRoot.GetComponentInChildren<SocialMenu>(true);
@@ -66,10 +74,10 @@ public static partial class Program
         lAchievements.m_Leaderboards = lIds.Where(lId => lId.Name.StartsWith("leaderboard_")).Select(lId => new FFAchievementManager.FLeaderboard { m_Name = "Best" + Title(lId.Name.Substring(12)), m_ID = (string)lId.GetValue(null) }).ToArray();
     }
 
-    // A row of the settings: a toggle where it shows a value, else a button.
-    private static SettingsScreen.SettingInfo Setting(SettingsScreen pSettings, string pIcon, string pName, string pHandler, PropertyReference pValue = null)
+    // A row of the settings: a toggle where it shows a value (its label by the value), else a button.
+    private static SettingsScreen.SettingInfo Setting(SettingsScreen pSettings, string pIcon, string pName, string pHandler, string pEnabled, string pDisabled, PropertyReference pValue = null)
     {
-        return new SettingsScreen.SettingInfo { iconName = pIcon, settingName = pName, buttonNameEnabled = pValue == null ? "" : "TurnOff", buttonNameDisabled = pValue == null ? "" : "TurnOn",
+        return new SettingsScreen.SettingInfo { iconName = pIcon, settingName = pName, buttonNameEnabled = pEnabled, buttonNameDisabled = pDisabled,
             onClick = new EventDelegate(pSettings, pHandler), currentValue = pValue ?? new PropertyReference(), availableInPause = true };
     }
 

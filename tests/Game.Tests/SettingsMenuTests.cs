@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -23,7 +24,10 @@ namespace Game.Tests
             Send("MainMenuScreen", "ShowSettingsScreen");
             Step(2);
             Assert.Equal(SettingsScreen.Instance.AllSettings.Length, SettingsScreen.Instance.m_table.transform.childCount);
+            Assert.Equal(LocalisationManager.Instance.GetLocalisation("Settings"), UI.Instance.GetPanel("Settings").transform.Find("Title").GetComponent<UILabel>().text);
             Assert.Equal(LocalisationManager.Instance.GetLocalisation("TurnOff"), Row(0).buttonText.text);
+            // The rows after the two toggles are buttons, each with its label.
+            Assert.All(Enumerable.Range(2, 5), i => Assert.DoesNotContain("MISSING TEXT", Row(i).buttonText.text));
 
             Row(0).toggle.SendMessage("OnClick");
             Step(1);
