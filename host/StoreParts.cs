@@ -58,7 +58,14 @@ public static partial class Program
             lWindow.AddComponent<FFWindow>();
             Transform lBuy = pUIRoot.transform.Find("Managed/ManagedButton " + lButtons[i]);
             lBuy.parent = Child(lWindow, "Buy", typeof(UIWidget)).transform;
-            Children(lBuy.parent.gameObject, "FullyUpgraded", "NoUpgrades", "Upgrade_0", "Upgrade_1", "Upgrade_2");
+            Children(lBuy.parent.gameObject, "FullyUpgraded", "NoUpgrades");
+            // The upgrade points: each filled when its upgrade is owned, with its power's icon.
+            for (int j = 0; j < 3; j++)
+            {
+                GameObject lPoint = Child(lBuy.parent.gameObject, "Upgrade_" + j, typeof(UIWidget)).gameObject;
+                Children(lPoint, "UpgradePoint_GreenFill");
+                Child(lPoint, "UpgradePoint_SpritePower", typeof(UISprite));
+            }
             GameObject lTokens = Child(lBuy.parent.gameObject, "Tokens", typeof(UIWidget)).gameObject;
             Child(lTokens, "Label Tokens", typeof(UILabel));
             Child(lTokens, "Sprite Icon", typeof(UISprite));

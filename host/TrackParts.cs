@@ -19,7 +19,7 @@ public static partial class Program
         (lMiderel.m_LaneChangePositionCurve, lMiderel.m_SwitchLaneVelocityCurve, lMiderel.m_SkyCoins_Curve) = (Curve(0f, 1f), Curve(0f, 1f), Curve(0f, 1f));
         (lMiderel.m_CoinJumpArc, lMiderel.m_SkyCoinsJumpArc) = (Curve(0f, 1f, 0f), Curve(0f, 1f, 0f));
         // Every kind of pickup: the coin; the pickups that a track's placeholder lays (model and tag named after the kind), collected
-        // or timed; the start boost, which its button gives.
+        // or timed; the start boost, which its button gives; the invincibility that a board's power gives while it is ridden.
         PickupManager lPickups = GameObject.Find("PickupManager").GetComponent<PickupManager>();
         Pickup lCoin = new Pickup { m_Name = "Coin", m_Type = ePickups.Coin, m_Value = 1, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData(),
             m_AudioOnPickedUp = new AudioPoolClip { m_Clip = new AudioClip() } };
@@ -27,7 +27,8 @@ public static partial class Program
             Kind("LetterPickup", ePickups.LetterPickup, true), Kind("MysteryBox", ePickups.MysteryBox, true), Kind("GiftDice", ePickups.GiftDice, true),
             Kind("Skateboard", ePickups.Skateboard, true, 5f), Kind("Magnet", ePickups.Magnet, false, 10f), Kind("CoinMultiplier", ePickups.CoinMultiplier, false, 10f),
             Kind("ScoreMultiplier", ePickups.ScoreMultiplier, false, 10f), Kind("Rocket", ePickups.Rocket, false, 5f), Kind("DoubleJump", ePickups.DoubleJump, false, 10f),
-            Kind("CoinJump", ePickups.CoinJump, false, 2f), Kind("CoinBag", ePickups.CoinBag), Kind("BoostStart", ePickups.BoostStart, false, 5f) });
+            Kind("CoinJump", ePickups.CoinJump, false, 2f), Kind("CoinBag", ePickups.CoinBag), Kind("BoostStart", ePickups.BoostStart, false, 5f),
+            new Pickup { m_Name = "Pickup_InvincibilitySkateboard", m_Type = ePickups.Gem, m_Flags = Pickup.eFlags.SkateboardPowerup, m_Duration = 5f, m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData() } });
         lPickups.CoinBagUpgrades = new[] { 50, 100, 150, 200, 250, 300 };
         lPickups.m_PickupCollection.parent = lPickups.m_MagnetTransform.parent = lPickups.m_DoubleJumpTransform.parent = lMiderel.m_MiderelTransform;
         // The HUD's bar for a running pickup (and for the boards when there are none): an icon, a dial and a count on a tweened
@@ -80,11 +81,11 @@ public static partial class Program
         Set(lBoostStart, "m_BoostStartGuages", lGauges);
         // The powers of outfits and boards, named after their store items.
         OutfitPowerManager lPowers = GameObject.Find("OutfitPowerManager").GetComponent<OutfitPowerManager>();
-        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("MiderelCharacter_Cool", eOutfitPower.MagnetTimer, 10),
+        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("MiderelCharacter_Cool_Gear", eOutfitPower.MagnetTimer, 10),
             Power("MiderelCharacter_Cool_Headgear_Upgrade1", eOutfitPower.ScoreMultiplierTimer, 10) };
         lPowers.m_SkateboardPowers = new System.Collections.Generic.List<OutfitPowerManager.SkateboardPower> {
-            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade1", 1) { m_PowerType = eSkateboardPower.JumpHeight },
-            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade2", 2) { m_PowerType = eSkateboardPower.SpeedBoost, m_Value = 5 } };
+            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade0", 0) { m_PowerType = eSkateboardPower.Invincibility },
+            new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade1", 1) { m_PowerType = eSkateboardPower.JumpHeight } };
     }
 
     // A kind of pickup that a placeholder lays, collected when met or running for its time.

@@ -54,27 +54,36 @@ namespace Game.Tests
             Assert.Equal(lGems, Setting("Currency_Gems"));
         }
 
-        // Job 17: a board chosen on the character screen's wheel and bought is equipped and saved, and it is the board that
-        // the character manager puts under the troll for the next run.
+        // Job 17: the board offer shows the board pack's price in coins; a board chosen on the character screen's wheel and
+        // bought is equipped and saved, its window then offers its upgrade, and it is the board that the character manager
+        // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden.
         [Fact]
-        public void ABoardBoughtOnTheCharacterScreenIsEquippedSavedAndRiddenInTheNextRun()
+        public void ABoardBoughtOnTheCharacterScreenIsEquippedSavedAndRiddenInTheNextRunWithItsPowers()
         {
             StartGame();
-            User.Instance.SetSetting("Currency_Coins", 10);
+            Send("SkateboardPopup", "ShowMenu");
+            SkateboardPopup lOffer = UISingletonScreen<SkateboardPopup>.Instance;
+            Assert.Equal(("5", "Icon_Graphic_Coin"), (lOffer.priceTag.text, lOffer.priceIcon.spriteName));
+            Send("SkateboardPopup", "HideMenu");
+            User.Instance.SetSetting("Currency_Coins", 20);
             Send("Character", "ShowMenu");
             Step(2);
             Send("SkateboardGrid", "CenterOnChild", "Skateboard_401");
             Send("Character", "Skateboard_BuyCallback");
-            Assert.Equal(0, Setting("Currency_Coins"));
+            Assert.Equal(10, Setting("Currency_Coins"));
             Assert.True(User.Instance.CheckPurchase(401));
             User.Instance.GetSetting("Outfit_Miderel_Skateboard", out string lBoard);
             Assert.Equal("Skateboard01", lBoard);
+            Send("Character", "Skateboard_UpgradeBuyCallback");
+            Assert.Equal(0, Setting("Currency_Coins"));
+            Assert.True(User.Instance.CheckPurchase(403));
 
             Send("Character", "HideMenu");
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Assert.Equal(GameController.State.Endless, GameController.Instance.state);
-            Assert.Equal("Skateboard01_Upgrade0(Clone)", MiderelController.Instance.Skateboard.transform.parent.name);
+            Assert.Equal("Skateboard01_Upgrade1(Clone)", MiderelController.Instance.Skateboard.transform.parent.name);
+            Assert.True(PickupManager.Instance.Invincibility);
         }
     }
 }

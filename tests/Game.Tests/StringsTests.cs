@@ -28,9 +28,9 @@ namespace Game.Tests
                 foreach (StoreItem lItem in lFront.Items)
                 {
                     bool lWorn = lFront.Name == "Gear" || lFront.Name == "Headgear" || lFront.Name == "Skateboard";
-                    if (lWorn && lItem.Name == "Default")
+                    if (lWorn && (lItem.Name == "Default" || lItem.Name.Contains("_Upgrade")))
                     {
-                        // What the troll wears at first is never named.
+                        // What the troll wears at first, and a board's upgrades, are never named.
                         continue;
                     }
                     lKeys.Add(lWorn ? StoreItemExtensions.GetLocalisedId(lItem.Name) : "Store_" + lItem.Name);

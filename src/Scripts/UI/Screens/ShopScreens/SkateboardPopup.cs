@@ -56,7 +56,7 @@ public class SkateboardPopup : UISingletonScreen<SkateboardPopup>
         if (_storeItem.Costs[0] is EvneDor.MiderelTrollRace2.StoreItems.CoinPackage)
         {
             priceTag.text = ((EvneDor.MiderelTrollRace2.StoreItems.CoinPackage)_storeItem.Costs[0]).Coins.ToString();
-            priceIcon.name = "Icon_Graphic_Coin";
+            priceIcon.spriteName = "Icon_Graphic_Coin";
         }
         else if (_storeItem.Costs[0] is EvneDor.MiderelTrollRace2.StoreItems.GemPackage)
         {
