@@ -4,27 +4,31 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
-    // him; he jumps and ducks; a double tap puts him on a skateboard, on which he grinds the rail that a section lays.
+    // him; he jumps and ducks; a double tap puts him on a skateboard, on which he grinds the rail that a section lays. Each
+    // move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot).
     public class PlayerControlTests : HostGame
     {
         [Fact]
         public void SwipesMoveTheTrollWithinTheWallsHeJumpsDucksAndOnADoubleTapBoardsAndGrindsARail()
         {
             StartGame();
-            Send("MainMenuScreen", "Callback_StartGame");
-            Step(300);
             MiderelController lTroll = MiderelController.Instance;
+            Send("MainMenuScreen", "Callback_StartGame");
+            Assert.True(StepUntil(() => lTroll.m_MiderelAnimationManager.CurrentAnimation == "Board_Cycle", 30));
+            Step(300);
             foreach ((float lSwipe, float lLane) in new[] { (1f, 3f), (1f, 3f), (-1f, 0f) })
             {
                 Swipe(lSwipe);
                 Step(15);
                 Assert.Equal(lLane, lTroll.InterpolatedLanePosition.x);
             }
+            Assert.Equal("OnFoot_SwitchL", lTroll.m_MiderelAnimationManager.CurrentAnimation);
             Swipe(0f, 1f);
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y > 2f, 20));
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 60));
             Swipe(0f, -1f);
             Assert.True(Field<bool>(lTroll, "m_DuckingState"));
+            Assert.Equal("OnFoot_Duck", lTroll.m_MiderelAnimationManager.CurrentAnimation);
 
             // In the right lane, which lays no pickup that lifts him, he waits for a rail ahead; back in the middle lane, on the
             // ground, a double tap spends one of the player's boards.
