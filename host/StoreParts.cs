@@ -63,12 +63,14 @@ public static partial class Program
             Transform lBuy = pUIRoot.transform.Find("Managed/ManagedButton " + lButtons[i]);
             lBuy.parent = Child(lWindow, "Buy", typeof(UIWidget)).transform;
             Children(lBuy.parent.gameObject, "FullyUpgraded", "NoUpgrades");
-            // The upgrade points: each filled when its upgrade is owned, with its power's icon.
+            // The upgrade points: each filled when its upgrade is owned, with its power's icon, timer and amount.
+            GameObject lPoints = Child(Child(Child(lWindow, "Window", typeof(UIWidget)).gameObject, "Upgrades", typeof(UIWidget)).gameObject, "UpgradesWidget", typeof(UIWidget)).gameObject;
             for (int j = 0; j < 3; j++)
             {
-                GameObject lPoint = Child(lBuy.parent.gameObject, "Upgrade_" + j, typeof(UIWidget)).gameObject;
-                Children(lPoint, "UpgradePoint_GreenFill");
+                GameObject lPoint = Child(lPoints, "Upgrade_" + j, typeof(UIWidget)).gameObject;
+                Children(lPoint, "UpgradePoint_GreenFill", "UpgradePoint_Timer");
                 Child(lPoint, "UpgradePoint_SpritePower", typeof(UISprite));
+                Child(lPoint, "UpgradePoint_AmountLabel", typeof(UILabel));
             }
             GameObject lTokens = Child(lBuy.parent.gameObject, "Tokens", typeof(UIWidget)).gameObject;
             Child(lTokens, "Label Tokens", typeof(UILabel));

@@ -63,27 +63,34 @@ namespace Game.Tests
 
         // Job 17: the board offer shows the board pack's price in coins; a board chosen on the character screen's wheel and
         // bought is equipped and saved, its window then offers its upgrade, and it is the board that the character manager
-        // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden.
+        // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden. A hat
+        // bought with its upgrade gives its power too: a score multiplier runs longer.
         [Fact]
-        public void ABoardBoughtOnTheCharacterScreenIsEquippedSavedAndRiddenInTheNextRunWithItsPowers()
+        public void ABoardAndAHatBoughtOnTheCharacterScreenAreWornInTheNextRunWithTheirPowers()
         {
             StartGame();
             Send("SkateboardPopup", "ShowMenu");
             SkateboardPopup lOffer = UISingletonScreen<SkateboardPopup>.Instance;
             Assert.Equal(("5", "Icon_Graphic_Coin"), (lOffer.priceTag.text, lOffer.priceIcon.spriteName));
             Send("SkateboardPopup", "HideMenu");
-            User.Instance.SetSetting("Currency_Coins", 20);
+            User.Instance.SetSetting("Currency_Coins", 30);
             Send("Character", "ShowMenu");
             Step(2);
             Send("SkateboardGrid", "CenterOnChild", "Skateboard_401");
             Send("Character", "Skateboard_BuyCallback");
-            Assert.Equal(10, Setting("Currency_Coins"));
+            Assert.Equal(20, Setting("Currency_Coins"));
             Assert.True(User.Instance.CheckPurchase(401));
             User.Instance.GetSetting("Outfit_Miderel_Skateboard", out string lBoard);
             Assert.Equal("Skateboard01", lBoard);
             Send("Character", "Skateboard_UpgradeBuyCallback");
-            Assert.Equal(0, Setting("Currency_Coins"));
+            Assert.Equal(10, Setting("Currency_Coins"));
             Assert.True(User.Instance.CheckPurchase(403));
+            Send("Character", "NavButton_Top");
+            Send("HeadgearGrid", "CenterOnChild", "Headgear_301");
+            Send("Character", "Accessory_BuyCallback");
+            Send("Character", "Accessory_UpgradeBuyCallback");
+            Assert.Equal(0, Setting("Currency_Coins"));
+            Assert.True(User.Instance.CheckPurchase(302));
 
             Send("Character", "HideMenu");
             Send("MainMenuScreen", "Callback_StartGame");
@@ -91,6 +98,7 @@ namespace Game.Tests
             Assert.Equal(GameController.State.Endless, GameController.Instance.state);
             Assert.Equal("Skateboard01_Upgrade1(Clone)", MiderelController.Instance.Skateboard.transform.parent.name);
             Assert.True(PickupManager.Instance.Invincibility);
+            Assert.Equal(1.1f, OutfitPowerManager.Instance.PickupPower(ePickups.ScoreMultiplier), 3);
         }
     }
 }
