@@ -5,11 +5,12 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 30 from the host's scene 1: the settings' buttons turn music and sound off and save it; a run then plays the
-    // ambient sound in the music's place, on and on, each coin picked up clinks, and a barrier sounds as the troll nears it.
+    // ambient sound in the music's place, on and on, each coin picked up clinks, a barrier sounds as the troll nears it, and
+    // after the crash the sound goes on at the end screen.
     public class AudioTests : HostGame
     {
         [Fact]
-        public void WithMusicOffARunPlaysTheAmbientSoundACoinClinksAndABarrierSoundsAsTheTrollNearsIt()
+        public void WithMusicOffARunPlaysTheAmbientSoundACoinClinksABarrierSoundsAsTheTrollNearsItAndTheEndScreenPlaysOn()
         {
             StartGame();
             Send("MainMenuScreen", "ShowSettingsScreen");
@@ -35,6 +36,12 @@ namespace Game.Tests
             AudioSource lMusic = MusicBehaviour.Instance.GetComponent<AudioSource>();
             Assert.True(lMusic.isPlaying);
             Assert.Same(MusicBehaviour.Instance.m_Ambient[(int)MusicBehaviour.eAmbient.Theatre].m_Clip, lMusic.clip);
+
+            // The crash's save-me screen pauses it; the end screen lets it go on.
+            Assert.True(StepUntil(() => UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive, 300));
+            Assert.True(StepUntil(() => !lMusic.isPlaying, 60));
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 300));
+            Assert.True(lMusic.isPlaying);
         }
     }
 }

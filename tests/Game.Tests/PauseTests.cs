@@ -4,7 +4,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 8, pause and resume, from the host's scene 1: the HUD's pause button, or leaving the app mid-run, stops the run's
-    // clock; the pause menu's exit asks first; the back button resumes.
+    // clock; the pause menu's exit asks first, and the next run from the main menu goes on as a run does; the back button
+    // resumes.
     public class PauseTests : HostGame
     {
         private static void StartRun()
@@ -16,8 +17,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePauseButtonStopsTheRunTheBackButtonResumesItAndExitAsksBeforeLeaving()
+        public void ThePauseButtonStopsTheRunTheBackButtonResumesItAndExitAsksBeforeLeavingForTheNextRun()
         {
+            // A player past the tutorial, to whom the main menu offers the starter pack after a run.
+            PlayerPrefs.SetInt("TutorialComplete", 1);
             StartRun();
             Send("HUDEndlessPage", "ButtonPause");
             Step(2);
@@ -33,7 +36,8 @@ namespace Game.Tests
             Assert.False(Shown("PauseInternal"));
             Assert.True(Shown("HUDInternal"));
 
-            // Exit asks its question at the first press; yes leaves the run for the main menu.
+            // Some way on, exit asks its question at the first press; yes leaves the run for the main menu.
+            Step(300);
             Send("HUDEndlessPage", "ButtonPause");
             Send("PauseMenu", "PauseMenuExitCallback");
             Assert.True(UISingletonScreen<Message>.Instance.m_YesNoGroup.activeSelf);
@@ -42,6 +46,13 @@ namespace Game.Tests
             Send("Message", "OnTickPressed");
             Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.MainMenu, 120));
             Assert.Equal(1f, Time.timeScale);
+
+            // The next run, started under the message that the main menu shows (the troll shows in it a second later), takes the
+            // coins in the troll's lane.
+            Assert.True(StepUntil(() => Shown("StarterPackPromo"), 300));
+            Step(60);
+            Send("MainMenuScreen", "Callback_StartGame");
+            Assert.True(StepUntil(() => UI.Instance.m_Coins > 0, 900));
         }
 
         [Fact]

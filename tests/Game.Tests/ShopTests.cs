@@ -15,9 +15,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CoinsBuyAnUpgradeAndABoardInTheShopAndTooFewOpenTheNeedMorePopupTakingNothing()
+        public void CoinsBuyAnUpgradeForTheNextRunAndABoardInTheShopAndTooFewOpenTheNeedMorePopupTakingNothing()
         {
+            // The shop after a run.
             StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 900));
+            Send("ScoreEndFlow", "HomePressed");
             User.Instance.SetSetting("Currency_Coins", 12);
             int lBoards = Setting("Boost_Skateboard");
             OpenShop();
@@ -31,6 +37,13 @@ namespace Game.Tests
             Assert.Equal(new[] { 2, 1 }, new[] { Setting("Currency_Coins"), Setting("Upgrade_Magnet") });
             Assert.True(Shown("NeedMorePopup"));
             Assert.Equal("Coins_1", UISingletonScreen<NeedMorePopup>.Instance.m_ItemTile.StoreItem.Name);
+
+            // The next run's magnet lasts as long as the upgrade makes it.
+            Send("NeedMorePopup", "HideMenu");
+            Send("ShopPage", "HideMenu");
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Assert.Equal(12.5f, PickupManager.Instance.GetUpgradedDuration(ePickups.Magnet));
         }
 
         // Unibill starts with the catalogue's products; a gem pack's purchase fails through the game's own failure path, and

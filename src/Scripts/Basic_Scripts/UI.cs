@@ -74,12 +74,14 @@ public class UI : UIBase<UI>
         UpdateValues();
     }
 
-    // The play button of the main menu: the troll's run counters start again, the track's first pieces are laid, then a run
-    // starts (the intro, then the run, where Miderel shows the HUD and leaps in under the theme's start camera before the
-    // follow camera takes him).
+    // The play button of the main menu: a message open over the menu closes, the troll's run counters and the upgrades bought
+    // start again, the track's first pieces are laid, then a run starts (the intro, then the run, where Miderel shows the HUD
+    // and leaps in under the theme's start camera before the follow camera takes him).
     public void PlayEndlessStartCallback()
     {
+        UIScreen.ClearStack(true);
         ResetValues();
+        SingletonMonoBehaviour<PickupManager>.Instance.PreparePickups();
         SingletonMonoBehaviour<MiderelController>.Instance.NewGame();
         UpdateValues();
         SingletonMonoBehaviour<MessageManager>.Instance.OnNewRunStarted();
@@ -92,9 +94,10 @@ public class UI : UIBase<UI>
         }));
     }
 
-    // The save-me chance has passed: the end-of-run screens, the score last.
+    // The save-me chance has passed: the music that save-me paused goes on, and the end-of-run screens show, the score last.
     public void SetupEndGameFlow()
     {
+        SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
         SingletonMonoBehaviour<GameController>.Instance.Result();
         UIScreen.ClearStack(true);
         List<UIScreen> lPages = new List<UIScreen>();
