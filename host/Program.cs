@@ -275,6 +275,8 @@ public static partial class Program
             }
             else if (lScript is SaveMeScreen)
             {
+                // A skip (its button or the back key) takes the whole countdown off.
+                Set(lScript, "m_SkipIncrement", 4f);
                 Child(lPanel, "SaveMe Gems Cost", typeof(UILabel));
                 Widgets((Component)Get(lScript, "m_TopTile"));
                 Widgets((Component)Get(lScript, "m_BottomTile"));

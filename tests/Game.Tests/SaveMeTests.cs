@@ -16,9 +16,10 @@ namespace Game.Tests
             Step(1);
         }
 
-        // Too few gems: the gems offer sells the shipped gem pack, whose purchase ends unpaid; closed, the countdown goes on.
+        // Too few gems: the gems offer sells the shipped gem pack, whose purchase ends unpaid; closed, the countdown goes on,
+        // and the skip button ends it at once.
         [Fact]
-        public void WithTooFewGemsTheGemPackOfferedEndsUnpaidAndTheCountdownGoesOnToTheScoreScreen()
+        public void WithTooFewGemsTheGemPackOfferedEndsUnpaidAndTheCountdownGoesOnTillASkipEndsItAtTheScoreScreen()
         {
             Crash(0);
             Send("SaveMeScreen", "SaveMeWithGems");
@@ -31,7 +32,9 @@ namespace Game.Tests
             Send("buyButton", "OnClick");
             Assert.Equal(0, Setting("Currency_Gems"));
             Send("SaveMeGemsPopup", "CloseButtonPressed");
-            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 300));
+            Assert.True(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
+            Send("SaveMeScreen", "SaveMeSkip");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
             Step(90);
             Assert.Equal(GameController.State.Result, GameController.Instance.state);
             Assert.Equal(6, Setting("Currency_Coins"));
