@@ -48,9 +48,9 @@ namespace Game.Tests
         {
             RunToTheGoalsScreen();
 
-            // The card's point flies to the level's bar, then the rare mission's gem: two points and its two gems.
+            // The card's point flies to the level's bar, then the rare mission's gem: its point and its two gems.
             Step(60);
-            Assert.Equal(new[] { 7, 2, 0 }, new[] { Setting("Currency_Gems"), Setting("MissionScore"), Setting("Currency_Coins") });
+            Assert.Equal(new[] { 7, 1, 0 }, new[] { Setting("Currency_Gems"), Setting("MissionScore"), Setting("Currency_Coins") });
             Send("GoalsEndScreen", "Next");
             Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
             Assert.Equal(6, Setting("Currency_Coins"));
@@ -67,7 +67,7 @@ namespace Game.Tests
             StartGame();
             Assert.Equal(new[] { "Jumps", "Rolls" }, Missions(0).Take(2));
             Assert.Equal(3f, MissionManager.Instance.GetActiveMissions()[0].TopMission.CurrentCounter);
-            Assert.Equal(2, MissionManager.Instance.CurrentScore);
+            Assert.Equal(1, MissionManager.Instance.CurrentScore);
 
             // The goals menu opens on the missions: a card for each group's mission, the top one with its progress.
             Send("GoalsMenu", "ShowMenu");
@@ -76,12 +76,14 @@ namespace Game.Tests
             Assert.Equal("3/20", GameObject.Find("Mission_Jumps").GetComponent<MissionCard>().transform.Find("ProgressLabel").GetComponent<UILabel>().text);
         }
 
-        // Tapped through, the screen pays what is left at once, and the mission leaves its group once.
+        // Tapped through while the mission's gem flies, the screen pays what is left at once, as much as watched, and the mission
+        // leaves its group once.
         [Fact]
         public void TappingThroughTheGoalsScreenPaysTheMissionOnce()
         {
             RunToTheGoalsScreen();
             Send("GoalsEndScreen", "Next");
+            Assert.True(StepUntil(() => Field<int>(UISingletonScreen<GoalsEndScreen>.Instance, "m_PointCounter") == 2, 30));
             Send("GoalsEndScreen", "Next");
             Step(30);
             Send("GoalsEndScreen", "Next");

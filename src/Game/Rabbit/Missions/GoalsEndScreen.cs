@@ -195,6 +195,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 		
 		// Track how many tweens we've played - used for detecting complete?
 		m_PointCounter++;
+		MissionManager.Instance.IncreaseMissionScore( 1 );
 	}
 	
 	private void _AnimateGem( GameObject lGem )
@@ -234,7 +235,6 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 		GameObject.Destroy( m_ActivePointBall );
 		
 		// Increase the progress
-		MissionManager.Instance.IncreaseMissionScore( 1 );
 		m_MissionPage.RefreshLevel( false );
 		
 		// Check if we've completed the mission.
@@ -331,7 +331,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 				{
 					MissionManager.Instance.PostGameComplete( m_CompletedMissions[i] );
 					MissionManager.Instance.AwardBonus( m_CompletedMissions[i] );
-					MissionManager.Instance.IncreaseMissionScore( m_CompletedMissions[i].GetPoints( ) - m_PointCounter );
+					MissionManager.Instance.IncreaseMissionScore( m_CompletedMissions[i].GetPoints( ) - Mathf.Min( m_PointCounter, m_CompletedMissions[i].GetPoints( ) ) );
 					m_PointCounter = 0;
 					m_MissionPage.RefreshLevel( false );
 				}
