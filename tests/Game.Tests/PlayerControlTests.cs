@@ -19,10 +19,10 @@ namespace Game.Tests
             foreach ((float lSwipe, float lLane) in new[] { (1f, 3f), (1f, 3f), (-1f, 0f) })
             {
                 Swipe(lSwipe);
+                Assert.Equal(lSwipe > 0f ? "OnFoot_SwitchR" : "OnFoot_SwitchL", lTroll.m_MiderelAnimationManager.CurrentAnimation);
                 Step(15);
                 Assert.Equal(lLane, lTroll.InterpolatedLanePosition.x);
             }
-            Assert.Equal("OnFoot_SwitchL", lTroll.m_MiderelAnimationManager.CurrentAnimation);
             Swipe(0f, 1f);
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y > 2f, 20));
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 60));

@@ -16,9 +16,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CoinsBuyAnUpgradeAndABoardInTheShopAndTooFewOpenTheNeedMorePopupTakingNothing()
+        public void CoinsBuyAnUpgradeForTheNextRunAndABoardInTheShopAndTooFewOpenTheNeedMorePopupTakingNothing()
         {
+            // The shop after a run.
             StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 900));
+            Send("ScoreEndFlow", "HomePressed");
             User.Instance.SetSetting("Currency_Coins", 12);
             int lBoards = Setting("Boost_Skateboard");
             OpenShop();
@@ -38,6 +44,13 @@ namespace Game.Tests
             Send("MiniShopPopup", "ShowMenu");
             Step(2);
             Assert.Equal(new[] { "Coins_1", "Gems_2" }, MiniShopPopup.Instance.m_storeGrid.GetComponentsInChildren<StoreItemTile>().Select(lTile => lTile.StoreItem.Name));
+
+            // The next run's magnet lasts as long as the upgrade makes it.
+            Send("MiniShopPopup", "HideMenu");
+            Send("ShopPage", "HideMenu");
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Assert.Equal(12.5f, PickupManager.Instance.GetUpgradedDuration(ePickups.Magnet));
         }
 
         // Unibill starts with the catalogue's products; a gem pack's purchase fails through the game's own failure path, and
