@@ -4,15 +4,18 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 30 from the host's scene 1: the settings' buttons turn music and sound off and save it; a run then plays the
-    // ambient sound in the music's place, on and on, each coin picked up clinks, a barrier sounds as the troll nears it, and
-    // after the crash the sound goes on at the end screen.
+    // Job 30 from the host's scene 1: the main menu plays its music from the start; the settings' buttons turn music and
+    // sound off and save it; a run then plays the ambient sound in the music's place, on and on, each coin picked up clinks,
+    // a barrier sounds as the troll nears it, and after the crash the sound goes on at the end screen.
     public class AudioTests : HostGame
     {
         [Fact]
-        public void WithMusicOffARunPlaysTheAmbientSoundACoinClinksABarrierSoundsAsTheTrollNearsItAndTheEndScreenPlaysOn()
+        public void TheMenuMusicPlaysFromTheStartAndWithMusicOffARunPlaysTheAmbientSoundACoinClinksABarrierSoundsAsTheTrollNearsItAndTheEndScreenPlaysOn()
         {
             StartGame();
+            AudioSource lMusic = MusicBehaviour.Instance.GetComponent<AudioSource>();
+            Assert.True(lMusic.isPlaying);
+            Assert.Same(MusicBehaviour.Instance.m_Music[(int)MusicBehaviour.Music.Menu].m_Clip, lMusic.clip);
             Send("MainMenuScreen", "ShowSettingsScreen");
             Send("SettingsScreen", "SettingsMusicCallback");
             Send("SettingsScreen", "SettingsSoundCallback");
@@ -33,7 +36,6 @@ namespace Game.Tests
             AudioPoolClip lClink = Field<Pickup[]>(PickupManager.Instance, "m_Pickups")[0].m_AudioOnPickedUp;
             Assert.True(UI.Instance.m_Coins > 0);
             Assert.Same(lClink.m_Clip, lClink.m_AudioSource.clip);
-            AudioSource lMusic = MusicBehaviour.Instance.GetComponent<AudioSource>();
             Assert.True(lMusic.isPlaying);
             Assert.Same(MusicBehaviour.Instance.m_Ambient[(int)MusicBehaviour.eAmbient.Theatre].m_Clip, lMusic.clip);
 

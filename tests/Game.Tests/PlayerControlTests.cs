@@ -5,7 +5,8 @@ namespace Game.Tests
 {
     // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
     // him; he jumps and ducks; a double tap puts him on a skateboard, on which he grinds the rail that a section lays. Each
-    // move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot).
+    // move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's fall holds
+    // its pose until he lands back in his running cycle.
     public class PlayerControlTests : HostGame
     {
         [Fact]
@@ -25,7 +26,9 @@ namespace Game.Tests
             }
             Swipe(0f, 1f);
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y > 2f, 20));
+            Assert.True(StepUntil(() => lTroll.IsAnimationOfTypePlaying("JumpDescending"), 30));
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 60));
+            Assert.True(lTroll.IsAnimationOfTypePlaying("Cycle"));
             Swipe(0f, -1f);
             Assert.True(Field<bool>(lTroll, "m_DuckingState"));
             Assert.Equal("OnFoot_Duck", lTroll.m_MiderelAnimationManager.CurrentAnimation);

@@ -40,8 +40,9 @@ namespace Game.Tests
             Assert.Equal(6, Setting("Currency_Coins"));
         }
 
+        // The price starts again at each run: after a save at 1 gem, a run played again from the pause menu is saved for 1.
         [Fact]
-        public void PayingAGemSavesTheRunAndDoublesTheNextPrice()
+        public void PayingAGemSavesTheRunAndDoublesTheNextPriceTillTheNextRun()
         {
             Crash(3);
             UILabel lCost = UISingletonScreen<SaveMeScreen>.Instance.transform.FindInChildren("SaveMe Gems Cost").GetComponent<UILabel>();
@@ -52,6 +53,19 @@ namespace Game.Tests
             Assert.False(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
             Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Endless && Shown("HUDInternal"), 150));
             Assert.Equal(2, Field<int>(UISingletonScreen<SaveMeScreen>.Instance, "SaveMeCount"));
+
+            Send("HUDEndlessPage", "ButtonPause");
+            Send("PauseMenu", "PauseMenuRestartCallback");
+            Send("Message", "OnTickPressed");
+            Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.Endless, 300));
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive, 3000));
+            Step(1);
+            Assert.Equal("1", lCost.text);
+            int lGems = Setting("Currency_Gems");
+            Send("SaveMeScreen", "SaveMeWithGems");
+            Assert.Equal(lGems - 1, Setting("Currency_Gems"));
         }
     }
 }

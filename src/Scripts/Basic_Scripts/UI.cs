@@ -60,6 +60,7 @@ public class UI : UIBase<UI>
     // The track is built: on to the main menu.
     public void LoadingEndCallback()
     {
+        SingletonMonoBehaviour<GameController>.Instance.UpdateMusicMainMenu();
         UISingletonScreen<LoadingScreen>.Instance.HideMenu();
         FadeScreen(false, Color.black);
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
@@ -81,6 +82,7 @@ public class UI : UIBase<UI>
     {
         UIScreen.ClearStack(true);
         ResetValues();
+        UISingletonScreen<SaveMeScreen>.Instance.Reset();
         SingletonMonoBehaviour<PickupManager>.Instance.PreparePickups();
         SingletonMonoBehaviour<MiderelController>.Instance.NewGame();
         UpdateValues();
