@@ -37,11 +37,29 @@ public static partial class Program
             Child(pUIRoot.transform.Find(lPanel).gameObject, lLabel, typeof(UILabel)).gameObject.AddComponent<UILocalisation>().m_Id = lKey;
         }
 
-        // The social menu: its wheel's items and the pages they name, each a window with its widgets; the gifts page.
+        // The social menu: its wheel's items and the pages they name, each a window with its widgets; the gifts page is the
+        // third, where the gift badges' path leads (InnerSocialMenu's Gifts, then the Gifts panel's rows).
         SocialMenu lSocial = pUIRoot.GetComponentInChildren<SocialMenu>(true);
         Transform lWheel = ((FFGridWrap)Get(lSocial, "m_WheelGrid")).transform;
-        Set(lSocial, "m_ChildScreens", new[] { SocialPage(lWheel, "TopRuns", typeof(TopRunsPage)), SocialPage(lWheel, "Friends", typeof(FriendsPage)) });
-        Widgets((Component)Get(lSocial, "m_GiftingPage"), true);
+        FFWindow[] lPages = { SocialPage(lWheel, "TopRuns", typeof(TopRunsPage)), SocialPage(lWheel, "Friends", typeof(FriendsPage)), SocialPage(lWheel, "Gifts", typeof(GiftsSocialPage)) };
+        Set(lSocial, "m_ChildScreens", lPages);
+        Object.DestroyImmediate(((Component)Get(lSocial, "m_GiftingPage")).gameObject);
+        Component lGifts = lPages[2].GetComponent<GiftsSocialPage>();
+        Set(lSocial, "m_GiftingPage", lGifts);
+        // The rows that the pages copy for each entry of the server's answer: a top run, and its rank's header with its title
+        // and best score; a friend with his runs and the badged button that collects them; a gift received with its badge.
+        Component lTopRuns = lPages[0].GetComponent<TopRunsPage>();
+        Widgets(((GameObject)Get(lTopRuns, "m_ListTemplate")).AddComponent<LeaderboardTile>());
+        GameObject lHeader = (GameObject)Get(lTopRuns, "m_HeaderTemplate");
+        Widgets(lHeader.AddComponent<LeaderboardTile>());
+        Child(lHeader, "Title", typeof(UILabel));
+        Child(lHeader, "Best", typeof(UILabel));
+        Component lFriend = ((GameObject)Get(lPages[1].GetComponent<FriendsPage>(), "m_ListTemplate")).AddComponent<RunCountLeaderboardTile>();
+        Widgets(lFriend, true);
+        ((Component)Get(lFriend, "m_CollectButton")).gameObject.AddComponent<BadgeComponent>();
+        Component lGift = ((GameObject)Get(lGifts, "m_ListTemplate")).AddComponent<GiftListTile>();
+        Widgets(lGift);
+        ((Component)Get(lGift, "m_Button")).gameObject.AddComponent<BadgeComponent>();
 
         // The gift box that the gift screen shows in the mystery box's place, unless the mystery boxes' parts hold it already.
         Transform lBoxes = GameObject.Find("Miderel").GetComponent<MiderelController>().m_CutsceneMysteryBox.transform;
@@ -49,8 +67,11 @@ public static partial class Program
         {
             Children(lBoxes.gameObject, "GiftBox");
         }
-        // The friends to give the opened gift to show over the gift box, which keeps it.
-        pUIRoot.GetComponentInChildren<GiftBoxGive>(true).m_Popup = true;
+        // The friends to give the opened gift to show over the gift box, which keeps it; a row for each friend, with his
+        // picture, his name and the button that gives it.
+        GiftBoxGive lGive = pUIRoot.GetComponentInChildren<GiftBoxGive>(true);
+        lGive.m_Popup = true;
+        Widgets(lGive.GiftFriendPrefab.AddComponent<GiftFriendRow>());
 
         // Badges: the badge that a badged button shows, its count bound to a label; the main menu's badged buttons, the daily
         // event's opening the event's page.

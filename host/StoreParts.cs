@@ -56,6 +56,11 @@ public static partial class Program
             lTile.AddComponent<BadgeComponent>();
             Children(lTile, "Sprite Locked", "Sprite DailyEvent");
             Child(lTile, "Label Discount", typeof(UILabel));
+            // Its marks (locked, the daily event's, a discount) are hidden until the item's tile shows those that apply.
+            foreach (Transform lMark in lTile.transform)
+            {
+                lMark.gameObject.SetActive(false);
+            }
             lCharacter.m_SubCameraPosition[i] = new GameObject(lFronts[i] + "Camera").transform;
             lCharacter.m_SubCameraPosition[i].parent = lCharacter.transform;
             GameObject lWindow = Child(lCharacter.gameObject, lWindows[i] + " InfoWindow", typeof(UIPanel)).gameObject;
@@ -97,10 +102,11 @@ public static partial class Program
                 displayBlackout = 24f, activeScreens = new List<string> { "MainMenu" } });
         }
 
-        // A message box, and the save-me gems offer, show over the screen that asks, which stays as it is beneath (the end
-        // screen is not shown and paid again when the box closes).
+        // A message box, the save-me gems offer and the need-more popup show over the screen that asks, which stays as it is
+        // beneath (the end screen is not shown and paid again when the box closes, nor the shop or a sale opened again).
         pUIRoot.GetComponentInChildren<Message>(true).m_Popup = true;
         pUIRoot.GetComponentInChildren<SaveMeGemsPopup>(true).m_Popup = true;
+        pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_Popup = true;
         // The main menu's messages show over it too, and close back to it as it was.
         foreach (string lMessage in new[] { "StarterPackPromoPopup", "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "SkateboardDay1Offer", "MeetCharacterPopup", "NewContent", "GiftRequestPopup" })
         {
@@ -129,6 +135,15 @@ public static partial class Program
         lPrizePopup.categoryItemPrefab.AddComponent<UIWidget>();
         Child(lPrizePopup.categoryItemPrefab, "Sprite", typeof(UISprite));
         Child(lPrizePopup.categoryItemPrefab, "Label", typeof(UILabel));
+
+        // The popups' prices, each built as a shop tile's: its sprite and its coin/gem or in-app label.
+        foreach (string lPopup in new[] { "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "CelebrityScoopUpsellPopup" })
+        {
+            foreach (PriceRewardLabel lPrice in pUIRoot.transform.Find(lPopup).GetComponentsInChildren<PriceRewardLabel>(true))
+            {
+                StoreWidgets(lPrice);
+            }
+        }
 
         // The popups that show the troll beside what they offer: the starter pack for each character, the item that the
         // player can now afford, and the troll met in his cool outfit.

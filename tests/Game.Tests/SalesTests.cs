@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using EvneDor.MiderelTrollRace2.GameBulletins;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
@@ -34,11 +35,12 @@ namespace Game.Tests
             Send("MainMenuScreen", "OpenFlashSale");
             Assert.True(Shown("FlashSale"));
             Assert.True(Shown("MainMenu"));
+            Assert.Equal(new[] { ("200", "Icon_Graphic_Coin"), ("400", "Icon_Graphic_Coin") }, Prices(UISingletonScreen<FlashSalePopup>.Instance));
             Send("BuyButton", "OnClick");
             Assert.Equal(new[] { 800, lGems + 10 }, new[] { Setting("Currency_Coins"), Setting("Currency_Gems") });
         }
 
-        // Offline its store prices never come, so the offer waits; its popup, once closed, marks it seen.
+        // Offline its store prices never come, so the offer waits; its popup shows its prices and, once closed, marks it seen.
         [Fact]
         public void APushSaleOfferedAgainFromTheSaveIsMarkedSeenWhenItsPopupCloses()
         {
@@ -49,6 +51,7 @@ namespace Game.Tests
 
             Send("PushSalePopup", "ShowMenu");
             Assert.True(Shown("MainMenu"));
+            Assert.Equal(new[] { ("200", "Icon_Graphic_Coin"), ("400", "Icon_Graphic_Coin") }, Prices(UISingletonScreen<PushSalePopup>.Instance));
             Send("PushSalePopup", "TryHideMenu");
             Send("Message", "OnTickPressed");
             Assert.False(Shown("PushSale"));
@@ -109,6 +112,13 @@ namespace Game.Tests
                 Assert.True(TheMainMenuStaysWithTheTroll());
                 Send(lScreen, "HideMenu");
             }
+        }
+
+        // A sale popup's new and old prices, as their labels and icons show them.
+        private static (string, string)[] Prices(UIScreen pPopup)
+        {
+            return new[] { "m_NewCost", "m_OldCost" }.Select(lCost => Field<PriceRewardLabel>(pPopup, lCost))
+                .Select(lPrice => (Field<UILabel>(lPrice, "m_SoftCurrencyCostLabel").text, Field<UISprite>(lPrice, "m_Sprite").spriteName)).ToArray();
         }
 
         // A message shows over the main menu, which stays shown, the troll's layer with it.

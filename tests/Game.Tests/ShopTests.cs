@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -37,6 +38,7 @@ namespace Game.Tests
             Send("Magnet", "BuyButtonPressed");
             Assert.Equal(new[] { 2, 1 }, new[] { Setting("Currency_Coins"), Setting("Upgrade_Magnet") });
             Assert.True(Shown("NeedMorePopup"));
+            Assert.True(Shown("Shop"));
             Assert.Equal("Coins_1", UISingletonScreen<NeedMorePopup>.Instance.m_ItemTile.StoreItem.Name);
 
             // The mini shop offers the catalogue's currency packs.
@@ -74,21 +76,28 @@ namespace Game.Tests
             Assert.Equal(lGems, Setting("Currency_Gems"));
         }
 
-        // Job 17: the board offer shows the board pack's price in coins; a board chosen on the character screen's wheel and
+        // Job 17: the board offer shows the board pack's price in coins, and so does the popup of an item that the saved coins
+        // afford; on the character screen's wheel only a board still to buy shows its lock; a board chosen on the wheel and
         // bought is equipped and saved, its window then offers its upgrade, and it is the board that the character manager
         // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden. A hat
         // bought with its upgrade gives its power too: a score multiplier runs longer.
         [Fact]
         public void ABoardAndAHatBoughtOnTheCharacterScreenAreWornInTheNextRunWithTheirPowers()
         {
+            PlayerPrefs.SetInt("Currency_Coins", 30);
             StartGame();
             Send("SkateboardPopup", "ShowMenu");
             SkateboardPopup lOffer = UISingletonScreen<SkateboardPopup>.Instance;
             Assert.Equal(("5", "Icon_Graphic_Coin"), (lOffer.priceTag.text, lOffer.priceIcon.spriteName));
             Send("SkateboardPopup", "HideMenu");
-            User.Instance.SetSetting("Currency_Coins", 30);
+            Send("CanAffordPopup", "ShowMenu");
+            PriceRewardLabel lPrice = Field<PriceRewardLabel>(UISingletonScreen<CanAffordPopup>.Instance, "m_PriceLabel");
+            Assert.Equal(("10", "Icon_Graphic_Coin"), (Field<UILabel>(lPrice, "m_SoftCurrencyCostLabel").text, Field<UISprite>(lPrice, "m_Sprite").spriteName));
+            Send("CanAffordPopup", "HideMenu");
             Send("Character", "ShowMenu");
             Step(2);
+            Assert.Equal(new[] { false, false, false, true }, new[] { "Skateboard_400/Sprite Locked", "Skateboard_400/Sprite DailyEvent", "Skateboard_400/Label Discount",
+                "Skateboard_401/Sprite Locked" }.Select(lMark => GameObject.Find("SkateboardGrid/" + lMark) != null));
             Send("SkateboardGrid", "CenterOnChild", "Skateboard_401");
             Send("Character", "Skateboard_BuyCallback");
             Assert.Equal(20, Setting("Currency_Coins"));

@@ -1,3 +1,10 @@
+using System.Reflection;
+using EvneDor.Bulletin.Core;
+using EvneDor.Leaderboards.Ranked;
+using EvneDor.Leaderboards.Standard;
+using EvneDor.MiderelTrollRace2.Gifting;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
+using EvneDor.UserAccount.Common;
 using UnityEngine;
 using Xunit;
 
@@ -7,9 +14,10 @@ namespace Game.Tests
     // never signed in and no server to answer.
     public class SocialTests : HostGame
     {
-        // Jobs 18 and 19: signed out, each page of the social menu offers to connect.
+        // Jobs 18 and 19: signed out, each page of the social menu offers to connect. The server's answers, were it there, fill
+        // each page's rows from its templates: the top runs with their rank's header, the friends, the gifts received.
         [Fact]
-        public void SignedOutTheTopRunsAndFriendsPagesOfferToConnect()
+        public void SignedOutTheSocialPagesOfferToConnectAndTheServersAnswersFillTheirRows()
         {
             StartGame();
             Send("SocialMenu", "ShowMenu");
@@ -17,6 +25,11 @@ namespace Game.Tests
             Assert.True(Shown("InnerSocialMenu"));
             GameObject lTopRuns = GameObject.Find("InnerSocialMenu/TopRuns");
             Assert.True(Field<GameObject>(lTopRuns.GetComponent<TopRunsPage>(), "m_NotConnected").activeSelf);
+            Call(lTopRuns.GetComponent<TopRunsPage>(), "OnConnected");
+            Call(lTopRuns.GetComponent<TopRunsPage>(), "_GenerateTopRunLeaderboardContent",
+                new WeeklyRankedLeaderboardResponse { WeekNumber = 1, Ranks = new[] { new LeaderboardRank { Entries = new[] { Friend("Ann") } } } });
+            Assert.Equal(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Platinum), GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
+            Assert.Equal("Ann", GameObject.Find("TopRuns/FFGrid/LBEntry_0").GetComponent<LeaderboardTile>().m_PlayerName.text);
 
             // The wheel turned to the friends page closes the top runs.
             Field<FFGridWrap>(UISingletonScreen<MultiChildMenu<SocialMenu>>.Instance, "m_WheelGrid").CenterOnChild("Friends");
@@ -26,6 +39,19 @@ namespace Game.Tests
             Assert.False(Field<GameObject>(lFriends, "m_Connected").activeSelf);
             Assert.False(Field<GameObject>(lFriends, "m_LoadingIndicator").activeSelf);
             Assert.False(lTopRuns.activeInHierarchy);
+            Call(lFriends, "_GenerateFriendsLeaderboardContent", new[] { Friend("Ann") }, new[] { new FriendRunCounter { User = Friend("Ann").User, Count = 60 } });
+            RunCountLeaderboardTile lRow = GameObject.Find("Friends/FFGrid/LBEntry_0").GetComponent<RunCountLeaderboardTile>();
+            Assert.Equal("Ann", lRow.m_PlayerName.text);
+            Assert.Equal("Collect_Ann", lRow.GetComponentInChildren<BadgeComponent>().BadgeIdentifier);
+
+            // The gifts page: a gift that the server's bulletins bring shows as a row, badged.
+            Field<FFGridWrap>(UISingletonScreen<MultiChildMenu<SocialMenu>>.Instance, "m_WheelGrid").CenterOnChild("Gifts");
+            Step(30);
+            Assert.True(Shown("Gifts"));
+            BulletinManager.Instance.HandleBulletins(new Bulletin[] { new GiftBulletin { Identifier = "Gift", Sender = new BasicSocialUserInformation { DisplayName = "Bob" } } });
+            GameObject lGift = GameObject.Find("Gifts/FFGrid/GiftEntry_0");
+            Assert.Equal("GiftEntry_0", lGift.GetComponentInChildren<BadgeComponent>().BadgeIdentifier);
+            Assert.Contains("Bob", Field<UILabel>(lGift.GetComponent<GiftListTile>(), "m_Label").text);
         }
 
         // Job 20: the gift box opens, and its gift; offline, the list of friends to give it to waits on the server until cancelled,
@@ -46,6 +72,10 @@ namespace Game.Tests
             Step(300);
             Assert.True(Shown("GiftBoxGive"));
             Assert.True(UISingletonScreen<GiftBoxGive>.Instance.Loading.activeSelf);
+            // The server's list of friends, were it there, gives a row to each but the player.
+            UISingletonScreen<GiftBoxGive>.Instance.GenerateFriendsContent(new[] { Friend("Me", true), Friend("Ann") });
+            Assert.Null(GameObject.Find("GiftEntry_0"));
+            Assert.Equal("Ann", GameObject.Find("GiftEntry_1").GetComponent<GiftFriendRow>().m_PlayerName.text);
             Send("GiftBoxGive", "CancelPressed");
             Assert.False(Shown("GiftBoxGive"));
             Assert.True(lGive.activeSelf);
@@ -53,6 +83,19 @@ namespace Game.Tests
             Send("GiftBoxPage", "SkipPressed");
             Assert.False(Shown("GiftBoxInternal"));
             Assert.True(Shown("MainMenu"));
+        }
+
+        // A player on a leaderboard of the server's.
+        private static LeaderboardEntry Friend(string pName, bool pMe = false)
+        {
+            return new LeaderboardEntry { User = new BasicSocialUserInformation { Identifier = pName, DisplayName = pName }, IsMe = pMe };
+        }
+
+        // A page's own method, as signing in or a request's callback with the server's answer calls it.
+        private static void Call(object pPage, string pMethod, params object[] pArguments)
+        {
+            pPage.GetType().GetMethod(pMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pPage, pArguments);
+            Step(1);
         }
     }
 }
