@@ -19,6 +19,8 @@ public static partial class Program
         {
             Child((GameObject)Get(lMenu, lTile), "Timer", typeof(UILabel));
         }
+        // The double coins offer's tile shows only while the offer runs.
+        ((GameObject)Get(lMenu, "m_DoubleCoinTimerTile")).SetActive(false);
 
         // The shop: its wheel of tabs; it and the mini shop each have a grid of tiles with its headings, and the tile that
         // each item gets.

@@ -81,8 +81,8 @@ public static partial class Program
         Set(lBoostStart, "m_BoostStartGuages", lGauges);
         // The powers of outfits and boards, named after their store items.
         OutfitPowerManager lPowers = GameObject.Find("OutfitPowerManager").GetComponent<OutfitPowerManager>();
-        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("MiderelCharacter_Cool_Gear", eOutfitPower.MagnetTimer, 10),
-            Power("MiderelCharacter_Cool_Headgear_Upgrade1", eOutfitPower.ScoreMultiplierTimer, 10) };
+        lPowers.m_OutfitPowers = new System.Collections.Generic.List<OutfitPowerManager.OutfitPower> { Power("MiderelCharacter_Cool_Torso", eOutfitPower.MagnetTimer, 10),
+            Power("MiderelCharacter_Cool_Headgear_Upgrade1", eOutfitPower.WingSuitTimer, 10) };
         lPowers.m_SkateboardPowers = new System.Collections.Generic.List<OutfitPowerManager.SkateboardPower> {
             new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade0", 0) { m_PowerType = eSkateboardPower.Invincibility },
             new OutfitPowerManager.SkateboardPower("Skateboard01_Upgrade1", 1) { m_PowerType = eSkateboardPower.JumpHeight } };

@@ -97,6 +97,23 @@ namespace Game.Tests
             Assert.False(User.Instance.CheckPurchase(701));
         }
 
+        // The double coins offer opens from its test message (the debug window's way in) and its purchase ends unpaid; once it has
+        // shown, the main menu's tile shows it at the next start while its timer runs.
+        [Fact]
+        public void TheDoubleCoinsOfferOpensAndItsTileShowsAtTheNextStartWhileItsTimerRuns()
+        {
+            StartGame();
+            Assert.False(Field<GameObject>(UISingletonScreen<MainMenuScreen>.Instance, "m_DoubleCoinTimerTile").activeInHierarchy);
+            Send("MessageManager", "TestMessage", "DoubleCoinsPromo");
+            Assert.True(StepUntil(() => Shown("DoubleCoinsPromo"), 30));
+            Send("DoubleCoinsPromoPopup", "PurchaseProduct");
+            Assert.False(User.Instance.CheckPurchase(700));
+            Send("DoubleCoinsPromoPopup", "HideMenu");
+
+            NextStart();
+            Assert.True(Field<GameObject>(UISingletonScreen<MainMenuScreen>.Instance, "m_DoubleCoinTimerTile").activeInHierarchy);
+        }
+
         // The main menu's other messages (an item the player can afford, a character to meet, new content) show over it too.
         [Fact]
         public void TheMainMenusOtherMessagesShowOverIt()

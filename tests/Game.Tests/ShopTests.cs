@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -59,7 +60,7 @@ namespace Game.Tests
         public void UnibillStartsWithTheCataloguesProductsAndAGemPackPurchaseEndsUnpaid()
         {
             StartGame();
-            Assert.Equal(new[] { "celebrityscoop", "coins_stack", "double_coins", "gem_pile", "skateboard_pack", "starter_pack" }, Unibiller.AllPurchasableItems.Select(lItem => lItem.Id).OrderBy(lId => lId));
+            Assert.Equal(new[] { "celebrityscoop", "coins_stack", "double_coins", "double_coins_discount", "gem_pile", "skateboard_pack", "starter_pack" }, Unibiller.AllPurchasableItems.Select(lItem => lItem.Id).OrderBy(lId => lId));
             int lGems = Setting("Currency_Gems");
             bool lFailed = false;
             StoreManager.Instance.PurchaseFailed += () => lFailed = true;
@@ -76,28 +77,37 @@ namespace Game.Tests
 
         // Job 17: the board offer shows the board pack's price in coins; a board chosen on the character screen's wheel and
         // bought is equipped and saved, its window then offers its upgrade, and it is the board that the character manager
-        // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden. A hat
-        // bought with its upgrade gives its power too: a score multiplier runs longer.
+        // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden. An
+        // outfit and a hat bought with their upgrades give their powers too: the magnet and the rocket, upgraded, run longer.
+        // The outfit wheel holds Miderel's outfits, not the scoop's: Ronaldo's, hidden until its pack gives it.
         [Fact]
-        public void ABoardAndAHatBoughtOnTheCharacterScreenAreWornInTheNextRunWithTheirPowers()
+        public void ABoardAnOutfitAndAHatBoughtOnTheCharacterScreenAreWornInTheNextRunWithTheirPowers()
         {
             StartGame();
             Send("SkateboardPopup", "ShowMenu");
             SkateboardPopup lOffer = UISingletonScreen<SkateboardPopup>.Instance;
             Assert.Equal(("5", "Icon_Graphic_Coin"), (lOffer.priceTag.text, lOffer.priceIcon.spriteName));
             Send("SkateboardPopup", "HideMenu");
-            User.Instance.SetSetting("Currency_Coins", 30);
+            User.Instance.SetSetting("Currency_Coins", 50);
             Send("Character", "ShowMenu");
             Step(2);
             Send("SkateboardGrid", "CenterOnChild", "Skateboard_401");
             Send("Character", "Skateboard_BuyCallback");
-            Assert.Equal(20, Setting("Currency_Coins"));
+            Assert.Equal(40, Setting("Currency_Coins"));
             Assert.True(User.Instance.CheckPurchase(401));
             User.Instance.GetSetting("Outfit_Miderel_Skateboard", out string lBoard);
             Assert.Equal("Skateboard01", lBoard);
             Send("Character", "Skateboard_UpgradeBuyCallback");
-            Assert.Equal(10, Setting("Currency_Coins"));
+            Assert.Equal(30, Setting("Currency_Coins"));
             Assert.True(User.Instance.CheckPurchase(403));
+            Send("Character", "NavButton_Right");
+            Assert.Equal(new[] { "Gear_200", "Gear_201" }, GameObject.Find("GearGrid").transform.Cast<Transform>().Select(lTile => lTile.name));
+            Assert.True(CharacterManager.CheckHidden(StoreManager.Instance.FindItemID(2002)));
+            Send("GearGrid", "CenterOnChild", "Gear_201");
+            Send("Character", "Outfit_BuyCallback");
+            Send("Character", "Outfit_UpgradeBuyCallback");
+            Assert.Equal(10, Setting("Currency_Coins"));
+            Assert.True(User.Instance.CheckPurchase(202));
             Send("Character", "NavButton_Top");
             Send("HeadgearGrid", "CenterOnChild", "Headgear_301");
             Send("Character", "Accessory_BuyCallback");
@@ -106,12 +116,15 @@ namespace Game.Tests
             Assert.True(User.Instance.CheckPurchase(302));
 
             Send("Character", "HideMenu");
+            User.Instance.SetSetting("Upgrade_Magnet", 1);
+            User.Instance.SetSetting("Upgrade_Rocket", 1);
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Assert.Equal(GameController.State.Endless, GameController.Instance.state);
             Assert.Equal("Skateboard01_Upgrade1(Clone)", MiderelController.Instance.Skateboard.transform.parent.name);
             Assert.True(PickupManager.Instance.Invincibility);
-            Assert.Equal(1.1f, OutfitPowerManager.Instance.PickupPower(ePickups.ScoreMultiplier), 3);
+            // 12.5 s and 6.25 s without them.
+            Assert.Equal((12.75f, 6.375f), (PickupManager.Instance.GetUpgradedDuration(ePickups.Magnet), PickupManager.Instance.GetUpgradedDuration(ePickups.Rocket)));
         }
     }
 }

@@ -26,13 +26,18 @@ namespace Game.Tests
             {
                 foreach (StoreItem lItem in lFront.Items)
                 {
-                    bool lWorn = lFront.Name == "Gear" || lFront.Name == "Headgear" || lFront.Name == "Skateboard";
+                    bool lWorn = lFront.Name == "Gear" || lFront.Name == "Headgear" || lFront.Name == "Skateboard" || lFront.Name == "Torso";
                     if (lWorn && (lItem.Name == "Default" || lItem.Name.Contains("_Upgrade")))
                     {
                         // What the troll wears at first, and a board's upgrades, are never named.
                         continue;
                     }
                     lKeys.Add(lWorn ? StoreItemExtensions.GetLocalisedId(lItem.Name) : "Store_" + lItem.Name);
+                    if (lFront.Name == "Gear")
+                    {
+                        // An outfit's own name, as its info window and the can-afford offer show it.
+                        lKeys.Add(lItem.Name);
+                    }
                     string lLong = "LongStoreDescription_" + lItem.Name;
                     if (lFront.Name == "Boosts")
                     {

@@ -64,6 +64,7 @@ public class UI : UIBase<UI>
         FadeScreen(false, Color.black);
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
         StarterPackPromoPopup.CreateMessage();
+        DoubleCoinsPromoPopup.InitialMainMenuTrigger();
     }
 
     public void InitStore(StoreFront[] pStoreFronts)
