@@ -96,11 +96,18 @@ public static partial class Program
         Widgets(lTile, true);
         Set(lHuntPage, "m_TileTemplate", lTile.gameObject);
         lHuntPage.m_price = new[] { "Price", "PriceOutfit" }.Select(lPrice => (PriceRewardLabel)Child(lHuntPage.gameObject, lPrice, typeof(PriceRewardLabel))).ToArray();
-        // The hunt's end screen: its prize popup holds the week's prize and the grand prize layouts.
+        // The hunt's end screen: its prize popup, hidden until a prize is due, holds the week's prize (its sprite and count) and
+        // the grand prize layouts.
         CelebrityScoopEndFlow lHuntEnd = pUIRoot.GetComponentInChildren<CelebrityScoopEndFlow>(true);
+        GameObject lPopup = (GameObject)Get(lHuntEnd, "m_WeeklyPopup");
+        lPopup.SetActive(false);
         foreach (string lLayout in new[] { "m_StandardLayout", "m_GrandPrizeLayout" })
         {
-            ((GameObject)Get(lHuntEnd, lLayout)).transform.parent = ((GameObject)Get(lHuntEnd, "m_WeeklyPopup")).transform;
+            ((GameObject)Get(lHuntEnd, lLayout)).transform.parent = lPopup.transform;
+        }
+        foreach (string lPrize in new[] { "m_WeeklyPrizeSprite", "m_WeeklyPrizeLabel" })
+        {
+            ((Component)Get(lHuntEnd, lPrize)).transform.parent = ((GameObject)Get(lHuntEnd, "m_StandardLayout")).transform;
         }
 
         // The daily event page's layouts: one picture, or a row of them.

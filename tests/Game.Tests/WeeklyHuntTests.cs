@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
-    // are saved; at the target the end of the run pays the week's prize once, and the week's tile of the hunt page in the goals
+    // are saved; at the target (and only then) the end of the run pays the week's prize once, and the week's tile of the hunt page in the goals
     // menu shows it done; the page's prizes button shows the scoop's outfit.
     public class WeeklyHuntTests : HostGame
     {
@@ -35,11 +35,14 @@ namespace Game.Tests
             Assert.True(StepUntil(() => UISingletonScreen<CelebrityScoopEndFlow>.Instance.IsScreenActive, 600));
             Step(5);
             Assert.True(Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeSelf);
+            UILabel lQuantity = Field<UILabel>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPrizeLabel");
+            Assert.Equal(("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), true), (lQuantity.text, lQuantity.gameObject.activeInHierarchy));
             string lPrize = new[] { "Currency_Coins", "Boost_Skateboard", "Currency_Gems" }[lWeek - 1];
             int lBefore = Setting(lPrize);
             Send("CelebrityScoopEndFlow", "Collect");
             Assert.Equal(lBefore + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), Setting(lPrize));
-            // Its popup closed, a second collect pays nothing.
+            // Its popup closed with the prize in it, a second collect pays nothing.
+            Assert.False(lQuantity.gameObject.activeInHierarchy);
             Send("CelebrityScoopEndFlow", "Collect");
             Assert.Equal(lBefore + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), Setting(lPrize));
             Assert.False(WeeklyHuntManager.Instance.WaitingToAwardPrize);
@@ -66,6 +69,24 @@ namespace Game.Tests
             Send("CelebrityScoopUpsellPopup", "HideMenu");
             Assert.Equal((int)eAvatar.Miderel, CharacterManager.Instance.CharacterIndex);
             Assert.NotNull(MiderelController.Instance.m_MiderelAnimationManager);
+        }
+
+        // A token short of the week's target: the end of the run shows the hunt's bars, and no prize to collect.
+        [Fact]
+        public void ARunsTokenShortOfTheTargetPaysNoPrize()
+        {
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            // The token once the tutorial's gate has set the run's counts back to 0.
+            Assert.True(StepUntil(() => GameController.Instance.tutorialComplete, 300));
+            Send("Miderel", "PickupCollect_Token");
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<CelebrityScoopEndFlow>.Instance.IsScreenActive, 600));
+            Step(5);
+            Assert.False(Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeInHierarchy);
+            int lCoins = Setting("Currency_Coins");
+            Send("CelebrityScoopEndFlow", "Collect");
+            Assert.Equal(lCoins, Setting("Currency_Coins"));
         }
     }
 }
