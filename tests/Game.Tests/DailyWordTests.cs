@@ -28,10 +28,13 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void TheWordsLettersPickedUpInARunPayTheDaysRewardOnceTheWordIsComplete()
+        // At noon, and before 8 in the morning, when the day's word is still the one that began the day before.
+        [Theory]
+        [InlineData(12)]
+        [InlineData(6)]
+        public void TheWordsLettersPickedUpInARunPayTheDaysRewardOnceTheWordIsComplete(int pHour)
         {
-            AtNoon(WordDoneAndTheStreak);
+            AtHour(pHour, WordDoneAndTheStreak);
         }
 
         private static void WordDoneAndTheStreak()
@@ -79,13 +82,13 @@ namespace Game.Tests
             }
         }
 
-        // The clock at noon, whatever the hour, by the time zone: a word's day runs from 8 in the morning, and a streak goes
-        // on until the end of the day after its last word's.
-        private static void AtNoon(Action pPlay)
+        // The clock at the given hour, whatever the hour, by the time zone (the western one where two have it): a word's day
+        // runs from 8 in the morning, and a streak goes on from a word to the next.
+        private static void AtHour(int pHour, Action pPlay)
         {
             string lZone = Environment.GetEnvironmentVariable("TZ");
-            int lOffset = ((12 - DateTime.UtcNow.Hour) % 24 + 24) % 24;
-            lOffset = lOffset > 12 ? lOffset - 24 : lOffset;
+            int lOffset = ((pHour - DateTime.UtcNow.Hour) % 24 + 24) % 24;
+            lOffset = lOffset >= 12 ? lOffset - 24 : lOffset;
             Environment.SetEnvironmentVariable("TZ", lOffset == 0 ? "Etc/GMT" : "Etc/GMT" + (lOffset > 0 ? "-" : "+") + Math.Abs(lOffset));
             TimeZoneInfo.ClearCachedData();
             try

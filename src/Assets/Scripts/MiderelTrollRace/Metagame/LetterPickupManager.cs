@@ -182,7 +182,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
                 dailyChallengeCompelteTime = 0;
             }
 
-            if (dailyChallengecomplete && dailyChallengeCompelteTime > FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
+            if (dailyChallengecomplete && dailyChallengeCompelteTime == FuzzNetTime.GetEndOfDay(WordExpiryTime.AddDays(-1)))
             {
                 DailyChallengeIndex++;
                 SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallenge_CurrentIndex", DailyChallengeIndex);
