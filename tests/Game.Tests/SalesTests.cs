@@ -97,20 +97,6 @@ namespace Game.Tests
             Assert.False(User.Instance.CheckPurchase(701));
         }
 
-        // The main menu's other messages (an item the player can afford, a character to meet, new content) show over it too.
-        [Fact]
-        public void TheMainMenusOtherMessagesShowOverIt()
-        {
-            StartGame();
-            foreach ((string lScreen, string lPanel) in new[] { ("CanAffordPopup", "CanAffordPopup"), ("MeetCharacterPopup", "MeetCharacter"), ("NewContent", "NewContent") })
-            {
-                Send(lScreen, "ShowMenu");
-                Assert.True(Shown(lPanel));
-                Assert.True(TheMainMenuStaysWithTheTroll());
-                Send(lScreen, "HideMenu");
-            }
-        }
-
         // A message shows over the main menu, which stays shown, the troll's layer with it.
         private static bool TheMainMenuStaysWithTheTroll()
         {

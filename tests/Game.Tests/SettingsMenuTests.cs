@@ -24,7 +24,7 @@ namespace Game.Tests
             Send("MainMenuScreen", "ShowSettingsScreen");
             Step(2);
             Assert.Equal(SettingsScreen.Instance.AllSettings.Length, SettingsScreen.Instance.m_table.transform.childCount);
-            Assert.Equal(LocalisationManager.Instance.GetLocalisation("Settings"), UI.Instance.GetPanel("Settings").transform.Find("Title").GetComponent<UILabel>().text);
+            Assert.Equal("Settings", UI.Instance.GetPanel("Settings").transform.Find("Title").GetComponent<UILabel>().text);
             Assert.Equal(LocalisationManager.Instance.GetLocalisation("TurnOff"), Row(0).buttonText.text);
             // The rows after the two toggles are buttons, each with its label.
             Assert.All(Enumerable.Range(2, 5), i => Assert.DoesNotContain("MISSING TEXT", Row(i).buttonText.text));
@@ -64,6 +64,9 @@ namespace Game.Tests
 
             NextStart();
             Assert.Equal("fr", LocalisationManager.Instance.GetLocalisationAs2CharCode());
+            Send("MainMenuScreen", "ShowSettingsScreen");
+            Step(2);
+            Assert.Equal("Paramètres", UI.Instance.GetPanel("Settings").transform.Find("Title").GetComponent<UILabel>().text);
         }
 
         // Job 25: the days played in a row are counted at start; never signed in, an achievement is not reported.

@@ -50,7 +50,7 @@ namespace Game.Tests
             lKeys.AddRange(lHunt.SelectMany(lWeek => Plural(lWeek.m_Id)).Concat(lHunt.Select((lWeek, i) => "Week_" + (i + 1))));
             lKeys.AddRange(OutfitPowerManager.Instance.m_OutfitPowers.Select(lPower => "OutfitPower_" + lPower.m_PowerType));
             lKeys.AddRange(UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().SelectMany(lScript => MarkedKeys(lScript, 0)));
-            lKeys.AddRange(UnityEngine.Object.FindObjectsOfType<UILocalisation>().Where(lLabel => !lLabel.m_notLocalised).Select(lLabel => lLabel.m_Id));
+            lKeys.AddRange(GameObject.Find("UI Root").GetComponentsInChildren<UILocalisation>(true).Where(lLabel => !lLabel.m_notLocalised).Select(lLabel => lLabel.m_Id));
             lKeys = lKeys.Distinct().ToList();
             // A mission's text is built from its objective and length: every pair, and the scene's pool with its pickups.
             IEnumerable<Mission> lMissions = MissionManager.Instance.m_MissionPool.Concat(
