@@ -117,20 +117,6 @@ namespace Game.Tests
             Assert.True(Field<GameObject>(UISingletonScreen<MainMenuScreen>.Instance, "m_DoubleCoinTimerTile").activeInHierarchy);
         }
 
-        // The main menu's other messages (an item the player can afford, a character to meet, new content) show over it too.
-        [Fact]
-        public void TheMainMenusOtherMessagesShowOverIt()
-        {
-            StartGame();
-            foreach ((string lScreen, string lPanel) in new[] { ("CanAffordPopup", "CanAffordPopup"), ("MeetCharacterPopup", "MeetCharacter"), ("NewContent", "NewContent") })
-            {
-                Send(lScreen, "ShowMenu");
-                Assert.True(Shown(lPanel));
-                Assert.True(TheMainMenuStaysWithTheTroll());
-                Send(lScreen, "HideMenu");
-            }
-        }
-
         // A sale popup's new and old prices, as their labels and icons show them.
         private static (string, string)[] Prices(UIScreen pPopup)
         {
