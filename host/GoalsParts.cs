@@ -51,6 +51,7 @@ public static partial class Program
         Children(((FFGridWrap)Get(lGoals, "m_WheelGrid")).gameObject, lPages);
         Component lMissions = Child(lGoalsPanel.gameObject, "Missions", typeof(GameController).Assembly.GetType("MissionsPage"), true);
         MissionList(lMissions, lCard, lMissions.transform);
+        Set(lMissions, "m_AllowSkip", true);
         Child(lGoalsPanel.gameObject, "DailyChallenge", typeof(DailyChallengePage), true);
         pUIRoot.transform.Find("WeeklyHunt").parent = lGoalsPanel;
         pUIRoot.transform.Find("DailyEvent").parent = lGoalsPanel;

@@ -71,6 +71,12 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
                     m_Groups[i].FromJSON(lJson);
                 }
                 m_Groups[i].PopulateNulls();
+                // A mission left complete at the top (the game was closed before the end screen paid it) is paid at the next one.
+                if (m_Groups[i].TopMission.IsComplete())
+                {
+                    m_Groups[i].TopMission.SetFromUserStore(0, true);
+                    m_CompletedLastRun.Add(m_Groups[i].TopMission);
+                }
             }
             SaveActiveMissionGroups(false);
         }

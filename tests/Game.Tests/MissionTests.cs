@@ -27,15 +27,21 @@ namespace Game.Tests
             return MissionManager.Instance.GetActiveMissions()[pGroup].Missions.Select(lMission => lMission.m_Name).ToArray();
         }
 
-        // A run that completes the rare mission at the top of the first group (its coins 248 of 250) and no other, up to the
-        // goals end screen.
-        private static void RunToTheGoalsScreen()
+        // A run that completes the rare mission at the top of the first group (its coins 248 of 250) and, of the second group's
+        // coins (pCoins of 100), no other unless told, up to the goals end screen.
+        private static void RunToTheGoalsScreen(float pCoins = 0f)
         {
-            SaveMissions(new[] { ("CoinHoard", 248f), ("Jumps", 3f), ("Rolls", 0f) }, new[] { ("Gifts", 0f), ("Pokes", 0f), ("Score", 0f) },
+            SaveMissions(new[] { ("CoinHoard", 248f), ("Jumps", 3f), ("Rolls", 0f) }, new[] { ("Coins", pCoins), ("Pokes", 0f), ("Score", 0f) },
                 new[] { ("MysteryBoxes", 0f), ("Rings", 0f), ("Bumps", 0f) });
             StartGame();
             Assert.Equal(new[] { "CoinHoard", "Jumps", "Rolls" }, Missions(0));
             Assert.Equal(3f, MissionManager.Instance.GetActiveMissions()[0].Missions[1].CurrentCounter);
+            Run();
+        }
+
+        // A run that ends at the coin lane's barrier, up to the goals end screen.
+        private static void Run()
+        {
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             Swipe(-1f);
@@ -74,6 +80,16 @@ namespace Game.Tests
             Step(2);
             Assert.True(Shown("Missions"));
             Assert.Equal("3/20", GameObject.Find("Mission_Jumps").GetComponent<MissionCard>().transform.Find("ProgressLabel").GetComponent<UILabel>().text);
+
+            // A card's skip, confirmed, costs 5 gems and pays the mission's point; too few gems open the need-more popup.
+            Send("Mission_Jumps/SkipButton", "OnClick");
+            Send("Message", "OnTickPressed");
+            Assert.Equal(new[] { 2, 2 }, new[] { Setting("Currency_Gems"), Setting("MissionScore") });
+            Assert.Equal("Rolls", Missions(0)[0]);
+            Send("Mission_Rolls/SkipButton", "OnClick");
+            Send("Message", "OnTickPressed");
+            Assert.True(Shown("NeedMorePopup"));
+            Assert.Equal("Rolls", Missions(0)[0]);
         }
 
         // Tapped through while the mission's gem flies, the screen pays what is left at once, as much as watched, and the mission
@@ -90,6 +106,41 @@ namespace Game.Tests
             Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
             Assert.Equal(new[] { 7, 1 }, new[] { Setting("Currency_Gems"), Setting("MissionScore") });
             Assert.Equal(new[] { "Jumps", "Rolls" }, Missions(0).Take(2));
+        }
+
+        // A tap as the first of two missions' cards goes, before the next one's slide ends, pays the second in full.
+        [Fact]
+        public void ATapBetweenTwoMissionsPaysTheSecondInFull()
+        {
+            RunToTheGoalsScreen(99f);
+            GoalsEndScreen lScreen = UISingletonScreen<GoalsEndScreen>.Instance;
+            Field<MissionGroupDisplay>(lScreen, "m_CompletedDisplay").OnCardSlideComplete += () =>
+            {
+                if (Field<bool>(lScreen, "m_ExpectingCardSlideEvent"))
+                {
+                    lScreen.Next();
+                }
+            };
+            Step(60);
+            Assert.Equal(new[] { 7, 2 }, new[] { Setting("Currency_Gems"), Setting("MissionScore") });
+        }
+
+        // A game closed after a run that completed missions, before the goals end screen paid them, leaves them complete at the
+        // top of their groups (one done in one run saved before it is marked so): the next start owes them, and the next goals
+        // end screen pays and replaces them; closed again once it has paid, the game owes nothing.
+        [Fact]
+        public void MissionsLeftCompleteByClosingTheGameArePaidOnceAtTheNextGoalsScreen()
+        {
+            SaveMissions(new[] { ("CoinHoard", 250f), ("Jumps", 3f), ("Rolls", 0f) }, new[] { ("JumpsInARun", 10f), ("Pokes", 0f), ("Score", 0f) });
+            StartGame();
+            Assert.Equal(new[] { "CoinHoard", "JumpsInARun" }, MissionManager.Instance.GetCompletedLastRun().Select(lMission => lMission.m_Name));
+            Assert.Equal(10f, MissionManager.Instance.GetActiveMissions()[1].TopMission.CurrentCounter);
+            Run();
+            Step(120);
+            Assert.Equal(new[] { 7, 0, 2 }, new[] { Setting("Currency_Gems"), Setting("MissionScore"), Setting("ScoreMultiplier") });
+            NextStart();
+            Assert.Equal(new[] { "Jumps", "Pokes" }, new[] { Missions(0)[0], Missions(1)[0] });
+            Assert.Empty(MissionManager.Instance.GetCompletedLastRun());
         }
     }
 }

@@ -281,6 +281,8 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 				// Pop the card in play - once complete, the MissionCardDisplay picks the next card
 				// and we re-start the process
 				m_CompletedMissions.RemoveAt( 0 );
+				MissionManager.Instance.PostGameComplete( lMission );
+				m_PointCounter = 0;
 				
 				if( MissionManager.Instance.CurrentLevel > m_PrevLevel )
 				{
