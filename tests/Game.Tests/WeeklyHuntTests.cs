@@ -4,8 +4,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
-    // are saved; at the target (and only then) the end of the run pays the week's prize once, and the week's tile of the hunt page in the goals
-    // menu shows it done; the page's prizes button shows the scoop's outfit.
+    // are saved; at the target (and only then) the end of the run pays the week's prize once, and the week's tile of the hunt
+    // page in the goals menu shows it done; the page's prizes button shows the scoop's outfit.
     public class WeeklyHuntTests : HostGame
     {
         [Fact]
