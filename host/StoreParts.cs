@@ -110,7 +110,7 @@ public static partial class Program
         pUIRoot.GetComponentInChildren<SaveMeGemsPopup>(true).m_Popup = true;
         pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_Popup = true;
         // The main menu's messages show over it too, and close back to it as it was.
-        foreach (string lMessage in new[] { "StarterPackPromoPopup", "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "SkateboardDay1Offer", "MeetCharacterPopup", "NewContent", "GiftRequestPopup" })
+        foreach (string lMessage in new[] { "StarterPackPromoPopup", "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "SkateboardDay1Offer", "MeetCharacterPopup", "NewContent", "GiftRequestPopup", "DoubleCoinsPromoPopup" })
         {
             pUIRoot.transform.Find(lMessage).GetComponent<UIScreen>().m_Popup = true;
         }

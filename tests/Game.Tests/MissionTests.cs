@@ -57,7 +57,7 @@ namespace Game.Tests
             // The card's point flies to the level's bar, then the rare mission's gem: its point and its two gems.
             Step(60);
             Assert.Equal(new[] { 7, 1, 0 }, new[] { Setting("Currency_Gems"), Setting("MissionScore"), Setting("Currency_Coins") });
-            Send("GoalsEndScreen", "Next");
+            Send("GoalsEndFlowInner/FullScreenButton", "OnClick");
             Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
             Assert.Equal(6, Setting("Currency_Coins"));
             Assert.Equal("Jumps", Missions(0)[0]);
@@ -98,11 +98,11 @@ namespace Game.Tests
         public void TappingThroughTheGoalsScreenPaysTheMissionOnce()
         {
             RunToTheGoalsScreen();
-            Send("GoalsEndScreen", "Next");
+            Send("GoalsEndFlowInner/FullScreenButton", "OnClick");
             Assert.True(StepUntil(() => Field<int>(UISingletonScreen<GoalsEndScreen>.Instance, "m_PointCounter") == 2, 30));
-            Send("GoalsEndScreen", "Next");
+            Send("GoalsEndFlowInner/FullScreenButton", "OnClick");
             Step(30);
-            Send("GoalsEndScreen", "Next");
+            Send("GoalsEndFlowInner/FullScreenButton", "OnClick");
             Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
             Assert.Equal(new[] { 7, 1 }, new[] { Setting("Currency_Gems"), Setting("MissionScore") });
             Assert.Equal(new[] { "Jumps", "Rolls" }, Missions(0).Take(2));

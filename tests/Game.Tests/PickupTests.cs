@@ -60,8 +60,11 @@ namespace Game.Tests
             // Once the rocket has run, the troll keeps to the right lane, which is empty there, through the section that lays it, so
             // that no other rocket flies him over the sections that lay the rest.
             bool lDodging = false;
+            // Whether the troll runs again as he lands from the coin jump.
+            bool? lLanded = null;
             for (int i = 0; i < 6000 && !lAllTaken(); i++)
             {
+                float lHeight = lTroll.m_MiderelTransform.position.y;
                 lHighest = Mathf.Max(lHighest, lPickups.Boosting ? lTroll.m_MiderelTransform.position.y : 0f);
                 bool lDodge = lRan.ContainsKey(ePickups.Rocket) && GameController.Instance.endlessController.currentNode.GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
                     == "Prefabs/Track Layers/LaneItems/Jumps.prefab";
@@ -71,8 +74,13 @@ namespace Game.Tests
                     Swipe(lDodge ? 1f : -1f);
                 }
                 Step(1);
+                if (lLanded == null && lTaken.Contains(ePickups.CoinJump) && lHeight > 0f && lTroll.m_MiderelTransform.position.y == 0f)
+                {
+                    lLanded = lTroll.IsAnimationOfTypePlaying("Cycle");
+                }
             }
             Assert.True(lAllTaken());
+            Assert.True(lLanded);
 
             Assert.All(lDoubled, pAdded => Assert.Equal(2, pAdded));
             Assert.True(Setting("Currency_Gems") > lGems && UI.Instance.m_Tokens > 0 && Setting("LetterPickupProgress") > 0);

@@ -100,8 +100,8 @@ namespace Game.Tests
             Assert.False(User.Instance.CheckPurchase(701));
         }
 
-        // The double coins offer opens from its test message (the debug window's way in) and its purchase ends unpaid; once it has
-        // shown, the main menu's tile shows it at the next start while its timer runs.
+        // The double coins offer opens over the main menu from its test message (the debug window's way in) and its purchase ends
+        // unpaid; once it has shown, the main menu's tile shows it at the next start while its timer runs.
         [Fact]
         public void TheDoubleCoinsOfferOpensAndItsTileShowsAtTheNextStartWhileItsTimerRuns()
         {
@@ -109,6 +109,7 @@ namespace Game.Tests
             Assert.False(Field<GameObject>(UISingletonScreen<MainMenuScreen>.Instance, "m_DoubleCoinTimerTile").activeInHierarchy);
             Send("MessageManager", "TestMessage", "DoubleCoinsPromo");
             Assert.True(StepUntil(() => Shown("DoubleCoinsPromo"), 30));
+            Assert.True(TheMainMenuStaysWithTheTroll());
             Send("DoubleCoinsPromoPopup", "PurchaseProduct");
             Assert.False(User.Instance.CheckPurchase(700));
             Send("DoubleCoinsPromoPopup", "HideMenu");
