@@ -61,6 +61,9 @@ public static partial class Program
             lCarrier.SetActive(false);
         }
         lHud.m_FriendChaseAnchor.AddComponent<TweenPosition>();
+        // The friend to chase that the panel shows: his distance, picture and dial, and the tweened child that hides him.
+        Widgets(lHud.m_friendChasePrefab.AddComponent<FriendChaserController>());
+        Child(lHud.m_friendChasePrefab, "Transform", typeof(TweenPosition));
         UI lUI = pUIRoot.GetComponentInChildren<UI>();
         GrindComboPage lCombos = pUIRoot.GetComponentInChildren<GrindComboPage>(true);
         lUI.m_GrindComboLabel = Enumerable.Range(0, 8).Select(i => (UILabel)Child(lCombos.gameObject, "Combo" + i, typeof(UILabel))).ToArray();

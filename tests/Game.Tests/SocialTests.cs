@@ -2,6 +2,7 @@ using System.Reflection;
 using EvneDor.Bulletin.Core;
 using EvneDor.Leaderboards.Ranked;
 using EvneDor.Leaderboards.Standard;
+using EvneDor.MiderelTrollRace2.FriendChase;
 using EvneDor.MiderelTrollRace2.Gifting;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.UserAccount.Common;
@@ -19,6 +20,8 @@ namespace Game.Tests
         [Fact]
         public void SignedOutTheSocialPagesOfferToConnectAndTheServersAnswersFillTheirRows()
         {
+            // A player past the tutorial, whose runs chase his friends.
+            PlayerPrefs.SetInt("TutorialComplete", 1);
             StartGame();
             Send("SocialMenu", "ShowMenu");
             Step(1);
@@ -52,6 +55,17 @@ namespace Game.Tests
             GameObject lGift = GameObject.Find("Gifts/FFGrid/GiftEntry_0");
             Assert.Equal("GiftEntry_0", lGift.GetComponentInChildren<BadgeComponent>().BadgeIdentifier);
             Assert.Contains("Bob", Field<UILabel>(lGift.GetComponent<GiftListTile>(), "m_Label").text);
+
+            // In a run, the server's friends to chase bring the nearest's distance to the HUD's panel, down to none once he is passed.
+            Send("SocialMenu", "BackButton");
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            HUDEndlessPage lHud = UISingletonScreen<HUDEndlessPage>.Instance;
+            Call(lHud._friendChaser, "_OnGetFriendChaseStreamComplete", new GetFriendChaseStream((int)UI.Instance.m_Score)
+                { fuzznetResponse = new GetFriendChaseStreamResponse { FriendChaseScores = new[] { new FriendChaseScore { Score = (int)UI.Instance.m_Score + 20 } } } });
+            UILabel lDistance = Field<UILabel>(Field<GameObject>(lHud, "_friendChaseInstance").GetComponent<FriendChaserController>(), "m_Score");
+            Assert.Equal(lHud.m_FriendScore.ToString(), lDistance.text);
+            Assert.True(StepUntil(() => lDistance.text == "0", 300));
         }
 
         // Job 20: the gift box opens, and its gift; offline, the list of friends to give it to waits on the server until cancelled,
