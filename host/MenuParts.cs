@@ -38,7 +38,7 @@ public static partial class Program
         }
 
         // The social menu: its wheel's items and the pages they name, each a window with its widgets; the gifts page is the
-        // third, where the gift badges' path leads (InnerSocialMenu's Gifts, then the Gifts panel's rows).
+        // third, where the gift badges' path leads (InnerSocialMenu's Gifts, the wheel's badged item, then the Gifts panel's rows).
         SocialMenu lSocial = pUIRoot.GetComponentInChildren<SocialMenu>(true);
         Transform lWheel = ((FFGridWrap)Get(lSocial, "m_WheelGrid")).transform;
         FFWindow[] lPages = { SocialPage(lWheel, "TopRuns", typeof(TopRunsPage)), SocialPage(lWheel, "Friends", typeof(FriendsPage)), SocialPage(lWheel, "Gifts", typeof(GiftsSocialPage)) };
@@ -46,6 +46,7 @@ public static partial class Program
         Object.DestroyImmediate(((Component)Get(lSocial, "m_GiftingPage")).gameObject);
         Component lGifts = lPages[2].GetComponent<GiftsSocialPage>();
         Set(lSocial, "m_GiftingPage", lGifts);
+        lWheel.Find("Gifts").gameObject.AddComponent<UISprite>().gameObject.AddComponent<BadgeComponent>();
         // The rows that the pages copy for each entry of the server's answer: a top run, and its rank's header with its title
         // and best score; a friend with his runs and the badged button that collects them; a gift received with its badge.
         Component lTopRuns = lPages[0].GetComponent<TopRunsPage>();
@@ -54,12 +55,17 @@ public static partial class Program
         Widgets(lHeader.AddComponent<LeaderboardTile>());
         Child(lHeader, "Title", typeof(UILabel));
         Child(lHeader, "Best", typeof(UILabel));
+        // The top runs' colours by rank (platinum, gold, silver, bronze, then the rest): each header in its medal's colour, the
+        // rows in two greys by turns, the text white.
+        Set(lTopRuns, "kRankColours", new[] { new Color(0.9f, 0.9f, 0.9f), new Color(1f, 0.84f, 0f), new Color(0.65f, 0.65f, 0.65f), new Color(0.8f, 0.5f, 0.2f), new Color(0.5f, 0.5f, 0.5f) }
+            .Select(lMedal => new ColourDataRank { Header = new ColourData { BgColor = lMedal, FgColor = Color.white },
+                RowColour1 = new ColourData { BgColor = new Color(0.77f, 0.77f, 0.77f), FgColor = Color.white }, RowColour2 = new ColourData { BgColor = new Color(0.7f, 0.7f, 0.7f), FgColor = Color.white } }).ToArray());
         Component lFriend = ((GameObject)Get(lPages[1].GetComponent<FriendsPage>(), "m_ListTemplate")).AddComponent<RunCountLeaderboardTile>();
         Widgets(lFriend, true);
         ((Component)Get(lFriend, "m_CollectButton")).gameObject.AddComponent<BadgeComponent>();
         Component lGift = ((GameObject)Get(lGifts, "m_ListTemplate")).AddComponent<GiftListTile>();
         Widgets(lGift);
-        ((Component)Get(lGift, "m_Button")).gameObject.AddComponent<BadgeComponent>();
+        ((Component)Get(lGift, "m_Button")).gameObject.AddComponent<UISprite>().gameObject.AddComponent<BadgeComponent>();
 
         // The gift box that the gift screen shows in the mystery box's place, unless the mystery boxes' parts hold it already.
         Transform lBoxes = GameObject.Find("Miderel").GetComponent<MiderelController>().m_CutsceneMysteryBox.transform;

@@ -30,6 +30,7 @@ namespace Game.Tests
                 new WeeklyRankedLeaderboardResponse { WeekNumber = 1, Ranks = new[] { new LeaderboardRank { Entries = new[] { Friend("Ann") } } } });
             Assert.Equal(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Platinum), GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
             Assert.Equal("Ann", GameObject.Find("TopRuns/FFGrid/LBEntry_0").GetComponent<LeaderboardTile>().m_PlayerName.text);
+            Assert.All(GameObject.Find("TopRuns/FFGrid").GetComponentsInChildren<LeaderboardTile>(), lTile => Assert.Equal(1f, lTile.m_BackgroundSprite.color.a));
 
             // The wheel turned to the friends page closes the top runs.
             Field<FFGridWrap>(UISingletonScreen<MultiChildMenu<SocialMenu>>.Instance, "m_WheelGrid").CenterOnChild("Friends");
@@ -51,6 +52,8 @@ namespace Game.Tests
             BulletinManager.Instance.HandleBulletins(new Bulletin[] { new GiftBulletin { Identifier = "Gift", Sender = new BasicSocialUserInformation { DisplayName = "Bob" } } });
             GameObject lGift = GameObject.Find("Gifts/FFGrid/GiftEntry_0");
             Assert.Equal("GiftEntry_0", lGift.GetComponentInChildren<BadgeComponent>().BadgeIdentifier);
+            Assert.True(lGift.GetComponentInChildren<BadgeComponent>().HasBadge());
+            Assert.True(GameObject.Find("WheelGrid/Gifts").GetComponent<BadgeComponent>().HasBadge());
             Assert.Contains("Bob", Field<UILabel>(lGift.GetComponent<GiftListTile>(), "m_Label").text);
         }
 
