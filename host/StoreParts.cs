@@ -104,10 +104,12 @@ public static partial class Program
                 displayBlackout = 24f, activeScreens = new List<string> { "MainMenu" } });
         }
 
-        // A message box, the save-me gems offer and the need-more popup show over the screen that asks, which stays as it is
-        // beneath (the end screen is not shown and paid again when the box closes, nor the shop or a sale opened again).
+        // A message box, the save-me gems offer, the run's board offer and the need-more popup show over the screen that asks,
+        // which stays as it is beneath (the end screen is not shown and paid again when the box closes, nor the shop or a sale
+        // opened again, nor the HUD hidden).
         pUIRoot.GetComponentInChildren<Message>(true).m_Popup = true;
         pUIRoot.GetComponentInChildren<SaveMeGemsPopup>(true).m_Popup = true;
+        pUIRoot.GetComponentInChildren<SkateboardUpsellPopup>(true).m_Popup = true;
         pUIRoot.GetComponentInChildren<NeedMorePopup>(true).m_Popup = true;
         // The main menu's messages show over it too, and close back to it as it was.
         foreach (string lMessage in new[] { "StarterPackPromoPopup", "CanAffordPopup", "FlashSalePopup", "PushSalePopup", "SkateboardDay1Offer", "MeetCharacterPopup", "NewContent", "GiftRequestPopup" })

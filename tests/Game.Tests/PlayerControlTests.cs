@@ -6,7 +6,7 @@ namespace Game.Tests
     // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
     // him; he jumps and ducks; a double tap puts him on a skateboard, on which he grinds the rail that a section lays. Each
     // move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's fall holds
-    // its pose until he lands back in his running cycle.
+    // its pose until he lands back in his running cycle. With no board left, a second double tap offers boards over the HUD.
     public class PlayerControlTests : HostGame
     {
         [Fact]
@@ -45,6 +45,23 @@ namespace Game.Tests
             Assert.Equal(MiderelController.eAnimationPrefix.Board, lTroll.AnimationPrefix);
             Assert.Equal(lBoards - 1, Setting("Boost_Skateboard"));
             Assert.True(StepUntil(() => lTroll.AnimationPrefix == MiderelController.eAnimationPrefix.Grind, 150));
+
+            // In the right lane he spends the rest of his boards; a double tap with none left shows its bar, and a second one
+            // after the bar has gone shows the board offer over the HUD, which stays.
+            Swipe(1f);
+            for (int i = Setting("Boost_Skateboard"); i >= 0; i--)
+            {
+                Assert.True(StepUntil(() => !PickupManager.Instance.Skateboard && lTroll.m_MiderelTransform.position.y == 0f && !PickupManager.Instance.Boosting, 3000));
+                Swipe(0f);
+                Swipe(0f);
+            }
+            Assert.Equal(0, Setting("Boost_Skateboard"));
+            Assert.False(UISingletonScreen<SkateboardUpsellPopup>.Instance.IsScreenActive);
+            Step(75);
+            Swipe(0f);
+            Swipe(0f);
+            Assert.True(UISingletonScreen<SkateboardUpsellPopup>.Instance.IsScreenActive);
+            Assert.True(Shown("HUDInternal"));
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Game.Tests
 {
     // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
     // are saved; at the target (and only then) the end of the run pays the week's prize once, and the week's tile of the hunt
-    // page in the goals menu shows it done; the page's prizes button shows the scoop's outfit.
+    // page in the goals menu shows it done; the page's prizes button shows the scoop's outfit, which the hunt's grand prize owns.
     public class WeeklyHuntTests : HostGame
     {
         [Fact]
@@ -69,6 +69,30 @@ namespace Game.Tests
             Send("CelebrityScoopUpsellPopup", "HideMenu");
             Assert.Equal((int)eAvatar.Miderel, CharacterManager.Instance.CharacterIndex);
             Assert.NotNull(MiderelController.Instance.m_MiderelAnimationManager);
+
+            // A second run's tokens reach the hunt's grand prize, and the run is left from the pause menu: the page shows the prize
+            // won, to collect; its collect owns the scoop's pack and its outfit (no longer hidden on the wheel), and the page,
+            // opened again, shows the outfit won.
+            Send("GoalsMenu", "HideMenu");
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            while (!WeeklyHuntManager.Instance.IsOverallComplete())
+            {
+                Send("Miderel", "PickupCollect_Token");
+            }
+            Send("HUDEndlessPage", "ButtonPause");
+            Send("PauseMenu", "PauseMenuExitCallback");
+            Send("Message", "OnTickPressed");
+            Step(30);
+            Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
+            Step(2);
+            Assert.True(Field<GameObject>(lPage, "m_OutfitWonCollect").activeSelf);
+            Send("WeeklyHunt", "PurchaseProduct");
+            Assert.False(CharacterManager.CheckHidden(StoreManager.Instance.FindItemName("Gear", "RonCharacter_Scoop")));
+            Send("GoalsMenu", "HideMenu");
+            Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
+            Step(2);
+            Assert.Equal((false, true), (Field<GameObject>(lPage, "m_OutfitWonCollect").activeSelf, Field<GameObject>(lPage, "m_OutfitWonPrizes").activeSelf));
         }
 
         // A token short of the week's target: the end of the run shows the hunt's bars, and no prize to collect.

@@ -237,6 +237,14 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
         if (pItem != null)
         {
             SingletonMonoBehaviour<User>.Instance.Purchase(pItem.ItemId);
+            // Owning a pack owns the items that it references.
+            foreach (StoreRewardPackage lReward in pItem.Rewards ?? new StoreRewardPackage[0])
+            {
+                if (lReward is ItemReferenceReward)
+                {
+                    MarkAsPurchased(FindItemFromReference((ItemReferenceReward)lReward));
+                }
+            }
         }
     }
 
