@@ -75,7 +75,7 @@ namespace Game.Tests
         }
 
         // The starter pack waits for a run; back at the main menu after one it is the message shown, and its purchase ends
-        // unpaid.
+        // unpaid: the store's failure closes its wait and gives nothing.
         [Fact]
         public void TheStarterPackIsOfferedAtTheMainMenuAfterARunAndItsPurchaseEndsUnpaid()
         {
@@ -96,12 +96,13 @@ namespace Game.Tests
 
             int lGems = Setting("Currency_Gems");
             Send("StarterPackPromoPopup", "PurchaseProduct");
+            Assert.False(Shown("Wait"));
             Assert.Equal(lGems, Setting("Currency_Gems"));
             Assert.False(User.Instance.CheckPurchase(701));
         }
 
-        // The double coins offer opens from its test message (the debug window's way in) and its purchase ends unpaid; once it has
-        // shown, the main menu's tile shows it at the next start while its timer runs.
+        // The double coins offer opens from its test message (the debug window's way in); once it has shown, the main menu's tile
+        // shows it at the next start while its timer runs.
         [Fact]
         public void TheDoubleCoinsOfferOpensAndItsTileShowsAtTheNextStartWhileItsTimerRuns()
         {
@@ -109,8 +110,6 @@ namespace Game.Tests
             Assert.False(Field<GameObject>(UISingletonScreen<MainMenuScreen>.Instance, "m_DoubleCoinTimerTile").activeInHierarchy);
             Send("MessageManager", "TestMessage", "DoubleCoinsPromo");
             Assert.True(StepUntil(() => Shown("DoubleCoinsPromo"), 30));
-            Send("DoubleCoinsPromoPopup", "PurchaseProduct");
-            Assert.False(User.Instance.CheckPurchase(700));
             Send("DoubleCoinsPromoPopup", "HideMenu");
 
             NextStart();

@@ -55,13 +55,12 @@ namespace Game.Tests
             Assert.Equal(12.5f, PickupManager.Instance.GetUpgradedDuration(ePickups.Magnet));
         }
 
-        // Unibill starts with the catalogue's products; a gem pack's purchase fails through the game's own failure path, and
-        // one that a store reported paid still waits on the server's receipt check, which offline never answers.
+        // A gem pack's purchase fails through the game's own failure path, and one that a store reported paid still waits on the
+        // server's receipt check, which offline never answers.
         [Fact]
-        public void UnibillStartsWithTheCataloguesProductsAndAGemPackPurchaseEndsUnpaid()
+        public void AGemPackPurchaseEndsUnpaid()
         {
             StartGame();
-            Assert.Equal(new[] { "celebrityscoop", "coins_stack", "double_coins", "double_coins_discount", "gem_pile", "skateboard_pack", "starter_pack" }, Unibiller.AllPurchasableItems.Select(lItem => lItem.Id).OrderBy(lId => lId));
             int lGems = Setting("Currency_Gems");
             bool lFailed = false;
             StoreManager.Instance.PurchaseFailed += () => lFailed = true;

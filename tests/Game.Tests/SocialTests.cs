@@ -28,7 +28,7 @@ namespace Game.Tests
             Call(lTopRuns.GetComponent<TopRunsPage>(), "OnConnected");
             Call(lTopRuns.GetComponent<TopRunsPage>(), "_GenerateTopRunLeaderboardContent",
                 new WeeklyRankedLeaderboardResponse { WeekNumber = 1, Ranks = new[] { new LeaderboardRank { Entries = new[] { Friend("Ann") } } } });
-            Assert.Equal(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Platinum), GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
+            Assert.Equal("Platinum", GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
             Assert.Equal("Ann", GameObject.Find("TopRuns/FFGrid/LBEntry_0").GetComponent<LeaderboardTile>().m_PlayerName.text);
 
             // The wheel turned to the friends page closes the top runs.
