@@ -31,7 +31,7 @@ namespace Game.Tests
             Call(lTopRuns.GetComponent<TopRunsPage>(), "OnConnected");
             Call(lTopRuns.GetComponent<TopRunsPage>(), "_GenerateTopRunLeaderboardContent",
                 new WeeklyRankedLeaderboardResponse { WeekNumber = 1, Ranks = new[] { new LeaderboardRank { Entries = new[] { Friend("Ann") } } } });
-            Assert.Equal(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Platinum), GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
+            Assert.Equal("Platinum", GameObject.Find("LBHeader_0/Title").GetComponent<UILabel>().text);
             Assert.Equal("Ann", GameObject.Find("TopRuns/FFGrid/LBEntry_0").GetComponent<LeaderboardTile>().m_PlayerName.text);
             Assert.All(GameObject.Find("TopRuns/FFGrid").GetComponentsInChildren<LeaderboardTile>(), lTile => Assert.Equal(1f, lTile.m_BackgroundSprite.color.a));
 
