@@ -59,14 +59,17 @@ namespace Game.Tests
             Assert.True(GameObject.Find("WheelGrid/Gifts").GetComponent<BadgeComponent>().HasBadge());
             Assert.Contains("Bob", Field<UILabel>(lGift.GetComponent<GiftListTile>(), "m_Label").text);
 
-            // In a run, the server's friends to chase bring the nearest's distance to the HUD's panel, down to none once he is passed.
+            // In a run, the server's friends to chase show the nearest under the HUD's anchor, his distance down to none once he is passed.
             Send("SocialMenu", "BackButton");
             Send("MainMenuScreen", "Callback_StartGame");
             Step(30);
             HUDEndlessPage lHud = UISingletonScreen<HUDEndlessPage>.Instance;
             Call(lHud._friendChaser, "_OnGetFriendChaseStreamComplete", new GetFriendChaseStream((int)UI.Instance.m_Score)
                 { fuzznetResponse = new GetFriendChaseStreamResponse { FriendChaseScores = new[] { new FriendChaseScore { Score = (int)UI.Instance.m_Score + 20 } } } });
-            UILabel lDistance = Field<UILabel>(Field<GameObject>(lHud, "_friendChaseInstance").GetComponent<FriendChaserController>(), "m_Score");
+            GameObject lChase = Field<GameObject>(lHud, "_friendChaseInstance");
+            Assert.Same(lHud.m_FriendChaseAnchor.transform, lChase.transform.parent);
+            Assert.True(lChase.activeInHierarchy);
+            UILabel lDistance = Field<UILabel>(lChase.GetComponent<FriendChaserController>(), "m_Score");
             Assert.Equal(lHud.m_FriendScore.ToString(), lDistance.text);
             Assert.True(StepUntil(() => lDistance.text == "0", 300));
         }

@@ -410,6 +410,7 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
 		FriendChaserController lChaser = _friendChaseInstance.GetComponent<FriendChaserController>();
 		_friendChaseInstance.gameObject.SetActive(false);
 		lChaser.Init(lFriendChaseScore.Score, (int)UiInstance.m_Score);
+		FriendChaseShowReadyCallback();
 	}
 
 	public void FriendChaseShowReadyCallback()
