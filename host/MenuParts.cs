@@ -46,6 +46,8 @@ public static partial class Program
         Object.DestroyImmediate(((Component)Get(lSocial, "m_GiftingPage")).gameObject);
         Component lGifts = lPages[2].GetComponent<GiftsSocialPage>();
         Set(lSocial, "m_GiftingPage", lGifts);
+        // The gifts page lists the gifts it holds with no loading spinner, which it would never turn off.
+        Object.DestroyImmediate((GameObject)Get(lGifts, "m_LoadingIndicator"));
         lWheel.Find("Gifts").gameObject.AddComponent<UISprite>().gameObject.AddComponent<BadgeComponent>();
         // The rows that the pages copy for each entry of the server's answer: a top run, and its rank's header with its title
         // and best score; a friend with his runs and the badged button that collects them; a gift received with its badge.

@@ -71,12 +71,20 @@ namespace Game.Tests
             Assert.True(StepUntil(() => lDistance.text == "0", 300));
         }
 
-        // Job 20: the gift box opens, and its gift; offline, the list of friends to give it to waits on the server until cancelled,
-        // and the gift stays to be given; skip closes the box.
+        // Job 20: signed in, the gifts page lists its gifts with no spinner left turning. The gift box opens, and its gift; offline,
+        // the list of friends to give it to waits on the server until cancelled, and the gift stays to be given; skip closes the
+        // box. One picked up in a run opens at the run's end, before the score.
         [Fact]
         public void TheGiftBoxOpensAndOfflineItsFriendListShowsLoadingUntilCancelled()
         {
             StartGame();
+            FacebookLoginManager.Singleton.facebookConnectedAuthToken = "Token";
+            Send("SocialMenu", "ShowMenuWithTarget", "Gifts");
+            Step(30);
+            Assert.True(Shown("Gifts"));
+            Assert.Null(GameObject.Find("Gifts/LoadingIndicator"));
+            Send("SocialMenu", "BackButton");
+
             Send("GiftBoxPage", "ShowMenu");
             Assert.True(Shown("GiftBoxInternal"));
             Assert.True(MiderelController.Instance.m_CutsceneMysteryBox.transform.Find("GiftBox").gameObject.activeSelf);
@@ -100,6 +108,15 @@ namespace Game.Tests
             Send("GiftBoxPage", "SkipPressed");
             Assert.False(Shown("GiftBoxInternal"));
             Assert.True(Shown("MainMenu"));
+
+            // What the gift pickup's own code sends to the troll.
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Send("Miderel", "PickupCollect_GiftDice");
+            Swipe(-1f);
+            Assert.True(StepUntil(() => Shown("GiftBoxInternal"), 900));
+            Send("GiftBoxPage", "SkipPressed");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
         }
 
         // A player on a leaderboard of the server's.

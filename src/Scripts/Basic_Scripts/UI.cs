@@ -121,6 +121,11 @@ public class UI : UIBase<UI>
         {
             lPages.Add(UISingletonScreen<MysteryBoxRewardsPage>.Instance);
         }
+        // The gift boxes picked up in the run open before the score too, each to give or skip.
+        if (SingletonMonoBehaviour<MiderelController>.Instance.GiftBoxesCollected > 0)
+        {
+            lPages.Add(UISingletonScreen<GiftBoxPage>.Instance);
+        }
         lPages.Add(UISingletonScreen<ScoreEndFlow>.Instance);
         for (int i = lPages.Count - 1; i > 0; i--)
         {
