@@ -142,10 +142,12 @@ public static partial class Program
         return lFirst.AddDays(System.Math.Floor((System.DateTime.UtcNow - lFirst).TotalDays / 21) * 21);
     }
 
-    // A counter that counts up to a score, with its labels and the sound of counting.
+    // A counter that counts up to a score, with its labels (shown whole, faded while counting) and the sound of counting.
     private static void Counter(BlurCounter pCounter)
     {
         Widgets(pCounter);
+        Set(pCounter, "m_AlphaNormal", 1f);
+        Set(pCounter, "m_AlphaCounting", 0.5f);
         ((AudioSource)Get(pCounter, "m_ScoreCountStart")).clip = new AudioClip();
     }
 

@@ -269,9 +269,7 @@ public static partial class Program
                 // The counters of the score and the coins, with their labels and the sound of counting.
                 foreach (string lCounter in new[] { "m_ScoreLabel", "m_GoldLabel" })
                 {
-                    BlurCounter lBlur = (BlurCounter)Get(lScript, lCounter);
-                    Widgets(lBlur);
-                    ((AudioSource)Get(lBlur, "m_ScoreCountStart")).clip = new AudioClip();
+                    Counter((BlurCounter)Get(lScript, lCounter));
                 }
                 // The score's entrance ends by counting up the run.
                 ((TweenPosition)Get(lScript, "m_InitialScoreTween")).onFinished.Add(new EventDelegate(lScript, "StartCounting"));

@@ -28,6 +28,7 @@ namespace Game.Tests
             Assert.Equal(6, UI.Instance.m_Coins);
             Assert.Equal("6", Counter("m_GoldLabel").text);
             Assert.Equal(lScore.ToString(), Counter("m_ScoreLabel").text);
+            Assert.Equal(1f, Counter("m_ScoreLabel").alpha);
             Assert.Equal(new[] { 6, lScore }, new[] { Setting("Currency_Coins"), Setting("BestScore") });
         }
 
