@@ -83,8 +83,8 @@ public static partial class Program
         }
 
         // The weekly hunt: three weeks from a Monday, each with its prize for the week's tokens; its grand prize, the celebrity
-        // scoop, a pack of the store, with the page's lines for it won and not yet; the page's tile for each week and the labels
-        // of the pack's price.
+        // scoop, a pack of the store, with the page's lines for it won and not yet; the page's tile for each week, the labels
+        // of the pack's price, and its buttons for the prize won (to collect, then its prizes) in the group shown once it is won.
         WeeklyHuntManager lHunt = GameObject.Find("WeeklyHuntManager").GetComponent<WeeklyHuntManager>();
         lHunt.m_huntData = new[] { Prize("MysteryBox_Coin", "Icon_Graphic_Coin", 10, 500), Prize("MysteryBox_Board", "Icon_Graphic_Skateboard", 15, 3), Prize("Gem", "Icon_Graphic_Gem", 20, 5) };
         Set(lHunt, "HuntStartDateWorld", new DateTimeProperty(HuntStart()));
@@ -97,6 +97,10 @@ public static partial class Program
         Widgets(lTile, true);
         Set(lHuntPage, "m_TileTemplate", lTile.gameObject);
         lHuntPage.m_price = new[] { "Price", "PriceOutfit" }.Select(lPrice => (PriceRewardLabel)Child(lHuntPage.gameObject, lPrice, typeof(PriceRewardLabel))).ToArray();
+        foreach (string lButton in new[] { "m_OutfitWonCollect", "m_OutfitWonPrizes" })
+        {
+            ((GameObject)Get(lHuntPage, lButton)).transform.parent = lHuntPage.outiftAvailable.transform;
+        }
         // The hunt's end screen: its prize popup, hidden until a prize is due, holds the week's prize (its sprite and count) and
         // the grand prize layouts.
         CelebrityScoopEndFlow lHuntEnd = pUIRoot.GetComponentInChildren<CelebrityScoopEndFlow>(true);

@@ -83,7 +83,8 @@ public static partial class Program
         // event's opening the event's page.
         BadgeManager lBadges = GameObject.Find("BadgeManager").GetComponent<BadgeManager>();
         lBadges.basicBadge.AddComponent<UISprite>();
-        Child(lBadges.basicBadge, "Count", typeof(UILabel)).gameObject.AddComponent<PropertyBinding>();
+        Component lCount = Child(lBadges.basicBadge, "Count", typeof(UILabel));
+        lCount.gameObject.AddComponent<PropertyBinding>().target = new PropertyReference(lCount, "text");
         MainMenuScreen lMenu = pUIRoot.GetComponentInChildren<MainMenuScreen>(true);
         GameObject lDailyEvent = (GameObject)Get(lMenu, "m_DailyEvent");
         lDailyEvent.AddComponent<UISprite>();

@@ -1,4 +1,5 @@
-// Stand-in for NGUI's PropertyReference (outside code, not served): reads a property or field of a component by name.
+// Stand-in for NGUI's PropertyReference (outside code, not served): reads and sets a property or field of a component by
+// name; a value set on text becomes its text.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -39,5 +40,27 @@ public class PropertyReference
         }
         FieldInfo lField = m_Target.GetType().GetField(m_Name, Flags);
         return lField == null ? null : lField.GetValue(m_Target);
+    }
+
+    public void Set(object value)
+    {
+        if (!isValid)
+        {
+            return;
+        }
+        PropertyInfo lProperty = m_Target.GetType().GetProperty(m_Name, Flags);
+        FieldInfo lField = m_Target.GetType().GetField(m_Name, Flags);
+        if ((lProperty != null ? lProperty.PropertyType : lField?.FieldType) == typeof(string) && value != null)
+        {
+            value = value.ToString();
+        }
+        if (lProperty != null)
+        {
+            lProperty.SetValue(m_Target, value);
+        }
+        else if (lField != null)
+        {
+            lField.SetValue(m_Target, value);
+        }
     }
 }

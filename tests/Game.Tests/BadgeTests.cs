@@ -22,6 +22,7 @@ namespace Game.Tests
             Assert.True(lBadge.HasBadge());
             Assert.True(lBadge.IsActive);
             Assert.Equal(1, lBadge.BadgeCount);
+            Assert.Equal("1", lBadge.transform.Find("basicBadge(Clone)/Count").GetComponent<UILabel>().text);
 
             Send("DailyEvent", "OnClick");
             Assert.False(lBadge.HasBadge());

@@ -61,6 +61,8 @@ namespace Game.Tests
             Transform lTile = UI.Instance.GetPanel("WeeklyHunt").transform.Find("TileGrid/Week_" + lWeek);
             Assert.Equal("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), lTile.Find("PrizeLabel").GetComponent<UILabel>().text);
             Assert.Equal(LocalisationManager.Instance.GetLocalisation("Complete"), lTile.Find("SecondaryProgressLabel").GetComponent<UILabel>().text);
+            // The hunt runs on to its grand prize: the page shows no prize won, to collect or to see.
+            Assert.Equal((false, false), (Field<GameObject>(lPage, "m_OutfitWonCollect").activeInHierarchy, Field<GameObject>(lPage, "m_OutfitWonPrizes").activeInHierarchy));
 
             // Its prizes button shows Ronaldo in the scoop's outfit; closed, the troll is back.
             Send("WeeklyHunt", "OpenPrizes");
@@ -86,13 +88,13 @@ namespace Game.Tests
             Step(30);
             Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
             Step(2);
-            Assert.True(Field<GameObject>(lPage, "m_OutfitWonCollect").activeSelf);
+            Assert.True(Field<GameObject>(lPage, "m_OutfitWonCollect").activeInHierarchy);
             Send("WeeklyHunt", "PurchaseProduct");
             Assert.False(CharacterManager.CheckHidden(StoreManager.Instance.FindItemName("Gear", "RonCharacter_Scoop")));
             Send("GoalsMenu", "HideMenu");
             Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
             Step(2);
-            Assert.Equal((false, true), (Field<GameObject>(lPage, "m_OutfitWonCollect").activeSelf, Field<GameObject>(lPage, "m_OutfitWonPrizes").activeSelf));
+            Assert.Equal((false, true), (Field<GameObject>(lPage, "m_OutfitWonCollect").activeInHierarchy, Field<GameObject>(lPage, "m_OutfitWonPrizes").activeInHierarchy));
         }
 
         // A token short of the week's target: the end of the run shows the hunt's bars, and no prize to collect.
