@@ -44,10 +44,6 @@ public class PropertyReference
 
     public void Set(object value)
     {
-        if (!isValid)
-        {
-            return;
-        }
         PropertyInfo lProperty = m_Target.GetType().GetProperty(m_Name, Flags);
         FieldInfo lField = m_Target.GetType().GetField(m_Name, Flags);
         if ((lProperty != null ? lProperty.PropertyType : lField?.FieldType) == typeof(string) && value != null)
