@@ -84,7 +84,8 @@ public static partial class Program
 
         // The weekly hunt: three weeks from a Monday, each with its prize for the week's tokens; its grand prize, the celebrity
         // scoop, a pack of the store, with the page's lines for it won and not yet; the page's tile for each week, the labels
-        // of the pack's price, and its buttons for the prize won (to collect, then its prizes) in the group shown once it is won.
+        // of the pack's price, and its buttons for the prize won (to collect, then its prizes) and its line in the group shown once it
+        // is won; the line for the prize not yet won and the hunt's progress bar and text in the group shown while the hunt runs.
         WeeklyHuntManager lHunt = GameObject.Find("WeeklyHuntManager").GetComponent<WeeklyHuntManager>();
         lHunt.m_huntData = new[] { Prize("MysteryBox_Coin", "Icon_Graphic_Coin", 10, 500), Prize("MysteryBox_Board", "Icon_Graphic_Skateboard", 15, 3), Prize("Gem", "Icon_Graphic_Gem", 20, 5) };
         Set(lHunt, "HuntStartDateWorld", new DateTimeProperty(HuntStart()));
@@ -100,6 +101,11 @@ public static partial class Program
         foreach (string lButton in new[] { "m_OutfitWonCollect", "m_OutfitWonPrizes" })
         {
             ((GameObject)Get(lHuntPage, lButton)).transform.parent = lHuntPage.outiftAvailable.transform;
+        }
+        ((UILabel)Get(lHuntPage, "m_CompleteLabel")).transform.parent = lHuntPage.outiftAvailable.transform;
+        foreach (Component lPart in new Component[] { (UILabel)Get(lHuntPage, "m_AvailableLabel"), lHuntPage.m_overallProgressBar, lHuntPage.m_overallProgressText })
+        {
+            lPart.transform.parent = lHuntPage.huntInProgress.transform;
         }
         // The hunt's end screen: its prize popup, hidden until a prize is due, holds the week's prize (its sprite and count) and
         // the grand prize layouts.

@@ -61,8 +61,13 @@ namespace Game.Tests
             Transform lTile = UI.Instance.GetPanel("WeeklyHunt").transform.Find("TileGrid/Week_" + lWeek);
             Assert.Equal("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), lTile.Find("PrizeLabel").GetComponent<UILabel>().text);
             Assert.Equal(LocalisationManager.Instance.GetLocalisation("Complete"), lTile.Find("SecondaryProgressLabel").GetComponent<UILabel>().text);
-            // The hunt runs on to its grand prize: the page shows no prize won, to collect or to see.
+            // The hunt runs on to its grand prize: the page shows no prize won, to collect or to see, but its line to win it and
+            // the hunt's progress (the lines shown: to win it, it won, the progress text and bar).
             Assert.Equal((false, false), (Field<GameObject>(lPage, "m_OutfitWonCollect").activeInHierarchy, Field<GameObject>(lPage, "m_OutfitWonPrizes").activeInHierarchy));
+            System.Func<(bool, bool, bool, bool)> lLines = () => (Field<UILabel>(lPage, "m_AvailableLabel").gameObject.activeInHierarchy,
+                Field<UILabel>(lPage, "m_CompleteLabel").gameObject.activeInHierarchy, lPage.m_overallProgressText.gameObject.activeInHierarchy,
+                lPage.m_overallProgressBar.gameObject.activeInHierarchy);
+            Assert.Equal((true, false, true, true), lLines());
 
             // Its prizes button shows Ronaldo in the scoop's outfit; closed, the troll is back.
             Send("WeeklyHunt", "OpenPrizes");
@@ -73,7 +78,7 @@ namespace Game.Tests
             Assert.NotNull(MiderelController.Instance.m_MiderelAnimationManager);
 
             // A second run's tokens reach the hunt's grand prize, and the run is left from the pause menu: the page shows the prize
-            // won, to collect; its collect owns the scoop's pack and its outfit (no longer hidden on the wheel), and the page,
+            // won, to collect, and only its line for it won; its collect owns the scoop's pack and its outfit (no longer hidden on the wheel), and the page,
             // opened again, shows the outfit won.
             Send("GoalsMenu", "HideMenu");
             Send("MainMenuScreen", "Callback_StartGame");
@@ -89,6 +94,7 @@ namespace Game.Tests
             Send("GoalsMenu", "ShowMenuWithTarget", "WeeklyHunt");
             Step(2);
             Assert.True(Field<GameObject>(lPage, "m_OutfitWonCollect").activeInHierarchy);
+            Assert.Equal((false, true, false, false), lLines());
             Send("WeeklyHunt", "PurchaseProduct");
             Assert.False(CharacterManager.CheckHidden(StoreManager.Instance.FindItemName("Gear", "RonCharacter_Scoop")));
             Send("GoalsMenu", "HideMenu");
