@@ -71,6 +71,15 @@ public static partial class Program
         Set(lDailyEnd, "m_ChallengeScreen", lDaily);
         WordDisplay((Component)Get(lDailyEnd, "m_WordDisplay"));
         Counter((BlurCounter)Get(lDailyEnd, "m_CoinCounter"));
+        // Its popup, shown once the word is complete, holds the reward and the buttons to collect it and to double it.
+        GameObject lDailyPopup = (GameObject)Get(lDailyEnd, "m_CompletePopup");
+        foreach (string lPart in new[] { "m_CollectButton", "m_DoubleButton", "m_Coin", "m_MysteryBox" })
+        {
+            ((GameObject)Get(lDailyEnd, lPart)).transform.parent = lDailyPopup.transform;
+        }
+        ((Component)Get(lDailyEnd, "m_CoinCounter")).transform.parent = lDailyPopup.transform;
+        ((GameObject)Get(lDailyEnd, "m_CollectButton")).AddComponent<UIButton>().onClick.Add(new EventDelegate(lDailyEnd, "Collect"));
+        ((GameObject)Get(lDailyEnd, "m_DoubleButton")).AddComponent<UIButton>().onClick.Add(new EventDelegate(lDailyEnd, "Double"));
         WordDisplay((Component)Get(pUIRoot.GetComponentInChildren<PauseMenu>(true), "m_DailyWord"));
         GameObject.Find("ChallengeManager").GetComponent<ChallengeManager>().m_CanShowRewards = true;
         ChallengeRewardScreen lRewards = Child(pUIRoot, "Reward", typeof(UIPanel)).gameObject.AddComponent<ChallengeRewardScreen>();

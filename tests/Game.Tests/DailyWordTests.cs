@@ -10,6 +10,8 @@ namespace Game.Tests
     // skipped. A word's day runs from 8 in the morning.
     public class DailyWordTests : HostGame
     {
+        private const string kCollectButton = "DailyEndInner/CompletePopup/CollectButton";
+
         private static void StartRun()
         {
             PlayerPrefs.SetString("OwnedItems", "{\"Items\":[490]}");
@@ -28,6 +30,15 @@ namespace Game.Tests
             }
         }
 
+        // Letters picked up in a run that then ends at the barrier: its end screen, once the word has shown.
+        private static void EndScreenAfter(int pLetters)
+        {
+            PickUpLetters(pLetters);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<DailyChallengeEndScreen>.Instance.IsScreenActive, 600));
+            Step(30 * LetterPickupManager.Instance.CurrentWord.Length + 60);
+        }
+
         // At noon, and before 8 in the morning, when the day's word is still the one that began the day before.
         [Theory]
         [InlineData(12)]
@@ -40,17 +51,18 @@ namespace Game.Tests
         private static void WordDoneAndTheStreak()
         {
             StartRun();
-            string lWord = DailyWordGenerator.GetDailyWord().ToUpper();
-            PickUpLetters(lWord.Length);
-            Swipe(-1f);
-            Assert.True(StepUntil(() => UISingletonScreen<DailyChallengeEndScreen>.Instance.IsScreenActive, 600));
-            Step(30 * lWord.Length + 60);
+            // The word of the day that its letters are saved under (before 8 in the morning, the day before).
+            string lWord = LetterPickupManager.Instance.CurrentWord.ToUpper();
+            int lWordDay = Setting("LetterPickupDay");
+            Assert.Equal(DailyWordGenerator.wordList[lWordDay % DailyWordGenerator.wordList.Count].ToUpper(), lWord);
+            EndScreenAfter(lWord.Length);
             Transform lTable = GameObject.Find("DailyEndInner").transform.Find("WordDisplay/Table");
             Assert.Equal(lWord, Letters(lTable));
             Assert.Equal("250", Field<UILabel>(Field<BlurCounter>(UISingletonScreen<DailyChallengeEndScreen>.Instance, "m_CoinCounter"), "m_PrimaryLabel").text);
 
-            Send("DailyChallengeEndScreen", "Collect");
-            Send("DailyChallengeEndScreen", "Collect");
+            // The collect button's tap pays it, and the button goes with its popup.
+            Send(kCollectButton, "OnClick");
+            Assert.Null(GameObject.Find(kCollectButton));
             Assert.Equal(250, Setting("Currency_Coins"));
             Send("DailyChallengeEndScreen", "Next");
             Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 30));
@@ -68,7 +80,6 @@ namespace Game.Tests
             // The save of a word done a day earlier: the next day's word is Day 2 of the streak; two days earlier, a day
             // was skipped and the streak starts again at Day 1.
             User.Instance.GetSetting("DailyChallengeCompleteTime", out long lDeadline);
-            int lWordDay = Setting("LetterPickupDay");
             foreach ((int lDaysEarlier, string lToday) in new[] { (1, "Day2 Block"), (2, "Day1 Block") })
             {
                 User.Instance.SetSetting("DailyChallengeComplete", true);
@@ -80,6 +91,15 @@ namespace Game.Tests
                 lPage = UI.Instance.GetPanel("DailyChallenge").GetComponent<DailyChallengePage>();
                 Assert.Equal(LocalisationManager.Instance.GetLocalisation("Today"), lPage.transform.Find(lToday + "/DayLabel").GetComponent<UILabel>().text);
             }
+        }
+
+        // A run that leaves the word a letter short: its end screen has no reward to collect.
+        [Fact]
+        public void AnUnfinishedWordsEndScreenHasNoRewardToCollect()
+        {
+            StartRun();
+            EndScreenAfter(LetterPickupManager.Instance.CurrentWord.Length - 1);
+            Assert.Null(GameObject.Find(kCollectButton));
         }
 
         // The clock at the given hour, whatever the hour, by the time zone (the western one where two have it): a word's day

@@ -7,7 +7,7 @@ public class DailyWordGenerator
 	public static List<string> wordList = new List<string>() { "Miderel","Troll","Star","Witch","Race","Lava","Rock","Kart","Croco","Chest","Coin","Gems","Boost","Spring","Wings","Secret","Crash","Train","Speed","Maze","Mile","Stone","Game","Happy","Monkey","Safari","Acorn","Mirror","Crush","Flower","Flush","Rit","Rat","Rut","Toucan","Music","Candy" };
 	public static string GetDailyWord()
 	{
-		var day = System.DateTime.UtcNow.DayOfYear;
+		var day = System.DateTime.Now.AddHours(-8).DayOfYear;
 		if (day > wordList.Count)
 		{
 			var multiplier = day / wordList.Count;
