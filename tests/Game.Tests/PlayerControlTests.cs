@@ -4,10 +4,10 @@ using Xunit;
 namespace Game.Tests
 {
     // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
-    // him; he jumps and ducks; he rides the wall that a section lays beside the road; a double tap puts him on a skateboard, on
-    // which he grinds the rail that a section lays. Each move plays the troll's animation of its name under the prefix of how
-    // he runs (on a board, on foot); a jump's fall holds its pose until he lands back in his running cycle. With no board left,
-    // a second double tap offers boards over the HUD.
+    // him, in a jump too; he jumps and ducks; he rides the wall that a section lays beside the road and swaps onto a second one
+    // across his lane; a double tap puts him on a skateboard, on which he grinds the rail that a section lays. Each move plays
+    // the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's fall holds its pose until
+    // he lands back in his running cycle. With no board left, a second double tap offers boards over the HUD.
     public class PlayerControlTests : HostGame
     {
         [Fact]
@@ -34,18 +34,34 @@ namespace Game.Tests
             Assert.True(Field<bool>(lTroll, "m_DuckingState"));
             Assert.Equal("OnFoot_Duck", lTroll.m_MiderelAnimationManager.CurrentAnimation);
 
-            // In the right lane, which lays no pickup that lifts him, a swipe into the wall that a section lays along the road rides
-            // it up the wall, and a swipe back drops him into his lane.
+            // Outside the section with the walls he moves into the right lane, which lays no pickup that lifts him. There a swipe into
+            // the wall that the section lays along the road rides it up the wall, in its cycle; a swipe back where a second wall
+            // stands across the lane swaps him onto that one, and a swipe away from that one past the first's end drops him into his lane.
+            Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode.GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
+                != "Prefabs/Track Layers/LaneItems/Multipliers.prefab", 300));
             Swipe(1f);
             TrackNode lNode = null;
             Assert.True(StepUntil(() => (lNode = GameController.Instance.endlessController.currentNode).GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
                 == "Prefabs/Track Layers/LaneItems/Multipliers.prefab" && lTroll.m_MiderelTransform.position.z - lNode.trackInstance.transform.position.z is > 10f and < 20f, 9000));
             Swipe(1f);
             Assert.True(StepUntil(() => Field<bool>(lTroll, "m_WallGrindState"), 15));
-            Assert.Equal("OnFoot_WallRideCycleR", lTroll.m_MiderelAnimationManager.CurrentAnimation);
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.z - lNode.trackInstance.transform.position.z > 21f, 30));
+            Assert.True(lTroll.m_MiderelAnimationManager.IsPlaying("OnFoot_WallRideCycleR"));
             Assert.True(lTroll.m_MiderelTransform.position.y > 1f);
             Swipe(-1f);
+            Assert.True(StepUntil(() => Field<bool>(lTroll, "m_WallGrindState") && lTroll.m_MiderelTransform.position.x < 3f, 15));
+            Assert.Equal("OnFoot_WallRideCycleL", lTroll.m_MiderelAnimationManager.CurrentAnimation);
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.z - lNode.trackInstance.transform.position.z > 41f, 60));
+            Swipe(1f);
             Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 30));
+            Assert.Equal(3f, lTroll.InterpolatedLanePosition.x);
+
+            // The road's walls stand taller than a jump: a swipe into one in the air bounces him back into his lane.
+            Swipe(0f, 1f);
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y > 2f, 20));
+            Swipe(1f);
+            Assert.True(StepUntil(() => lTroll.m_MiderelAnimationManager.CurrentAnimation == "OnFoot_BounceR", 5));
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 60));
             Assert.Equal(3f, lTroll.InterpolatedLanePosition.x);
 
             // There he waits for a rail ahead; back in the middle lane, on the ground, a double tap spends one of the player's boards.
