@@ -59,6 +59,9 @@ namespace Game.Tests
             Transform lTable = GameObject.Find("DailyEndInner").transform.Find("WordDisplay/Table");
             Assert.Equal(lWord, Letters(lTable));
             Assert.Equal("250", Field<UILabel>(Field<BlurCounter>(UISingletonScreen<DailyChallengeEndScreen>.Instance, "m_CoinCounter"), "m_PrimaryLabel").text);
+            // The time left to the next word, to 8 in the morning here.
+            TimeSpan lLeft = TimeSpan.Parse(Field<UILabel>(UISingletonScreen<DailyChallengeEndScreen>.Instance, "m_TimeToTomorrow").text);
+            Assert.InRange((DateTime.Today.AddHours(DateTime.Now.Hour < 8 ? 8 : 32) - DateTime.Now - lLeft).TotalSeconds, -2, 2);
 
             // The collect button's tap pays it, and the button goes with its popup.
             Send(kCollectButton, "OnClick");

@@ -36,7 +36,7 @@ namespace Game.Tests
 
             // Outside the section with the walls he moves into the right lane, which lays no pickup that lifts him. There a swipe into
             // the wall that the section lays along the road rides it up the wall, in its cycle; a swipe back where a second wall
-            // stands across the lane swaps him onto that one, and a swipe away from that one past the first's end drops him into his lane.
+            // stands across the lane swaps him onto that one, whose end drops him into his lane in his running cycle.
             Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode.GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath
                 != "Prefabs/Track Layers/LaneItems/Multipliers.prefab", 300));
             Swipe(1f);
@@ -51,9 +51,8 @@ namespace Game.Tests
             Swipe(-1f);
             Assert.True(StepUntil(() => Field<bool>(lTroll, "m_WallGrindState") && lTroll.m_MiderelTransform.position.x < 3f, 15));
             Assert.Equal("OnFoot_WallRideCycleL", lTroll.m_MiderelAnimationManager.CurrentAnimation);
-            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.z - lNode.trackInstance.transform.position.z > 41f, 60));
-            Swipe(1f);
-            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 30));
+            Assert.True(StepUntil(() => lTroll.m_MiderelTransform.position.y == 0f, 120));
+            Assert.True(lTroll.IsAnimationOfTypePlaying("Cycle"));
             Assert.Equal(3f, lTroll.InterpolatedLanePosition.x);
 
             // The road's walls stand taller than a jump: a swipe into one in the air bounces him back into his lane.

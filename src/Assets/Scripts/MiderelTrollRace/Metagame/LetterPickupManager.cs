@@ -149,7 +149,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
         WordExpiryTime.ToUniversalTime();
         SingletonMonoBehaviour<User>.Instance.SetSetting("WordExpiry",FuzzNetTime.DateTimeToEpoch(WordExpiryTime));
 
-        var dayofyear = DateTime.Now.DayOfYear;
+        var dayofyear = DateTime.Now.AddHours(-8).DayOfYear;
         if (!SingletonMonoBehaviour<User>.Instance.GetSetting("DailyChallenge_CurrentIndex", out DailyChallengeIndex))
         {
             DailyChallengeIndex = 0;
@@ -157,10 +157,6 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
         int lastcompleteddayofyear;
         SingletonMonoBehaviour<User>.Instance.GetSetting("LetterPickupDay", out lastcompleteddayofyear);
-        if (DateTime.Now.Hour < 8)
-        {
-            lastcompleteddayofyear++;
-        }
 
         if (dayofyear != lastcompleteddayofyear)
         {
@@ -199,7 +195,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
             SingletonMonoBehaviour<User>.Instance.SetSetting("DailyChallengeComplete", false);
 
             //store the word we completed and cleared if it hasnt been cleared
-            SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupDay", DateTime.Now.Hour < 8 ? dayofyear - 1 : dayofyear);
+            SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupDay", dayofyear);
             SingletonMonoBehaviour<User>.Instance.SetSetting("LetterPickupProgress", 0);
             m_letterProgress = 0;
 
@@ -356,7 +352,7 @@ class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 
     public string GetTimeStringWithoutPrefix()
     {
-        var timeLeft = SingletonMonoBehaviour<LetterPickupManager>.Instance.WordExpiryTime - FuzzNetTime.UtcNow;
+        var timeLeft = SingletonMonoBehaviour<LetterPickupManager>.Instance.WordExpiryTime.ToUniversalTime() - FuzzNetTime.UtcNow;
         if (timeLeft.TotalSeconds <= 0)
         {
             timeLeft = new TimeSpan(0);

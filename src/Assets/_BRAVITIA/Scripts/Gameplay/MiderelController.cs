@@ -3653,6 +3653,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
             if (!lState)
             {
                 m_CancelLaneChange = true;
+                m_Decending = false;
                 
 				m_MiderelAnimationTransform.localPosition = Vector3.zero;
 
