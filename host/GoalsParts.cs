@@ -92,9 +92,8 @@ public static partial class Program
         }
 
         // The weekly hunt: three weeks from a Monday, each with its prize for the week's tokens; its grand prize, the celebrity
-        // scoop, a pack of the store, with the page's lines for it won and not yet; the page's tile for each week, the labels
-        // of the pack's price, and its buttons for the prize won (to collect, then its prizes) and its line in the group shown once it
-        // is won; the line for the prize not yet won and the hunt's progress bar and text in the group shown while the hunt runs.
+        // scoop, a pack of the store, with the page's lines for it won and not yet; the tile for each week of its pages (in the
+        // goals menu and on its end screen).
         WeeklyHuntManager lHunt = GameObject.Find("WeeklyHuntManager").GetComponent<WeeklyHuntManager>();
         lHunt.m_huntData = new[] { Prize("MysteryBox_Coin", "Icon_Graphic_Coin", 10, 500), Prize("MysteryBox_Board", "Icon_Graphic_Skateboard", 15, 3), Prize("Gem", "Icon_Graphic_Gem", 20, 5) };
         Set(lHunt, "HuntStartDateWorld", new DateTimeProperty(HuntStart()));
@@ -102,23 +101,13 @@ public static partial class Program
         Set(lScoop, "m_AvailableLocalization", LocalisationEnum.Celebrity_Scoop_Objective);
         Set(lScoop, "m_UnlockedLocalization", LocalisationEnum.You_Have_Won);
         Set(lHunt, "m_ScoopPrize", lScoop);
-        WeeklyHuntPage lHuntPage = lGoalsPanel.GetComponentInChildren<WeeklyHuntPage>(true);
         Component lTile = Child(lPrefabs, "Weekly_Hunt_Tile", typeof(WeeklyHuntTile));
         Widgets(lTile, true);
-        Set(lHuntPage, "m_TileTemplate", lTile.gameObject);
-        lHuntPage.m_price = new[] { "Price", "PriceOutfit" }.Select(lPrice => (PriceRewardLabel)Child(lHuntPage.gameObject, lPrice, typeof(PriceRewardLabel))).ToArray();
-        foreach (string lButton in new[] { "m_OutfitWonCollect", "m_OutfitWonPrizes" })
-        {
-            ((GameObject)Get(lHuntPage, lButton)).transform.parent = lHuntPage.outiftAvailable.transform;
-        }
-        ((UILabel)Get(lHuntPage, "m_CompleteLabel")).transform.parent = lHuntPage.outiftAvailable.transform;
-        foreach (Component lPart in new Component[] { (UILabel)Get(lHuntPage, "m_AvailableLabel"), lHuntPage.m_overallProgressBar, lHuntPage.m_overallProgressText })
-        {
-            lPart.transform.parent = lHuntPage.huntInProgress.transform;
-        }
-        // The hunt's end screen: its prize popup, hidden until a prize is due, holds the week's prize (its sprite and count) and
-        // the grand prize layouts.
+        HuntPage(lGoalsPanel.GetComponentInChildren<WeeklyHuntPage>(true), lTile.gameObject);
+        // The hunt's end screen: a hunt page of its own, whose bars fill before its prize popup, hidden until a prize is due,
+        // holds the week's prize (its sprite and count) and the grand prize layouts.
         CelebrityScoopEndFlow lHuntEnd = pUIRoot.GetComponentInChildren<CelebrityScoopEndFlow>(true);
+        HuntPage((WeeklyHuntPage)Child(lHuntEnd.transform.Find("InnerScoopEndFlow").gameObject, "WeeklyHunt", typeof(WeeklyHuntPage)), lTile.gameObject);
         GameObject lPopup = (GameObject)Get(lHuntEnd, "m_WeeklyPopup");
         lPopup.SetActive(false);
         foreach (string lLayout in new[] { "m_StandardLayout", "m_GrandPrizeLayout" })
@@ -152,6 +141,25 @@ public static partial class Program
     private static WeeklyHuntData Prize(string pId, string pSprite, int pTokens, int pQuantity)
     {
         return new WeeklyHuntData { m_Id = pId, m_atlasSprite = pSprite, m_tokenQuantity = pTokens, m_rewardQuantity = pQuantity };
+    }
+
+    // A page of the hunt: its tiles copy the tile, the labels of the pack's price, the buttons for the prize won (to collect,
+    // then its prizes) and its line in the group shown once it is won; the line for the prize not yet won and the hunt's progress
+    // bar and text in the group shown while the hunt runs.
+    private static void HuntPage(WeeklyHuntPage pPage, GameObject pTile)
+    {
+        Widgets(pPage, true);
+        Set(pPage, "m_TileTemplate", pTile);
+        pPage.m_price = new[] { "Price", "PriceOutfit" }.Select(lPrice => (PriceRewardLabel)Child(pPage.gameObject, lPrice, typeof(PriceRewardLabel))).ToArray();
+        foreach (string lButton in new[] { "m_OutfitWonCollect", "m_OutfitWonPrizes" })
+        {
+            ((GameObject)Get(pPage, lButton)).transform.parent = pPage.outiftAvailable.transform;
+        }
+        ((UILabel)Get(pPage, "m_CompleteLabel")).transform.parent = pPage.outiftAvailable.transform;
+        foreach (Component lPart in new Component[] { (UILabel)Get(pPage, "m_AvailableLabel"), pPage.m_overallProgressBar, pPage.m_overallProgressText })
+        {
+            lPart.transform.parent = pPage.huntInProgress.transform;
+        }
     }
 
     // The hunt that runs now: hunts of three weeks follow each other from Monday 7 December 2026.

@@ -33,8 +33,8 @@ namespace Game.Tests
 
             // After the run the celebrity scoop's end screen pays the week's prize.
             Assert.True(StepUntil(() => UISingletonScreen<CelebrityScoopEndFlow>.Instance.IsScreenActive, 600));
-            Step(5);
-            Assert.True(Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeSelf);
+            // Its popup once the hunt page's bars have filled.
+            Assert.True(StepUntil(() => Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeSelf, 60));
             UILabel lQuantity = Field<UILabel>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPrizeLabel");
             Assert.Equal(("x" + WeeklyHuntManager.Instance.GetPrizeQuantity(lWeek), true), (lQuantity.text, lQuantity.gameObject.activeInHierarchy));
             string lPrize = new[] { "Currency_Coins", "Boost_Skateboard", "Currency_Gems" }[lWeek - 1];
@@ -114,8 +114,12 @@ namespace Game.Tests
             Send("Miderel", "PickupCollect_Token");
             Swipe(-1f);
             Assert.True(StepUntil(() => UISingletonScreen<CelebrityScoopEndFlow>.Instance.IsScreenActive, 600));
-            Step(5);
+            Step(60);
             Assert.False(Field<GameObject>(UISingletonScreen<CelebrityScoopEndFlow>.Instance, "m_WeeklyPopup").activeInHierarchy);
+            // Its hunt page's tile of this week shows the run's token.
+            int lWeek = WeeklyHuntManager.Instance.GetCurrentWeek();
+            UILabel lProgress = UI.Instance.GetPanel("InnerScoopEndFlow").transform.Find("WeeklyHunt/TileGrid/Week_" + lWeek + "/PrimaryProgressLabel").GetComponent<UILabel>();
+            Assert.Equal(("1 / " + WeeklyHuntManager.Instance.GetTarget(lWeek), true), (lProgress.text, lProgress.gameObject.activeInHierarchy));
             int lCoins = Setting("Currency_Coins");
             Send("CelebrityScoopEndFlow", "Collect");
             Assert.Equal(lCoins, Setting("Currency_Coins"));
