@@ -48,17 +48,24 @@ public static partial class Program
         }
         Child(Child(lHud.m_distancePopup, "Tween", typeof(TweenPosition)).gameObject, "Label", typeof(UILabel));
         lHud.m_distancePopup.SetActive(false);
-        // The grind's counters: the scores that fly from the rail's score to the total, the combo's words, the friend panel that
-        // makes way for them.
+        // The grind's counters: the scores that fly from the rail's score to the total, back to their pool at its end; the combo's
+        // words; the grind panel's way out, after a score's flight, with the total added to the score (dropped on a fail); the
+        // friend panel that makes way for them.
         foreach (GameObject lCarrier in new[] { lHud.m_grindScoreCarrier, lHud.m_subScoreCarrier })
         {
             lCarrier.AddComponent<UILabel>();
             lCarrier.AddComponent<Rigidbody2D>();
-            lCarrier.AddComponent<TweenPosition>();
+            TweenPosition lFlight = lCarrier.AddComponent<TweenPosition>();
             lCarrier.AddComponent<TweenScale>();
             lCarrier.AddComponent<TweenRotation>();
-            lCarrier.AddComponent<GrindScoreCarrier>();
+            lFlight.onFinished.Add(new EventDelegate(lCarrier.AddComponent<GrindScoreCarrier>(), "AnimCompleteCallback"));
             lCarrier.SetActive(false);
+        }
+        foreach ((int lGroup, string lEnd) in new[] { (1, "GrindSuccessAnimEnd"), (2, "GrindFailAnimEnd") })
+        {
+            TweenPosition lOut = lHud.m_grindPanel.gameObject.AddComponent<TweenPosition>();
+            (lOut.tweenGroup, lOut.delay) = (lGroup, 1f);
+            lOut.onFinished.Add(new EventDelegate(lHud, lEnd));
         }
         lHud.m_FriendChaseAnchor.AddComponent<TweenPosition>();
         // The friend to chase that the panel shows: his distance, picture and dial, and the tweened child that hides him.

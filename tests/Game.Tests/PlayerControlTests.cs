@@ -5,9 +5,9 @@ namespace Game.Tests
 {
     // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
     // him, in a jump too; he jumps and ducks; he rides the wall that a section lays beside the road and swaps onto a second one
-    // across his lane; a double tap puts him on a skateboard, on which he grinds the rail that a section lays. Each move plays
-    // the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's fall holds its pose until
-    // he lands back in his running cycle. With no board left, a second double tap offers boards over the HUD.
+    // across his lane; a double tap puts him on a skateboard, on which he grinds the rail that a section lays, its points added to
+    // the score. Each move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's
+    // fall holds its pose until he lands back in his running cycle. With no board left, a second double tap offers boards over the HUD.
     public class PlayerControlTests : HostGame
     {
         [Fact]
@@ -74,6 +74,21 @@ namespace Game.Tests
             Assert.Equal(MiderelController.eAnimationPrefix.Board, lTroll.AnimationPrefix);
             Assert.Equal(lBoards - 1, Setting("Boost_Skateboard"));
             Assert.True(StepUntil(() => lTroll.AnimationPrefix == MiderelController.eAnimationPrefix.Grind, 150));
+            // Off the rail the grind's score flies back to its pool, into the grind's total, which the run's score takes at the grind's end.
+            HUDEndlessPage lHud = UISingletonScreen<HUDEndlessPage>.Instance;
+            UIUtil.TimedIntScoreUpdate lTotal = Field<UIUtil.TimedIntScoreUpdate>(lHud, "_grindScoreUpdater");
+            AssetPool lCarriers = Field<AssetPool>(lHud, "_grindScoreCarrierPool");
+            int lFree = lCarriers.freeInstances;
+            Assert.True(StepUntil(() => lTotal.GetCurrentValue() > 0, 150));
+            Assert.Equal(lFree + 1, lCarriers.freeInstances);
+            (int lGrind, int lScore) = (0, 0);
+            for (int i = 0; i < 60 && lTotal.GetCurrentValue() > 0; i++)
+            {
+                (lGrind, lScore) = (lTotal.GetCurrentValue(), UI.Instance.m_Score);
+                Step(1);
+            }
+            Assert.Equal(0, lTotal.GetCurrentValue());
+            Assert.True(UI.Instance.m_Score >= lScore + lGrind);
 
             // In the right lane he spends the rest of his boards; a double tap with none left shows its bar, and a second one
             // after the bar has gone shows the board offer over the HUD, which stays.
