@@ -273,6 +273,13 @@ public static partial class Program
                 }
                 // The score's entrance ends by counting up the run.
                 ((TweenPosition)Get(lScript, "m_InitialScoreTween")).onFinished.Add(new EventDelegate(lScript, "StartCounting"));
+                // The tiles that the grid within the tile group lays out: a new rank, a friend beaten, a friend to beat, the high score.
+                Transform lGrid = ((UIGrid)Get(lScript, "m_TileGrid")).transform;
+                lGrid.parent = ((GameObject)Get(lScript, "m_TileGroup")).transform;
+                for (int i = 0; i < 4; i++)
+                {
+                    Child(lGrid.gameObject, "Tile" + i, typeof(SaveMeTile));
+                }
             }
             else if (lScript is SaveMeScreen)
             {

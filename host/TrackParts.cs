@@ -53,12 +53,16 @@ public static partial class Program
         // friend panel that makes way for them.
         foreach (GameObject lCarrier in new[] { lHud.m_grindScoreCarrier, lHud.m_subScoreCarrier })
         {
-            lCarrier.AddComponent<UILabel>();
+            UILabel lText = lCarrier.AddComponent<UILabel>();
             lCarrier.AddComponent<Rigidbody2D>();
             TweenPosition lFlight = lCarrier.AddComponent<TweenPosition>();
             lCarrier.AddComponent<TweenScale>();
             lCarrier.AddComponent<TweenRotation>();
-            lFlight.onFinished.Add(new EventDelegate(lCarrier.AddComponent<GrindScoreCarrier>(), "AnimCompleteCallback"));
+            GrindScoreCarrier lScore = lCarrier.AddComponent<GrindScoreCarrier>();
+            lFlight.onFinished.Add(new EventDelegate(lScore, "AnimCompleteCallback"));
+            // The label shows the score that it carries.
+            PropertyBinding lBinding = lCarrier.AddComponent<PropertyBinding>();
+            (lBinding.source, lBinding.target) = (new PropertyReference(lScore, "m_score"), new PropertyReference(lText, "text"));
             lCarrier.SetActive(false);
         }
         foreach ((int lGroup, string lEnd) in new[] { (1, "GrindSuccessAnimEnd"), (2, "GrindFailAnimEnd") })

@@ -73,11 +73,14 @@ namespace Game.Tests
             Assert.Equal(MiderelController.eAnimationPrefix.Board, lTroll.AnimationPrefix);
             Assert.Equal(lBoards - 1, Setting("Boost_Skateboard"));
             Assert.True(StepUntil(() => lTroll.AnimationPrefix == MiderelController.eAnimationPrefix.Grind, 150));
-            // Off the rail the grind's score flies back to its pool, into the grind's total, which the run's score takes at the grind's end.
+            // The grind's score flies with its number; off the rail it flies back to its pool, into the grind's total, which the
+            // run's score takes at the grind's end.
             HUDEndlessPage lHud = UISingletonScreen<HUDEndlessPage>.Instance;
             UIUtil.TimedIntScoreUpdate lTotal = Field<UIUtil.TimedIntScoreUpdate>(lHud, "_grindScoreUpdater");
             AssetPool lCarriers = Field<AssetPool>(lHud, "_grindScoreCarrierPool");
             int lFree = lCarriers.freeInstances;
+            Assert.True(StepUntil(() => Field<GrindScoreCarrier>(lHud, "_currentGrindScoreCarrier") is GrindScoreCarrier lFlying && lFlying.m_score > 0
+                && lFlying.GetComponent<UILabel>().text == lFlying.m_score.ToString(), 150));
             Assert.True(StepUntil(() => lTotal.GetCurrentValue() > 0, 150));
             Assert.Equal(lFree + 1, lCarriers.freeInstances);
             (int lGrind, int lScore) = (0, 0);

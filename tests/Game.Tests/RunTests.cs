@@ -5,7 +5,7 @@ namespace Game.Tests
 {
     // The start's run through the host's own scenes: the play button lays the theme's track, a swipe moves the troll into
     // the lane of coins, he picks them up, crashes into the barrier after them, and the end screen shows the run's score
-    // and coins, which User saves.
+    // and coins, which User saves, and its tile the new best.
     public class RunTests : HostGame
     {
         [Fact]
@@ -30,6 +30,10 @@ namespace Game.Tests
             Assert.Equal(lScore.ToString(), Counter("m_ScoreLabel").text);
             Assert.Equal(1f, Counter("m_ScoreLabel").alpha);
             Assert.Equal(new[] { 6, lScore }, new[] { Setting("Currency_Coins"), Setting("BestScore") });
+            // Past the old best of none, the end screen's tile group shows the new best's tile alone.
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.GetComponentsInChildren<SaveMeTile>().Length == 1, 300));
+            SaveMeTile lTile = UISingletonScreen<ScoreEndFlow>.Instance.GetComponentInChildren<SaveMeTile>();
+            Assert.Equal(new[] { "New high score!", "Congratulations!" }, new[] { Field<UILabel>(lTile, "m_TopLabel").text, Field<UILabel>(lTile, "m_BottomLabel").text });
         }
 
         // The label of one of the end screen's counters.
