@@ -34,7 +34,13 @@ public static partial class Program
             }
             if (lWords[0] == "step")
             {
-                Step(lWords.Length > 1 ? int.Parse(lWords[1]) : 1);
+                int lFrames = 1;
+                if (lWords.Length > 1 && !int.TryParse(lWords[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out lFrames))
+                {
+                    Console.WriteLine("Unknown command: " + lLine);
+                    continue;
+                }
+                Step(lFrames);
             }
             else if (lWords[0] == "swipe" && lWords.Length == 2 && s_Swipes.TryGetValue(lWords[1], out Vector2 lDirection))
             {
