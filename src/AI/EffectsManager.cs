@@ -204,7 +204,7 @@ public class EffectsManager : SingletonMonoBehaviour<EffectsManager>, Validation
 			m_TransitionStartDistance = MiderelController.Instance.DistanceUnscaled;
 			m_TransitionData = lTransitionData;
 
-			m_BloomTime = Mathf.Min(0.001f, m_NextTransition.bloomTime);
+			m_BloomTime = Mathf.Max(0.001f, m_NextTransition.bloomTime);
 			m_BloomTimeDelta = 1.0f / m_BloomTime;
 
 			SaveCurrent();
