@@ -101,7 +101,19 @@ public class FFAchievementManager : SingletonMonoBehaviour<FFAchievementManager>
 		{
 			m_ScoreList = new Dictionary<string, IScore[]>();
 		}
-		m_ScoreList.Add(m_Leaderboards[0].m_Name, lScoreList);
+		string lName = m_Leaderboards[0].m_Name;
+		if (lScoreList != null && lScoreList.Length > 0)
+		{
+			for (int i = 0; i < m_Leaderboards.Length; ++i)
+			{
+				if (m_Leaderboards[i].m_ID == lScoreList[0].leaderboardID)
+				{
+					lName = m_Leaderboards[i].m_Name;
+					break;
+				}
+			}
+		}
+		m_ScoreList[lName] = lScoreList;
 	}
     
 	public void CompleteChallenge(string lChallenge)

@@ -6,5 +6,7 @@ namespace UnityEngine.SocialPlatforms
         long value { get; }
 
         string userID { get; }
+
+        string leaderboardID { get; }
     }
 }
