@@ -67,5 +67,15 @@ namespace Game.Tests
             Send("SaveMeScreen", "SaveMeWithGems");
             Assert.Equal(lGems - 1, Setting("Currency_Gems"));
         }
+
+        // Short of more gems than any pack holds, the gems offer sells the biggest pack.
+        [Fact]
+        public void ShortOfMoreGemsThanAnyPackHoldsTheGemsOfferSellsTheBiggestPack()
+        {
+            Crash(0);
+            Send("SaveMeGemsPopup", "ShowMenu", 60);
+            Assert.True(Shown("SaveMeGemsInternal"));
+            Assert.Equal("x50", UISingletonScreen<SaveMeGemsPopup>.Instance.quantity.text);
+        }
     }
 }

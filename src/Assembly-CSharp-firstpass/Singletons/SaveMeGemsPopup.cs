@@ -45,6 +45,7 @@ public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>
         HUDEndlessPage page = UISingletonScreen<HUDEndlessPage>.Instance;
         if (page._friendChaser != null && page._friendChaser.DisplayableFriendChase != null)
         {
+            friendChase.SetActive(true);
             UITexture tex = friendChase.GetComponentInChildren<UITexture>();
 
             description.text = string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.SaveMeGemIAP_Upsell1.ToString()), page._friendChaser.DisplayableScoreDifference, page._friendChaser.DisplayableFriendChase.DisplayName.ToUpper());
@@ -92,6 +93,9 @@ public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>
     {
         int shortFallAmount = int.MaxValue;
         int current;
+        _storeItem = null;
+        StoreItem largestItem = null;
+        int largestGems = int.MinValue;
        
 
         User.Instance.GetSetting("Currency_Gems", out current);
@@ -105,13 +109,23 @@ public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>
                 if (lPotentialItem.Rewards[0] is GemRewardPackage)
                 {
                     GemRewardPackage gem = lPotentialItem.Rewards[0] as GemRewardPackage;
-                    if (gem.Gems > (_required - current) && gem.Gems < shortFallAmount)
+                    if (gem.Gems >= (_required - current) && gem.Gems < shortFallAmount)
                     {
                         shortFallAmount = gem.Gems;
                         _storeItem = lPotentialItem;
                     }
+                    if (gem.Gems > largestGems)
+                    {
+                        largestGems = gem.Gems;
+                        largestItem = lPotentialItem;
+                    }
                 }
             }
+        }
+
+        if (_storeItem == null)
+        {
+            _storeItem = largestItem;
         }
 
         string correctString = _storeItem.Name;
