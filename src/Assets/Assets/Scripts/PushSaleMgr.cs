@@ -35,6 +35,7 @@ public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 	public void OnBulletin(PushSalesBulletin sale)
 	{
 		if (this.activeSale != null && activeSale.Identifier == sale.Identifier) return; //we saw this one this session, probably a race transition
+		if (lastSeenIdentifier == sale.Identifier) return; //already marked as seen in an earlier session
 		if (sale.EndTimestamp <= FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow)) return; //don't show old offers
 
 		this.activeSale = sale;
