@@ -50,8 +50,8 @@ public class SingletonUIPanel<T> : MonoBehaviour where T : class
 	}
 
 	// Methods
-	public void Show() { m_GameObject.SetActive(true); }
-	public void Hide() { m_GameObject.SetActive(false); }
+	public void Show() { if (m_GameObject == null) m_GameObject = gameObject; m_GameObject.SetActive(true); }
+	public void Hide() { if (m_GameObject == null) m_GameObject = gameObject; m_GameObject.SetActive(false); }
 
 	// Accessors
 	protected GameObject m_GameObject = null;
