@@ -30,10 +30,10 @@ public class DeformToSpline : MonoBehaviour {
     public CurvySpline spline {
         get { return _spline; }
         set {
-            if (_spline != null) {
-                _spline.OnRefresh -= OnSplineRefreshed;
-            }
             if (_spline != value) {
+                if (_spline != null) {
+                    _spline.OnRefresh -= OnSplineRefreshed;
+                }
                 _spline = value;
                 if (_spline != null) {
                     _spline.OnRefresh += OnSplineRefreshed;
@@ -329,9 +329,9 @@ public class DeformToSpline : MonoBehaviour {
                         {
                             colors32[vIndex] = refColors32[j];
                         }
-                        if ((q & 256) != 0)
+                        if ((q & 256) != 0 && j < refBindPoses.Length)
                         {
-                            bindPoses[vIndex] = refBindPoses[j];
+                            bindPoses[j + i * refBindPoses.Length] = refBindPoses[j];
                         }
                     }
                 }
@@ -927,9 +927,9 @@ public class DeformToSpline : MonoBehaviour {
                     {
                         colors32[vIndex] = refColors32[j];
                     }
-                    if ((q & 256) != 0)
+                    if ((q & 256) != 0 && j < refBindPoses.Length)
                     {
-                        bindPoses[vIndex] = refBindPoses[j];
+                        bindPoses[j + i * refBindPoses.Length] = refBindPoses[j];
                     }
                 }
             }
