@@ -432,10 +432,16 @@ public class QueueConstructor
         else
         {
             int addedThisRound = 0;
+            int breakout = 0;
             while (true)
             {
                 if ((pQueueTargetLength != -1f && lengthAdded >= pQueueTargetLength) || (pQueueTargetCount != -1 && addedThisRound >= pQueueTargetCount))
                 {
+                    break;
+                }
+                if (breakout++ > 1000)
+                {
+                    Debug.LogError($"[TrackBuilder] Breakout:{breakout}");
                     break;
                 }
 
