@@ -37,7 +37,7 @@ public class ChinaTrainCarriageModel
 
 	public override void OnPlacedInTrack (int pCarriageIndex)
 	{
-		base.OnPlacedInTrack (carriageIndex);
+		base.OnPlacedInTrack (pCarriageIndex);
 		carriageIndex = pCarriageIndex;
 		time = 0;
 		randMouthFrequency = (frequency * 0.5f + UnityEngine.Random.Range (0.0f, frequency));
