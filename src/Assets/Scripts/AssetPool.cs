@@ -74,12 +74,13 @@ public class AssetPool : IAssetPool
 		else if (allAssets.Count > targetInstanceCount)
 		{
 			var asset = allAssets[allAssets.Count - 1];
-			allAssets.RemoveAt(allAssets.Count - 1);
 			var idx = freeAssets.IndexOf(asset);
-			if (idx != -1)
+			if (idx == -1)
 			{
-				freeAssets.RemoveAt(idx);
+				return false;
 			}
+			allAssets.RemoveAt(allAssets.Count - 1);
+			freeAssets.RemoveAt(idx);
 			asset.Destroy();
 			return allAssets.Count > targetInstanceCount;
 		}
