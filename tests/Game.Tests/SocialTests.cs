@@ -134,5 +134,24 @@ namespace Game.Tests
             pPage.GetType().GetMethod(pMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pPage, pArguments);
             Step(1);
         }
+
+        // Two gift boxes from a run: the first opened and skipped takes one box, and the second still opens.
+        [Fact]
+        public void OfTwoGiftBoxesFromARunTheSecondStillOpensAfterTheFirstIsOpenedAndSkipped()
+        {
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Send("Miderel", "PickupCollect_GiftDice");
+            Send("Miderel", "PickupCollect_GiftDice");
+            Swipe(-1f);
+            Assert.True(StepUntil(() => Shown("GiftBoxInternal"), 900));
+            Send("GiftBoxPage", "OpenPressed");
+            Step(60);
+            Send("GiftBoxPage", "SkipPressed");
+            Assert.True(Shown("GiftBoxInternal"));
+            Send("GiftBoxPage", "SkipPressed");
+            Assert.True(UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive);
+        }
     }
 }

@@ -273,7 +273,8 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 	public void SkipPressed()
 	{
 		if (m_Mode == GiftingMode.Give) {
-			SingletonMonoBehaviour< MiderelController >.Instance.GiftBoxesCollected--;
+			if (mysteryBoxReward == null)
+				SingletonMonoBehaviour< MiderelController >.Instance.GiftBoxesCollected--;
 
 			if (mysteryBoxReward != null)
 				BrivaRo.Metrics.MetricsManager.LogEvent ("Social", "Gifting", new System.Collections.Generic.Dictionary<string, object> { { "status", "skipped" }, { "gift", mysteryBoxReward.m_Id }, { "quantity", mysteryBoxReward.quantityAwarded.ToString () } });
@@ -303,7 +304,7 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 
 
 
-		if(SingletonMonoBehaviour< MiderelController >.Instance.GiftBoxesCollected > 0)
+		if(m_Mode == GiftingMode.Give && SingletonMonoBehaviour< MiderelController >.Instance.GiftBoxesCollected > 0)
 			SetupGifting();
 		else
 			MysteryBoxExitCallback();
