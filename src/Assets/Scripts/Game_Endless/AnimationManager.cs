@@ -327,8 +327,8 @@ public class AnimationManager : MonoBehaviour
             {
                 AnimationItem animationItem = m_AnimationList[i];
                 int num = animationItem.m_Name.LastIndexOf('_');
-                string text = animationItem.m_Name.Substring(0, num);
-                string text2 = animationItem.m_Name.Substring(num + 1, animationItem.m_Name.Length - num - 1);
+                string text = (num < 0) ? animationItem.m_Name : animationItem.m_Name.Substring(0, num);
+                string text2 = (num < 0) ? "" : animationItem.m_Name.Substring(num + 1, animationItem.m_Name.Length - num - 1);
                 if (!text2.StartsWith("in", StringComparison.CurrentCultureIgnoreCase) && !text2.StartsWith("out", StringComparison.CurrentCultureIgnoreCase) && !text2.StartsWith("variant", StringComparison.CurrentCultureIgnoreCase))
                 {
                     text = animationItem.m_Name;
@@ -340,6 +340,10 @@ public class AnimationManager : MonoBehaviour
                 }
                 m_AnimationDictionary[text].AddAnim(animationItem, text2);
             }
+        }
+        if (m_AnimationDictionary == null)
+        {
+            m_AnimationDictionary = new Dictionary<string, AnimationGrouping>();
         }
         foreach (KeyValuePair<string, AnimationGrouping> item in m_AnimationDictionary)
         {
@@ -439,8 +443,8 @@ public class AnimationManager : MonoBehaviour
     public static string[] GetAnimationNameAndSuffix(string fullName)
     {
         int num = fullName.LastIndexOf('_');
-        string item = fullName.Substring(0, num);
-        string item2 = fullName.Substring(num + 1, fullName.Length - num - 1);
+        string item = (num < 0) ? fullName : fullName.Substring(0, num);
+        string item2 = (num < 0) ? "" : fullName.Substring(num + 1, fullName.Length - num - 1);
         if (!item2.StartsWith("in", StringComparison.CurrentCultureIgnoreCase) && !item2.StartsWith("out", StringComparison.CurrentCultureIgnoreCase) && !item2.StartsWith("variant", StringComparison.CurrentCultureIgnoreCase))
         {
             item = fullName;
