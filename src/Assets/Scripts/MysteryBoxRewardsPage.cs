@@ -287,6 +287,10 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 
 	public EvneDor.Store.Core.StoreItem NextUnlockItem()
 	{
+		if (SingletonMonoBehaviour<StoreManager>.Instance.StoreFrontList == null)
+		{
+			return null;
+		}
 		return SingletonMonoBehaviour<StoreManager>.Instance.StoreFrontList.SelectMany((EvneDor.Store.Core.StoreFront lStoreFront) => from lItem in lStoreFront.Items
 				where lItem.ItemEnabled && lItem.Costs.Length != 0 && lItem.Costs[0] is TokenPackage && lItem.CheckCharacter(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName) && !SingletonMonoBehaviour<User>.Instance.CheckPurchase(lItem.ItemId)
 				select lItem)

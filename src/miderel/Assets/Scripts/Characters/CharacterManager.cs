@@ -1251,6 +1251,10 @@ public class CharacterManager : SingletonMonoBehaviour<CharacterManager>
 
 	private StoreItem[] GetRemainingTokenUnlocksOrdered()
 	{
+		if (StoreManager.Instance.StoreFrontList == null)
+		{
+			return new StoreItem[0];
+		}
 		return StoreManager.Instance.StoreFrontList
 			.SelectMany(lStoreFront => lStoreFront.Items
 				.Where(lItem => lItem.ItemEnabled && 
