@@ -375,7 +375,7 @@ public class BoostPickupController : SingletonMonoBehaviour<BoostPickupControlle
             }
             else
             {
-                foundEnd = false; // break
+                foundEnd = true; // break
                 break;
             }
         }
