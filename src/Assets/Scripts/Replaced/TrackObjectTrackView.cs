@@ -86,7 +86,11 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView
         spline = pTrack.GetCachedSpline (data.splineName);
 
 		if (spline == null) 
+		{
 			Debug.LogError (name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, _gameObject);
+			_gameObject.SetActive (false);
+			return;
+		}
 
 		trackLayerScale = pTrackLayerScale;
 		trackSplineDist = pTrackLayerDistanceOffset + (pTrackLayerScale * data.layerSplineDist);

@@ -45,6 +45,12 @@ public class TriggerObjectTrackView : MonoBehaviour, ITrackObjectTrackView
 		trackLayerScale = pTrackLayerScale;
 
         var spline = pTrack.GetCachedSpline(data.splineName);
+        if (spline == null)
+        {
+            Debug.LogError(name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, _gameObject);
+            _gameObject.SetActive(false);
+            return;
+        }
 
         float trackSplineDist = pTrackLayerDistanceOffset + (pTrackLayerScale * data.layerSplineDist);
         trackSplineTf = spline.DistanceToTF(trackSplineDist);

@@ -77,6 +77,12 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 		parentTrack = pTrack;
 		data = (JumpPathData)pData;
 		spline = pTrack.GetCachedSpline(data.splineName);
+		if (spline == null)
+		{
+			Debug.LogError(name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, _gameObject);
+			_gameObject.SetActive(false);
+			return;
+		}
 		globalAssetPool = pGlobalAssetPool;
 		trackLayerDistanceOffset = pTrackLayerDistanceOffset;
 		trackLayerDistanceMax = pTrackLayerDistanceMax;
