@@ -411,7 +411,8 @@ public class TrackNode : MonoBehaviour
 
     public TrackNode FindNode(IEvaluator<TrackNode> func)
     {
-        return FindRoot().FindNodeInDescendants(func);
+        TrackNode root = FindRoot();
+        return func.Evaluate(root) ? root : root.FindNodeInDescendants(func);
     }
 
     public TrackNode FindNodeInDescendants(IEvaluator<TrackNode> func)
