@@ -997,6 +997,11 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 		    shortName = "Ronaldo";
 	    }
 
+	    if (shortName == null)
+	    {
+		    return;
+	    }
+
 	    if (shortName == "Miderel" && !CharacterManager.Instance.IsBonusCharacterUnlocked())
 	    {
 		    return;
@@ -1043,6 +1048,11 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
             {
                 shortName = "Ronaldo";
             }
+
+			if (shortName == null)
+			{
+				return;
+			}
 
 			//Hide badge for miderel and evil monkey, when skates unlocked
 			if (shortName == "Miderel" || shortName == "Monkey")
