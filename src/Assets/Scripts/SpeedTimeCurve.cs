@@ -111,7 +111,7 @@ public class SpeedTimeCurve : MonoBehaviour
             previousSpeed = nextSpeed;
         }
 
-        return speedRampDuration;
+        return foundTimeDelta;
     }
 
 }
