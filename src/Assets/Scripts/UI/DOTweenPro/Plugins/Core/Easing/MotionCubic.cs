@@ -29,6 +29,6 @@ public class MotionCubic : Motion
         if (t>1) t = 1;
         else if (t<0) t = 0;
 
-        return 3 * normalizedValuesFor2CubicMotions_FirstMotionA * t * t + 2 * normalizedValuesFor2CubicMotions_FirstMotionB * t;
+        return 3 * normalizedValuesFor2CubicMotions_FirstMotionA * t * t + 2 * normalizedValuesFor2CubicMotions_FirstMotionB * t + normalizedValuesFor2CubicMotions_FirstMotionC;
     }
 }
