@@ -104,6 +104,11 @@ namespace Game.Tests
             UISingletonScreen<GiftBoxGive>.Instance.GenerateFriendsContent(new[] { Friend("Me", true), Friend("Ann") });
             Assert.Null(GameObject.Find("GiftEntry_0"));
             Assert.Equal("Ann", GameObject.Find("GiftEntry_1").GetComponent<GiftFriendRow>().m_PlayerName.text);
+            // Offline the gift is not sent: no word that it was, and the friends stay to give it to.
+            UISingletonScreen<GiftBoxGive>.Instance.GiftTheGift(Friend("Ann"));
+            Step(30);
+            Assert.False(Shown("Message"));
+            Assert.True(Shown("GiftBoxGive"));
             Send("GiftBoxGive", "CancelPressed");
             Assert.False(Shown("GiftBoxGive"));
             Assert.True(lGive.activeSelf);

@@ -121,6 +121,10 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 				{
 					SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore (Mission.EObjectiveType.k_sendGifts, 1);
 					BrivaRo.Metrics.MetricsManager.LogEvent ("Social", "Gifting", new System.Collections.Generic.Dictionary<string, object> { { "status", "gifted" }, { "gift", mysteryBoxReward.m_Id }, { "quantity", mysteryBoxReward.quantityAwarded.ToString () } });
+					UISingletonScreen<Message>.Instance.DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()),
+					                                                         string.Format (SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.GiftSentMessage.ToString()), entry.User.DisplayName),
+					                                                         MysteryBoxExitCallback,
+					                                                         null);
 				}
 			}
 		};
@@ -128,11 +132,6 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 		GameController.Instance.selnoRelter.Send(lGiftReq, new EvneDor.BasicFuzzNetter.Options(){
 			networkErrorAsFuzzNetError = true
 		});
-	
-		UISingletonScreen<Message>.Instance.DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()),
-		                                                         string.Format (SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.GiftSentMessage.ToString()), entry.User.DisplayName),
-		                                                         MysteryBoxExitCallback,
-		                                                         null);
 	}
 
 	public void SetupGifting() {

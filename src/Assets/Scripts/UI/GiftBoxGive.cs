@@ -70,7 +70,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 		{
 			GetFriendsList();
 		}
-		else
+		else if ( FriendList != null )
 		{
 			GenerateFriendsContent( FriendList );
 		}
@@ -187,6 +187,8 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 					values.Add("message", lReq.fuzznetError.message);
 
 					MetricsManager.LogEvent(eventCategory, eventAction, values);
+
+					UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error.ToString()), LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Error_Connectivity.ToString()));
 				}
 				else
 				{
@@ -200,13 +202,13 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 					values.Add("quantity", mysteryBoxReward.quantityAwarded.ToString());
 
 					MetricsManager.LogEvent(eventCategory, eventAction, values);
+
+					UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()), string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSentMessage.ToString()), entry.User.DisplayName), GiftingComplete);
 				}
 			}
 		};
 
 		GameController.Instance.selnoRelter.Send(request, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
-
-		UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSent.ToString()), string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftSentMessage.ToString()), entry.User.DisplayName), GiftingComplete);
 	}
 
 	public void GiftingComplete()
