@@ -263,6 +263,8 @@ public class FxMath
 	 */
 	public static int Atan( int F )
 	{
+		if (F > FxMath.One || F < -FxMath.One)
+			return ((F > 0) ? PI_Half : -PI_Half) - Atan(Div(FxMath.One, F));
 		return Asin(Div(F, Sqrt(FxMath.One + Mul(F, F))));
 	}
 
