@@ -268,6 +268,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
                             else 
                             {
                                 Debug.Log("FOUND INCORRECT KEY VAlUE!!!!!!..." + cPath.splineOffsetCurveX.keys[j].time + "..." + cPath.splineOffsetCurveX.keys[j].value);
+                                tmpKeys[j].value = cPath.splineOffsetCurveX.keys[j].value;
                             }
                         
                         
