@@ -158,7 +158,7 @@ public class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase<T> {
 		lIntegerColor.r = (byte)int.Parse(lSplitColor[0]);
 		lIntegerColor.g = (byte)int.Parse(lSplitColor[1]);
 		lIntegerColor.b = (byte)int.Parse(lSplitColor[2]);
-		lIntegerColor.a = (byte)1;
+		lIntegerColor.a = (byte)int.Parse(lSplitColor[3]);
 		
 		return ((Color)lIntegerColor);
 	}
