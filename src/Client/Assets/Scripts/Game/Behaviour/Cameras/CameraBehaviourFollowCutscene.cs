@@ -70,6 +70,7 @@ public class CameraBehaviourFollowCutscene : CameraBehaviour
             {
                 m_CameraTransform = lPos;
                 m_Offset = lOffset;
+                m_NewCameraTransform = null;
                 return;
             }
 
