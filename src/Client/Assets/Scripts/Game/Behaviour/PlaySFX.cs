@@ -79,6 +79,10 @@ public class PlaySFX : MonoBehaviour, ValidationUtility.IValidatable
 
 	void PlayObstacleSFX()
 	{
+		if (ObstacleSFX.Length == 0)
+		{
+			return;
+		}
 		_audioSource.clip = ObstacleSFX[Random.Range(0, ObstacleSFX.Length)];
 		_audioSource.PlayOneShot(_audioSource.clip);
 	}
