@@ -36,11 +36,11 @@ public class PickupPathData : TrackObjectData
     {
         if (pAssetCounts.ContainsKey( modelPrefabPath ))
         {
-            pAssetCounts[modelPrefabPath] += Mathf.CeilToInt(zoneLength / spacing);
+            pAssetCounts[modelPrefabPath] += GetPickupCount( zoneLength );
         }
         else
         {
-            pAssetCounts.Add( modelPrefabPath, Mathf.CeilToInt( zoneLength / spacing ) );
+            pAssetCounts.Add( modelPrefabPath, GetPickupCount( zoneLength ) );
         }
     }
 
