@@ -61,7 +61,7 @@ public class PlaceholderPickupData : TrackObjectData
         {
             string mirroredPath;
             TrackSystemHelper.TryMirrorAssetPath(validPickupModels[i], out mirroredPath);
-            mirroredPath = validPickupModels[i];
+            validPickupModels[i] = mirroredPath;
         }
         TrackSystemHelper.TryMirrorAssetPath(fallbackPickupModel, out fallbackPickupModel);
     }
