@@ -93,6 +93,7 @@ public class TrackLayerMatrixData : MonoBehaviour
             entry.enabled.Add(false);
 
         layers.Add(entry);
+        layersMap = null;
     }
     public void RemoveLayer(LayerEntry entry)
     {
