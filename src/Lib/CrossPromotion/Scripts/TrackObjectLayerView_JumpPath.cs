@@ -95,6 +95,7 @@ public class JumpPathLayerView : TrackObjectLayerView
 		if(pickupVisualisers == null)
 			pickupVisualisers = new Dictionary<string, MeshVisualiser>();
 
+		if(parent)
 		foreach(PickupManager.CoinJumpUpgrade upgrade in PickupManager.GetInstanceOrPrefab().m_CoinJumpUpgrades)
 		{
 			foreach(string pickupPath in upgrade.m_Pickups.Select(level => level.m_PickupPath))
