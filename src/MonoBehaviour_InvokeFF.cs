@@ -40,11 +40,13 @@ public static class MonoBehaviour_InvokeFF
 
     public static bool CheckInvokeFF(this MonoBehaviour behaviour, string methodName)
     {
+        s_Pending.RemoveAll(lCandidate => lCandidate.m_Behaviour == null || !lCandidate.m_Behaviour.gameObject.activeInHierarchy);
         return s_Pending.Exists(lCandidate => lCandidate.m_Behaviour == behaviour && lCandidate.m_Method == methodName);
     }
 
     private static void Start(MonoBehaviour pBehaviour, string pMethod, YieldInstruction pWait, int pFrames, object[] pArgs)
     {
+        s_Pending.RemoveAll(lCandidate => lCandidate.m_Behaviour == null || !lCandidate.m_Behaviour.gameObject.activeInHierarchy);
         Pending lPending = new Pending { m_Behaviour = pBehaviour, m_Method = pMethod };
         s_Pending.Add(lPending);
         lPending.m_Coroutine = pBehaviour.StartCoroutine(Run(lPending, pWait, pFrames, pArgs));
