@@ -271,6 +271,7 @@ public class LeaderboardHelper
           {
             MoonBug.LogWarning("[Leaderboards]Error getting friend leaderboards: " + lReq.fuzznetError.message);
             lCallback?.Invoke(null);
+            return;
           }
           if(lCallback != null)
           {
@@ -301,6 +302,7 @@ public class LeaderboardHelper
           {
             MoonBug.LogWarning("[Leaderboards]Error getting friend leaderboards: " + lReq.fuzznetError.message);
             lCallback?.Invoke(null);
+            return;
           }
           if(lCallback != null)
           {
@@ -338,6 +340,7 @@ public class LeaderboardHelper
           {
             MoonBug.LogWarning("[Leaderboards]Error getting top run leaderboards: " + lReq.fuzznetError.message);
             lCallback?.Invoke(null);
+            return;
           }
           if(lCallback != null)
           {
@@ -509,7 +512,7 @@ public class LeaderboardHelper
         swapped = false;
         for (int i = 0; i < data.Length - 1; i++)
         {
-          if (data[i].RankIndex > data[i + 1].RankIndex)
+          if (data[i].RankIndex < data[i + 1].RankIndex)
           {
             swapped = true;
             LeaderboardRank temporary = data[i];
