@@ -117,7 +117,7 @@ public class NonExpandableLayout : MonoBehaviour
 
     public void SetBuyButtonVisible(bool lVisible)
     {
-        if (lVisible != m_SingleButton.gameObject.activeInHierarchy)
+        if (lVisible != m_SingleButton.gameObject.activeSelf)
         {
             m_SingleButton.gameObject.SetActive(lVisible);
         }

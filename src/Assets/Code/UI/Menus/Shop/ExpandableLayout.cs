@@ -189,7 +189,7 @@ public class ExpandableLayout : MonoBehaviour
 
     public void SetBuyButtonVisible(bool lVisible)
     {
-        if (lVisible != m_PrimaryButton.gameObject.activeInHierarchy)
+        if (lVisible != m_PrimaryButton.gameObject.activeSelf)
         {
             m_PrimaryButton.gameObject.SetActive(lVisible);
         }
