@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -141,6 +142,27 @@ namespace Game.Tests
             NextStart();
             Assert.Equal(new[] { "Jumps", "Pokes" }, new[] { Missions(0)[0], Missions(1)[0] });
             Assert.Empty(MissionManager.Instance.GetCompletedLastRun());
+        }
+
+        // Under a language that writes a decimal comma, the saved missions are still JSON and read back with their progress.
+        [Fact]
+        public void MissionsSavedUnderADecimalCommaReadBackWithTheirProgress()
+        {
+            SaveMissions(new[] { ("CoinHoard", 248.5f), ("Jumps", 3f), ("Rolls", 0f) });
+            CultureInfo lCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                StartGame();
+                MissionManager.Instance.SaveActiveMissionGroups(true);
+                MissionGroup lGroup = new MissionGroup();
+                Assert.True(lGroup.FromJSON(PlayerPrefs.GetString("MissionGroup0")));
+                Assert.Equal(248.5f, lGroup.Missions[0].CurrentCounter);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = lCulture;
+            }
         }
     }
 }

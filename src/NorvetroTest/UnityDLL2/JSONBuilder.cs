@@ -70,7 +70,7 @@ public class JSONBuilder
 		pStr.Append("\"");
 		pStr.Append(pKey);
 		pStr.Append("\":\"");
-		pStr.Append(pValue);
+		AppendEscaped(pValue);
 		pStr.Append("\"");
 
 		EndValue();
@@ -108,10 +108,10 @@ public class JSONBuilder
 		pStr.Append(pKey);
 		pStr.Append("\":");
 
-		string lValue = System.Convert.ToString(pValue);
+		string lValue = System.Convert.ToString(pValue, System.Globalization.CultureInfo.InvariantCulture);
 		pStr.Append(lValue);
 
-		if(lValue.IndexOf('.') == -1 && lValue.IndexOf('e') == -1)
+		if(lValue.IndexOf('.') == -1 && lValue.IndexOf('e') == -1 && lValue.IndexOf('E') == -1)
 		{
 			pStr.Append(".0");
 		}
@@ -126,11 +126,11 @@ public class JSONBuilder
 		pStr.Append("\"");
 		pStr.Append(pKey);
 		pStr.Append("\":[");
-		pStr.Append(System.Convert.ToString(pValue.x));
+		pStr.Append(System.Convert.ToString(pValue.x, System.Globalization.CultureInfo.InvariantCulture));
 		pStr.Append(",");
-		pStr.Append(System.Convert.ToString(pValue.y));
+		pStr.Append(System.Convert.ToString(pValue.y, System.Globalization.CultureInfo.InvariantCulture));
 		pStr.Append(",");
-		pStr.Append(System.Convert.ToString(pValue.z));
+		pStr.Append(System.Convert.ToString(pValue.z, System.Globalization.CultureInfo.InvariantCulture));
 		pStr.Append("]");
 
 		EndValue();
@@ -167,5 +167,36 @@ public class JSONBuilder
 	public void EndArrayElement()
 	{
 		arrayElementCounterStack[arrayElementCounterStack.Count - 1]++;
+	}
+
+	private void AppendEscaped(string pValue)
+	{
+		if(pValue == null)
+		{
+			return;
+		}
+
+		foreach(char c in pValue)
+		{
+			switch(c)
+			{
+				case '"': pStr.Append("\\\""); break;
+				case '\\': pStr.Append("\\\\"); break;
+				case '\n': pStr.Append("\\n"); break;
+				case '\r': pStr.Append("\\r"); break;
+				case '\t': pStr.Append("\\t"); break;
+				default:
+					if(c < ' ')
+					{
+						pStr.Append("\\u");
+						pStr.Append(((int)c).ToString("x4"));
+					}
+					else
+					{
+						pStr.Append(c);
+					}
+					break;
+			}
+		}
 	}
 }
