@@ -222,6 +222,8 @@ namespace EvneDor {
 
                 if (response == null) {
                     Debug.LogError ("[FuzzNet] Server Error: " + (string)dictioanryResponse["$classname"] + " is not a valid return type.");
+                    responseIndex++;
+                    continue;
                 }
 
                 response.Deserialise(dictioanryResponse);
