@@ -19,13 +19,13 @@ namespace EvneDor {
                 output.Append("null");
 
             } else if (value is string) {
-                output.Append("\"" + (string)value + "\"");
+                output.Append(Json.Serialize((string)value));
 
             } else if (value is bool) {
                 output.Append(((bool)value) ? "true" : "false");
 
             } else if (value is float) {
-                output.Append((double)(float)value);
+                output.Append(((double)(float)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             } else if (value.GetType().IsArray) {
                 output.Append("[");
@@ -64,7 +64,7 @@ namespace EvneDor {
 
                 output.Append("}");
             } else {
-                output.Append(value);
+                output.Append(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
