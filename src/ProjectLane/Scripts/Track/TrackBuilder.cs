@@ -1069,6 +1069,8 @@ public class TrackBuilder : MonoBehaviour
             TrackNode node = activeTracks[activeTracks.Count - 1];
             if (node != null)
                 CullNode(node);
+            else
+                activeTracks.RemoveAt(activeTracks.Count - 1);
         }
 
         DestroyImmediate(activePooledTrackGroup.gameObject);
