@@ -122,14 +122,14 @@ public class LocalisationManager : SingletonMonoBehaviour<LocalisationManager> {
 			this.LoadLocalisation("en");
 		}
 		for (int i = 0; i < this.LanguageOverrides.Length; i++) {
-			if (this.LanguageOverrides[i].m_Language.ToString() == this.m_TempLanguage) {
+			if (this.LanguageOverrides[i].m_Language.ToString() == (string.IsNullOrEmpty(this.m_TempLanguage) ? this.m_CurrentLanguage : this.m_TempLanguage)) {
 				this.referenceFont.replacement = this.LanguageOverrides[i].m_Font;
 				break;
 			}
 		}
 		this.m_FontScale = 1f;
 		for (int j = 0; j < this.m_FontScaleOverrides.Length; j++) {
-			if (this.m_FontScaleOverrides[j].m_Language.ToString() == this.m_TempLanguage) {
+			if (this.m_FontScaleOverrides[j].m_Language.ToString() == (string.IsNullOrEmpty(this.m_TempLanguage) ? this.m_CurrentLanguage : this.m_TempLanguage)) {
 				this.m_FontScale = this.m_FontScaleOverrides[j].m_FontScale;
 				return;
 			}
