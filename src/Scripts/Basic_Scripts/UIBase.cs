@@ -107,8 +107,10 @@ public class UIBase<T> : SingletonMonoBehaviour<T> where T : UIBase<T>
 					this.OnPanelEnabled(panel);
 					this.m_ActivePanelList.Add(lName);
 				}
-			} else if (!lShow && this.OnPanelDisabled != null) {
-				this.OnPanelDisabled(panel);
+			} else if (!lShow) {
+				if (this.OnPanelDisabled != null) {
+					this.OnPanelDisabled(panel);
+				}
 				this.m_ActivePanelList.Remove(lName);
 			}
 		}
