@@ -56,7 +56,7 @@ public class LaneWalkerTrackViewV2 : LaneWalkerTrackViewBaseV2
 		}
 
 		// Update collision
-		if ((pUpdate & UpdateType.Collision) == UpdateType.Collision)
+		if ((pUpdate & UpdateType.Collision) == UpdateType.Collision && collisionToken != null)
 		{
 			collisionToken.assetTransform.position = lSplinePosition + lSplineRotation * splineOffsetPosition;
 			collisionToken.assetTransform.rotation = lSplineRotation * splineOffsetRotation;
@@ -68,7 +68,8 @@ public class LaneWalkerTrackViewV2 : LaneWalkerTrackViewBaseV2
 	protected override void SetModelsActive(bool active)
 	{
 		modelToken.assetGameObject.SetActive(active);
-		collisionToken.assetGameObject.SetActive(active);
+		if (collisionToken != null)
+			collisionToken.assetGameObject.SetActive(active);
 	}
 
 	public override bool HasModels { get { return modelToken != null; } }
