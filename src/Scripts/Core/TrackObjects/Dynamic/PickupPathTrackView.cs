@@ -86,6 +86,7 @@ public class PickupPathTrackView : MonoBehaviour, ITrackObjectTrackView
 		if (modelCount >= kMaxModels)
 		{
 			Debug.LogError("[TrackBuilder] Maximum model count exceeeded. This should be corrected in the template.", _gameObject);
+			modelCount = kMaxModels;
 		}
 
 		for (int i = 0; i < modelCount; ++i)
