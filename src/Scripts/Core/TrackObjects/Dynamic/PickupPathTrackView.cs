@@ -79,6 +79,12 @@ public class PickupPathTrackView : MonoBehaviour, ITrackObjectTrackView
 		parentTrack = pTrack;
 		data = (PickupPathData)pData;
 		spline = pTrack.GetCachedSpline(data.splineName);
+		if (spline == null)
+		{
+			Debug.LogError(name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, _gameObject);
+			modelCount = 0;
+			return;
+		}
 
 		float lZoneLength = Mathf.Min(data.zoneLength, (spline.Length - pTrackLayerDistanceOffset) / pTrackLayerScale);
 

@@ -83,6 +83,8 @@ public class PlaceholderPickupTrackView : MonoBehaviour, ITrackObjectTrackView
 			{
 				Debug.LogError(name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, gameObject);
 			}
+			state = EState.None;
+			return;
 		}
 
 		trackLayerScale = pTrackLayerScale;
