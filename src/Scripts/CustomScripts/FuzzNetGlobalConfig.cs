@@ -105,10 +105,10 @@ public class Generic {
 	{
 		Transform transform = lStart.transform;
 		Transform transform2 = lReplacement.transform;
-		transform.name = transform2.name;
-		transform.localPosition = transform2.localPosition;
-		transform.localScale = transform2.localScale;
-		transform.localRotation = transform2.localRotation;
+		transform2.name = transform.name;
+		transform2.localPosition = transform.localPosition;
+		transform2.localScale = transform.localScale;
+		transform2.localRotation = transform.localRotation;
 		for (int i = transform.childCount - 1; i >= 0; i--) {
 			transform.GetChild(i).parent = transform2;
 		}
