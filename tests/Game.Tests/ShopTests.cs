@@ -134,5 +134,17 @@ namespace Game.Tests
             // 12.5 s and 6.25 s without them.
             Assert.Equal((12.75f, 6.375f), (PickupManager.Instance.GetUpgradedDuration(ePickups.Magnet), PickupManager.Instance.GetUpgradedDuration(ePickups.Rocket)));
         }
+
+        // An info window closed by leaving the character screen stays closed when it is left again.
+        [Fact]
+        public void LeavingTheCharacterScreenTwiceDoesNotReopenItsClosedInfoWindow()
+        {
+            StartGame();
+            Send("Character", "ShowMenu");
+            Step(2);
+            Send("Character", "HideMenu");
+            Send("Character", "HideMenu");
+            Assert.False(Field<bool>(Character.Instance, "m_SkateboardInfoWindowOpen"));
+        }
     }
 }

@@ -481,7 +481,7 @@ public class Character : UISingletonScreen<Character>
 
 	private void CLoseLastWindow()
 	{
-		if (m_LastWindow != null)
+		if (m_LastWindow != null && !string.IsNullOrEmpty(m_OpenInforWindow))
 		{
 			m_LastWindow();
 		}
