@@ -211,7 +211,7 @@ public static class StoreItemExtensions
 
 		public static string GetLocalisedId(string lStoreItemName)
 		{
-			if (lStoreItemName.StartsWith("Skateboard"))
+			if (lStoreItemName.StartsWith("Skateboard") || lStoreItemName.LastIndexOf("_") < 0)
 			{
 				return lStoreItemName;
 			}

@@ -982,7 +982,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 		//Get Character page
 		Character lPage = Character.Instance;
 
-        string shortName = item.Name.Substring(0, item.Name.IndexOf('_'));
+        string shortName = item.Name.IndexOf('_') < 0 ? item.Name : item.Name.Substring(0, item.Name.IndexOf('_'));
         if (shortName.Contains("Character"))
         {
             shortName = shortName.Substring(0, shortName.Length - "Character".Length);
