@@ -300,6 +300,7 @@ public class ScatterSplineData : MonoBehaviour, ITrackObjectData
 
 		    if (max_zOnSpline < 0) // Behind the player
 		    {
+			    currentSplineDist = max_zOnSpline + repeatLength;
 			    continue;
 		    }
 		    
