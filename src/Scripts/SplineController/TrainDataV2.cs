@@ -143,6 +143,11 @@ public class TrainDataV2 : LaneWalkerDataV2
 		{
 			base.MirrorAboutSpline();
 
+			if (carriageData == null)
+			{
+				return;
+			}
+
 			foreach (var carriage in carriageData)
 			{
 				TrackSystemHelper.TryMirrorAssetPath(carriage.carriageModel, out carriage.carriageModel);
