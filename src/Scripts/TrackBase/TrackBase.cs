@@ -751,7 +751,7 @@ public class TrackBase
             tracks = FindObjectsOfType<TrackBase>();
         }
 
-        List<ConnectionDistancePair> connPairs = FindAllConnectionsWithinRange(tracks, DefaultAutoConnectDistance, true);
+        List<ConnectionDistancePair> connPairs = FindAllConnectionsWithinRange(tracks, maxDistance, true);
 
         foreach (ConnectionDistancePair pair in connPairs)
         {
