@@ -17,7 +17,7 @@ public static class TrackSplineWalker
             if (lDistance > lLength)
             {
                 lNext = Connected(lSpline.ControlPoints[lSpline.ControlPointCount - 1]);
-                if (lNext == null)
+                if (lNext == null || !(lNext.Spline is TrackRefSpline))
                 {
                     pOutSpline = lSpline;
                     pOutDistance = lLength;
@@ -28,7 +28,7 @@ public static class TrackSplineWalker
             else if (lDistance < 0f)
             {
                 lNext = Connected(lSpline.ControlPoints[0]);
-                if (lNext == null)
+                if (lNext == null || !(lNext.Spline is TrackRefSpline))
                 {
                     pOutSpline = lSpline;
                     pOutDistance = 0f;
