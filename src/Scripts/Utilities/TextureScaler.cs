@@ -10,6 +10,8 @@ public class TextureScaler{
 		Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
 		result.Resize(width, height);
 		result.ReadPixels(texR,0,0,true);
+		result.Apply(true);
+		_release_rt();
 		return result;
 	}
 	
@@ -22,6 +24,14 @@ public class TextureScaler{
 		tex.Resize(width, height);
 		tex.ReadPixels(texR,0,0,true);
 		tex.Apply(true);
+		_release_rt();
+	}
+	
+	// Resets the render target and frees the RTT used by _gpu_scale.
+	static void _release_rt(){
+		RenderTexture rt = RenderTexture.active;
+		RenderTexture.active = null;
+		if (rt != null) rt.Release();
 	}
 	
 	// Internal unility that renders the source texture into the RTT - the scaling method itself.
