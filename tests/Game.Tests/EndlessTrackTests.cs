@@ -43,5 +43,25 @@ namespace Game.Tests
             Assert.Equal(GameController.State.Endless, GameController.Instance.state);
             Assert.Equal(GameController.Instance.endlessController.builderData.trackNodesAhead + 1, GameController.Instance.endlessController.builder.FindLayersAhead());
         }
+
+        // A distance behind the troll lies on his piece, or further back on the one before it, at its share of that piece.
+        [Fact]
+        public void ADistanceBehindTheTrollIsFoundOnHisPieceOrTheOneBefore()
+        {
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(300);
+
+            EndlessTrackController lTrack = GameController.Instance.endlessController;
+            TrackNode lCurrent = lTrack.builder.current;
+            float lDistance = MiderelController.Instance.DistanceUnscaled;
+            float lTravel = lCurrent.GetApproximateTravelInTrack(MiderelController.Instance.GetMiderelCollisionFront());
+            Assert.True(lTrack.FindDistanceInTrack(lDistance - 1f, out TrackNode lNode, out float lAt));
+            Assert.Same(lCurrent, lNode);
+            Assert.Equal(lTravel - 1f / lCurrent.GetApproxLength(), lAt, 3);
+            Assert.True(lTrack.FindDistanceInTrack(lDistance - lTravel * lCurrent.GetApproxLength() - 5f, out lNode, out lAt));
+            Assert.Same(lCurrent.parentNode, lNode);
+            Assert.Equal(1f - 5f / lNode.GetApproxLength(), lAt, 3);
+        }
     }
 }

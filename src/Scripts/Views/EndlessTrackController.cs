@@ -446,11 +446,11 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
             var node = builder.current;
             float distanceTraversed = travelInCurrent * node.GetApproxLength();
 
-            while (distance < distanceTraversed)
+            while (-distance > distanceTraversed)
             {
 
                 distance += distanceTraversed;
-                node = node.GetAnyChildNode();
+                node = node.parentNode;
 
                 if( node == null ) { break; }
 
@@ -460,7 +460,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
             if( node != null ) 
             {
                 pTrackNode = node;
-                pTravelInTrack = -distance / node.GetApproxLength();
+                pTravelInTrack = (distanceTraversed + distance) / node.GetApproxLength();
                 return true;
             }
         }
