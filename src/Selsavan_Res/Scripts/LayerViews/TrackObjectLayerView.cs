@@ -143,7 +143,7 @@ public class TrackObjectLayerView : MonoBehaviour, ITrackObjectLayerView
 
     public virtual void Update()
     {
-        if (Application.isPlaying)
+        if (Application.isPlaying || data == null)
             return;
         RefreshAll();
     }
