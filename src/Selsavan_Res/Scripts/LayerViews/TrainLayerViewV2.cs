@@ -45,6 +45,7 @@ public class TrainLayerViewV2 : LaneWalkerLayerViewV2
                 }
             }
         }
+        carriageMeshes = null;
         carriageModels = null;
         carriageCollision = null;
 
