@@ -58,6 +58,8 @@ public class DeformableObjTrackView : MonoBehaviour, ITrackObjectTrackView, ITra
 		if (spline == null)
 		{
 			Debug.LogError(name + " could not find spline:'" + data.splineName + "' on track:" + pTrack.name, _gameObject);
+			_gameObject.SetActive(false);
+			return;
 		}
 		globalAssetPool = pGlobalAssetPool;
 		trackLayerDistanceOffset = pTrackLayerDistanceOffset;
