@@ -54,7 +54,7 @@ public class DynamicTrackRef : TrackRefBase
     {
         bool success = base.ValidateSetupForReference(logErrors);
         
-        if(alignmentSpline.transform.childCount <= 2)
+        if(inputs[0].alignmentSplineCP != null && alignmentSpline.transform.childCount <= 2)
         {
             if (logErrors)
             {

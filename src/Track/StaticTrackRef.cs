@@ -24,6 +24,10 @@ public class StaticTrackRef : TrackRefBase
         {
             foreach (TrackRefConnectionPoint cp in cpLs)
             {
+                if (cp.alignmentSplineCP == null)
+                {
+                    continue;
+                }
                 Quaternion rotToRootSpace = Quaternion.Inverse(transform.rotation) * cp.alignmentSplineCP.transform.rotation;
                 if (Mathf.Abs(rotToRootSpace.eulerAngles.y % AngleIncrement) > 0.0001f)
                 {

@@ -567,7 +567,7 @@ public partial class TrackRefBase : MonoBehaviour
     {
         bool ret = true;
         ret &= AreAllConnectionsSetup(logErrors);
-        ret &= AreSplineNamesUnique(logErrors);
+        ret = ret && AreSplineNamesUnique(logErrors);
         
         return ret;
     }
@@ -656,7 +656,7 @@ public partial class TrackRefBase : MonoBehaviour
 
                     for (int k = 0; k < io.laneCPs.Count; k++)
                     {
-                        if (k != j && laneCP.Spline == io.laneCPs[k].Spline)
+                        if (k != j && io.laneCPs[k] != null && laneCP.Spline == io.laneCPs[k].Spline)
                         {
                             if (logErrors) Debug.LogError(this.name + " cannot re-use lane splines.", io.gameObject);
                             return false;
