@@ -209,6 +209,13 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
         LogMetrics("Tutorial Reset", currentTutorial, currentStep);
         currentStep = 0;
         currentTutorial = 0;
+        foreach (Tutorial t in Tutorials)
+        {
+            foreach (TutorialStep s in t.Steps)
+            {
+                s.stepActivated = false;
+            }
+        }
     }
     public bool IsTutorialActive()
     {
