@@ -29,7 +29,7 @@ public class StaticTrackRef : TrackRefBase
                     continue;
                 }
                 Quaternion rotToRootSpace = Quaternion.Inverse(transform.rotation) * cp.alignmentSplineCP.transform.rotation;
-                if (Mathf.Abs(rotToRootSpace.eulerAngles.y % AngleIncrement) > 0.0001f)
+                if (Mathf.Abs(Mathf.Round(rotToRootSpace.eulerAngles.y / AngleIncrement) * AngleIncrement - rotToRootSpace.eulerAngles.y) > 0.0001f)
                 {
                     if (logErrors)
                     {

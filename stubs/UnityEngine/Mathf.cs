@@ -156,6 +156,12 @@ namespace UnityEngine
         }
 
         // Rounds half to even, like System.Math.Round.
+        public static float Round(float f)
+        {
+            return (float)Math.Round(f);
+        }
+
+        // Rounds half to even, like System.Math.Round.
         public static int RoundToInt(float f)
         {
             return (int)Math.Round(f);
