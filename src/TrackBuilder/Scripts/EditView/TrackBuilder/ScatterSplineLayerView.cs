@@ -164,6 +164,11 @@ public class ScatterSplineLayerView : MonoBehaviour, ITrackObjectLayerView
 		DestroyVisualisation();
 	}
 
+	private void Update()
+	{
+		DrawVisualisation(pGizmoMode: false);
+	}
+
 	private void DestroyVisualisation()
 	{
 		if (visualiser != null)
