@@ -193,6 +193,9 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager> {
 
                                         SingletonMonoBehaviour<User>.Instance.SetSetting("MM_" + messageInQueue.messageTypeName, (long)DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
                                         m_CurrentTriggerCount++;
+
+                                        if (OnMessageDisplayed != null)
+                                            OnMessageDisplayed(messageInQueue);
                                     }
                                     _activeMessage.panelName = MessageTypes[i].panelName;
                                     _messageQueue.Remove(messageInQueue);
@@ -224,7 +227,8 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager> {
             messageInterface.OnMessageManagerWillShow();
         }
 
-        UIScreen uiScreen = SingletonMonoBehaviour<UI>.Instance.GetPanel(panelName).transform.parent.GetComponent<UIScreen>();
+        UIPanel uiPanel = SingletonMonoBehaviour<UI>.Instance.GetPanel(panelName);
+        UIScreen uiScreen = (uiPanel != null && uiPanel.transform.parent) ? uiPanel.transform.parent.GetComponent<UIScreen>() : null;
         if (uiScreen) {
             if (show) {
                 uiScreen.ShowMenu();
@@ -251,7 +255,7 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager> {
             }
         } else {
             _activeMessage = null; //We want to remove current message, because we are unable to show the message
-            CreateMessage(msg.messageTypeName);
+            CreateMessage(msg.messageTypeName, msg.messageData);
         }
 
         //at this point we don't differentiate between DelayedShowPanel being used or not.
