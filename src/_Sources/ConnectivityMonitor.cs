@@ -11,7 +11,7 @@ public class ConnectivityMonitor : SingletonMonoBehaviour<ConnectivityMonitor>
 	public int PollingIntervalInSeconds = 30;
 	protected List<FuzzNetterLink> _linkedFuzzNetters;
 
-	private List<FuzzNetRequest> m_RequestsToBeSentAfterSessionResolution;
+	private Dictionary<FuzzNetterLink, List<FuzzNetRequest>> m_PendingRequestsByLink = new Dictionary<FuzzNetterLink, List<FuzzNetRequest>>();
 
 
 
@@ -264,27 +264,29 @@ public class ConnectivityMonitor : SingletonMonoBehaviour<ConnectivityMonitor>
 
 		if (link.OnSessionRequiresReauthentication != null)																					// can't resolve if nobody is listening
 		{
-			if (m_RequestsToBeSentAfterSessionResolution != null)																			// already in progress
+			List<FuzzNetRequest> pendingRequests;
+			if (m_PendingRequestsByLink.TryGetValue(link, out pendingRequests))																			// already in progress
 			{
-				m_RequestsToBeSentAfterSessionResolution.AddRange(requests);																// just add onto the list to be sent later
+				pendingRequests.AddRange(requests);																// just add onto the list to be sent later
 			}
 			else
 			{
-				m_RequestsToBeSentAfterSessionResolution = new List<FuzzNetRequest>();														// Don't send the requests now, since it would cause infinite recursion if re-authentication resulted in someone needing to get the connection state again
-				m_RequestsToBeSentAfterSessionResolution.AddRange(requests);
+				pendingRequests = new List<FuzzNetRequest>();														// Don't send the requests now, since it would cause infinite recursion if re-authentication resulted in someone needing to get the connection state again
+				pendingRequests.AddRange(requests);
+				m_PendingRequestsByLink[link] = pendingRequests;
 
 				link.OnSessionRequiresReauthentication(authenticatedFuzzNetter, delegate(bool success)
 				{
 					if (success)
 					{
-						link.FuzzNetter.Send(m_RequestsToBeSentAfterSessionResolution.ToArray(), new BasicFuzzNetter.Options());
+						link.FuzzNetter.Send(pendingRequests.ToArray(), new BasicFuzzNetter.Options());
 					}
 					else
 					{
 						Debug.LogError("[Connectivity] OnSessionRequiresReauthentication handler was unable to restore session validity.");
 						link.SetToOfflineMode();
 					}
-					m_RequestsToBeSentAfterSessionResolution = null;
+					m_PendingRequestsByLink.Remove(link);
 				});
 			}
 			return true;
