@@ -41,5 +41,22 @@ namespace Game.Tests
         {
             return Field<UILabel>(Field<BlurCounter>(UISingletonScreen<ScoreEndFlow>.Instance, pField), "m_PrimaryLabel");
         }
+
+        // Home from the end screen dresses the menu's troll again: his model and its animation manager are swapped, not doubled.
+        [Fact]
+        public void HomeAfterARunLeavesTheTrollOneModel()
+        {
+            StartGame();
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(30);
+            Swipe(-1f);
+            Assert.True(StepUntil(() => UISingletonScreen<ScoreEndFlow>.Instance.IsScreenActive, 900));
+            Send("ScoreEndFlow", "HomePressed");
+            Assert.True(StepUntil(() => GameController.Instance.state == GameController.State.MainMenu, 300));
+            Step(1);
+
+            Assert.Single(Object.FindObjectsOfType<AnimationManager>());
+            Assert.Single(MiderelController.Instance.m_MiderelTransform.GetComponentsInChildren<Transform>(true), lBone => lBone.name == "SquashStretchRoot");
+        }
     }
 }

@@ -359,6 +359,7 @@ public class CharacterManager : SingletonMonoBehaviour<CharacterManager>
 	public void ReloadCharacter()
 	{
         AccountConversion();
+		RemoveCharacter();
 		CreateCharacter(m_CharacterIndex, true);
 	}
 
