@@ -361,7 +361,7 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
         StringBuilder log = new System.Text.StringBuilder();
         if (debug) log.AppendLine("[Pickups] Pickup requested at "+ currentDistance.ToString()+" "+ distToledgeMarker.ToString ()+ " ahead of miderel (Distance since last placeholder:"+ globalPickupInterval.ToString ()+"). Considered Pickups:");
 
-        float[] equalizedArray = new float[pickupList.Count];
+        float[] equalizedArray = new float[validPickupModels.Count];
         float totalInterval = 0;
         for (int i = 0; i < validPickupModels.Count; i++)
         {
