@@ -243,7 +243,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 		SingletonMonoBehaviour<User>.Instance.GetSetting("HuntOverall", out this.overallCount);
 		this._week = this.GetCurrentWeek();
 		HUDEndlessPage getHUDEndlessPage = SingletonMonoBehaviour<UI>.Instance.GetHUDEndlessPage;
-		if (this._week <= 3 && !this.IsComplete())
+		if (this._week <= kMaxWeeks && !this.IsComplete())
 		{
 			getHUDEndlessPage.m_tokenHUDRef.SetActive(true);
 			this._hudCounterLabel = SingletonMonoBehaviour<UI>.Instance.GetLabel("ManagedLabel Tokens");
@@ -315,7 +315,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 
 	internal void TokenCollected()
 	{
-		if (this._week > 3)
+		if (this._week > kMaxWeeks)
 		{
 			Debug.LogWarning("Should not be here. We can't collect tokens at the moment");
 			return;
@@ -366,7 +366,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 
 	public bool AreAllWeeksDone()
 	{
-		return this._week > 3;
+		return this._week > kMaxWeeks;
 	}
 
 	public bool IsOverallComplete()
@@ -378,7 +378,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 
 	internal WeeklyHuntData GetCurrentHuntPrize()
 	{
-		return this.m_huntData[Mathf.Min(this._week, 3) - 1];
+		return this.m_huntData[Mathf.Min(this._week, kMaxWeeks) - 1];
 	}
 
 	public int GetCounter(int weekIdx)
@@ -506,7 +506,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 
 	public int WeeklyHuntGrandPrizeTokenQuantity = 30;
 
-	public WeeklyHuntData[] m_huntData = new WeeklyHuntData[3];
+	public WeeklyHuntData[] m_huntData = new WeeklyHuntData[kMaxWeeks];
 
 	[SerializeField]
 	private ScoopPrizeData m_ScoopPrize;
@@ -517,7 +517,7 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 	[HideInInspector]
 	public int overallCount;
 
-	private readonly int[] _counter = new int[3];
+	private readonly int[] _counter = new int[kMaxWeeks];
 
 	private UILabel _hudCounterLabel;
 
