@@ -5,7 +5,7 @@ public class MissionGroup
 {
 	public string m_debugName = "";
 
-	public Mission[] m_missions = new Mission[3];
+	public Mission[] m_missions = new Mission[MISSIONS_PER_GROUP];
 
 	public const int MISSIONS_PER_GROUP = 3;
 
@@ -13,7 +13,7 @@ public class MissionGroup
 
 	public MissionGroup()
 	{
-		this.m_missions = new Mission[3];
+		this.m_missions = new Mission[MISSIONS_PER_GROUP];
 	}
 
 	public Mission TopMission
