@@ -19,7 +19,7 @@ public class PrivacyMessage : MonoBehaviour
 
 	public void ContinueClick()
 	{
-		PlayerPrefs.SetInt("privacy_done", 1);
+		PlayerPrefs.SetInt(PRIVACY_KEY, 1);
 		PlayerPrefs.Save();
 		enableOnContinue.SetActive(value: true);
 		Object.Destroy(base.gameObject);
