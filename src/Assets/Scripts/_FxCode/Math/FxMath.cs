@@ -30,7 +30,7 @@ public class FxMath
 
 	public static float ToFloat(int fx)
 	{
-		return (float)(fx / (double)(1<<12));
+		return (float)(fx / (double)One);
 	}
 
 	public static int ToInt(int fx)
@@ -40,7 +40,7 @@ public class FxMath
 
 	public static int ToFixed(float fl)
 	{
-		return (int)Math.Round(fl * (double)(1<<12));
+		return (int)Math.Round(fl * (double)One);
 	}
 
 
@@ -241,11 +241,11 @@ public class FxMath
 		if(F > FxMath.One )
 			throw new ArithmeticException("Bad Asin Input:"+FxMath.ToFloat(F));
 
-		int sq = Mul(35 << 12, F);
-		sq = ((sq - (599880)) >> 12) * F;
-		sq = ((sq + (1420468)) >> 12) * F;
-		sq = ((sq - (3592413)) >> 12) * F;
-		sq = ((sq + (26353447)) >> 12);
+		int sq = Mul(35 << SHIFT, F);
+		sq = ((sq - (599880)) >> SHIFT) * F;
+		sq = ((sq + (1420468)) >> SHIFT) * F;
+		sq = ((sq - (3592413)) >> SHIFT) * F;
+		sq = ((sq + (26353447)) >> SHIFT);
 		int result = PI_Half - Mul(Sqrt(FxMath.One - F), sq);
 		if(!negative) return result;
 		return -result;
