@@ -25,6 +25,6 @@ public class AspectControl : SingletonMonoBehaviour<AspectControl> {
 		} else {
 			this.m_ScreenAspect = (float)Screen.width / (float)Screen.height;
 		}
-		this.m_AspectDelta = Mathf.Clamp01(2.25000024f * (this.m_ScreenAspect - 1.33333337f));
+		this.m_AspectDelta = Mathf.Clamp01(2.25000024f * (this.m_ScreenAspect - m_4_3));
 	}
 }
