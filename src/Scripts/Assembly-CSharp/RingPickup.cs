@@ -47,7 +47,7 @@ public class RingPickup : PickupBase
 		{
 			componentsInChildren[i].name = "Coin " + i;
 			componentsInChildren[i].localRotOffset = (float)i * 180f / (float)componentsInChildren.Length;
-			float num = -0.0174532924f * (360f * (float)i / (float)componentsInChildren.Length);
+			float num = -Mathf.Deg2Rad * (360f * (float)i / (float)componentsInChildren.Length);
 			componentsInChildren[i].transform.localPosition = new Vector3(-Mathf.Sin(num) * 1.5f, Mathf.Cos(num) * 1.5f, 0f);
 		}
 	}
