@@ -56,7 +56,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 	public override void ShowMenu()
 	{
 		Debug.Log((object)("Showing mystery box, is popup? " + m_Popup));
-		((Component)tokenProgress).gameObject.SetActive(false);
+		tokenProgress.gameObject.SetActive(false);
 		UISingletonScreen<MainMenuScreen>.Instance.SetAnimationVariationEnabled(false);
 		base.ShowMenu();
 		MysteryBoxCallback();
@@ -130,9 +130,9 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 		SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.SetActive(true);
 		for (int i = 0; i < SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.childCount; i++)
 		{
-			((Component)SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.GetChild(i)).gameObject.SetActive(false);
+			SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.GetChild(i).gameObject.SetActive(false);
 		}
-		((Component)SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName)).gameObject.SetActive(true);
+		SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName).gameObject.SetActive(true);
 		SingletonMonoBehaviour<CameraController>.Instance.CurveWorld = true;
 	}
 
@@ -154,20 +154,20 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 			for (int i = 0; i < gameObject.transform.childCount; i++)
 			{
 				Transform child = gameObject.transform.GetChild(i);
-				if (((Object)child).name == string.Format("Token_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName))
+				if (child.name == string.Format("Token_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName))
 				{
-					((Component)child).gameObject.SetActive(true);
+					child.gameObject.SetActive(true);
 				}
 				else
 				{
-					((Component)child).gameObject.SetActive(false);
+					child.gameObject.SetActive(false);
 				}
 			}
 		}
 		mysteryBoxPrize = gameObject.transform;
 		Generic.ObjectAttach(mysteryBoxPrize, SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform);
-		((Component)transform).gameObject.SetActive(false);
-		((Component)mysteryBoxPrize).gameObject.SetActive(true);
+		transform.gameObject.SetActive(false);
+		mysteryBoxPrize.gameObject.SetActive(true);
 		mysteryBoxTarget = mysteryBoxReward.quantityAwarded;
 		mysteryBoxType = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("MysteryBox_Prize");
 		mysteryBoxAnimRemain = kMysteryBoxAnimDuration;
@@ -184,11 +184,11 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 
 	private void MysteryBoxFadeToBlackComplete()
 	{
-		Object.Destroy((Object)((Component)mysteryBoxPrize).gameObject);
+		Object.Destroy(mysteryBoxPrize.gameObject);
 		mysteryBoxTarget = 0;
 		if (SingletonMonoBehaviour<MiderelController>.Instance.MysteryBoxesCollected > 0)
 		{
-			((Component)tokenProgress).gameObject.SetActive(false);
+			tokenProgress.gameObject.SetActive(false);
 			if (SingletonMonoBehaviour<MiderelController>.Instance.SuperMysteryBoxesCollected > 0)
 			{
 				requestedType = MysteryBoxManager.EMysteryBoxType.Super;
@@ -231,7 +231,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 				{
 					int setting = 0;
 					SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting);
-					((Component)tokenProgress).gameObject.SetActive(true);
+					tokenProgress.gameObject.SetActive(true);
 					tokenProgress.value = (float)setting / (float)((TokenPackage)storeItem.Costs[0]).Tokens;
 					tokenProgressText.text = $"{setting}/{((TokenPackage)storeItem.Costs[0]).Tokens}";
 					Texture2D mainTexture = Resources.Load<Texture2D>(storeItem.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
@@ -240,7 +240,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 			}
 			else
 			{
-				((Component)tokenProgress).gameObject.SetActive(false);
+				tokenProgress.gameObject.SetActive(false);
 			}
 			mysteryBoxTarget = 0;
 			m_ContinueButton.gameObject.SetActive(true);
@@ -259,7 +259,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 			{
 				int setting2 = 0;
 				SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting2);
-				((Component)tokenProgress).gameObject.SetActive(true);
+				tokenProgress.gameObject.SetActive(true);
 				tokenProgress.value = (float)setting2 / (float)((TokenPackage)storeItem2.Costs[0]).Tokens;
 				tokenProgressText.text = $"{setting2}/{((TokenPackage)storeItem2.Costs[0]).Tokens}";
 				Texture2D mainTexture2 = Resources.Load<Texture2D>(storeItem2.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
@@ -268,7 +268,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 		}
 		else
 		{
-			((Component)tokenProgress).gameObject.SetActive(false);
+			tokenProgress.gameObject.SetActive(false);
 		}
 	}
 
