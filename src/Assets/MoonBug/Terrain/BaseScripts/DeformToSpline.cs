@@ -201,14 +201,14 @@ public class DeformToSpline : MonoBehaviour {
 
             // use q as flags
             int q = 0;
-            q |= (refMesh.normals.Length != 0 ? (int)2 : 0);
-            q |= (refMesh.uv.Length != 0 ? (int)4 : 0);
-            q |= (refMesh.uv2.Length != 0 ? (int)16 : 0);
-            q |= (refMesh.uv2.Length != 0 ? (int)32 : 0);
-            q |= (refMesh.tangents.Length != 0 ? (int)8 : 0);
-            q |= (refMesh.colors.Length != 0 ? (int)64 : 0);
-            q |= (refMesh.colors32.Length != 0 ? (int)128 : 0);
-            q |= (refMesh.bindposes.Length != 0 ? (int)256 : 0);
+            q |= (refMesh.normals.Length != 0 ? 2 : 0);
+            q |= (refMesh.uv.Length != 0 ? 4 : 0);
+            q |= (refMesh.uv2.Length != 0 ? 16 : 0);
+            q |= (refMesh.uv2.Length != 0 ? 32 : 0);
+            q |= (refMesh.tangents.Length != 0 ? 8 : 0);
+            q |= (refMesh.colors.Length != 0 ? 64 : 0);
+            q |= (refMesh.colors32.Length != 0 ? 128 : 0);
+            q |= (refMesh.bindposes.Length != 0 ? 256 : 0);
 
             Vector3[] vertices = new Vector3[refMesh.vertexCount * iterations];
             Vector3[] normals = new Vector3[refMesh.normals.Length * iterations];
@@ -794,14 +794,14 @@ public class DeformToSpline : MonoBehaviour {
 
         // use q as flags
         int q = 0;
-        q |= (refMesh.normals.Length != 0 ? (int)2 : 0);
-        q |= (refMesh.uv.Length != 0 ? (int)4 : 0);
-        q |= (refMesh.uv2.Length != 0 ? (int)16 : 0);
-        q |= (refMesh.uv2.Length != 0 ? (int)32 : 0);
-        q |= (refMesh.tangents.Length != 0 ? (int)8 : 0);
-        q |= (refMesh.colors.Length != 0 ? (int)64 : 0);
-        q |= (refMesh.colors32.Length != 0 ? (int)128 : 0);
-        q |= (refMesh.bindposes.Length != 0 ? (int)256 : 0);
+        q |= (refMesh.normals.Length != 0 ? 2 : 0);
+        q |= (refMesh.uv.Length != 0 ? 4 : 0);
+        q |= (refMesh.uv2.Length != 0 ? 16 : 0);
+        q |= (refMesh.uv2.Length != 0 ? 32 : 0);
+        q |= (refMesh.tangents.Length != 0 ? 8 : 0);
+        q |= (refMesh.colors.Length != 0 ? 64 : 0);
+        q |= (refMesh.colors32.Length != 0 ? 128 : 0);
+        q |= (refMesh.bindposes.Length != 0 ? 256 : 0);
 
         Vector3[] vertices = new Vector3[refMesh.vertexCount * iterations];
         Vector3[] normals = new Vector3[refMesh.normals.Length * iterations];
