@@ -167,7 +167,7 @@ public class OutfitPowerManager : SingletonMonoBehaviour<OutfitPowerManager>
         {
             if (m_CurrentPowers.ContainsKey(lOutPower))
             {
-                return (float)((float)m_CurrentPowers[lOutPower].m_Value * 0.01f) + 1.0f;
+                return ((float)m_CurrentPowers[lOutPower].m_Value * 0.01f) + 1.0f;
             }
         }
 
@@ -195,7 +195,7 @@ public class OutfitPowerManager : SingletonMonoBehaviour<OutfitPowerManager>
     {
         if (m_CurrentPowers.ContainsKey(eOutfitPower.ManualTimer))
         {
-            return (float)((float)m_CurrentPowers[eOutfitPower.ManualTimer].m_Value * 0.01f) + 1.0f;
+            return ((float)m_CurrentPowers[eOutfitPower.ManualTimer].m_Value * 0.01f) + 1.0f;
         }
         return 1.0f;
     }
