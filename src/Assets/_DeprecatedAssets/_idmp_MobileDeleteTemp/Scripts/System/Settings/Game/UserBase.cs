@@ -76,7 +76,7 @@ public class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase<T> {
 			lValue = ObscuredPrefs.GetLong(lKey);
 			return (true);
 		}
-        lValue = (long)-1;		
+        lValue = -1;		
         return (false);
 	}
 #endregion
