@@ -607,8 +607,7 @@ public class Character : UISingletonScreen<Character>
 		string eventName = "Cosmetic_Equip";
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add("Gear", m_CurrentOutfitItem.ItemId.ToString());
-		Dictionary<string, object> dictionary2 = dictionary;
-		MetricsManager.LogEvent(eventGroupName, eventName, dictionary2);
+		MetricsManager.LogEvent(eventGroupName, eventName, dictionary);
 	}
 
 	private bool DoOutfitUpgrade(Transform lRoot, int lIndex, string lOutfitName, string lCatagory, bool lOwned, string lType)
@@ -1121,8 +1120,7 @@ public class Character : UISingletonScreen<Character>
 		string eventName = "Cosmetic_Equip";
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add("Headgear", m_CurrentAccessoryItem.ItemId.ToString());
-		Dictionary<string, object> dictionary2 = dictionary;
-		MetricsManager.LogEvent(eventGroupName, eventName, dictionary2);
+		MetricsManager.LogEvent(eventGroupName, eventName, dictionary);
 	}
 
 	private void ClearBuyPannels(Transform lRoot)
@@ -1290,8 +1288,7 @@ public class Character : UISingletonScreen<Character>
 		string eventName = lCurrentCatagory;
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add(lStoreItem.Name, lStoreItem.ItemId);
-		Dictionary<string, object> dictionary2 = dictionary;
-		MetricsManager.LogEvent(eventGroupName, eventName, dictionary2);
+		MetricsManager.LogEvent(eventGroupName, eventName, dictionary);
 		if (!lUpgrade)
 		{
 			SingletonMonoBehaviour<User>.Instance.SetSetting($"Outfit_{SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName}_{lCurrentCatagory}", lStoreItem.Name);
