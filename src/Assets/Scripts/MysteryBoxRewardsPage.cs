@@ -147,13 +147,13 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 		SingletonMonoBehaviour<MiderelController>.Instance.MysteryBoxesCollected--;
 		mysteryBoxReward = SingletonMonoBehaviour<MysteryBoxManager>.Instance.GenerateRandomPrize(requestedType);
 		SingletonMonoBehaviour<MysteryBoxManager>.Instance.RewardPlayerForPrize(mysteryBoxReward);
-		Transform transform = SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName);
-		GameObject gameObject = Object.Instantiate(mysteryBoxReward.m_rewardModel);
+		Transform closedBox = SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform.Find(MysteryBoxObjectName);
+		GameObject prizeModel = Object.Instantiate(mysteryBoxReward.m_rewardModel);
 		if (mysteryBoxReward.m_Id == "MysteryBox_Token")
 		{
-			for (int i = 0; i < gameObject.transform.childCount; i++)
+			for (int i = 0; i < prizeModel.transform.childCount; i++)
 			{
-				Transform child = gameObject.transform.GetChild(i);
+				Transform child = prizeModel.transform.GetChild(i);
 				if (child.name == string.Format("Token_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName))
 				{
 					child.gameObject.SetActive(true);
@@ -164,9 +164,9 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 				}
 			}
 		}
-		mysteryBoxPrize = gameObject.transform;
+		mysteryBoxPrize = prizeModel.transform;
 		Generic.ObjectAttach(mysteryBoxPrize, SingletonMonoBehaviour<MiderelController>.Instance.m_CutsceneMysteryBox.transform);
-		transform.gameObject.SetActive(false);
+		closedBox.gameObject.SetActive(false);
 		mysteryBoxPrize.gameObject.SetActive(true);
 		mysteryBoxTarget = mysteryBoxReward.quantityAwarded;
 		mysteryBoxType = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("MysteryBox_Prize");
@@ -218,24 +218,24 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 	private void MysteryBoxUpdate()
 	{
 		mysteryBoxAnimRemain -= Time.deltaTime;
-		float num = mysteryBoxScaleAnimation.Evaluate((kMysteryBoxAnimDuration - mysteryBoxAnimRemain) / kMysteryBoxAnimDuration);
-		mysteryBoxPrize.localScale = new Vector3(num, num, num);
+		float scale = mysteryBoxScaleAnimation.Evaluate((kMysteryBoxAnimDuration - mysteryBoxAnimRemain) / kMysteryBoxAnimDuration);
+		mysteryBoxPrize.localScale = new Vector3(scale, scale, scale);
 		if (mysteryBoxAnimRemain <= 0f)
 		{
 			mysteryBoxAnimRemain = 0f;
 			m_RewardLabel.text = string.Format(mysteryBoxType, mysteryBoxTarget, SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisationPlural(mysteryBoxReward.m_Id, mysteryBoxTarget));
 			if (mysteryBoxReward.m_Id == "MysteryBox_Token")
 			{
-				EvneDor.Store.Core.StoreItem storeItem = NextUnlockItem();
-				if (storeItem != null)
+				EvneDor.Store.Core.StoreItem nextUnlock = NextUnlockItem();
+				if (nextUnlock != null)
 				{
-					int setting = 0;
-					SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting);
+					int tokens = 0;
+					SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out tokens);
 					tokenProgress.gameObject.SetActive(true);
-					tokenProgress.value = (float)setting / (float)((TokenPackage)storeItem.Costs[0]).Tokens;
-					tokenProgressText.text = $"{setting}/{((TokenPackage)storeItem.Costs[0]).Tokens}";
-					Texture2D mainTexture = Resources.Load<Texture2D>(storeItem.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
-					tokenProgressSprite.mainTexture = mainTexture;
+					tokenProgress.value = (float)tokens / (float)((TokenPackage)nextUnlock.Costs[0]).Tokens;
+					tokenProgressText.text = $"{tokens}/{((TokenPackage)nextUnlock.Costs[0]).Tokens}";
+					Texture2D unlockTexture = Resources.Load<Texture2D>(nextUnlock.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
+					tokenProgressSprite.mainTexture = unlockTexture;
 				}
 			}
 			else
@@ -246,24 +246,24 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 			m_ContinueButton.gameObject.SetActive(true);
 			return;
 		}
-		int num2 = mysteryBoxTarget;
+		int shownAmount = mysteryBoxTarget;
 		if (mysteryBoxTarget > 10)
 		{
-			num2 = (int)Mathf.Lerp(0f, mysteryBoxTarget, 1f - mysteryBoxAnimRemain / kMysteryBoxAnimDuration);
+			shownAmount = (int)Mathf.Lerp(0f, mysteryBoxTarget, 1f - mysteryBoxAnimRemain / kMysteryBoxAnimDuration);
 		}
-		m_RewardLabel.text = string.Format(mysteryBoxType, num2, SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisationPlural(mysteryBoxReward.m_Id, num2));
+		m_RewardLabel.text = string.Format(mysteryBoxType, shownAmount, SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisationPlural(mysteryBoxReward.m_Id, shownAmount));
 		if (mysteryBoxReward.m_Id == "MysteryBox_Token")
 		{
-			EvneDor.Store.Core.StoreItem storeItem2 = NextUnlockItem();
-			if (storeItem2 != null)
+			EvneDor.Store.Core.StoreItem nextUnlock = NextUnlockItem();
+			if (nextUnlock != null)
 			{
-				int setting2 = 0;
-				SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out setting2);
+				int tokens = 0;
+				SingletonMonoBehaviour<User>.Instance.GetSetting(string.Format("Tokens_{0}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterName), out tokens);
 				tokenProgress.gameObject.SetActive(true);
-				tokenProgress.value = (float)setting2 / (float)((TokenPackage)storeItem2.Costs[0]).Tokens;
-				tokenProgressText.text = $"{setting2}/{((TokenPackage)storeItem2.Costs[0]).Tokens}";
-				Texture2D mainTexture2 = Resources.Load<Texture2D>(storeItem2.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
-				tokenProgressSprite.mainTexture = mainTexture2;
+				tokenProgress.value = (float)tokens / (float)((TokenPackage)nextUnlock.Costs[0]).Tokens;
+				tokenProgressText.text = $"{tokens}/{((TokenPackage)nextUnlock.Costs[0]).Tokens}";
+				Texture2D unlockTexture = Resources.Load<Texture2D>(nextUnlock.GetClothingItemTexturePath(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex));
+				tokenProgressSprite.mainTexture = unlockTexture;
 			}
 		}
 		else
