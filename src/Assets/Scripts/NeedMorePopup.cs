@@ -47,32 +47,32 @@ public class NeedMorePopup : UISingletonScreen<NeedMorePopup>
 
 	public void DisplayPanel(ECurrencyType pType, int required, System.Action retryPurchaseCallback)
 	{
-		string text = "";
-		string text2 = "";
-		string text3 = "";
+		string currencyName = "";
+		string iconSprite = "";
+		string balanceKey = "";
 		switch (pType)
 		{
 		case ECurrencyType.Coins:
-			text = "Coins";
-			text2 = "Icon_Graphic_Coin";
-			text3 = "Currency_Coins";
+			currencyName = "Coins";
+			iconSprite = "Icon_Graphic_Coin";
+			balanceKey = "Currency_Coins";
 			break;
 		case ECurrencyType.Gems:
-			text = "Gems";
-			text2 = "Icon_Graphic_Gem";
-			text3 = "Currency_Gems";
+			currencyName = "Gems";
+			iconSprite = "Icon_Graphic_Gem";
+			balanceKey = "Currency_Gems";
 			break;
 		}
 		_retryPurchaseCallback = retryPurchaseCallback;
-		int setting = 0;
-		SingletonMonoBehaviour<User>.Instance.GetSetting(text3, out setting);
-		m_title.text = string.Format(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.BuyMoreGeneric), SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(text));
+		int balance = 0;
+		SingletonMonoBehaviour<User>.Instance.GetSetting(balanceKey, out balance);
+		m_title.text = string.Format(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.BuyMoreGeneric), SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(currencyName));
 		m_msg.text = string.Format(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.NotEnoughCoins));
-		m_dialogIcon.spriteName = text2;
-		EvneDor.Store.Core.StoreItem storeItem = null;
-		int num = int.MaxValue;
-		EvneDor.Store.Core.StoreItem storeItem2 = null;
-		int num2 = 0;
+		m_dialogIcon.spriteName = iconSprite;
+		EvneDor.Store.Core.StoreItem cheapestEnoughPack = null;
+		int cheapestEnoughAmount = int.MaxValue;
+		EvneDor.Store.Core.StoreItem largestPack = null;
+		int largestAmount = 0;
 		EvneDor.Store.Core.StoreFront storeFront = SingletonMonoBehaviour<StoreManager>.Instance.FindStoreFront("Currency");
 		for (int i = 0; i < storeFront.Items.Length; i++)
 		{
@@ -80,44 +80,44 @@ public class NeedMorePopup : UISingletonScreen<NeedMorePopup>
 			{
 				continue;
 			}
-			EvneDor.Store.Core.StoreItem storeItem3 = storeFront.Items[i];
-			if (pType == ECurrencyType.Gems && storeItem3.Rewards[0] is GemRewardPackage)
+			EvneDor.Store.Core.StoreItem pack = storeFront.Items[i];
+			if (pType == ECurrencyType.Gems && pack.Rewards[0] is GemRewardPackage)
 			{
-				GemRewardPackage gemRewardPackage = storeItem3.Rewards[0] as GemRewardPackage;
-				if (gemRewardPackage.Gems > required - setting && gemRewardPackage.Gems < num)
+				GemRewardPackage gemRewardPackage = pack.Rewards[0] as GemRewardPackage;
+				if (gemRewardPackage.Gems > required - balance && gemRewardPackage.Gems < cheapestEnoughAmount)
 				{
-					num = gemRewardPackage.Gems;
-					storeItem = storeItem3;
+					cheapestEnoughAmount = gemRewardPackage.Gems;
+					cheapestEnoughPack = pack;
 				}
-				if (gemRewardPackage.Gems > num2)
+				if (gemRewardPackage.Gems > largestAmount)
 				{
-					num2 = gemRewardPackage.Gems;
-					storeItem2 = storeItem3;
+					largestAmount = gemRewardPackage.Gems;
+					largestPack = pack;
 				}
 			}
-			else if (pType == ECurrencyType.Coins && storeItem3.Rewards[0] is CoinRewardPackage)
+			else if (pType == ECurrencyType.Coins && pack.Rewards[0] is CoinRewardPackage)
 			{
-				CoinRewardPackage coinRewardPackage = storeItem3.Rewards[0] as CoinRewardPackage;
-				if (coinRewardPackage.Coins > required - setting && coinRewardPackage.Coins < num)
+				CoinRewardPackage coinRewardPackage = pack.Rewards[0] as CoinRewardPackage;
+				if (coinRewardPackage.Coins > required - balance && coinRewardPackage.Coins < cheapestEnoughAmount)
 				{
-					num = coinRewardPackage.Coins;
-					storeItem = storeItem3;
+					cheapestEnoughAmount = coinRewardPackage.Coins;
+					cheapestEnoughPack = pack;
 				}
-				if (coinRewardPackage.Coins > num2)
+				if (coinRewardPackage.Coins > largestAmount)
 				{
-					num2 = coinRewardPackage.Coins;
-					storeItem2 = storeItem3;
+					largestAmount = coinRewardPackage.Coins;
+					largestPack = pack;
 				}
 			}
 		}
-		if (storeItem == null)
+		if (cheapestEnoughPack == null)
 		{
-			storeItem = storeItem2;
+			cheapestEnoughPack = largestPack;
 			_retryPurchaseCallback = null;
 		}
-		if (storeItem != null)
+		if (cheapestEnoughPack != null)
 		{
-			m_ItemTile.Init(storeItem, "Currency");
+			m_ItemTile.Init(cheapestEnoughPack, "Currency");
 			SingletonMonoBehaviour<StoreManager>.Instance.PurchaseComplete -= OnPurchaseComplete;
 			SingletonMonoBehaviour<StoreManager>.Instance.PurchaseComplete += OnPurchaseComplete;
 		}
@@ -128,11 +128,11 @@ public class NeedMorePopup : UISingletonScreen<NeedMorePopup>
 	{
 		SingletonMonoBehaviour<StoreManager>.Instance.PurchaseComplete -= OnPurchaseComplete;
 		HideMenu();
-		string text = "Economy";
-		string text2 = "NeedMorePurchase";
+		string category = "Economy";
+		string eventName = "NeedMorePurchase";
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary.Add("Item", _purchaseID);
-		MetricsManager.LogEvent(text, text2, dictionary);
+		MetricsManager.LogEvent(category, eventName, dictionary);
 		if (_retryPurchaseCallback != null)
 		{
 			_retryPurchaseCallback();
