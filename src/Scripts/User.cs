@@ -24,16 +24,16 @@ public class User : UserBase<User>
 	public override void Awake()
 	{
 		base.Awake();
-		bool setting = false;
-		bool setting2 = false;
-		base.GetSetting("FirstRunComplete", out setting);
-		base.GetSetting("GivenInitialCurrency", out setting2);
-		if (setting)
+		bool firstRunComplete = false;
+		bool givenInitialCurrency = false;
+		base.GetSetting("FirstRunComplete", out firstRunComplete);
+		base.GetSetting("GivenInitialCurrency", out givenInitialCurrency);
+		if (firstRunComplete)
 		{
 			this.SetSetting("GivenInitialCurrency", lValue: true);
 			return;
 		}
-		if (!setting2)
+		if (!givenInitialCurrency)
 		{
 			base.IncrementSetting("Currency_Gems", 5);
 			this.SetSetting("GivenInitialCurrency", lValue: true);
