@@ -42,13 +42,13 @@ public class RingPickup : PickupBase
 
 	public void ArrangeChildCoins()
 	{
-		CoinPickup[] componentsInChildren = base.transform.GetComponentsInChildren<CoinPickup>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		CoinPickup[] childCoins = base.transform.GetComponentsInChildren<CoinPickup>(true);
+		for (int i = 0; i < childCoins.Length; i++)
 		{
-			componentsInChildren[i].name = "Coin " + i;
-			componentsInChildren[i].localRotOffset = (float)i * 180f / (float)componentsInChildren.Length;
-			float num = -Mathf.Deg2Rad * (360f * (float)i / (float)componentsInChildren.Length);
-			componentsInChildren[i].transform.localPosition = new Vector3(-Mathf.Sin(num) * 1.5f, Mathf.Cos(num) * 1.5f, 0f);
+			childCoins[i].name = "Coin " + i;
+			childCoins[i].localRotOffset = (float)i * 180f / (float)childCoins.Length;
+			float angle = -Mathf.Deg2Rad * (360f * (float)i / (float)childCoins.Length);
+			childCoins[i].transform.localPosition = new Vector3(-Mathf.Sin(angle) * 1.5f, Mathf.Cos(angle) * 1.5f, 0f);
 		}
 	}
 
