@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 22 from the host's scene 1: no advert is ever shown, so doubling the end screen's coins with a video tells the
+    // From the host's scene 1: no advert is ever shown, so doubling the end screen's coins with a video tells the
     // player so; the message closes over the end screen, which has paid the run once.
     public class AdvertTests : HostGame
     {

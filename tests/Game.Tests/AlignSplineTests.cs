@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 2: the track's splines. AlignSpline bends a spline out of the end of one track spline and into the start of the next.
+    // The track's splines. AlignSpline bends a spline out of the end of one track spline and into the start of the next.
     public class AlignSplineTests : Player
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 30 from the host's scene 1: the main menu plays its music from the start; the settings' buttons turn music and
+    // From the host's scene 1: the main menu plays its music from the start; the settings' buttons turn music and
     // sound off and save it; a run then plays the ambient sound in the music's place, on and on, each coin picked up clinks,
     // a barrier sounds as the troll nears it, and after the crash the sound goes on at the end screen.
     public class AudioTests : HostGame

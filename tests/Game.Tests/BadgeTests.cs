@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 28 from the host's scene 1: a badge on the main menu's button that leads to something new, until it is tapped.
+    // From the host's scene 1: a badge on the main menu's button that leads to something new, until it is tapped.
     public class BadgeTests : HostGame
     {
         [Fact]

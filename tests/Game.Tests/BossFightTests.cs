@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 32: the boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it. Nothing in
+    // The boss fight. El Croco runs down a track's lane and rolls; the troll's return fire flies back at it. Nothing in
     // the game places either: they are built here as a prefab would give them.
     public class BossFightTests : HostGame
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 4 from the host's scene 1: the main camera wears the player's filter; a run starts under the theme's start camera,
+    // From the host's scene 1: the main camera wears the player's filter; a run starts under the theme's start camera,
     // then the follow camera stays behind the troll down the track.
     public class CameraTests : HostGame
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 29 from the host's scene 1: the theme's intro model with its carpet; the troll's idle cutscene at the main menu,
+    // From the host's scene 1: the theme's intro model with its carpet; the troll's idle cutscene at the main menu,
     // and the fade that the first one holds, which covers the screen through the cutscene flash.
     public class CutsceneTests : HostGame
     {

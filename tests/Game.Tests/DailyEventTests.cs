@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 12, the daily events, from the host's scene 1, for a player who has won the bonus character (events start only then):
+    // The daily events, from the host's scene 1, for a player who has won the bonus character (events start only then):
     // offline, the event is the one saved; it starts at the main menu, whose daily event button opens its page in the goals
     // menu; the page closed, the event is marked seen.
     public class DailyEventTests : HostGame

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 10, the daily word, from the host's scene 1, for a player who has won the bonus character: the day's word's
+    // The daily word, from the host's scene 1, for a player who has won the bonus character: the day's word's
     // letters picked up in a run show on the end screen, which pays the day's reward once the word is complete, and once
     // only; the goals menu's page shows the word done, and the next day's word the streak's next day, unless a day was
     // skipped. A word's day runs from 8 in the morning.

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 35 from the host's scene 1: the zone's fog, sky and clear colour; a framed window; the camera filter test.
+    // From the host's scene 1: the zone's fog, sky and clear colour; a framed window; the camera filter test.
     public class DebugToolsTests : HostGame
     {
         [Fact]

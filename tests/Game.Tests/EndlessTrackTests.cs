@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 2, the endless track, from the host's scene 1: a run lays the theme's pieces ahead of the troll, each joined to the
+    // The endless track, from the host's scene 1: a run lays the theme's pieces ahead of the troll, each joined to the
     // end of the last and carrying its layers, culls them behind him, and speeds up as it goes.
     public class EndlessTrackTests : HostGame
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 24, from the host's scene 1: leaving the game schedules the daily word's notifications, once the bonus character is
+    // From the host's scene 1: leaving the game schedules the daily word's notifications, once the bonus character is
     // won and the word runs to eight in the morning; coming back clears the pending list and leaves them scheduled.
     public class LocalNotificationTests : HostGame
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 23, metrics, from the host's scene 1: the game's events reach the shipped metrics modules; the analytics module
+    // Metrics, from the host's scene 1: the game's events reach the shipped metrics modules; the analytics module
     // sends those that have parameters and refuses the others.
     public class MetricsTests : HostGame
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 6 and 9, from the host's scene 1: missions dealt from the scene's pool count a run's events; a run that completes
+    // From the host's scene 1: missions dealt from the scene's pool count a run's events; a run that completes
     // one goes through the goals end screen, which pays its points and gems, before the score screen saves the run; the
     // missions and points are found again at the next start, and the goals menu shows them.
     public class MissionTests : HostGame

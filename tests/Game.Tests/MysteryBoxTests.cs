@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 16 from the host's scene 1: a mystery box, from the main menu's video button, bought in the shop or picked up in a
+    // From the host's scene 1: a mystery box, from the main menu's video button, bought in the shop or picked up in a
     // run, opens on the box screen (whose prizes button lists the scene's prizes), shows the prize drawn from them and pays it.
     public class MysteryBoxTests : HostGame
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 31: the network client. The server is gone, so an answer is checked as the objects HandleResponses makes of it,
+    // The network client. The server is gone, so an answer is checked as the objects HandleResponses makes of it,
     // and the game's own client from the host's scene 1 as it runs offline.
     public class NetworkTests : HostGame
     {

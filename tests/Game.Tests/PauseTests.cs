@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 8, pause and resume, from the host's scene 1: the HUD's pause button, or leaving the app mid-run, stops the run's
+    // Pause and resume, from the host's scene 1: the HUD's pause button, or leaving the app mid-run, stops the run's
     // clock; the pause menu's exit asks first, and the next run from the main menu goes on as a run does; the back button
     // resumes.
     public class PauseTests : HostGame

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 5, pickups and power-ups, from the host's scene 1: the start boost's button and the placeholders that the sections lay
+    // Pickups and power-ups, from the host's scene 1: the start boost's button and the placeholders that the sections lay
     // give the troll every kind of pickup in a run, each with its effect.
     public class PickupTests : HostGame
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 3, player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
+    // Player control, from the host's scene 1: swipes move the troll between the road's three lanes, whose walls stop
     // him, in a jump too; he jumps and ducks; he rides the wall that a section lays beside the road and swaps onto a second one
     // across his lane; a double tap puts him on a skateboard, on which he grinds the rail that a section lays, its points added to
     // the score. Each move plays the troll's animation of its name under the prefix of how he runs (on a board, on foot); a jump's

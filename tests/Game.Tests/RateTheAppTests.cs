@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 26 from the host's scene 1: the first commit never opens the rating prompt; its buttons, sent to the screen, still
+    // From the host's scene 1: the first commit never opens the rating prompt; its buttons, sent to the screen, still
     // answer: later closes it and tells the metrics so, leaving the app to be asked again another time; no marks the app rated.
     public class RateTheAppTests : HostGame
     {

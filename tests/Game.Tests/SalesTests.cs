@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 15 and 28 from the host's scene 1: the sales and offers that the main menu shows, and the messages that offer them.
+    // From the host's scene 1: the sales and offers that the main menu shows, and the messages that offer them.
     public class SalesTests : HostGame
     {
         // A sale that the server sent last session, as the player's settings keep it: a gem pack for coins, half price.

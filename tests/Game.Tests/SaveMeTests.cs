@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 7, save me, from the host's scene 1: after a crash the save-me screen offers to go on for gems.
+    // Save me, from the host's scene 1: after a crash the save-me screen offers to go on for gems.
     public class SaveMeTests : HostGame
     {
         private static void Crash(int pGems)

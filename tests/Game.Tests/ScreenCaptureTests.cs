@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 33 from the host's scene 1: screenshots of the scene's main camera, which is left as it was.
+    // From the host's scene 1: screenshots of the scene's main camera, which is left as it was.
     public class ScreenCaptureTests : HostGame
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 21, 25 and 27 from the host's scene 1: the settings screen opened from the main menu, its rows, its language list,
+    // From the host's scene 1: the settings screen opened from the main menu, its rows, its language list,
     // the reward code reached from it, and the days played that Google Play would hear of.
     public class SettingsMenuTests : HostGame
     {
@@ -69,7 +69,7 @@ namespace Game.Tests
             Assert.Equal("Paramètres", UI.Instance.GetPanel("Settings").transform.Find("Title").GetComponent<UILabel>().text);
         }
 
-        // Job 25: the days played in a row are counted at start; never signed in, an achievement is not reported.
+        // The days played in a row are counted at start; never signed in, an achievement is not reported.
         [Fact]
         public void DaysInARowAreCountedAndSavedAndNeverSignedInAnAchievementFails()
         {

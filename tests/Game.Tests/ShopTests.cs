@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 13, 14 and 17 from the host's scene 1 and the shipped catalogue: the shop buys upgrades and boosts with coins and the
+    // From the host's scene 1 and the shipped catalogue: the shop buys upgrades and boosts with coins and the
     // mini shop offers the currency packs, the in-app purchases end unpaid behind the billing stand-in, and the character screen
     // buys and equips a board.
     public class ShopTests : HostGame
@@ -75,7 +75,7 @@ namespace Game.Tests
             Assert.Equal(lGems, Setting("Currency_Gems"));
         }
 
-        // Job 17: the board offer shows the board pack's price in coins, and so does the popup of an item that the saved coins
+        // The board offer shows the board pack's price in coins, and so does the popup of an item that the saved coins
         // afford; on the character screen's wheel only a board still to buy shows its lock; a board chosen on the wheel and
         // bought is equipped and saved, its window then offers its upgrade, and it is the board that the character manager
         // puts under the troll for the next run, upgraded, with its powers: the invincibility that it gives while ridden. An

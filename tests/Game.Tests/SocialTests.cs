@@ -11,11 +11,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 18, 19 and 20 from the host's scene 1: the social menu's top runs and friends pages, and gifting, with Facebook
+    // From the host's scene 1: the social menu's top runs and friends pages, and gifting, with Facebook
     // never signed in and no server to answer.
     public class SocialTests : HostGame
     {
-        // Jobs 18 and 19: signed out, each page of the social menu offers to connect. The server's answers, were it there, fill
+        // Signed out, each page of the social menu offers to connect. The server's answers, were it there, fill
         // each page's rows from its templates: the top runs with their rank's header, the friends, the gifts received.
         [Fact]
         public void SignedOutTheSocialPagesOfferToConnectAndTheServersAnswersFillTheirRows()
@@ -74,7 +74,7 @@ namespace Game.Tests
             Assert.True(StepUntil(() => lDistance.text == "0", 300));
         }
 
-        // Job 20: signed in, the gifts page lists its gifts with no spinner left turning. The gift box opens, and its gift; offline,
+        // Signed in, the gifts page lists its gifts with no spinner left turning. The gift box opens, and its gift; offline,
         // the list of friends to give it to waits on the server until cancelled, and the gift stays to be given; skip closes the
         // box. One picked up in a run opens at the run's end, before the score.
         [Fact]

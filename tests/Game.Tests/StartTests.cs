@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 1, the start: the host's two scenes, from the landing scene through the loading screen to the main menu; the
+    // The start: the host's two scenes, from the landing scene through the loading screen to the main menu; the
     // settings that the first start writes are read back, not written again, by the next start.
     public class StartTests : HostGame
     {

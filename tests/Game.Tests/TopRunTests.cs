@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 6, last week's top run, from the host's scene 1: the top runs page's "see results" opens it with last week's score
+    // Last week's top run, from the host's scene 1: the top runs page's "see results" opens it with last week's score
     // and medal; each tap moves it on: the score counts up, the troll shows the medal, and the screen closes.
     public class TopRunTests : HostGame
     {

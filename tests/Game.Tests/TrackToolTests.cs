@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 34: the track building tools: the layer development helper, and the range tester over the host's scene 1's track.
+    // The track building tools: the layer development helper, and the range tester over the host's scene 1's track.
     public class TrackToolTests : HostGame
     {
         // The theme's lane-item layers, laid under the helper in the order of their layer matrix, as a developer lays them to

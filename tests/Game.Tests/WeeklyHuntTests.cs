@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 11, the weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
+    // The weekly hunt, from the host's scene 1: the tokens picked up in a run count on the HUD up to the week's target,
     // are saved; at the target (and only then) the end of the run pays the week's prize once, and the week's tile of the hunt
     // page in the goals menu shows it done; the page's prizes button shows the scoop's outfit, which the hunt's grand prize owns.
     public class WeeklyHuntTests : HostGame
