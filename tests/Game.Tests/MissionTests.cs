@@ -164,5 +164,28 @@ namespace Game.Tests
                 CultureInfo.CurrentCulture = lCulture;
             }
         }
+
+        // A bump counts once, on foot or on a board; the chase that starts a run is no bump.
+        [Fact]
+        public void ABumpIntoTheWallOnABoardCountsOnceAndARunsStartNone()
+        {
+            SaveMissions(new[] { ("Bumps", 0f), ("Jumps", 0f), ("Rolls", 0f) });
+            StartGame();
+            Mission lBumps = MissionManager.Instance.GetActiveMissions()[0].TopMission;
+            Send("MainMenuScreen", "Callback_StartGame");
+            Step(330);
+            Assert.Equal(0f, lBumps.CurrentCounter);
+            Swipe(1f);
+            Step(15);
+            Swipe(0f);
+            Swipe(0f);
+            Step(10);
+            Swipe(0f, 1f);
+            Step(8);
+            Swipe(1f);
+            Assert.True(StepUntil(() => MiderelController.Instance.m_MiderelAnimationManager.CurrentAnimation == "Board_BounceR", 5));
+            Step(60);
+            Assert.Equal(1f, lBumps.CurrentCounter);
+        }
     }
 }

@@ -4830,8 +4830,6 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		{
 			m_ScyllaCooldownTimer -= (m_ScyllaChaseTime * (SingletonMonoBehaviour<OutfitPowerManager>.Instance.SkateboardPowerValue(eSkateboardPower.ScyllaTimer) / 100.0f));
 		}
-
-		SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore(Mission.EObjectiveType.k_softHitObstacle, 1);
 	}
 
 	private void StopScyllaChase()
@@ -4884,6 +4882,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 					}
 					return true;
 				}
+				SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore(Mission.EObjectiveType.k_softHitObstacle, 1);
 				StartScyllaChase();
 			}
 		}
