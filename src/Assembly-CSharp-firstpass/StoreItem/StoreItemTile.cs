@@ -150,7 +150,7 @@ public class StoreItemTile : MonoBehaviour
         int lReward = 0;
         int lLastVideoDay = 0 ;
         SingletonMonoBehaviour<User>.Instance.GetSetting("LastGemVideo", out lLastVideoDay);
-        int lTodayValue = DateTime.UtcNow.Year + DateTime.UtcNow.Month * 10000 + DateTime.UtcNow.Day * 1000000;
+        int lTodayValue = DateTime.UtcNow.Year * 10000 + DateTime.UtcNow.Month * 100 + DateTime.UtcNow.Day;
 
         if(lLastVideoDay < lTodayValue)
         {
