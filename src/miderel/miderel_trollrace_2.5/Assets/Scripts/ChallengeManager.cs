@@ -358,6 +358,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
                                     lChallenge.m_IsBronzeComplete = old.m_IsBronzeComplete;
                                     lChallenge.m_IsSilverComplete = old.m_IsSilverComplete;
                                     lChallenge.m_IsComplete = old.m_IsComplete;
+                                    old.FreeThumbnail();
 
                                     m_EventChallenges[currentChallengeIndex] = lChallenge; 
                                 }
@@ -877,6 +878,10 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         if (m_EventChallenges.Contains(lChallengeToRemove))
         {
             m_EventChallenges.Remove(lChallengeToRemove);
+            if (lChallengeToRemove is SelnorelEventChallenge)
+            {
+                ((SelnorelEventChallenge)lChallengeToRemove).FreeThumbnail();
+            }
         }
 
         SingletonMonoBehaviour<User>.Instance.ClearSetting(CHALLENGE_BEST_PREFIX + lChallengeToRemove.m_ChallengeID);

@@ -113,7 +113,8 @@ namespace EvneDor.MiderelTrollRace2.Challenge
 
 		public Texture2D	m_CachedThumbnail		=	null;
 
-		~SelnorelEventChallenge()	{
+		//	Called on the main thread when the challenge is dropped, as a finalizer's thread may not destroy a texture
+		public void FreeThumbnail()	{
 			//	If we have the image loaded, free it up
 			if (m_CachedThumbnail != null)	{
 				UnityEngine.Object.DestroyImmediate(m_CachedThumbnail);
