@@ -165,7 +165,7 @@ namespace Game.Tests
             }
         }
 
-        // A bump counts once, on foot or on a board; the chase that starts a run is no bump.
+        // A bump into the wall on a board counts once; the chase that starts a run is no bump.
         [Fact]
         public void ABumpIntoTheWallOnABoardCountsOnceAndARunsStartNone()
         {
