@@ -165,7 +165,8 @@ namespace Game.Tests
             }
         }
 
-        // A bump into the wall on a board counts once; the chase that starts a run is no bump.
+        // A bump into the wall on a board counts once; the chase that starts a run is no bump. The bump waits for a stretch
+        // without the section whose wall beside the right lane a board rides.
         [Fact]
         public void ABumpIntoTheWallOnABoardCountsOnceAndARunsStartNone()
         {
@@ -175,6 +176,8 @@ namespace Game.Tests
             Send("MainMenuScreen", "Callback_StartGame");
             Step(330);
             Assert.Equal(0f, lBumps.CurrentCounter);
+            Assert.True(StepUntil(() => GameController.Instance.endlessController.currentNode is TrackNode lNode && new[] { lNode, lNode.GetAnyChildNode() }.All(lSection
+                => lSection.GetLayerMgr(TrackNode.LayerMgrId.LaneItem).layerMeta?.layerPath != "Prefabs/Track Layers/LaneItems/Multipliers.prefab"), 9000));
             Swipe(1f);
             Step(15);
             Swipe(0f);
